@@ -1,0 +1,127 @@
+using System;
+using System.Reflection;
+using Android.Runtime;
+using IXVELIOMenuStandard.SharedUtilities;
+using CyriLia.Framework;
+using CyriLia.Framework.Config;
+using CyriLia.Framework.Manager.Instance;
+using CyriLia.Framework.Notification;
+
+namespace IXVELIOMenuStandard.Service
+{
+    [Preserve(AllMembers = true)]
+    [IxvelioModuleAttributeSingletonIoC(SpecificType = typeof(MenuService))]
+    public partial class MenuService
+    {
+        /// <summary>
+        /// Static and replaced by each constructor call; the static helpers in this module resolve
+        /// services through it, so a MenuService must be created before those helpers are called.
+        /// </summary>
+        public static IInstanceService InstanceService { get; private set; }
+        private IRDPSystemMessage SystemMessage { get; set; }
+        private IConfigManager ConfigManager { get; set; }
+
+        public MenuService(IInstanceService instanceService, IRDPSystemMessage systemMessage, IConfigManager configManager)
+        {
+            InstanceService = instanceService;
+            SystemMessage = systemMessage;
+            ConfigManager = configManager;
+            // The listener is attached before the first config load, so a ConfigUpdated message
+            // arriving during construction starts another load.
+            SetupListener();
+            UpdateConfig();
+        }
+
+        void SetupListener()
+        {
+            SystemMessage.NewMessage += (obj) =>
+            {   
+                NewSystemMessage(obj);
+            };
+            SystemMessage.Subscribe();
+        }
+
+        void NewSystemMessage(object obj)
+        {
+            if (!(obj is IRDPSystemMessage systemMessage))
+            {
+                return;
+            }
+            
+            // Monitora as mudanças de configuração realizadas durante a execução do APP
+            if (systemMessage.Type != SystemMessageType.ConfigUpdated)
+            {
+                return;
+            }
+
+            UpdateConfig();
+        }
+
+        /// <summary>
+        /// Async void: a failure inside cannot be awaited by callers, and overlapping runs can
+        /// finish in either order, so the last writer wins for each setting.
+        /// </summary>
+        private async void UpdateConfig()
+        {
+            //Color
+            string color = await ConfigManager.GetValue<string>(ConfigType.PageScrollIndicatorForegroundColorHex);
+            if (string.IsNullOrEmpty(color))
+                color = "#4285f4";
+
+            SharedUtilities.Settings.PrimaryColorHex = color;
+
+            //Rich Annotation
+            bool richAnnotEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.RichAnnotationsEnabled);
+            SharedUtilities.Settings.RichAnnotationEnabled = richAnnotEnableConfig;
+
+            //Epub Highlight
+            bool epubHighLightEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.EpubAnnotationsEnable);
+            SharedUtilities.Settings.EpubHighLightEnabled = epubHighLightEnableConfig;
+
+            //Favorites IXVELIO
+            bool  favoritesOnIxvelioContentConfig = await ConfigManager.GetValue<bool>(ConfigType.FavoritesOnIxvelioContentEnable);
+            SharedUtilities.Settings.FavoritesOnIxvelioContentEnabled = favoritesOnIxvelioContentConfig;
+
+            //Pdf Highlight
+            bool pdfHighLightEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.PdfAnnotationsEnable);
+            SharedUtilities.Settings.PdfHighLightEnabled = pdfHighLightEnableConfig;
+
+            //Pdf Note
+            bool pdfNoteEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.PdfNoteAnnotationsEnable);
+            SharedUtilities.Settings.PdfNoteEnabled = pdfNoteEnableConfig;
+
+            //Search
+            bool searchOnIxvelioContentEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.SearchOnIxvelioContentEnable);
+            SharedUtilities.Settings.SearchOnIxvelioContentEnabled = searchOnIxvelioContentEnableConfig;
+
+            //Ixvelio Summary
+            bool summaryOnIxvelioContentEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.SummaryOnIxvelioContentEnable);
+            SharedUtilities.Settings.SummaryOnIxvelioContentEnabled = summaryOnIxvelioContentEnableConfig;
+
+            //Epub Summary
+            SharedUtilities.Settings.SummaryOnEpubContentEnabled = true;
+
+            //Language
+            string language = await ConfigManager.GetValue<string>(ConfigType.Language);
+            ResolveConfig(language);
+        }
+
+        /// <summary>
+        /// Sets every public static field of UiMessages whose name equals type, ignoring case; a
+        /// type with no matching field changes nothing.
+        /// </summary>
+        void UpdateText(string type, string value)
+        {
+            var uiMessagesType = typeof(UiMessages);
+            FieldInfo[] membInfos = uiMessagesType.GetFields(BindingFlags.Public | BindingFlags.Static);
+
+            foreach (var member in membInfos)
+            {
+                if (type.ToLower() == member.Name.ToLower())
+                {
+                    member.SetValue(uiMessagesType, value);
+                }
+            }
+        }
+    }
+}

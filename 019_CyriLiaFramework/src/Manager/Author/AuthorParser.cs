@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using CyriLia.Framework.Model;
+using CyriLia.Framework.Utilities;
+using CyriLia.Framework.Category;
+using Newtonsoft.Json;
+using MvvmCross;
+using CyriLia.Framework.Manager.BridgeServices.Wrapper;
+using CyriLia.Framework.Domain;
+using CyriLia.Framework.Manager.BookDB.Intefaces;
+using CyriLia.Framework.Notification;
+using CyriLia.Framework.InApp;
+using CyriLia.Framework.InApp.Parser;
+using CyriLia.Framework.Authentication;
+using CyriLia.Framework.InApp.Model;
+using MimeTypes;
+using CyriLia.Framework.Manager.BridgeServices;
+
+namespace CyriLia.Framework.Manager.Author
+{
+	/// <summary>
+	/// Author parser.
+	/// </summary>
+	public static class AuthorParser
+	{
+		/// <summary>
+		/// Never throws on bad input: any failure during parsing is reported as a JSON error system
+		/// message and an empty list is returned instead.
+		/// </summary>
+		public static List<IAuthorModel> ParseLibrary(string response)
+		{
+			try
+			{
+				List<WrapperLibraryAuthor> libraryModel = JsonConvert.DeserializeObject<List<WrapperLibraryAuthor>>(response);
+				List<IAuthorModel> model = new List<IAuthorModel>();
+				foreach (WrapperLibraryAuthor library in libraryModel)
+				{
+					model.Add(library.AuthorModel);
+				}
+				return model;
+			}
+			catch (Exception ex)
+			{
+				// The raw response travels with the exception so the error report shows the JSON
+				// that failed.
+				ex.Data["json"] = response;
+				var message = Mvx.IoCProvider.Resolve<IRDPSystemMessage>();
+				message.Type = SystemMessageType.JSONError;
+				message.Data = ex;
+				message.Send();
+				return new List<IAuthorModel>();
+			}
+		}
+	}
+}

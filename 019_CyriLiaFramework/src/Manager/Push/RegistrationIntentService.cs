@@ -1,0 +1,62 @@
+using System;
+using Android.App;
+using Android.Gms.Iid;
+using Android.Content;
+using MvvmCross;
+using CyriLia.Framework.Config;
+using CyriLia.Framework.Notification;
+using Android.Gms.Gcm;
+
+namespace CyriLia.Framework.Manager.Push
+{
+    [Service(Exported = false)]
+    class RegistrationIntentService : IntentService
+    {
+        static object locker = new object();
+        public RegistrationIntentService() : base(typeof(RegistrationIntentService).Name) { }
+
+        /// <summary>
+        /// async void: exceptions after the first await are caught only by this try block, and the
+        /// service may finish before the work completes.
+        /// </summary>
+        protected override async void OnHandleIntent(Intent intent)
+        {
+            try
+            {
+                string senderId = await Mvx.IoCProvider.Resolve<IConfigManager>().GetValue<string>(ConfigType.GooglePushAppId, true);
+
+                if (string.IsNullOrEmpty(senderId))
+                    return;
+
+                // The lock keeps concurrent token refreshes from fetching and publishing tokens at
+                // the same time.
+                lock (locker)
+                {
+                    var token = InstanceID.GetInstance(this).GetToken(senderId, GoogleCloudMessaging.InstanceIdScope, null);
+                    SendRegistrationToAppServer(token);
+
+                    Subscribe(token);
+                }
+            }
+            catch (Exception ex)
+            {
+                IxvelioSystemMessage.Create(SystemMessageType.PUSH_TOKEN_ERROR, ex).Send();
+            }
+        }
+
+        private void SendRegistrationToAppServer(string token)
+        {
+            // If no ICorePush is registered, the token is fetched but not stored.
+            if (!Mvx.IoCProvider.CanResolve<ICorePush>())
+                return;
+
+            Mvx.IoCProvider.Resolve<ICorePush>().Token = token;
+        }
+
+        void Subscribe(string token)
+        {
+            var pubSub = GcmPubSub.GetInstance(this);
+            pubSub.Subscribe(token, "/topics/global", null);
+        }
+    }
+}

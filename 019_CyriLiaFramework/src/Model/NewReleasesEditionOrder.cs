@@ -1,0 +1,17 @@
+using CyriLia.Framework.Repository;
+using SQLite;
+using SQLiteNetExtensions.Attributes;
+
+namespace CyriLia.Framework.Model
+{
+  public class NewReleasesEditionOrder : Repository.Model
+  {
+    #region Properties
+    [PrimaryKey, AutoIncrement]
+    public int Id { get; set; }
+
+    [ForeignKey(typeof(CredentialLevelModel)), MergeIgnore]
+    public int CredentialLevelFk { get; set; }
+    #endregion
+  }
+}

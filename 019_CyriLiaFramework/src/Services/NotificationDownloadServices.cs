@@ -1,0 +1,109 @@
+using CyriLia.Framework.Components.Primitive;
+using System;
+using System.Collections.Generic;
+using CyriLia.Framework.Model;
+using CyriLia.Framework.Net;
+using CyriLia.Framework.Notification;
+using MvvmCross;
+using CyriLia.Framework.Utils;
+using CyriLia.Framework.Repository;
+
+namespace CyriLia.Framework.Services
+{
+    /// <summary>
+    /// A singleton that keeps one notification per edition Id and reacts to download progress and
+    /// user interaction messages.
+    /// </summary>
+    [IxvelioModuleAttributeSingletonIoC]
+    public class NotificationDownloadServices : INotificationDownloadServices
+    {
+        private Dictionary<int, NotificationProvider> notificationDictionary = null;
+        private IEditionModel edition;
+
+        private IRDPDownloadProgressInteraction MessageProgress { get; set; }
+        public IIxvelioMessageUserInteraction UserInteraction { get; set; }
+
+        public NotificationDownloadServices()
+        {
+            MessageProgress = Mvx.IoCProvider.Resolve<IRDPDownloadProgressInteraction>();
+            MessageProgress.NewMessage += NewMessage;
+
+            UserInteraction = Mvx.IoCProvider.Resolve<IIxvelioMessageUserInteraction>();
+            UserInteraction.NewMessage += NewUserInteractionMessage;
+
+            notificationDictionary = new Dictionary<int, NotificationProvider>();
+        }
+
+        private void NewUserInteractionMessage(object o)
+        {
+            var notification = o as IIxvelioMessageUserInteraction;
+
+            if (notification == null)
+                return;
+
+            // Only cancel and delete remove the notification; open leaves it in place.
+            if (notification.Type != IxvelioMessageUserInteractionType.CancelEditionDownload && notification.Type != IxvelioMessageUserInteractionType.EditionDelete)
+                return;
+
+            var editionCancel = notification.Data as IEditionModel;
+            if (editionCancel == null)
+                return;
+
+            if (!notificationDictionary.ContainsKey(editionCancel.Id))
+                return;
+
+            var notificationRemove = notificationDictionary[editionCancel.Id];
+            notificationRemove.CancelNotification();
+            notificationRemove.Dispose();
+
+            notificationDictionary.Remove(editionCancel.Id);
+        }
+
+        private async void NewMessage(object downloadProgress)
+        {
+            // Below API 20 no download notifications are shown.
+            if ((int)Android.OS.Build.VERSION.SdkInt < 20)
+                return;
+
+            var notification = downloadProgress as IRDPDownloadProgressInteraction;
+            if (notification == null)
+                return;
+
+            // Stored in a field, so it is overwritten by every message.
+            edition = notification.Data as IEditionModel;
+
+            if (edition == null)
+                return;
+
+            // Exceptions are swallowed, because async void would otherwise crash the process.
+            try
+            {
+
+                // Start creates a provider only for an Id not yet tracked; Update affects only
+                // tracked Ids. A duplicate Start is ignored.
+                if ((notification.Type == IxvelioMessageDownloadProgressType.Start && !notificationDictionary.ContainsKey(edition.Id)) ||
+                    notificationDictionary.ContainsKey(edition.Id))
+                {
+                    if (notification.Type == IxvelioMessageDownloadProgressType.Start)
+                    {
+                        NotificationProvider notificationProvider = new NotificationProvider(edition);
+
+                        notificationProvider.SendNotification(true, edition.DownloadProgress);
+
+                        notificationDictionary.Add(edition.Id, notificationProvider);
+                    }
+                    else if (notification.Type == IxvelioMessageDownloadProgressType.Update)
+                    {
+                        if (notificationDictionary?.ContainsKey(edition.Id) == true)
+                        {
+                            notificationDictionary[edition.Id]?.UpdateNotification(edition.DownloadProgress);
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Threading.Tasks;
+using CyriLia.Framework.Model;
+
+namespace CyriLia.Framework.Config
+{
+    /// <summary>
+    /// Raised with the manager and the config model that changed.
+    /// </summary>
+    public delegate void ConfigHandler(IConfigManager manager, IConfigModel model);
+
+    public interface IConfigManager
+    {
+        event ConfigHandler ConfigUpdated;
+
+        Task<IConfigModel> GetConfig(ConfigType type);
+        /// <summary>
+        /// defaultValue is an object, so the caller must supply a value compatible with the key.
+        /// </summary>
+        Task<IConfigModel> GetConfig(ConfigType type, Object defaultValue);
+
+        /// <summary>
+        /// SaveConfig and InsertConfig both take a string value and return the resulting model.
+        /// </summary>
+        Task<IConfigModel> SaveConfig(ConfigType type, String value);
+
+        Task UpdateConfig(IConfigModel model);
+
+        Task<IConfigModel> InsertConfig(ConfigType type, String value);
+
+        /// <summary>
+        /// With useAppSettingsDefault true, the app settings default is used when no value is
+        /// stored. T must match the stored type.
+        /// </summary>
+        Task<T> GetValue<T> (ConfigType type, Boolean useAppSettingsDefault = true);
+
+        /// <summary>
+        /// Erases the stored configuration.
+        /// </summary>
+        Task Erase();
+    }
+}

@@ -1,0 +1,10 @@
+namespace CyriLia.Framework.Manager.RichPacks
+{
+    /// <summary>
+    /// Action a tap triggers; Unknown is the default value.
+    /// </summary>
+    public enum TapEventType
+    {
+        Unknown, Close, CloseAll, Event, Dynamic, Video, Audio, Link, Share, ShareFacebook, ShareTwitter, ShareEmail, NextState, PreviousState, ChangeState
+    }
+}

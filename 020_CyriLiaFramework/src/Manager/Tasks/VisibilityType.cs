@@ -1,0 +1,10 @@
+namespace CyriLia.Framework.Manager.Tasks
+{
+    /// <summary>
+    /// Public or private visibility.
+    /// </summary>
+    public enum VisibilityType
+    {
+        Public, Private
+    }
+}

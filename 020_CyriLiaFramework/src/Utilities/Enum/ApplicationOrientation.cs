@@ -1,0 +1,12 @@
+namespace CyriLia.Framework.Utilities.Enum
+{
+    /// <summary>
+    /// Orientations the app allows.
+    /// </summary>
+    public enum ApplicationOrientation
+    {
+        Portrait,
+        Landscape,
+        PortraitAndLandscape
+    }
+}

@@ -1,0 +1,15 @@
+namespace CyriLia.Framework.Utilities.Enum
+{
+    /// <summary>
+    /// Kind of edition content.
+    /// </summary>
+    public enum ContentType
+    {
+        Undefined,
+        Ixvelio,
+        Video,
+        Epub,
+        Html,
+        VideoConference
+    }
+}
