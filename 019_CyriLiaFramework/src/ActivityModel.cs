@@ -71,7 +71,7 @@ namespace CyriLia.Framework
             IActivityInteractionModel model = InternalInteraction;
             if (InternalInteraction == null)
             {
-                model = await GetChildrenReference<ActivityInteractionModel>(propertyName: "InternalInteraction");
+                model = await GetChildrenReference<ActivityInteractionModel>(key: "InternalInteraction");
             }
             return model;
         }

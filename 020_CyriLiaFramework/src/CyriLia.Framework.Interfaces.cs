@@ -3,31 +3,31 @@ using System.Collections.Generic;
 
 namespace CyriLia.Framework
 {
-    [AttributeUsage(AttributeTargets.Struct)]
+    [AttributeUsage(AttributeTargets.Class)]
     public class CustomInitShelfAttribute : Attribute
     {
     }
 
-    [AttributeUsage(AttributeTargets.Struct)]
+    [AttributeUsage(AttributeTargets.Class)]
     public class InitShelfAttribute : Attribute
     {
     }
 
-    [AttributeUsage(AttributeTargets.Struct)]
+    [AttributeUsage(AttributeTargets.Class)]
     public class InitViewModelAttribute : Attribute
     {
     }
-    [AttributeUsage(AttributeTargets.Struct)]
+    [AttributeUsage(AttributeTargets.Class)]
     public class IxvelioModuleAttributeIoCAttribute : IxvelioModuleAttribute
     {
     }
-    [AttributeUsage(AttributeTargets.Struct)]
+    [AttributeUsage(AttributeTargets.Class)]
     public class IxvelioModuleAttributeSingletonIoCAttribute : IxvelioModuleAttribute
     {
     }
     /// <summary>
     /// This has no AttributeUsage, so it can be placed on any target. Its IoC and singleton IoC
-    /// subclasses are limited to structs by their own AttributeUsage.
+    /// subclasses are limited to classes by their own AttributeUsage.
     /// </summary>
     public class IxvelioModuleAttribute : Attribute
 	{
@@ -64,6 +64,7 @@ namespace CyriLia.Framework
 }
 namespace CyriLia.Framework
 {
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public class IxvelioIgnoreModelAttribute : Attribute
     {
         public IxvelioIgnoreModelAttribute() { }

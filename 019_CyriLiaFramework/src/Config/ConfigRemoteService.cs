@@ -158,7 +158,7 @@ namespace CyriLia.Framework.Config
                 // applied.
                 await ConfigManager.SaveConfig(ConfigType._ServiceHash, lastModified.ToString());
                 await ConfigManager.SaveConfig(ConfigType._ServiceList, json);
-                IxvelioSystemMessage.Create(SystemMessageType.ConfigUpdated, json).Send();
+                IxvelioSystemMessage.Create(SystemMessageType.ConfigurationsUpdated, json).Send();
             }
             else 
             {
@@ -289,7 +289,7 @@ namespace CyriLia.Framework.Config
             // cache directory.
             var fullFilePath = FileSystem.Path.Combine(DeviceInfo.CacheDir, DateTime.Now.ToFileTime() + "_" + fileName);
 
-            args.Type = DownloadType.Async;
+            args.Type = DownloadType.InDisk;
             args.SaveFileName = fullFilePath;
             args.Callback += async result =>
             {

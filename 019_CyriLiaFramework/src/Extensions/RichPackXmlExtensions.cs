@@ -3,9 +3,7 @@ using System.Xml.Linq;
 using Android.Content.Res;
 using PCLStorage;
 using CyriLia.Framework.Config;
-using CyriLia.Framework.Constants;
 using CyriLia.Framework.IO;
-using CyriLia.Framework.Providers;
 
 namespace CyriLia.Framework.Extensions
 {

@@ -59,7 +59,7 @@ namespace CyriLia.Framework.IO
 
 			if (autoCreateSubDirs)
 			{
-				await fs.Directory.Create(filename);
+				await fs.Directory.Create(fs.Path.FileFolder(filename));
 			}
 			return filename;
 		}
@@ -128,7 +128,7 @@ namespace CyriLia.Framework.IO
         if (finalUrl?.StartsWith("http", StringComparison.InvariantCulture) ?? false)
         {
           downloadArgs = Mvx.IoCProvider.Resolve<IDownloadArgs>();
-          downloadArgs.Type = DownloadType.SAVE;
+          downloadArgs.Type = DownloadType.InDisk;
           downloadArgs.Method = DownloadMethod.GET;
           downloadArgs.Url = finalUrl;
           downloadArgs.SaveFileName = localPath;

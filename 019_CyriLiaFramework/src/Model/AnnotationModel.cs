@@ -6,7 +6,6 @@ using SQLite;
 using SQLiteNetExtensions.Attributes;
 using System;
 using System.Linq.Expressions;
-using System.Runtime.Remoting.Contexts;
 using System.Security.Policy;
 using System.Threading.Tasks;
 
@@ -184,7 +183,7 @@ namespace CyriLia.Framework.Model
             int pageSetId = 0;
             if(Int32.TryParse(PageSetId, out pageSetId))
             {
-                return await Repository.QueryFirst<PageModel>(p => p.PageSetId == pageSetId && p.Orientation ==  Orientation.Portrait).ConfigureAwait(false);
+                return await Repository.QueryFirst<PageModel>(p => p.PageSetId == pageSetId && p.Orientation ==  CyriLia.Framework.Utilities.Enum.PublicationOrientation.Portrait).ConfigureAwait(false);
             }
             return null;            
         }

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using CyriLia.Framework.Repository;
 using CyriLia.Framework.Security;
-using CyriLia.Framework.Helpers;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 

@@ -4,10 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using CyriLia.Framework.Context.IO;
-using CyriLia.Framework.Context.Net;
-using CyriLia.Framework.Context.Security;
-using CyriLia.Framework.Context.Utilities.Extension;
 using CyriLia.Framework.Extensions.Sqlite.Attributes;
 using CyriLia.Framework.iOS.Linked.Model;
 using CyriLia.Framework.IO;
@@ -17,7 +13,6 @@ using CyriLia.Framework.Net;
 using CyriLia.Framework.Repository;
 using CyriLia.Framework.Security;
 using CyriLia.Framework.Utilities;
-using CyriLia.Framework.Utilities.Extensions;
 using CyriLia.Framework.Utilities.Enum;
 using MvvmCross;
 using SQLite;
@@ -605,7 +600,7 @@ namespace CyriLia.Framework.Model
         {
             // Counts persisted page rows, not InternalPages. Pages added with AddPage but not yet
             // saved are not counted.
-            return await Repository.Count<PageModel>(model => model.EditionFK == Id && model.DownloadStatus == PageDownloadStatus.SUCCESSDOWNLOAD).ConfigureAwait(false);
+            return await Repository.Count<PageModel>(model => model.EditionFK == Id && model.DownloadStatus == EditionDownloadStatus.Downloaded).ConfigureAwait(false);
 
         }
 
@@ -673,7 +668,7 @@ namespace CyriLia.Framework.Model
          
             // Page-based content measures progress from page rows in the database. Every other
             // content type is all-or-nothing, asking the epub service whether it is downloaded.
-            if (ContentType == ContentType.IXVELIO || ContentType == ContentType.NONE)
+            if (ContentType == ContentType.Ixvelio || ContentType == ContentType.Undefined)
             {
                 var totalDown = await TotalDownloadedPages().ConfigureAwait(false);
                 var totalPages = await TotalPagesLocal().ConfigureAwait(false);
@@ -723,11 +718,11 @@ namespace CyriLia.Framework.Model
             // section order.
             return Task.Run(async () => {
 
-                var orientation = PublicationOrientation.PORTRAIT;
+                var orientation = PublicationOrientation.Portrait;
                 // Only LANDSCAPE selects landscape sections. PORTRAIT, BOTH and any other value
                 // fall back to portrait.
-                if (this.Orientation == PublicationOrientation.LANDSCAPE)
-                    orientation = PublicationOrientation.LANDSCAPE;
+                if (this.Orientation == PublicationOrientation.Landscape)
+                    orientation = PublicationOrientation.Landscape;
 
                 var sections = await Sections(orientation).ConfigureAwait(false);
                 List<IEditionSectionProgress> result = new List<IEditionSectionProgress>();
@@ -743,7 +738,7 @@ namespace CyriLia.Framework.Model
 
         public async Task<bool> IsDownloadFinished()
         {
-            var total = await Repository.Count<PageModel>(model => model.EditionFK == Id && model.DownloadStatus != PageDownloadStatus.SUCCESSDOWNLOAD);
+            var total = await Repository.Count<PageModel>(model => model.EditionFK == Id && model.DownloadStatus != EditionDownloadStatus.Downloaded);
             return total > 0;
         }
 
@@ -983,7 +978,7 @@ namespace CyriLia.Framework.Model
 			// section whose pages are not adjacent produces separate groups. Pages whose
 			// Orientation differs are skipped unless BOTH is requested.
 			foreach (var page in pages) {
-				if (orientations != PublicationOrientation.BOTH && page.Orientation != orientations) {
+				if (orientations != PublicationOrientation.PortraitAndLandscape && page.Orientation != orientations) {
 					continue;
 				}
                 // Precondition: Bookmark must be non-null, otherwise Equals throws. The first page

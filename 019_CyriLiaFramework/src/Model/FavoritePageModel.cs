@@ -56,7 +56,7 @@ namespace CyriLia.Framework.Model
             // Landscape double pages are stored as single landscape pages, so the orientation is
             // folded before the lookup; this also changes the stored Orientation.
             if (Orientation == PublicationOrientation.LandscapeDoublePage)
-                Orientation = PublicationOrientation.LandscapePage;
+                Orientation = PublicationOrientation.Landscape;
 
             return
                 await

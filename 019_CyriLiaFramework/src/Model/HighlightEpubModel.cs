@@ -2,7 +2,6 @@ using System;
 using CyriLia.Framework.Repository;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
-using CyriLia.Framework.Utilities.Settings;
 using System.Threading.Tasks;
 
 namespace CyriLia.Framework.Model

@@ -3,7 +3,6 @@ using CyriLia.Framework.Repository;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 using CyriLia.Framework.Utilities.Enum;
-using CyriLia.Framework.Utilities.Settings;
 using System.Threading.Tasks;
 
 namespace CyriLia.Framework.Model

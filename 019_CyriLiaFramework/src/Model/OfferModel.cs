@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using CyriLia.Framework.Model.IC;
 using CyriLia.Framework.Repository;
 using SQLite;
 using SQLiteNetExtensions.Attributes;

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using MvvmCross;
-using CyriLia.Framework.Model.IC;
 using CyriLia.Framework.Net;
 using CyriLia.Framework.Repository;
 using SQLite;
@@ -42,7 +41,7 @@ namespace CyriLia.Framework.Model
         }
 
         /// <summary>
-        /// An unknown or missing stored type falls back to ParameterType.Arg instead of throwing.
+        /// An unknown or missing stored type falls back to ParameterType.GetOrPost instead of throwing.
         /// </summary>
         [Ignore, JsonIgnore]
         public ParameterType Type
@@ -52,7 +51,7 @@ namespace CyriLia.Framework.Model
                 ParameterType enumType;
                 if (!System.Enum.TryParse(InternalType, out enumType))
                 {
-                    enumType = ParameterType.Arg;
+                    enumType = ParameterType.GetOrPost;
                 }
                 return enumType;
             }

@@ -95,7 +95,7 @@ namespace CyriLia.Framework.Model
                 InternalParameters =
                     await
                         GetChildrenReference<List<UrlParameterModel>>(nameof(InternalParameters),
-                            defaultValueIfNoChildren: new List<UrlParameterModel>()).ConfigureAwait(false);
+                            defaultObject: new List<UrlParameterModel>()).ConfigureAwait(false);
 
             return InternalParameters;
         }

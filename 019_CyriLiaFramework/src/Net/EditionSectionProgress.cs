@@ -1,5 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Manager.RichPacks.SubElements;
+using CyriLia.Framework.Utilities.Enum;
 namespace CyriLia.Framework.Net
 {
 	public class EditionSectionProgress : IEditionSectionProgress
@@ -53,6 +57,17 @@ namespace CyriLia.Framework.Net
 				DownloadProgress = 0;
 				DownloadProgressString = "0%";
 			}
+		}
+
+		/// <summary>
+		/// Takes the section's name from its first page and counts its pages and the downloaded ones.
+		/// </summary>
+		public Task Process(List<IPageModel> pages)
+		{
+			Name = pages.FirstOrDefault()?.SectionName;
+			TotalPages = pages.Count;
+			DownloadedPages = pages.Count(page => page.DownloadStatus == EditionDownloadStatus.Downloaded);
+			return Task.CompletedTask;
 		}
 
 		public override string ToString()

@@ -210,10 +210,10 @@ namespace CyriLia.Framework.Repository
 
                     property.SetValue(currentModel, val);
                 }
-
-                currentModel.IgnoreAutoChildrenLoad = currentIgnoreLoad;
-                model.IgnoreAutoChildrenLoad = otherIgnoreLoad;
             }
+
+            currentModel.IgnoreAutoChildrenLoad = currentIgnoreLoad;
+            model.IgnoreAutoChildrenLoad = otherIgnoreLoad;
         }
 
         /// <summary>
@@ -361,7 +361,7 @@ namespace CyriLia.Framework.Repository
             if (!IgnorePrimaryKeyInSignature)
                 Signature = ComputeSignature();
 
-            DispatchMessage(MessageModelType.Insert);
+            DispatchMessage(MessageModelType.Inserted);
         }
 
         /// <summary>
@@ -390,7 +390,7 @@ namespace CyriLia.Framework.Repository
         public virtual void PosUpdate()
         {
             DidUpdate?.Invoke(this);
-            DispatchMessage(MessageModelType.Update);
+            DispatchMessage(MessageModelType.Updated);
         }
 
         public virtual void PreDelete()
@@ -402,7 +402,7 @@ namespace CyriLia.Framework.Repository
         public virtual void PosDelete()
         {
             DidDelete?.Invoke(this);
-            DispatchMessage(MessageModelType.Delete);
+            DispatchMessage(MessageModelType.Removed);
         }
 
         #endregion

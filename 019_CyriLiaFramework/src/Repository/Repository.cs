@@ -9,8 +9,7 @@ namespace CyriLia.Framework.Repository
     using MvvmCross;
     using Notification;
     using Utilities;
-    using Model;
-    using IXVELIOModel;
+    using CyriLia.Framework.Model;
     using SQLite;
     using SQLiteNetExtensions.Extensions;
     using SQLiteNetExtensionsAsync.Extensions;

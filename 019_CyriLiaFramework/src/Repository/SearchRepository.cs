@@ -17,8 +17,7 @@ namespace CyriLia.Framework.Repository
     public class SearchRepository : ISearchRepository
     {
         /// <summary>
-        /// Row shapes for reading pageContent and the pageSearch FTS table. SectionIndex and
-        /// PageOrientation both map to "pageOrientation".
+        /// Row shapes for reading pageContent and the pageSearch FTS table.
         /// </summary>
         class PageContentSearch
         {
@@ -30,7 +29,7 @@ namespace CyriLia.Framework.Repository
             public int SectionId { get; set; }
             [SQLite.Column("pageIndex")]
             public int PageIndex { get; set; }
-            [SQLite.Column("pageOrientation")]
+            [SQLite.Column("sectionIndex")]
             public int SectionIndex { get; set; }
             [SQLite.Column("pageOrientation")]
             public string PageOrientation { get; set; }
@@ -49,7 +48,7 @@ namespace CyriLia.Framework.Repository
             public int SectionId { get; set; }
             [SQLite.Column("c3pageIndex")]
             public int PageIndex { get; set; }
-            [SQLite.Column("c4pageOrientation")]
+            [SQLite.Column("c4sectionIndex")]
             public int SectionIndex { get; set; }
             [SQLite.Column("c5pageOrientation")]
             public string PageOrientation { get; set; }

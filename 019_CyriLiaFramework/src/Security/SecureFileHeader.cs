@@ -189,6 +189,7 @@ namespace CyriLia.Framework.Security
             customDataSize_bytes[3] = (byte)(CustomDataSize & 0xFF);
 
             byte[] customData_bytes = new byte[this.CustomDataSize];
+            Array.Copy(this.CustomData, customData_bytes, Math.Min(this.CustomData.Length, customData_bytes.Length));
 
             this.Checksum = Security.MD5.Hash(SECRET_KEY + this.Version + this.FileSize).Substring(0, 8);
             byte[] checksum_bytes = Encoding.UTF8.GetBytes(this.Checksum);

@@ -6,7 +6,6 @@ using Org.BouncyCastle.Crypto.Parameters;
 using PCLStorage;
 using System.Threading.Tasks;
 using Org.BouncyCastle.Crypto.Paddings;
-using CyriLia.Framework.Util;
 
 namespace CyriLia.Framework.Security
 {

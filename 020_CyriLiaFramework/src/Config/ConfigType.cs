@@ -198,6 +198,11 @@ namespace CyriLia.Framework.Config
         PrimaryColor = 656,
         EnableSearchOnIxvelioContent = 657,
         EnableSummaryOnIxvelioContent = 658,
-        EnableFavoritesOnIxvelioContent = 659
+        EnableFavoritesOnIxvelioContent = 659,
+        Reader = 660,
+        EBookReader = 661,
+        Schedule = 662,
+        _ServiceHash = 663,
+        _ServiceList = 664
     }
 }

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using CyriLia.Framework.Repository;
 using CyriLia.Framework.Manager.Epub;
 using CyriLia.Framework.Utilities.Enum;
-using CyriLia.Framework.Utilities.Extensions;
-using CyriLia.Framework.Manager.Database;
 using CyriLia.Framework.Manager.Content;
 using System.Linq.Expressions;
 

@@ -1,17 +1,11 @@
 using System.Collections.Generic;
 using CyriLia.Framework;
-using CyriLia.Framework.Logger;
 using CyriLia.Framework.Net;
 using System;
 using System.Threading.Tasks;
-using CyriLia.Framework.Net.Request;
 using CyriLia.Framework.Manager.Content;
-using CyriLia.Framework.Manager.Service;
-using CyriLia.Framework.Utilities.Collections;
 using CyriLia.Framework.Modules;
-using CyriLia.Framework.Utilities.Extensions;
 using CyriLia.Framework.Extensions;
-using CyriLia.Framework.Hardware;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Repository;
 using CyriLia.Framework.Utilities.Enum;

@@ -131,5 +131,6 @@ namespace CyriLia.Framework.Net
         PublicOldestEdition = 96,
         PrivateOldestEdition = 97,
         UserDownloadOrders = 98,
+        GetList = 99,
     }
 }

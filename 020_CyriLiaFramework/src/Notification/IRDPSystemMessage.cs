@@ -32,6 +32,9 @@ namespace CyriLia.Framework.Notification
         ShowComponent,
         RemoveComponent,
         ShowWebViewFullscreen,
-        HideWebViewFullscreen
+        HideWebViewFullscreen,
+        Error,
+        Crash,
+        Generic
     }
 }

@@ -1,4 +1,3 @@
-using CyriLia.Framework.DTO;
 
 namespace CyriLia.Framework.Components.Primitive
 {	

@@ -1,6 +1,5 @@
 using System;
 using CyriLia.Framework.Model;
-using CyriLia.Framework.DTO;
 
 namespace CyriLia.Framework.Components.Primitive
 {	

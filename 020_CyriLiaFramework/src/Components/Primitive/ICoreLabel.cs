@@ -1,5 +1,4 @@
 using System;
-using CyriLia.Framework.Utilities.Extension;
 
 namespace CyriLia.Framework.Components.Primitive
 {	

@@ -1,5 +1,4 @@
 using System;
-using CyriLia.Framework.DTO;
 
 namespace CyriLia.Framework.Components.Primitive
 {	

@@ -6,7 +6,6 @@ using CyriLia.Framework.Manager;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Utilities.Enum;
 using CyriLia.Framework.ViewModels;
-using EditionSpecification = CyriLia.Framework.DataAccess.Model.EditionSpecification;
 
 namespace CyriLia.Framework.Components.Reader
 {

@@ -1,4 +1,3 @@
-using CyriLia.Framework.Components.Collections;
 using CyriLia.Framework.Manager.Tasks;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Repository;

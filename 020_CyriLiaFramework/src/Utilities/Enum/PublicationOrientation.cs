@@ -9,5 +9,6 @@ namespace CyriLia.Framework.Utilities.Enum
         Landscape,
         PortraitAndLandscape,
         Undefined,
+        LandscapeDoublePage,
     }
 }
