@@ -28,7 +28,7 @@ namespace DraleTo
 		private IDictionary<string, object> bodyData;
 
 		/// <summary>
-		/// Keyed by scheme and host only, so any port or path in Url plays no part in the key.
+		/// Keyed by scheme, host and port, so any path in Url plays no part in the key.
 		/// </summary>
 		static Dictionary<string, IFlurlClient> clients = new Dictionary<string, IFlurlClient>();
 		/// <summary>
@@ -95,7 +95,7 @@ namespace DraleTo
 		{
 			// A relative or malformed Url throws here, before any lock is taken.
 			var uri = new System.Uri(Url);
-			var baseUrl = $"{uri.Scheme}://{uri.Host}";
+			var baseUrl = uri.GetLeftPart(UriPartial.Authority);
 
 			IFlurlClient client = null;
 
@@ -125,9 +125,10 @@ namespace DraleTo
 				semaphone.Release();
 			}
 
-			// Only the path segments of Url are carried over, so the query in Url is dropped.
-			// Query values must come in as GetOrPost parameters.
+			// The path segments and the query of Url are carried over; more query values can come in
+			// as GetOrPost parameters.
 			var request = client.Request(uri.Segments.ToArray());
+			request.Url.Query = uri.Query.TrimStart('?');
 			SetupParameters(request);
 
 			var response = await ExecuteRequest(request).ConfigureAwait(false);

@@ -98,24 +98,24 @@ namespace CyriLia.Framework.Net
 				return;
 			}
 
-			int max = await configManager.GetValue<int>(ConfigType.DownloadMaxLimit, forceUpdate: true);
+			int max = await configManager.GetValue<int>(ConfigType.DownloadMaxLimit, useAppSettingsDefault: true);
 			
-			// The semaphore is rebuilt whenever its free count differs from the configured limit,
-			// so callers already waiting keep the old instance; semaphoreReference pins the one
-			// this call waited on so it releases that same instance.
-			if (this.semaphoreAllRequests == null || semaphoreAllRequests.CurrentCount != max)
+			// The semaphore is rebuilt only when the configured limit changes, so callers already
+			// waiting keep the old instance; semaphoreReference pins the one this call waited on
+			// so it releases that same instance.
+			if (this.semaphoreAllRequests == null || lastLimit != max)
 			{
 				this.semaphoreAllRequests = new SemaphoreSlim(Math.Max(max, 1));
+				lastLimit = max;
 			}
 			
 			var semaphoreReference = this.semaphoreAllRequests;
 			
 			try
 			{
-				// InternalRequest is async void and is not awaited, so the slot is released as
-				// soon as the request has started, not when the download ends.
+				// The slot is held until the download has ended and its callbacks ran.
 				await semaphoreReference.WaitAsync();
-				this.InternalRequest(args);
+				await this.InternalRequest(args);
 			}
 			catch (Exception e)
 			{
@@ -136,7 +136,7 @@ namespace CyriLia.Framework.Net
 		/// Request a url, store cache, follow same order to resend a file for request
 		/// </summary>
 		/// <param name="args">Arguments to get file</param>
-		private async void InternalRequest(IDownloadArgs args)
+		private async Task InternalRequest(IDownloadArgs args)
 		{
 			var parameters = new List<IDownloadParameter>();
 			parameters = new List<IDownloadParameter>(UriUtilitie.ExtractParameters(args.Url));

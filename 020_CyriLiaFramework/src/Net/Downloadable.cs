@@ -127,7 +127,7 @@ namespace CyriLia.Framework.Net
         Action<IDownloadProgress> DownloadProgress { get; set; }
         Action<IDownloadResult> Callback { get; set; }
 
-        IDownloadParameter AddParameter(string name, object value, ParameterType type);
+        IDownloadParameter AddParameter(string name, object value, ParameterType type = ParameterType.GetOrPost);
         IDownloadParameter AddParameter(IDownloadParameter parameter);
         /// <summary>
         /// HashToken is read-only and is derived from the request data.
