@@ -120,31 +120,31 @@ namespace Cordova.Droid
 
 			switch (status)
 			{
-				case CDVResponseStatus.ClassNotFoundException:
+				case CDVResponseStatus.CLASS_NOT_FOUND_EXCEPTION:
 					nativeStatus = Org.Apache.Cordova.PluginResult.Status.ClassNotFoundException;
 					break;
-				case CDVResponseStatus.Error:
+				case CDVResponseStatus.ERROR:
 					nativeStatus = Org.Apache.Cordova.PluginResult.Status.Error;
 					break;
-				case CDVResponseStatus.IllegalAccessException:
+				case CDVResponseStatus.ILLEGAL_ACCESS_EXCEPTION:
 					nativeStatus = Org.Apache.Cordova.PluginResult.Status.IllegalAccessException;
 					break;
-				case CDVResponseStatus.InstantiationException:
+				case CDVResponseStatus.INSTANTIATION_EXCEPTION:
 					nativeStatus = Org.Apache.Cordova.PluginResult.Status.InstantiationException;
 					break;
-				case CDVResponseStatus.InvalidAction:
+				case CDVResponseStatus.INVALID_ACTION:
 					nativeStatus = Org.Apache.Cordova.PluginResult.Status.InvalidAction;
 					break;
-				case CDVResponseStatus.JsonException:
+				case CDVResponseStatus.JSON_EXCEPTION:
 					nativeStatus = Org.Apache.Cordova.PluginResult.Status.JsonException;
 					break;
-				case CDVResponseStatus.MalformedUrlException:
+				case CDVResponseStatus.MALFORMED_URL_EXCEPTION:
 					nativeStatus = Org.Apache.Cordova.PluginResult.Status.MalformedUrlException;
 					break;
-				case CDVResponseStatus.NoResult:
+				case CDVResponseStatus.NO_RESULT:
 					nativeStatus = Org.Apache.Cordova.PluginResult.Status.NoResult;
 					break;
-				case CDVResponseStatus.Ok:
+				case CDVResponseStatus.OK:
 					nativeStatus = Org.Apache.Cordova.PluginResult.Status.Ok;
 					break;
 			}

@@ -127,7 +127,7 @@ namespace Cordova.Droid
 
                     var message = InstanceContainer.Instance.Resolve<CyriLia.Framework.Notification.IRDPSystemMessage>();
                     message.Data = arg1;
-                    message.Type = CyriLia.Framework.Notification.SystemMessageType.fullscreenRequest;
+                    message.Type = CyriLia.Framework.Notification.SystemMessageType.ShowWebViewFullscreen;
                     message.Send();
                 };
                 
@@ -141,7 +141,7 @@ namespace Cordova.Droid
 
                         var message = InstanceContainer.Instance.Resolve<CyriLia.Framework.Notification.IRDPSystemMessage>();
                         message.Data = null;
-                        message.Type = CyriLia.Framework.Notification.SystemMessageType.fullscreenDismiss;
+                        message.Type = CyriLia.Framework.Notification.SystemMessageType.HideWebViewFullscreen;
                         message.Send();
                     }
                 };

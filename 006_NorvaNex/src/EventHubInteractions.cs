@@ -224,22 +224,22 @@ namespace NorvaNex
 		}
 
 		/// <summary>
-		/// Serialises user messages so a LoginRequest time is stored before the matching LoginDone
-		/// or LoginFail reads it.
+		/// Serialises user messages so a RequestLogin time is stored before the matching LoginSucessful
+		/// or LoginFailed reads it.
 		/// </summary>
 		private async Task RegisterNewInteraction(IIxvelioMessageUserInteraction interaction)
 		{
             if (interaction == null) { return; }
 			await _userInteractionSemaphore.WaitAsync();
 			switch (interaction.Type) {
-				case IxvelioMessageUserInteractionType.LoginRequest:
+				case IxvelioMessageUserInteractionType.RequestLogin:
 					// Data must be a TimeSpan here; any other type throws an invalid cast inside
 					// the async void caller.
 					requestLogin = (TimeSpan)interaction.Data;
 					break;
-				case IxvelioMessageUserInteractionType.LoginDone:
-				case IxvelioMessageUserInteractionType.LoginFail:
-					await TrackLogin(interaction.Type == IxvelioMessageUserInteractionType.LoginDone).ConfigureAwait(false);
+				case IxvelioMessageUserInteractionType.LoginSucessful:
+				case IxvelioMessageUserInteractionType.LoginFailed:
+					await TrackLogin(interaction.Type == IxvelioMessageUserInteractionType.LoginSucessful).ConfigureAwait(false);
 					break;
 				case IxvelioMessageUserInteractionType.CreateAnnotation:
 				case IxvelioMessageUserInteractionType.DeleteAnnotation:

@@ -44,7 +44,7 @@ namespace NorvaNex
             RemoveOldItens();
 
             Name = "EventHubSync";
-            Requirements = new List<TaskRequirements> { TaskRequirements.RequireInternet };
+            Requirements = new List<TaskRequirements> { TaskRequirements.Internet };
             Interval = TimeSpan.FromMinutes(1);
         }
 
@@ -93,8 +93,8 @@ namespace NorvaNex
             var args = EventHubInteractions.InstanceService.Resolve<IDownloadArgs>();
             // A fresh SAS token is built for every post.
             var sas_url = SasUtil.SasToken(EventHubConf.Namespace, EventHubConf.SASName, EventHubConf.SASKey);
-            args.Method = DownloadMethod.Post;
-            args.Type = DownloadType.Ashx;
+            args.Method = DownloadMethod.POST;
+            args.Type = DownloadType.InMemory;
             args.Url = TargetUri;
             args.AddParameter("Authorization", sas_url, ParameterType.Header);
             args.AddParameter("Content-Type", "application/json", ParameterType.Header);
@@ -111,11 +111,11 @@ namespace NorvaNex
                         // Only a metadata value that parses to a JSON container gets the collector
                         // timestamp; any other metadata value is dropped.
                         container["collector_tstamp"] = EpochTimeUtil.GetNowEpochUtc();
-                        args.AddParameter(key, container, ParameterType.Put);
+                        args.AddParameter(key, container, ParameterType.GetOrPost);
                     }
                     continue;
                 }
-                args.AddParameter(key, envelope[key], ParameterType.Put);
+                args.AddParameter(key, envelope[key], ParameterType.GetOrPost);
             }
 
             var response = await DownloadManager.Execute(args);

@@ -184,7 +184,7 @@ namespace DraleTo
 						response = await request.HeadAsync();
 						break;
 
-					case DownloadMethod.PATCH:
+					case DownloadMethod.PATCHJSON:
 						var patchData = ConvertToJsonData(bodyData);
 						response = await request.PatchJsonAsync(patchData);
 						break;
@@ -354,7 +354,7 @@ namespace DraleTo
 							request.WithCookie(downloadParameter.Name, downloadParameter.Value);
 							break;
 
-						case ParameterType.HTTPHeader:
+						case ParameterType.Header:
 							request.WithHeader(downloadParameter.Name, downloadParameter.Value);
 							break;
 					}

@@ -60,7 +60,7 @@ namespace DraleTo
 
 			request.AddParameters(args.Parameters);
 
-			if (args.Type == DownloadType.File)
+			if (args.Type == DownloadType.InDisk)
 			{
 				// Splits SaveFileName into folder and name. For example, "a/b/c.pdf" gives folder
 				// "a/b" and name "c.pdf". A trailing separator leaves the name empty, which turns

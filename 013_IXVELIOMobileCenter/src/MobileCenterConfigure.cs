@@ -69,7 +69,7 @@ namespace IXVELIOMobileCenter
                 IRDPSystemMessage message = (IRDPSystemMessage)obj;
                 switch (message.Type)
                 {
-                    case SystemMessageType.ERROR:
+                    case SystemMessageType.Error:
                         this.RegisterError(message);
                         break;
                     case SystemMessageType.PLATFORM_CONFIG:

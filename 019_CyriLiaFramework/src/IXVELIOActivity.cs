@@ -212,9 +212,9 @@ namespace CyriLia.Framework
 
             switch (messageType)
             {
-                case SystemMessageType.LOADING_START:
+                case SystemMessageType.ShowLoadingOverlay:
 
-                    // The overlay is created lazily and reused until LOADING_FINISH clears it.
+                    // The overlay is created lazily and reused until HideLoadingOverlay clears it.
                     if (LoadingOverlay == null)
                     {
                         LoadingOverlay = new LoadingOverlayAndroid(ApplicationContext);
@@ -226,12 +226,12 @@ namespace CyriLia.Framework
                     Container.AddSubView(NativeLoadingOverlay);
                     break;
 
-                case SystemMessageType.LOADING_FINISH:
-                    // Expects a LOADING_START first; a finish with no overlay showing throws here.
+                case SystemMessageType.HideLoadingOverlay:
+                    // Expects a ShowLoadingOverlay first; a finish with no overlay showing throws here.
                     LoadingOverlay.AnimateOutAndRemoveFromSuperview();
                     LoadingOverlay = null;
                     break;
-                case SystemMessageType.SHOW_COMPONENT:
+                case SystemMessageType.ShowComponent:
                     // check if container activity is available
                     if (IxvelioApplication.CurrentActivity != this)
                         return;
@@ -239,14 +239,14 @@ namespace CyriLia.Framework
                     Show(message.Data as ICoreComponent);
                     break;
 
-                case SystemMessageType.REMOVE_COMPONENT:
+                case SystemMessageType.RemoveComponent:
                     // check if container activity is available
                     if (IxvelioApplication.CurrentActivity != this)
                         return;
 
                     Remove(message.Data as ICoreComponent);
                     break;
-                case SystemMessageType.SHOW_JAVA_COMPONENT:
+                case SystemMessageType.ShowWebViewFullscreen:
                     // check if container activity is available
                     if (IxvelioApplication.CurrentActivity != this)
                         return;
@@ -254,7 +254,7 @@ namespace CyriLia.Framework
                     ShowOnDecorWindow(message.Data as global::Android.Views.View);
 
                     break;
-                case SystemMessageType.READER_STATUS_REMOVE_COMPONENT:
+                case SystemMessageType.HideWebViewFullscreen:
                     if (IxvelioApplication.CurrentActivity != this)
                         return;
                     RemoveFromDecor();
@@ -305,9 +305,9 @@ namespace CyriLia.Framework
             CrossCurrentActivity.Current.Init(this, bundle);
 
             //Check configuration
-            if (DeviceInfoCommon.ForceOrientation == InterfaceOrientation.PORTRAIT)
+            if (DeviceInfoCommon.ForceOrientation == InterfaceOrientation.Portrait)
                 this.RequestedOrientation = ScreenOrientation.SensorPortrait;
-            else if (DeviceInfoCommon.ForceOrientation == InterfaceOrientation.LANDSCAPE)
+            else if (DeviceInfoCommon.ForceOrientation == InterfaceOrientation.Landscape)
                 this.RequestedOrientation = ScreenOrientation.SensorLandscape;
 
         }
@@ -407,10 +407,10 @@ namespace CyriLia.Framework
             // service.
             if (newConfig.Orientation == Android.Content.Res.Orientation.Landscape || newConfig.Orientation == Android.Content.Res.Orientation.Portrait)
             {
-                InterfaceOrientation orientation = InterfaceOrientation.PORTRAIT;
+                InterfaceOrientation orientation = InterfaceOrientation.Portrait;
                 if (newConfig.Orientation == Android.Content.Res.Orientation.Landscape)
                 {
-                    orientation = InterfaceOrientation.LANDSCAPE;
+                    orientation = InterfaceOrientation.Landscape;
                 }
 
                 var deviceInfo = Mvx.IoCProvider.Resolve<IDeviceInfo>();

@@ -56,13 +56,13 @@ public class LaserPointerView : ICoreViewController, ILaserPointerView
 		        {
 			        new CoreViewAnimation
 			        {
-				        Type = CoreViewAnimationType.TranslationX,
+				        Type = CoreViewAnimationType.AxisX,
 				        FloatValue = x
 
 			        },
 			        new CoreViewAnimation
 			        {
-				        Type = CoreViewAnimationType.TranslationY,
+				        Type = CoreViewAnimationType.AxisY,
 				        FloatValue = y
 
 			        }

@@ -180,7 +180,7 @@ namespace CyriLia.Framework
 				return;
 			}
 
-			args.Type = DownloadType.POST;
+			args.Type = DownloadType.InMemory;
             ExecuteRequest(args, CurrentActivity);
 		}
 

@@ -394,7 +394,8 @@ namespace CyriLia.Framework.Components.Gestures
         Up,
         Down,
         Left,
-        Right
+        Right,
+        Both
     }
     /// <summary>
     /// The bool result tells the recognizer whether to take part in handling the touch.
@@ -535,7 +536,9 @@ namespace CyriLia.Framework.Components.Page
         /// when no type is given.
         /// </summary>
         Undefined,
-        LongPress
+        LongPress,
+        DoubleTap,
+        Touch
     }
 
     public delegate void ActionFromTouchHandler(IElementAction action, ICorePoint location);
@@ -768,7 +771,9 @@ namespace CyriLia.Framework.Components.Page.Layers
     {
         High = -1,
         Normal = 0,
-        Low = 1
+        Low = 1,
+        Second = 2,
+        Window = 3
     }
 
     public partial interface IPageLayerManager : IDisposable
@@ -1220,7 +1225,7 @@ namespace CyriLia.Framework.Components.Primitive
     /// <summary>
     /// Linear is 0 and is the default transition.
     /// </summary>
-    public enum CoreTransition { Linear, EaseIn, EaseOut, EaseInOut }
+    public enum CoreTransition { Linear, EaseIn, EaseOut, EaseInOut, Block }
 
     /// <summary>
     /// None is 0, so an unset animation type performs no animation.

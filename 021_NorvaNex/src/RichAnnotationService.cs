@@ -196,7 +196,7 @@ namespace NorvaNex
             var type = message.Type;
             switch (type)
             {
-                case SystemMessageType.ConfigUpdated:
+                case SystemMessageType.ConfigurationsUpdated:
                     {
                         ConfigUpdated();
                     }

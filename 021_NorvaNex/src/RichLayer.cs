@@ -202,7 +202,7 @@ namespace NorvaNex
             var animation = instanceService.Resolve<ICoreViewAnimation>();
             // Hiding fades to 0.01 rather than 0. The layer is unloaded only after the fade ends.
             animation.FloatValue = status ? 1 : 0.01f;
-            animation.Type = CoreViewAnimationType.Opacity;
+            animation.Type = CoreViewAnimationType.Alpha;
 
             component.View.ApplyAnimation(animation, 0.3f, 0, null, () =>
             {
@@ -241,7 +241,7 @@ namespace NorvaNex
                 RichAnnotationService.Instance?.Unregister(component);
                 var animation = instanceService.Resolve<ICoreViewAnimation>();
                 animation.FloatValue = 0.01f;
-                animation.Type = CoreViewAnimationType.Opacity;
+                animation.Type = CoreViewAnimationType.Alpha;
                 component.Dispose();
             }
             annotations.Clear();

@@ -58,7 +58,7 @@ namespace IxriTia.Setup
 			// New favorites are posted under the edition's Uid; update and delete instead address
 			// the server's own id.
 			args.Url = $"{Api}/content/{modelEdition.Uid}";
-			args.Method = DownloadMethod.Post;
+			args.Method = DownloadMethod.POST;
 
 			await FillArguments(args, model).ConfigureAwait(false);
 			return true;
@@ -67,7 +67,7 @@ namespace IxriTia.Setup
 		static async Task<bool> DeleteRequest(IDownloadArgs args, IFavoritePageModel model)
 		{
 			args.Url = $"{Api}/{model.ServerId}";
-			args.Method = DownloadMethod.Delete;
+			args.Method = DownloadMethod.DELETE;
 
 			return true;
 		}
@@ -75,7 +75,7 @@ namespace IxriTia.Setup
 		static async Task<bool> UpdateRequest(IDownloadArgs args, IFavoritePageModel model)
 		{
 			args.Url = $"{Api}/{model.ServerId}";
-			args.Method = DownloadMethod.Put;
+			args.Method = DownloadMethod.PUT;
 
 			await FillArguments(args, model).ConfigureAwait(false);
 			return true;
@@ -106,7 +106,7 @@ namespace IxriTia.Setup
 
 			// TokenType and Token are joined as they stand, so any separating space has to come
 			// from the stored values.
-			args.AddParameter("Authorization", credential.TokenType + credential.Token, ParameterType.HttpHeader);
+			args.AddParameter("Authorization", credential.TokenType + credential.Token, ParameterType.Header);
 		}
 	}
 }

@@ -47,7 +47,7 @@ namespace IxriTia.Setup
         {
             var edition = await model.Edition().ConfigureAwait(false);
             args.Url = Api + "/content/" + edition.Uid;
-            args.Method = DownloadMethod.Post;
+            args.Method = DownloadMethod.POST;
             await FillArguments(args, model).ConfigureAwait(false);
             return true;
         }
@@ -56,14 +56,14 @@ namespace IxriTia.Setup
         {
             // Delete sends no body or header, only the server id in the URL.
             args.Url = Api + "/" + model.ServerId;
-            args.Method = DownloadMethod.Delete;
+            args.Method = DownloadMethod.DELETE;
             return true;
         }
 
         private static async Task<bool> UpdateRequest(IDownloadArgs args, IHighlightEpubModel model)
         {
             args.Url = Api + "/" + model.ServerId;
-            args.Method = DownloadMethod.Put;
+            args.Method = DownloadMethod.PUT;
             await FillArguments(args, model).ConfigureAwait(false);
             return true;
         }

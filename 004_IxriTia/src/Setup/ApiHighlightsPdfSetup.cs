@@ -49,7 +49,7 @@ namespace IxriTia.Setup
 		{
 			var modelEdition = await model.Edition().ConfigureAwait(false);
 			args.Url = $"{Api}/content/{modelEdition.Uid}";
-			args.Method = DownloadMethod.Post;
+			args.Method = DownloadMethod.POST;
 
 			await FillArguments(args, model).ConfigureAwait(false);
 			return true;
@@ -58,7 +58,7 @@ namespace IxriTia.Setup
 		static async Task<bool> DeleteRequest(IDownloadArgs args, IHighlightPdfModel model)
 		{
 			args.Url = $"{Api}/{model.ServerId}";
-			args.Method = DownloadMethod.Delete;
+			args.Method = DownloadMethod.DELETE;
 
 			return true;
 		}
@@ -66,7 +66,7 @@ namespace IxriTia.Setup
 		static async Task<bool> UpdateRequest(IDownloadArgs args, IHighlightPdfModel model)
 		{
 			args.Url = $"{Api}/{model.ServerId}";
-			args.Method = DownloadMethod.Put;
+			args.Method = DownloadMethod.PUT;
 
 			await FillArguments(args, model).ConfigureAwait(false);
 			return true;
@@ -95,7 +95,7 @@ namespace IxriTia.Setup
 			if (credential == null)
 				return;
 
-			args.AddParameter("Authorization", credential.TokenType + credential.Token, ParameterType.HttpHeader);
+			args.AddParameter("Authorization", credential.TokenType + credential.Token, ParameterType.Header);
 		}
 	}
 }

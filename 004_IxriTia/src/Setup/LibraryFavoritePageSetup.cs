@@ -82,7 +82,7 @@ namespace IxriTia.Setup
             // Favorites are addressed per publication, so the edition must be loaded first to put
             // its ISBN in the path.
             args.Url = $"{await Domain()}/users/publications/{edition.Isbn}/favorites.json";
-            args.Method = DownloadMethod.Post;
+            args.Method = DownloadMethod.POST;
             await FillArguments(args, model).ConfigureAwait(false);
             return true;
         }
@@ -93,7 +93,7 @@ namespace IxriTia.Setup
             // Deletion targets the server's own id for the favorite, not the local Id, so it only
             // reaches a favorite the server already knows.
             args.Url = $"{await Domain()}/users/publications/{edition.Isbn}/favorites/{model.ServerId}.json";
-            args.Method = DownloadMethod.Delete;
+            args.Method = DownloadMethod.DELETE;
             return true;
         }
 
@@ -121,7 +121,7 @@ namespace IxriTia.Setup
                 return;
             // Token type and token are joined with no separator, so any space the server expects
             // must already be part of TokenType.
-            args.AddParameter("Authorization", credential.TokenType + credential.Token, ParameterType.HttpHeader);
+            args.AddParameter("Authorization", credential.TokenType + credential.Token, ParameterType.Header);
         }
 
         private static async Task<bool> PreInsertData(List<LibraryFavoritesPageWrapper> wrappers)

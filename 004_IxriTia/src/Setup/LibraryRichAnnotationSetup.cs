@@ -57,7 +57,7 @@ namespace IxriTia.Setup
         {
             // Syncing runs only against the production server, so on any other server type the
             // whole job stays idle.
-            var serverType = await ConfigManager.GetValue<ServerType>(ConfigType.SERVER_TYPE, true);
+            var serverType = await ConfigManager.GetValue<ServerType>(ConfigType.ServerType, true);
             return serverType == ServerType.Production;
         }
 
@@ -65,7 +65,7 @@ namespace IxriTia.Setup
         {
             var edition = await model.Edition().ConfigureAwait(false);
             args.Url = await Domain() + "/users/publications/" + edition.Isbn + "/pins.json";
-            args.Method = DownloadMethod.Post;
+            args.Method = DownloadMethod.POST;
             await FillArguments(args, model).ConfigureAwait(false);
             return true;
         }
@@ -74,7 +74,7 @@ namespace IxriTia.Setup
         {
             var edition = await model.Edition().ConfigureAwait(false);
             args.Url = String.Format("{0}/users/publications/{1}/pins/{2}.json", await Domain(), edition.Isbn, model.ServerId);
-            args.Method = DownloadMethod.Delete;
+            args.Method = DownloadMethod.DELETE;
             return true;
         }
 
@@ -82,7 +82,7 @@ namespace IxriTia.Setup
         {
             var edition = await model.Edition().ConfigureAwait(false);
 			args.Url = String.Format("{0}/users/publications/{1}/pins/{2}.json", await Domain(), edition.Isbn, model.ServerId);
-            args.Method = DownloadMethod.Put;
+            args.Method = DownloadMethod.PUT;
             await FillArguments(args, model).ConfigureAwait(false);
             return true;
         }

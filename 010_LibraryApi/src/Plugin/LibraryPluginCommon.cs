@@ -68,7 +68,7 @@ namespace Library.Api.Plugin
 
             if (serviceInfo == null)
             {
-                Response(command, CDVResponseStatus.CDVCommandStatus_INVALID_ACTION);
+                Response(command, CDVResponseStatus.INVALID_ACTION);
                 return;
             }
 
@@ -81,24 +81,24 @@ namespace Library.Api.Plugin
                 // keep-callback delegate finish without closing the callback.
                 if (response == null) return;
 
-                Response(command, CDVResponseStatus.CDVCommandStatus_OK, response);
+                Response(command, CDVResponseStatus.OK, response);
 
             }
             catch (Util.CustomException ex)
             {
-                Response(command, CDVResponseStatus.CDVCommandStatus_ERROR, ex.Message);
+                Response(command, CDVResponseStatus.ERROR, ex.Message);
             }
             catch (Exception)
             {
                 try
                 {
                     var r = await LibraryApiService.ResolveService(serviceInfo);
-                    Response(command, CDVResponseStatus.CDVCommandStatus_OK, r);
+                    Response(command, CDVResponseStatus.OK, r);
                 }
                 catch (Exception e)
                 {
 
-                    Response(command, CDVResponseStatus.CDVCommandStatus_ERROR, e);
+                    Response(command, CDVResponseStatus.ERROR, e);
                 }
             }
 
@@ -119,7 +119,7 @@ namespace Library.Api.Plugin
                 }
                 // Handed to service methods that take an Action<string>; each call sends an OK
                 // reply and keeps the callback open for more.
-                Action<string> response = (str) => { Response(command, CDVResponseStatus.CDVCommandStatus_OK, str, true); };
+                Action<string> response = (str) => { Response(command, CDVResponseStatus.OK, str, true); };
                 foreach (var property in item.GetType().GetMethods())
                 {
                     var attribute = property.GetCustomAttribute<ServiceApiAttribute>();

@@ -55,7 +55,7 @@ namespace Library.Api.Service
                     return;
                 }
                 
-                if (ticket.Type == PaymentType.Subscribe)
+                if (ticket.Type == PaymentType.Subscription)
                 {
                     (await RepositoryModel.Search(e => e.Id != 0)).ForEach(SendEditionUpdated);
                 }

@@ -33,7 +33,7 @@ namespace Library.Api.Service
         }
         public Func<ServiceApiAttribute, Task<object>> Intercept { get; set; }
 
-        [ServiceApi(PathName = "/{routeType}/favorites.json", Method = DownloadMethod.Get)]
+        [ServiceApi(PathName = "/{routeType}/favorites.json", Method = DownloadMethod.GET)]
         public async Task<object> Favorites(ServiceApiAttribute service, string routeType)
         {
             string response = null;
@@ -127,7 +127,7 @@ namespace Library.Api.Service
             return await ReplaceRemoteReferencesToLocal(response).ConfigureAwait(false) as string;
         }
 
-        [ServiceApi(PathName = "/{routeType}/publications/{publicationId}/favorites/{favoriteId}.json", Method = DownloadMethod.Delete)]
+        [ServiceApi(PathName = "/{routeType}/publications/{publicationId}/favorites/{favoriteId}.json", Method = DownloadMethod.DELETE)]
         public async Task<object> DeleteFavorite(ServiceApiAttribute service, string favoriteId)
         {
             // Throws FormatException if the route segment is not an integer, so no removal is

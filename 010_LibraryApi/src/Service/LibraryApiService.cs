@@ -82,7 +82,7 @@ namespace Library.Api.Service
                 if (NetworkReachabilty.HasInternet())
                 {
                     // Forces a string download because the body is stored and returned as text.
-                    serviceInfo.Type = DownloadType.String;
+                    serviceInfo.Type = DownloadType.InMemory;
                     var download = await DownloadManager.Execute(serviceInfo);
 
                     if (!download.ResponseSuccess)

@@ -33,7 +33,7 @@ namespace Library.Api.Service
         /// Registers one product id with the purchase service; returns an empty string when no
         /// registration result comes back.
         /// </summary>
-        [ServiceApi(PathName = "/store/product/{productId}", Method = DownloadMethod.Post)]
+        [ServiceApi(PathName = "/store/product/{productId}", Method = DownloadMethod.POST)]
         public async Task<object> PublicationsDownloaded(ServiceApiAttribute service, string productId)
         {
             var productModel = LibraryApiService.InstanceService.Resolve<IPurchaseProductModel>();
@@ -53,7 +53,7 @@ namespace Library.Api.Service
         /// Uses a 15-minute cache and sets product_id on each subscription to the platform-specific
         /// id.
         /// </summary>
-        [ServiceApi(PathName = "/{routeType}/subscription_types.json", Method = DownloadMethod.Post)]
+        [ServiceApi(PathName = "/{routeType}/subscription_types.json", Method = DownloadMethod.POST)]
         public async Task<object> AppSubscriptions(ServiceApiAttribute service)
         {
             var device = LibraryApiService.InstanceService.Resolve<IDeviceInfo>();

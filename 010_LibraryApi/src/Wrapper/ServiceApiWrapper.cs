@@ -35,12 +35,12 @@ namespace Library.Api.Wrapper {
         public List<ServiceApiParameter> Parameters { get; set; }
 
         /// <summary>
-        /// Defaults applied when the JSON omits a field: GET, Json, cache update on, 15 timeout.
+        /// Defaults applied when the JSON omits a field: GET, InMemory, cache update on, 15 timeout.
         /// </summary>
         public ServiceApiWrapper() {
             Parameters = new List<ServiceApiParameter>();
             Method = DownloadMethod.GET;
-            DownloadType = DownloadType.Json;
+            DownloadType = DownloadType.InMemory;
             UpdateCacheIfPossible = true;
             IgnoreCache = false;
             TimeOut = 15;

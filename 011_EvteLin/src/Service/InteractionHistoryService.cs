@@ -107,10 +107,10 @@ namespace EvteLin.Service
                 case IxvelioMessageUserInteractionType.USER_CHANGED:
                     await CloseReader();
                     break;
-                case IxvelioMessageUserInteractionType.APP_IN_BACKGROUND:
+                case IxvelioMessageUserInteractionType.AppInBackground:
                     await AppInBackground();
                     break;
-                case IxvelioMessageUserInteractionType.APP_IN_FOREGROUND:
+                case IxvelioMessageUserInteractionType.AppInForeground:
                     await AppInForeground();
                     break;
                 case IxvelioMessageUserInteractionType.REGISTER_DOWNLOAD:

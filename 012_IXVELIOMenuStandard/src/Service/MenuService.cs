@@ -26,7 +26,7 @@ namespace IXVELIOMenuStandard.Service
             InstanceService = instanceService;
             SystemMessage = systemMessage;
             ConfigManager = configManager;
-            // The listener is attached before the first config load, so a ConfigUpdated message
+            // The listener is attached before the first config load, so a ConfigurationsUpdated message
             // arriving during construction starts another load.
             SetupListener();
             UpdateConfig();
@@ -49,7 +49,7 @@ namespace IXVELIOMenuStandard.Service
             }
             
             // Monitora as mudanças de configuração realizadas durante a execução do APP
-            if (systemMessage.Type != SystemMessageType.ConfigUpdated)
+            if (systemMessage.Type != SystemMessageType.ConfigurationsUpdated)
             {
                 return;
             }
@@ -71,7 +71,7 @@ namespace IXVELIOMenuStandard.Service
             SharedUtilities.Settings.PrimaryColorHex = color;
 
             //Rich Annotation
-            bool richAnnotEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.RichAnnotationsEnabled);
+            bool richAnnotEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.EnableRichAnnotations);
             SharedUtilities.Settings.RichAnnotationEnabled = richAnnotEnableConfig;
 
             //Epub Highlight
@@ -79,7 +79,7 @@ namespace IXVELIOMenuStandard.Service
             SharedUtilities.Settings.EpubHighLightEnabled = epubHighLightEnableConfig;
 
             //Favorites IXVELIO
-            bool  favoritesOnIxvelioContentConfig = await ConfigManager.GetValue<bool>(ConfigType.FavoritesOnIxvelioContentEnable);
+            bool  favoritesOnIxvelioContentConfig = await ConfigManager.GetValue<bool>(ConfigType.EnableFavoritesOnIxvelioContent);
             SharedUtilities.Settings.FavoritesOnIxvelioContentEnabled = favoritesOnIxvelioContentConfig;
 
             //Pdf Highlight
@@ -91,11 +91,11 @@ namespace IXVELIOMenuStandard.Service
             SharedUtilities.Settings.PdfNoteEnabled = pdfNoteEnableConfig;
 
             //Search
-            bool searchOnIxvelioContentEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.SearchOnIxvelioContentEnable);
+            bool searchOnIxvelioContentEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.EnableSearchOnIxvelioContent);
             SharedUtilities.Settings.SearchOnIxvelioContentEnabled = searchOnIxvelioContentEnableConfig;
 
             //Ixvelio Summary
-            bool summaryOnIxvelioContentEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.SummaryOnIxvelioContentEnable);
+            bool summaryOnIxvelioContentEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.EnableSummaryOnIxvelioContent);
             SharedUtilities.Settings.SummaryOnIxvelioContentEnabled = summaryOnIxvelioContentEnableConfig;
 
             //Epub Summary

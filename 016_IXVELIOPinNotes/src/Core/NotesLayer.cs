@@ -70,7 +70,7 @@ namespace IXVELIOPinNotes.Core
         private async void Setup()
         {
             // When the config lookup returns nothing, pin notes stay enabled.
-            if (await ConfigManager.GetConfig(ConfigType.PinNotesEnable) is IConfigModel pinConfig)
+            if (await ConfigManager.GetConfig(ConfigType.EnablePinNotes) is IConfigModel pinConfig)
             {
                 pinNoteEnabled = pinConfig.ValueAsBool;
             }
@@ -87,7 +87,7 @@ namespace IXVELIOPinNotes.Core
                 switch (message.Type)
                 {
                     case MessageModelType.Updated:
-                    case MessageModelType.Deleted:
+                    case MessageModelType.Removed:
                         if (model.Deleted)
                         {
                             RemovePinView(model);

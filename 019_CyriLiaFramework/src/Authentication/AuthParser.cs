@@ -34,7 +34,7 @@ namespace CyriLia.Framework.Authentication
 			CredentialModel credential = null;
 
 			ServerType currentServerType = await configManager.GetValue<ServerType>(ConfigType.ServerType, true);
-			if (currentServerType == ServerType.None)
+			if (currentServerType == ServerType.Underfined)
 			{
 				// Default value is library.
 				currentServerType = ServerType.Library;
@@ -82,7 +82,7 @@ namespace CyriLia.Framework.Authentication
             string message = null;
 
 			ServerType currentServerType = await configManager.GetValue<ServerType>(ConfigType.ServerType, true);
-			if (currentServerType == ServerType.None)
+			if (currentServerType == ServerType.Underfined)
 			{
 				// Default value is library.
 				currentServerType = ServerType.Library;
@@ -130,7 +130,7 @@ namespace CyriLia.Framework.Authentication
             int statusCode = 0;
 
 			ServerType currentServerType = await configManager.GetValue<ServerType>(ConfigType.ServerType, true);
-			if (currentServerType == ServerType.None)
+			if (currentServerType == ServerType.Underfined)
 			{
 				// Default value is library.
 				currentServerType = ServerType.Library;
@@ -171,7 +171,7 @@ namespace CyriLia.Framework.Authentication
             var successCodeTag = document.XPathSelectElement("//result");
             var userIdTag = document.XPathSelectElement("//user");
 
-            var serverType = ServerType.None;
+            var serverType = ServerType.Underfined;
 
             if (successCodeTag != null)
             {
@@ -190,7 +190,7 @@ namespace CyriLia.Framework.Authentication
             var errorMessageTag = document.XPathSelectElement("//result");
             var statusCodeTag = document.XPathSelectElement("//user");
 
-            var serverType = ServerType.None;
+            var serverType = ServerType.Underfined;
 
             if (errorMessageTag != null)
             {

@@ -163,7 +163,7 @@ namespace CyriLia.Framework.Authentication
             var args = await this.urlService.Convert(urlService);
             if (args == null) return true;
 
-            args.Type = DownloadType.GET;
+            args.Type = DownloadType.InMemory;
             var result = await downloadManager.Execute(args);
 
             var dicResult = JsonConvert.DeserializeObject<Dictionary<string, object>>(result.Response.Content);
@@ -178,7 +178,7 @@ namespace CyriLia.Framework.Authentication
 
             var args = Mvx.IoCProvider.Resolve<IDownloadArgs>();
             args.UrlServiceModel = await urlService.ServiceInfo(ServiceType.ResetPassword);
-            args.Type = DownloadType.GET;
+            args.Type = DownloadType.InMemory;
             args.Callback += (IDownloadResult obj) =>
             {
                 result.SetResult(obj.ResponseSuccess);
@@ -284,7 +284,7 @@ namespace CyriLia.Framework.Authentication
 
             var service = await urlService.ServiceInfo(ServiceType.Auth);
             IDownloadArgs args = await urlService.Convert(service);
-            args.Type = DownloadType.GET;
+            args.Type = DownloadType.InMemory;
 
             if (customParameters != null)
                 foreach (var key in customParameters.Keys)
@@ -375,7 +375,7 @@ namespace CyriLia.Framework.Authentication
             if (args == null) return null;
             var response = new TaskCompletionSource<string>();
 
-            args.Type = DownloadType.GET;
+            args.Type = DownloadType.InMemory;
             args.Callback += (obj) =>
             {
                 if (!obj.ResponseSuccess)
@@ -435,7 +435,7 @@ namespace CyriLia.Framework.Authentication
 
             var accessValue = $"{level.TokenType} {level.Token}";
             accessValue = accessValue.Replace("= ", "=");
-            args.AddParameter("Authorization", accessValue, ParameterType.Http);
+            args.AddParameter("Authorization", accessValue, ParameterType.Header);
 
             return true;
         }
@@ -584,9 +584,9 @@ namespace CyriLia.Framework.Authentication
             var args = await urlService.Convert(service);
             if (args == null) return;
 
-            args.Type = DownloadType.GET;
+            args.Type = DownloadType.InMemory;
 
-            args.AddParameter("Authorization", ("Bearer " + rawCredentials.TokenManager), ParameterType.Http);
+            args.AddParameter("Authorization", ("Bearer " + rawCredentials.TokenManager), ParameterType.Header);
             var result = await downloadManager.Execute(args);
 
             var information = JObject.Parse(result.Response.Content);
@@ -831,7 +831,7 @@ namespace CyriLia.Framework.Authentication
                 return null;
 
             var args = await urlService.Convert(service);
-            args.Type = DownloadType.GET;
+            args.Type = DownloadType.InMemory;
             var downloadInfo = await downloadManager.Execute(args);
             var result = await SyncInstitutions(downloadInfo).ConfigureAwait(false);
 
@@ -859,7 +859,7 @@ namespace CyriLia.Framework.Authentication
             var service = await urlService.ServiceInfo(ServiceType.DownloadCredits);
             var args = Mvx.IoCProvider.Resolve<CyriLia.Framework.Net.IDownloadArgs>();
             args.UrlServiceModel = service;
-            args.Type = DownloadType.GET;
+            args.Type = DownloadType.InMemory;
             args.Callback = (CyriLia.Framework.Net.IDownloadResult result) =>
             {
                 RemoteDownloadCreditsCallback(result, callback);
@@ -895,7 +895,7 @@ namespace CyriLia.Framework.Authentication
 
             var args = Mvx.IoCProvider.Resolve<CyriLia.Framework.Net.IDownloadArgs>();
             args.UrlServiceModel = service;
-            args.Type = DownloadType.GET;
+            args.Type = DownloadType.InMemory;
             args.Callback = async (IDownloadResult result) =>
             {
                 int credits = GetUserCreditsCallback(result);
@@ -934,7 +934,7 @@ namespace CyriLia.Framework.Authentication
             var serviceInfo2 = await urlService.ServiceInfo(str);
             var args = Mvx.IoCProvider.Resolve<IDownloadArgs>();
             args.UrlServiceModel = serviceInfo2;
-            args.Type = DownloadType.GET;
+            args.Type = DownloadType.InMemory;
             var publications = JsonConvert.DeserializeObject<EditionFragmentCartHolder>(json);
             BuildEditionFragmentsParameters(args, publications);
             args.Callback = result =>

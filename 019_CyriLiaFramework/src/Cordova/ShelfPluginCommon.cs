@@ -252,14 +252,14 @@ namespace CyriLia.Framework.Cordova
 			var type = msg.Data.GetType().Name;
 			switch (msg.Type)
 			{
-				case SystemMessageType.StarShelfView:
+				case SystemMessageType.ViewAppear:
 					if (type.Contains("ShelfView"))
 					{
 						RiseShelfViewAppear();
 					}
 					break;
 
-				case SystemMessageType.StopShelfView:
+				case SystemMessageType.ViewDisappear:
 						if (type.Contains("ShelfView"))
 					{
 						RiseShelfViewDisappear();
@@ -284,7 +284,7 @@ namespace CyriLia.Framework.Cordova
 				else
 				{
 					log.ErrorFormat("Erro ao baixar a banca: {0}", error);
-					ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier, false);
+					ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
 				}
 			}, true);
 		}
@@ -314,7 +314,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if (command.Arguments.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 			string isbn = command.Arguments[0];
@@ -333,7 +333,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if (command.Arguments.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -407,7 +407,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if (command.Arguments.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -447,7 +447,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if (command.Arguments.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -486,7 +486,7 @@ namespace CyriLia.Framework.Cordova
 
 			if (availableFragments == null || availableFragments.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, commandCallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, commandCallbackIdentifier);
 				return;
 			}
 
@@ -500,7 +500,7 @@ namespace CyriLia.Framework.Cordova
 				!Int32.TryParse(command.Arguments[0], out int pageId) ||
 				!Int32.TryParse(command.Arguments[1], out int editionId))
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -516,7 +516,7 @@ namespace CyriLia.Framework.Cordova
 			if (command.Arguments.Count == 0 ||
 				!Int32.TryParse(command.Arguments[0], out int id))
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -591,7 +591,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if(command?.Arguments?.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -750,7 +750,7 @@ namespace CyriLia.Framework.Cordova
 			}
 			else
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 			}
 		}
 
@@ -769,7 +769,7 @@ namespace CyriLia.Framework.Cordova
 			}
 			catch (Exception e)
 			{
-				ResponseWithStatusAsString(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier, e.Message);
+				ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, e.Message);
 			}
 		}
 
@@ -786,7 +786,7 @@ namespace CyriLia.Framework.Cordova
 			}
 			catch (Exception e)
 			{
-				ResponseWithStatusAsString(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier, e.Message);
+				ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, e.Message);
 			}
 		}
 
@@ -811,7 +811,7 @@ namespace CyriLia.Framework.Cordova
 			}
 			catch (Exception e)
 			{
-				ResponseWithStatusAsString(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier, e.Message);
+				ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, e.Message);
 			}
 		}
 
@@ -829,7 +829,7 @@ namespace CyriLia.Framework.Cordova
 			}
 			catch (Exception e)
 			{
-				ResponseWithStatusAsString(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier, e.Message);
+				ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, e.Message);
 			}
 		}
 
@@ -837,7 +837,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if (command.Arguments.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorParse, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
 				return;
 			}
 
@@ -996,7 +996,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if (command.Arguments.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorParse, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1036,7 +1036,7 @@ namespace CyriLia.Framework.Cordova
 			var editionList = await editionService.ListRemotePublicEditionsFromCategory(category, page, parameters);
 			if (editionList == null)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1047,7 +1047,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if (command.Arguments.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorParse, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1086,7 +1086,7 @@ namespace CyriLia.Framework.Cordova
 			var editionList = await editionService.ListRemoteStoreEditionsFromCategory(category, page, parameters);
 			if (editionList == null && !networkReachabilty.HasInternet())
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1097,7 +1097,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if (command.Arguments.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorParse, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1137,7 +1137,7 @@ namespace CyriLia.Framework.Cordova
 			var editionList = await editionService.ListRemotePrivateEditionsFromCategory(category, page, parameters);
 			if (editionList == null && !networkReachabilty.HasInternet())
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1187,7 +1187,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if (command.Arguments.Count < 2)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorParse, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1215,7 +1215,7 @@ namespace CyriLia.Framework.Cordova
 			var list = await editionService.ListRemotePrivateEditionsFromCategory(category, page);
 			if (list == null)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1226,7 +1226,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if (command.Arguments.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorParse, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1239,7 +1239,7 @@ namespace CyriLia.Framework.Cordova
 			var list = await editionService.ListRemotePrivateEditionsFromFilters(filters, page);
 			if (list == null)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1281,7 +1281,7 @@ namespace CyriLia.Framework.Cordova
 
 			if (edition == null)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1331,7 +1331,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if (command.Arguments.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorParse, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1418,56 +1418,56 @@ namespace CyriLia.Framework.Cordova
 		[Obsolete]
 		public async void SearchInEditions(ICDVCommand command)
 		{
-			await SearchInEditionsWithServiceType(command, ServiceType.SearchUserEditions);
+			await SearchInEditionsWithServiceType(command, ServiceType.SearchInUserEditions);
 		}
 
 		[Obsolete]
 		public async void SearchInMetadata(ICDVCommand command)
 		{
-			await SearchInEditionsWithServiceType(command, ServiceType.SearchUserMetadata);
+			await SearchInEditionsWithServiceType(command, ServiceType.SearchInUserMetadata);
 		}
 
 		[Obsolete]
 		public async void SearchInStore(ICDVCommand command)
 		{
-			await SearchInEditionsWithServiceType(command, ServiceType.SearchStore);
+			await SearchInEditionsWithServiceType(command, ServiceType.SearchInStoreEditions);
 		}
 
 		public async void SearchInPublicEditions(ICDVCommand command)
 		{
-			await SearchInEditionsWithServiceType(command, ServiceType.Search);
+			await SearchInEditionsWithServiceType(command, ServiceType.SearchInPublicEditions);
 		}
 
 		public async void SearchInUserEditions(ICDVCommand command)
 		{
-			await SearchInEditionsWithServiceType(command, ServiceType.SearchUserEditions);
+			await SearchInEditionsWithServiceType(command, ServiceType.SearchInUserEditions);
 		}
 
 		public async void SearchInStoreEditions(ICDVCommand command)
 		{
-			await SearchInEditionsWithServiceType(command, ServiceType.SearchStore);
+			await SearchInEditionsWithServiceType(command, ServiceType.SearchInStoreEditions);
 		}
 
 		public async void SearchInPublicMetadata(ICDVCommand command)
 		{
-			await SearchInEditionsWithServiceType(command, ServiceType.SearchPublicMetadata);
+			await SearchInEditionsWithServiceType(command, ServiceType.SearchInPublicMetadata);
 		}
 
 		public async void SearchInUserMetadata(ICDVCommand command)
 		{
-			await SearchInEditionsWithServiceType(command, ServiceType.SearchUserMetadata);
+			await SearchInEditionsWithServiceType(command, ServiceType.SearchInUserMetadata);
 		}
 
 		public async void SearchInStoreMetadata(ICDVCommand command)
 		{
-			await SearchInEditionsWithServiceType(command, ServiceType.SearchStoreMetadata);
+			await SearchInEditionsWithServiceType(command, ServiceType.SearchInStoreMetadata);
 		}
 
 		private async Task SearchInEditionsWithServiceType(ICDVCommand command, ServiceType serviceType)
 		{
 			if (command.Arguments.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorParse, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
 				return;
 			}
             Dictionary<string, object> parameters = GetFiltersDictionary(command); 
@@ -1475,29 +1475,29 @@ namespace CyriLia.Framework.Cordova
 			List<IEditionModel> list = null;
 			switch (serviceType)
 			{
-				case ServiceType.SearchUserMetadata:
+				case ServiceType.SearchInUserMetadata:
 					list = await editionService.SearchInUserMetadata(filters);
 					break;
-				case ServiceType.SearchUserEditions:
+				case ServiceType.SearchInUserEditions:
 					list = await editionService.SearchInUserEditions(filters);
 					break;
-				case ServiceType.SearchStoreMetadata:
+				case ServiceType.SearchInStoreMetadata:
 					list = await editionService.SearchInStoreMetadata(filters);
 					break;
-				case ServiceType.SearchStore:
+				case ServiceType.SearchInStoreEditions:
 					list = await editionService.SearchInStoreEditions(filters);
 					break;
-				case ServiceType.Search:
+				case ServiceType.SearchInPublicEditions:
 					list = await editionService.SearchInPublicEditions(filters);
 					break;
-				case ServiceType.SearchPublicMetadata:
+				case ServiceType.SearchInPublicMetadata:
 					list = await editionService.SearchInPublicMetadata(filters);
 					break;
 			}
 
 			if (list == null)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1650,7 +1650,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if (command?.Arguments?.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1737,7 +1737,7 @@ namespace CyriLia.Framework.Cordova
 					edition = await editionService.RemotePrivateEdition(editionId);
 					if (edition == null)
 					{
-						ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+						ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 						return;
 					}
 				}
@@ -1783,7 +1783,7 @@ namespace CyriLia.Framework.Cordova
 			}
 			catch (Exception e)
 			{
-				ResponseWithStatusAsString(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier, e.Message);
+				ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, e.Message);
 
 			}
 		}
@@ -1796,7 +1796,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if (command.Arguments.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorParse, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1815,7 +1815,7 @@ namespace CyriLia.Framework.Cordova
 
 			if (string.IsNullOrEmpty(domain) || editionId == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1840,7 +1840,7 @@ namespace CyriLia.Framework.Cordova
 		{
 			if (command.Arguments.Count == 0)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorParse, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1853,14 +1853,14 @@ namespace CyriLia.Framework.Cordova
 			}
 			catch (Exception)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
 			var edition = await editionService.GetEdition(id).ConfigureAwait(false);
 			if (edition == null)
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 				return;
 			}
 
@@ -1902,7 +1902,7 @@ namespace CyriLia.Framework.Cordova
 			}
 			catch
 			{
-				ResponseWithStatus(CDVResponseStatus.errorWrongParameters, command.CallbackIdentifier);
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 			}
 		}
 		#endregion

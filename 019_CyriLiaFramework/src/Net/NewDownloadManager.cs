@@ -141,7 +141,7 @@ namespace CyriLia.Framework.Net
 			var parameters = new List<IDownloadParameter>();
 			parameters = new List<IDownloadParameter>(UriUtilitie.ExtractParameters(args.Url));
 			args.Url = UriUtilitie.UrlWithoutQuery(args.Url);
-			if (string.IsNullOrEmpty(args.Url) || args.Type == DownloadType.Default)
+			if (string.IsNullOrEmpty(args.Url) || args.Type == DownloadType.Undefined)
 			{
 				var result = Mvx.IoCProvider.Resolve<IDownloadResult>();
 				var response = Mvx.IoCProvider.Resolve<IDownloadResponse>();
@@ -162,8 +162,8 @@ namespace CyriLia.Framework.Net
 					await task;
 				}
 
-				var downloads = args.Type == DownloadType.Memory ? this.downloadsMemory : this.downloadsDisk;
-				var semaphore = args.Type == DownloadType.Memory ? this.semaphoreMemory : this.semaphoreDisk;
+				var downloads = args.Type == DownloadType.InMemory ? this.downloadsMemory : this.downloadsDisk;
+				var semaphore = args.Type == DownloadType.InMemory ? this.semaphoreMemory : this.semaphoreDisk;
 				string finialFileName = string.Empty;
 				IDownloadResult downloadResult = null;
 
@@ -182,7 +182,7 @@ namespace CyriLia.Framework.Net
 					return;
 				}
                 
-				if (args.Type == DownloadType.Disk)
+				if (args.Type == DownloadType.InDisk)
 				{
 					// At most five disk downloads run this section at once; every path that gets
 					// past this wait reaches the Release below for disk requests.
@@ -289,7 +289,7 @@ namespace CyriLia.Framework.Net
 					}
 				}
 
-				if (args.Type == DownloadType.Disk)
+				if (args.Type == DownloadType.InDisk)
 				{
 					if (!string.IsNullOrEmpty(finialFileName))
 					{
@@ -370,7 +370,7 @@ namespace CyriLia.Framework.Net
 		public async Task<IDownloadResult> RequestServiceInfo(IUrlServiceModel service)
 		{
 			var args = await Mvx.IoCProvider.Resolve<IUrlService>().Convert(service);
-			args.Method = DownloadMethod.Head;
+			args.Method = DownloadMethod.HEAD;
 
 			var task = this.PrepareRequest?.Invoke(args);
 
@@ -403,7 +403,7 @@ namespace CyriLia.Framework.Net
 		public async Task<IDownloadResult> RequestInfo(string url)
 		{
 			var args = Mvx.IoCProvider.Resolve<IDownloadArgs>();
-			args.Method = DownloadMethod.Head;
+			args.Method = DownloadMethod.HEAD;
 			args.Url = url;
 
 			var task = this.PrepareRequest?.Invoke(args);

@@ -21,14 +21,14 @@ namespace CyriLia.Framework.Net
 
         /// <summary>
         /// Each call resolves a fresh parameter from the container and marks it as a plain
-        /// PARAMETER; returns this builder so calls can be chained.
+        /// GetOrPost; returns this builder so calls can be chained.
         /// </summary>
         public IParameterBuilder Add(string name, object value)
         {
             IDownloadParameter parameter = Mvx.IoCProvider.Resolve<IDownloadParameter>();
             parameter.Name = name;
             parameter.Value = value;
-            parameter.Type = ParameterType.PARAMETER;
+            parameter.Type = ParameterType.GetOrPost;
             parameters.Add(parameter);
             return this;
         }

@@ -205,7 +205,7 @@ namespace CyriLia.Framework.Net
             var result = Mvx.IoCProvider.Resolve<IDownloadArgs>();
             result.Url = model.Url;
             result.Method = model.Method;
-            result.Type = DownloadType.MANUAL;
+            result.Type = DownloadType.InMemory;
             const string ParameterTypeKey = "ParameterType";
             const string ParameterValueKey = "ParameterValue";
             // Parameters stored by the other Convert come back as JSON objects; ToString gives
@@ -226,8 +226,8 @@ namespace CyriLia.Framework.Net
                     catch ( Exception )
                     {
                         // Values that are not in the type-and-value form are kept as their raw
-                        // text and sent as plain PARAMETER.
-                        result.AddParameter(p, val, ParameterType.PARAMETER);
+                        // text and sent as plain GetOrPost.
+                        result.AddParameter(p, val, ParameterType.GetOrPost);
                     }
                 }
             }

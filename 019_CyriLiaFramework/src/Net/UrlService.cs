@@ -243,16 +243,16 @@ namespace CyriLia.Framework.Net
             ConfigType type;
             try
             {
-                // Keys that are not ConfigType names (case ignored) become NONE and skip the
+                // Keys that are not ConfigType names (case ignored) become Undefined and skip the
                 // config lookup.
                 type = ParseEnum<ConfigType>(key);
             }
             catch (Exception)
             {
-                type = ConfigType.NONE;
+                type = ConfigType.Undefined;
             }
 
-            if (type != ConfigType.NONE)
+            if (type != ConfigType.Undefined)
                 result = await configManager.GetValue<string>(type, true).ConfigureAwait(false);
 
             // The device property is only tried when the config lookup returned an empty string,

@@ -289,14 +289,14 @@ namespace CyriLia.Framework.Plugins
 
         /// <summary>
         /// Expects the arguments [prefix, target]. With fewer than two, or with either one null or
-        /// empty, it replies Error and leaves the map unchanged. Registering an existing prefix
+        /// empty, it replies ERROR and leaves the map unchanged. Registering an existing prefix
         /// again overwrites its target, where Add alone would throw on the duplicate key.
         /// </summary>
         public void RegisterRedirect (ICDVCommand command)
 		{
 
 		    if (command.Arguments.Count < 2) {
-		        ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+		        ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 		        return;
 		    }
 
@@ -306,7 +306,7 @@ namespace CyriLia.Framework.Plugins
 
 		    if (string.IsNullOrEmpty(redirect) || string.IsNullOrEmpty(target))
 		    {
-		        ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+		        ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
 		        return;
 		    }
 
@@ -316,7 +316,7 @@ namespace CyriLia.Framework.Plugins
 
             RedirectMap.Add( redirect, target ); 
 
-		    ResponseWithStatus( CDVResponseStatus.Ok, command.CallbackIdentifier );
+		    ResponseWithStatus( CDVResponseStatus.OK, command.CallbackIdentifier );
 
         }
 

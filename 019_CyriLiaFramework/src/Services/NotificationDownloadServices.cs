@@ -42,7 +42,7 @@ namespace CyriLia.Framework.Services
                 return;
 
             // Only cancel and delete remove the notification; open leaves it in place.
-            if (notification.Type != IxvelioMessageUserInteractionType.CancelEditionDownload && notification.Type != IxvelioMessageUserInteractionType.EditionDelete)
+            if (notification.Type != IxvelioMessageUserInteractionType.CancelEditionDownload && notification.Type != IxvelioMessageUserInteractionType.DeleteEdition)
                 return;
 
             var editionCancel = notification.Data as IEditionModel;
@@ -79,12 +79,12 @@ namespace CyriLia.Framework.Services
             try
             {
 
-                // Start creates a provider only for an Id not yet tracked; Update affects only
-                // tracked Ids. A duplicate Start is ignored.
-                if ((notification.Type == IxvelioMessageDownloadProgressType.Start && !notificationDictionary.ContainsKey(edition.Id)) ||
+                // StartEditionDownload creates a provider only for an Id not yet tracked;
+                // EditionProgressUpdated affects only tracked Ids. A duplicate start is ignored.
+                if ((notification.Type == IxvelioMessageDownloadProgressType.StartEditionDownload && !notificationDictionary.ContainsKey(edition.Id)) ||
                     notificationDictionary.ContainsKey(edition.Id))
                 {
-                    if (notification.Type == IxvelioMessageDownloadProgressType.Start)
+                    if (notification.Type == IxvelioMessageDownloadProgressType.StartEditionDownload)
                     {
                         NotificationProvider notificationProvider = new NotificationProvider(edition);
 
@@ -92,7 +92,7 @@ namespace CyriLia.Framework.Services
 
                         notificationDictionary.Add(edition.Id, notificationProvider);
                     }
-                    else if (notification.Type == IxvelioMessageDownloadProgressType.Update)
+                    else if (notification.Type == IxvelioMessageDownloadProgressType.EditionProgressUpdated)
                     {
                         if (notificationDictionary?.ContainsKey(edition.Id) == true)
                         {

@@ -38,7 +38,7 @@ namespace CyriLia.Framework.Utils
                     IxvelioMessageUserInteraction.Create(IxvelioMessageUserInteractionType.CancelEditionDownload, edition).Send();
                     break;
                 case NotificationType.EditionDelete:
-                    IxvelioMessageUserInteraction.Create(IxvelioMessageUserInteractionType.EditionDelete, edition).Send();
+                    IxvelioMessageUserInteraction.Create(IxvelioMessageUserInteractionType.DeleteEdition, edition).Send();
                     break;
                 case NotificationType.EditionOpen:
                     IxvelioMessageUserInteraction.Create(IxvelioMessageUserInteractionType.EditionSelected, edition).Send();

@@ -23,9 +23,9 @@ namespace CyriLia.Framework.Utils
             {
                 case CoreViewAnimationType.Alpha:
                     return ObjectAnimator.OfFloat(view, "Alpha", val);
-                case CoreViewAnimationType.TranslateX:
+                case CoreViewAnimationType.AxisX:
                     return ObjectAnimator.OfFloat(view, "TranslationX", val);
-                case CoreViewAnimationType.TranslateY:
+                case CoreViewAnimationType.AxisY:
                     return ObjectAnimator.OfFloat(view, "TranslationY", val);
                 default:
                     return null;
@@ -44,7 +44,7 @@ namespace CyriLia.Framework.Utils
                 case CoreViewAnimationType.Alpha:
                     view.Alpha = val;
                     break;
-                case CoreViewAnimationType.TranslateX:
+                case CoreViewAnimationType.AxisX:
                     // Folds the current translation into the margin and resets translation to
                     // zero, so the view's layout position matches where it is drawn. Example:
                     // margin value 10 with TranslationX 5 gives LeftMargin 15 and TranslationX 0.
@@ -55,7 +55,7 @@ namespace CyriLia.Framework.Utils
                     view.LayoutParameters = layoutParams;
                     view.TranslationX = 0;
                     break;
-                case CoreViewAnimationType.TranslateY:
+                case CoreViewAnimationType.AxisY:
                     var layoutParams2 = new ViewGroup.MarginLayoutParams(view.LayoutParameters)
                     {
                         TopMargin = (int)(val + view.TranslationY),

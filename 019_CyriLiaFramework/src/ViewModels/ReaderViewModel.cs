@@ -374,8 +374,8 @@ namespace CyriLia.Framework.ViewModels
 
             switch (Edition.ContentType)
             {
-                case ContentType.pass:
-                    // For pass content a null stream means the edition is not available locally,
+                case ContentType.Epub:
+                    // For Epub content a null stream means the edition is not available locally,
                     // so it is loaded before being shown.
                     var editionRead = await EpubService.EpubStream(Edition);
                     if (editionRead == null)
@@ -385,8 +385,8 @@ namespace CyriLia.Framework.ViewModels
                     }
                     break;
 
-                case ContentType.pdf:
-                case ContentType.ixvelio:
+                case ContentType.Pdf:
+                case ContentType.Ixvelio:
                     {
                         var downloadAccess = await ContentAccess.DownloadAccess(Edition);
                         var readingPermission = await EditionService.HasReadingPermission(Edition);
@@ -498,15 +498,15 @@ namespace CyriLia.Framework.ViewModels
                 return false;
 
             var prepareOk = true;
-            // Only pass content needs preparation through the epub service; pdf and ixvelio content is
+            // Only Epub content needs preparation through the epub service; Pdf and Ixvelio content is
             // ready as loaded.
             switch (edition.ContentType)
             {
-                case ContentType.pdf:
-                case ContentType.ixvelio:
+                case ContentType.Pdf:
+                case ContentType.Ixvelio:
                     break;
 
-                case ContentType.pass:
+                case ContentType.Epub:
                     prepareOk = await EpubService.Initialize(edition);
                     break;
             }
@@ -594,7 +594,7 @@ namespace CyriLia.Framework.ViewModels
             // listed remain.
             if (FilterSections?.Count > 0)
             {
-                var sections = await Edition.Sections(PublicationOrientation.None, pages);
+                var sections = await Edition.Sections(PublicationOrientation.Undefined, pages);
                 pages = await Filter(sections, FilterSections);
             }
 
@@ -605,8 +605,8 @@ namespace CyriLia.Framework.ViewModels
 
             switch (Edition.ContentType)
             {
-                case ContentType.pdf:
-                case ContentType.ixvelio:
+                case ContentType.Pdf:
+                case ContentType.Ixvelio:
                     {
                         Reader = Reader ?? Mvx.IoCProvider.Resolve<IIxvelioContentViewer>();
 
@@ -614,7 +614,7 @@ namespace CyriLia.Framework.ViewModels
                             viewer.Pages = pages;
                     }
                     break;
-                case ContentType.pass:
+                case ContentType.Epub:
                     Reader = Reader ?? Mvx.IoCProvider.Resolve<IEpubContentViewer>();
                     break;
             }

@@ -45,7 +45,7 @@ namespace CyriLia.Framework.Views
 
         bool _isFocus;
 
-        // Counted on each NotAuthorized system message and never reset or read in this class.
+        // Counted on each DownloadUnauthorized system message and never reset or read in this class.
         int NotAuthorizedMessages = 0;
         
 
@@ -140,7 +140,7 @@ namespace CyriLia.Framework.Views
         {
             IRDPSystemMessage message = o as IRDPSystemMessage;
 
-            if (message != null && message.Type == SystemMessageType.NotAuthorized)
+            if (message != null && message.Type == SystemMessageType.DownloadUnauthorized)
             {
                 NotAuthorizedMessages++;
 

@@ -11,6 +11,8 @@ namespace CyriLia.Framework.Config
         WindowsPhone8 = 3,
         WindowsPhoneRt = 4,
         WindowsRt = 5,
-        WindowsUap = 6
+        WindowsUap = 6,
+        Phone = 7,
+        Tablet = 8
     }
 }

@@ -6,6 +6,7 @@ namespace CyriLia.Framework.Model
     public enum ActivityType
     {
         Undefined, Video, IxvelioContent, Question, Forum, Link,
-        Search = 9, Note, HtmlContent
+        Search = 9, Note, HtmlContent,
+        AppCorrect, Collection, Rich, Website
     }
 }

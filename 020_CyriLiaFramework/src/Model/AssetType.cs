@@ -5,6 +5,6 @@ namespace CyriLia.Framework.Model
     /// </summary>
     public enum AssetType
     {
-        Undefined, Pdf, ZipFile, Epub
+        Undefined, Pdf, ZipFile, Epub, Other
     }
 }

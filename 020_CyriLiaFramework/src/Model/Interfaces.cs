@@ -50,7 +50,10 @@ namespace CyriLia.Framework.Model
     {
         NoConsumable,
         Consumable,
-        Subscription
+        Subscription,
+        Code,
+        MetaWeb,
+        Purchase
     }
 
     public interface IPurchaseProductModel : IModel, IModelBase

@@ -23,7 +23,8 @@ namespace CyriLia.Framework.Net
         PUT,
         HEAD,
         DELETE,
-        PATCHJSON
+        PATCHJSON,
+        USE_CACHE
     }
 
     /// <summary>

@@ -8,6 +8,7 @@ namespace CyriLia.Framework.Net
         GetOrPost = 0,
         Header = 1,
         Cook = 2,
-        Cookie = 3
+        Cookie = 3,
+        QueryString = 4
     }
 }

@@ -21,5 +21,10 @@ namespace CyriLia.Framework.Notification
         StartDownloadPage,
         FinishDowloadPage,
         InsertPageInDownloadQueue,
+        Completed,
+        EditionLoaded,
+        FinalProgress,
+        Prepared,
+        Remove,
     }
 }

@@ -256,8 +256,8 @@ namespace NorvaNex.Legacy
             var finalPath = fileSystem.Path.Combine(deviceInfo.TemplatesDir, "download", "richannotation",
                 lastModified.ToString(CultureInfo.InvariantCulture));
             var download = RichAnnotationService.InstanceService.Resolve<IDownloadArgs>();
-            download.Method = DownloadMethod.DOWNLOAD_FILE;
-            download.Type = DownloadType.DYNAMIC;
+            download.Method = DownloadMethod.GET;
+            download.Type = DownloadType.InDisk;
             download.Url = url;
             download.SaveFileName = finalPath;
             download.Callback += async (result) =>

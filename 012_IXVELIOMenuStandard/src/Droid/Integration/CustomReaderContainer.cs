@@ -717,7 +717,7 @@ namespace IXVELIOMenuStandard.Droid.Integration
             else if (title == SharedUtilities.UiMessages.MenuItemBackToShelf)
             {
                 var messageInteraction = MenuService.InstanceService.Resolve<IRDPMessageInteraction>();
-                messageInteraction.Type = IXVELIOMessageType.GoToShelf;
+                messageInteraction.Type = IXVELIOMessageType.BackToShelf;
                 messageInteraction.Send();
             }
 
@@ -887,7 +887,7 @@ namespace IXVELIOMenuStandard.Droid.Integration
                     break;
             }
             // removeIfEquals is false, so the stored style is highlighted at startup instead of
-            // toggled off. An Unknown style, or one with no button, highlights nothing.
+            // toggled off. A None style, or one with no button, highlights nothing.
             this.ChangeStyle(SettingsModel.ColorStyle, selectedView, false);
         }
 
@@ -971,11 +971,11 @@ namespace IXVELIOMenuStandard.Droid.Integration
         }
 
         /// <summary>
-        /// Tapping the style that is already selected clears the choice and stores Unknown. Any
+        /// Tapping the style that is already selected clears the choice and stores None. Any
         /// other style gets a 3 px border in the primary colour.
         /// </summary>
         async void ChangeStyle(EpubColorStyle style, View target, bool removeIfEquals = true) {
-            var deselect = (this.SettingsModel.ColorStyle == style && removeIfEquals) || style == EpubColorStyle.Unknown;
+            var deselect = (this.SettingsModel.ColorStyle == style && removeIfEquals) || style == EpubColorStyle.None;
             // Resetting replaces each button's GradientDrawable, so the highlight must be applied
             // after this and not before.
             this.ResetButtonsStyle();
@@ -985,7 +985,7 @@ namespace IXVELIOMenuStandard.Droid.Integration
                 gDrawable.SetStroke(3, Android.Graphics.Color.ParseColor(Settings.PrimaryColorHex));
                 target.Background = gDrawable;
             }
-            SettingsModel.ColorStyle = deselect ? EpubColorStyle.Unknown : style;
+            SettingsModel.ColorStyle = deselect ? EpubColorStyle.None : style;
             await SettingsModel.Update().ConfigureAwait(false);
         }
 

@@ -223,7 +223,7 @@ namespace CyriLia.Framework.Components.Page
             
             var word = lstSearchResults.Find(searchResult =>
                 searchResult.PageSetId == pageModel.PageSetId ||
-                pageModel.Orientation == PublicationOrientation.Paisagem && pageModel.Relationship == searchResult.PageSetId);
+                pageModel.Orientation == PublicationOrientation.Landscape && pageModel.Relationship == searchResult.PageSetId);
             if (word != null)
                 UpdateView(word);
         }

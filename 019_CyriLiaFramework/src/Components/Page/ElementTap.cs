@@ -237,14 +237,14 @@ namespace CyriLia.Framework.Components.Page
         private void CloseCurrentPage(ITap tap)
         {
             if (this.PageRender == null) return;
-            var animation = new CoreViewAnimation { FloatValue = 0, Type = CoreViewAnimationType.Opacity };
+            var animation = new CoreViewAnimation { FloatValue = 0, Type = CoreViewAnimationType.Alpha };
             this.PageRender.RemoveFromContext(animation);
         }
 
         private void CloseAllDynamics(ITap tap)
         {
             if (this.PageRender == null) return;
-            this.PageRender.RootPage.RemoveAllDynamics(new CoreViewAnimation { FloatValue = 0, Type = CoreViewAnimationType.Opacity });
+            this.PageRender.RootPage.RemoveAllDynamics(new CoreViewAnimation { FloatValue = 0, Type = CoreViewAnimationType.Alpha });
         }
 
         /// <summary>

@@ -158,7 +158,7 @@ namespace CyriLia.Framework.Components.Page
             this.AdjustProgressInfo(this.downloadProgress);
 
             this.downloadMask.Hidden(false);
-            this.downloadMask.ApplyAnimation(new CoreViewAnimation { FloatValue = 1f, Type = CoreViewAnimationType.Opacity }, 0.3f, 0f, CoreTransition.EaseOut, null, null);
+            this.downloadMask.ApplyAnimation(new CoreViewAnimation { FloatValue = 1f, Type = CoreViewAnimationType.Alpha }, 0.3f, 0f, CoreTransition.EaseOut, null, null);
         }
 
         public void RemoveDownloadMask(bool animated = true)
@@ -172,7 +172,7 @@ namespace CyriLia.Framework.Components.Page
             if (!animated) { this.downloadMask.Hidden(true); return; }
 
             this.downloadMask.ApplyAnimation(
-                new CoreViewAnimation { FloatValue = 0, Type = CoreViewAnimationType.Opacity }, 0.3f, 0f,
+                new CoreViewAnimation { FloatValue = 0, Type = CoreViewAnimationType.Alpha }, 0.3f, 0f,
                 CoreTransition.EaseOut, null,
                 () => { if (this.downloadMask == null) return; this.downloadMask.Hidden(true); }
             );

@@ -147,7 +147,7 @@ namespace CyriLia.Framework.Components.Page
         {
             get 
             {
-                if (CustomOrientation != PublicationOrientation.Default)
+                if (CustomOrientation != PublicationOrientation.Undefined)
                 {
                     return CustomOrientation;
                 }
@@ -220,7 +220,7 @@ namespace CyriLia.Framework.Components.Page
             MasterContainer.Name = nameof(PageRenderView) + "|" + nameof(MasterContainer);
 
             RootPage = this;
-            CustomOrientation = PublicationOrientation.Default;
+            CustomOrientation = PublicationOrientation.Undefined;
 
             Dynamics = new List<IPageRenderView>();
             Elements = new List<IElementBase>();
@@ -461,7 +461,7 @@ namespace CyriLia.Framework.Components.Page
 
                 // The page is not downloaded yet. The download status is shown and the page gets
                 // download priority. Rendering resumes through PagesDownloaded.
-                if (Model.DownloadStatus != EditionDownloadStatus.Success)
+                if (Model.DownloadStatus != EditionDownloadStatus.Downloaded)
                 {
                     await ShowStatusDownload();
                     Model = await richPackService.RequestPriority(page);

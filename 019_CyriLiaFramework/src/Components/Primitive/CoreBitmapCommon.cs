@@ -196,8 +196,8 @@ namespace CyriLia.Framework.Components.Primitive
 
             var downloadArgs = Mvx.IoCProvider.Resolve<IDownloadArgs>();
             downloadArgs.Url = uri;
-            downloadArgs.Type = DownloadType.Private;
-            downloadArgs.Method = DownloadMethod.Asynchronous;
+            downloadArgs.Type = DownloadType.InDisk;
+            downloadArgs.Method = DownloadMethod.GET;
             downloadArgs.Callback = callback;
             downloadArgs.SaveFileName = saveFileName;
 

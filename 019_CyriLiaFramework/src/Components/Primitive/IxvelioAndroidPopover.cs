@@ -64,7 +64,7 @@ namespace CyriLia.Framework.Components.Primitive
         {
             this.orientationToken = this.Messenger.Subscribe<IxvelioMessageInteraction>(msg =>
             {
-                if (msg.Type == IXVELIOMessageType.DeviceOrientationWillChange)
+                if (msg.Type == IXVELIOMessageType.WillUpdateInterfaceOrientation)
                 {
                     this.DissmissPopover(false);
                 }
@@ -151,23 +151,23 @@ namespace CyriLia.Framework.Components.Primitive
             var elementRect = new Android.Graphics.Rect(x, y, x + width, y + height);
 
             var arrowDirection = PopoverView.PopoverArrowDirectionAny;
-            if (arrowDirections == PopoverArrow.Any)
+            if (arrowDirections == PopoverArrow.DirectionAny)
             {
                 arrowDirection = PopoverView.PopoverArrowDirectionAny;
             }
-            else if (arrowDirections == PopoverArrow.Down)
+            else if (arrowDirections == PopoverArrow.DirectionDown)
             {
                 arrowDirection = PopoverView.PopoverArrowDirectionDown;
             }
-            else if (arrowDirections == PopoverArrow.Up)
+            else if (arrowDirections == PopoverArrow.DirectionUp)
             {
                 arrowDirection = PopoverView.PopoverArrowDirectionUp;
             }
-            else if (arrowDirections == PopoverArrow.Left)
+            else if (arrowDirections == PopoverArrow.DirectionLeft)
             {
                 arrowDirection = PopoverView.PopoverArrowDirectionLeft;
             }
-            else if (arrowDirections == PopoverArrow.Right)
+            else if (arrowDirections == PopoverArrow.DirectionRight)
             {
                 arrowDirection = PopoverView.PopoverArrowDirectionRight;
             }

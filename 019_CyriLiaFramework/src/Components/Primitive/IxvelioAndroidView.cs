@@ -780,10 +780,10 @@ namespace CyriLia.Framework.Components.Primitive
             {
                 switch (animation.Type)
                 {
-                    case CoreViewAnimationType.Opacity:
+                    case CoreViewAnimationType.Alpha:
                         animate.Alpha(animation.FloatValue).WithLayer();
                         break;
-                    case CoreViewAnimationType.PositionX:
+                    case CoreViewAnimationType.AxisX:
                         // A relative move is used while a view animation is running; otherwise the
                         // view moves to the absolute X or Y.
                         if (view.Animation != null && view.Animation.HasStarted)
@@ -791,7 +791,7 @@ namespace CyriLia.Framework.Components.Primitive
                         else
                             animate.X(animation.FloatValue).WithLayer();
                         break;
-                    case CoreViewAnimationType.PositionY:
+                    case CoreViewAnimationType.AxisY:
                         if (view.Animation != null && view.Animation.HasStarted)
                             animate.YBy(animation.FloatValue).WithLayer();
                         else

@@ -252,7 +252,7 @@ namespace CyriLia.Framework.Components.Reader
             // single selection so at most one page stays chosen.
             if (!this.pagesSelected.Remove(model))
             {
-                if (this.ChoiceType == ChoiceType.SingleSelection)
+                if (this.ChoiceType == ChoiceType.Single)
                 {
                     this.pagesSelected.Clear();
                 }

@@ -146,11 +146,11 @@ namespace CyriLia.Framework.Components.Reader
             // and nothing loads.
             switch (this.ReaderViewModel?.Edition?.ContentType)
             {
-                case ContentType.HTML:
+                case ContentType.Html:
                     localPath = await templateService.MenuLocalPath();
                     servicesDict.Add("Reader", Mvx.IoCProvider.Resolve<IReaderPlugin>());
                     break;
-                case ContentType.EPUB:
+                case ContentType.Epub:
                     localPath = await templateService.MenuEpubLocalPath();
                     // The EPUB plugin is registered only when an EPUB menu page exists.
                     if (!string.IsNullOrEmpty(localPath))
@@ -323,8 +323,8 @@ namespace CyriLia.Framework.Components.Reader
             }
             // The container is shown before animating so the slide is visible in both directions.
             this.Container.Hidden(false);
-            this.MenuShadow.ApplyAnimation(new CoreViewAnimation { FloatValue = hide ? 0 : 0.33f, Type = CoreViewAnimationType.FloatAlpha });
-            this.MenuContainer.ApplyAnimation(new CoreViewAnimation { FloatValue = newFrame.X, Type = CoreViewAnimationType.FloatTransation }, 0.3f, 0, CoreTransition.AnimationFloatConstantCurveEaseOut, () =>
+            this.MenuShadow.ApplyAnimation(new CoreViewAnimation { FloatValue = hide ? 0 : 0.33f, Type = CoreViewAnimationType.Alpha });
+            this.MenuContainer.ApplyAnimation(new CoreViewAnimation { FloatValue = newFrame.X, Type = CoreViewAnimationType.AxisX }, 0.3f, 0, CoreTransition.EaseOut, () =>
             {
                 if (!hide)
                 {

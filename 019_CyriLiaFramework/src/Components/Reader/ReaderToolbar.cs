@@ -107,22 +107,22 @@ namespace CyriLia.Framework.Components.Reader
 			{
 				if (ToolbarType == Components.Reader.ToolbarType.Top)
 				{
-					messageType = IXVELIOMessageType.OnReaderTopToolbarShow;
+					messageType = IXVELIOMessageType.ReaderTopBarDidShow;
 				}
 				else if (ToolbarType == Components.Reader.ToolbarType.Side)
 				{
-					messageType = IXVELIOMessageType.OnReaderSideToolbarShow;
+					messageType = IXVELIOMessageType.ReaderSideBarDidShow;
 				}
 			}
 			else
 			{
 				if (ToolbarType == Components.Reader.ToolbarType.Top)
 				{
-					messageType = IXVELIOMessageType.OnReaderTopToolbarHide;
+					messageType = IXVELIOMessageType.ReaderTopBarDidHide;
 				}
 				else if (ToolbarType == Components.Reader.ToolbarType.Side)
 				{
-					messageType = IXVELIOMessageType.OnReaderSideToolbarHide;
+					messageType = IXVELIOMessageType.ReaderSideBarDidHide;
 				}
 			}
 

@@ -178,7 +178,7 @@ namespace CyriLia.Framework.Manager.Assets
                     service = assetPdf;
                     break;
 
-                case AssetType.Zip:
+                case AssetType.ZipFile:
                     service = assetZip;
                     break;
             }
@@ -217,8 +217,8 @@ namespace CyriLia.Framework.Manager.Assets
 
             var args = MvvmCross.Mvx.IoCProvider.Resolve<IDownloadArgs>();
             args.Url = model.Uri;
-            args.Method = DownloadMethod.Get;
-            args.Type = DownloadType.File;
+            args.Method = DownloadMethod.GET;
+            args.Type = DownloadType.InDisk;
             args.DownloadId = model.Token();
             args.SaveFileName = localPath;
             args.Callback = async (info) =>

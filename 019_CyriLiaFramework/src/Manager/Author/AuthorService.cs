@@ -299,7 +299,7 @@ namespace CyriLia.Framework.Manager.Author {
 
             var args = await UrlService.Convert(service);
 
-            args.Type = DownloadType.String;
+            args.Type = DownloadType.InMemory;
             args.Method = DownloadMethod.GET;
 
             if (customParams != null) {
@@ -363,7 +363,7 @@ namespace CyriLia.Framework.Manager.Author {
             try {
                 var args = await UrlService.Convert(service);
 
-                args.Type = DownloadType.String;
+                args.Type = DownloadType.InMemory;
 
                 // The filter must not be null here; a null filter throws and is caught below,
                 // giving an empty list.

@@ -52,7 +52,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception)
             {
-                this.ResponseWithStatus(CDVResponseStatus.JSONException, command.CallbackIdentifier);
+                this.ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
             }
         }
 
@@ -76,11 +76,11 @@ namespace CyriLia.Framework.Manager.BridgeServices
                     return;
                 }
 
-                this.ResponseWithStatus(CDVResponseStatus.CallbackIDLengthError, command.CallbackIdentifier);
+                this.ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
             }
             catch (Exception)
             {
-                this.ResponseWithStatus(CDVResponseStatus.JSONException, command.CallbackIdentifier);
+                this.ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
             }
         }
 
@@ -109,7 +109,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception)
             {
-                this.ResponseWithStatus(CDVResponseStatus.JSONException, command.CallbackIdentifier);
+                this.ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
             }
         }
     }

@@ -50,7 +50,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception)
             {
-                this.ResponseWithStatus(CDVResponseStatus.JSONException, command.CallbackIdentifier);
+                this.ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
             }
         }
 

@@ -134,13 +134,13 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
         /// <summary>
         /// Needs a non-zero integer id. A missing argument, a non-numeric value, an id of 0 or an
-        /// unknown id all answer Error.
+        /// unknown id all answer ERROR.
         /// </summary>
         public async void GetHistoryReadingById(ICDVCommand command)
         {
             if (command.Arguments.Count == 0)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -152,13 +152,13 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception e)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
             if (historyReadingId == 0)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -166,7 +166,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             if (history == null)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -200,7 +200,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         {
             if (command.Arguments.Count != 1)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -211,17 +211,17 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 interests = JsonConvert.DeserializeObject<List<int>>(command.Arguments[0]);
             } catch (Exception e)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
             bool result = await interestsService.UpdateInterests(interests).ConfigureAwait(false);
 
-            // A true result from the service is answered as Error, and only false leads to echoing
+            // A true result from the service is answered as ERROR, and only false leads to echoing
             // the ids back.
             if (result == true)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -230,14 +230,14 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
         /// <summary>
         /// Expects exactly one JSON array of interest ids. A null model from the service answers
-        /// Error; otherwise the resulting categories are sent.
+        /// ERROR; otherwise the resulting categories are sent.
         /// </summary>
         public async void PostInterests(ICDVCommand command)
         {
             
             if (command.Arguments.Count != 1)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -248,7 +248,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                interests = JsonConvert.DeserializeObject<List<int>>(command.Arguments[0]);
             } catch (Exception e)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -256,7 +256,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             if (interest == null)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -283,7 +283,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 }
                 catch (Exception e)
                 {
-                    ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                     return;
                 }
             }
@@ -297,7 +297,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 }
                 catch (Exception e)
                 {
-                    ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                     return;
                 }
             }
@@ -305,7 +305,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             ICredentialLevelModel circulation = await authService.ActiveLevel().ConfigureAwait(false);
             if (interestId == 0 && (circulation == null))
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -341,7 +341,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 }
                 catch (Exception e)
                 {
-                    ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                     return;
                 }
             }
@@ -355,7 +355,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 }
                 catch (Exception e)
                 {
-                    ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                     return;
                 }
             }
@@ -363,7 +363,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             ICredentialLevelModel circulation = await authService.ActiveLevel().ConfigureAwait(false);
             if (interestId == 0 && (circulation == null))
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -402,11 +402,11 @@ namespace CyriLia.Framework.Manager.BridgeServices
             {
                 string jsonResult = CachedResponse[cacheKey];
 
-                ResponseWithStatusAsString(CDVResponseStatus.Ok, command.CallbackIdentifier, jsonResult);
+                ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, jsonResult);
                 return;
             }
 
-            IList<IPublisherModel> result = await publisherService.GetPublishers(customParams, VisibilityType.PUBLIC).ConfigureAwait(false);
+            IList<IPublisherModel> result = await publisherService.GetPublishers(customParams, VisibilityType.Public).ConfigureAwait(false);
             Send(result, command.CallbackIdentifier, "", false, cacheKey);
         }
 
@@ -425,17 +425,17 @@ namespace CyriLia.Framework.Manager.BridgeServices
             {
                 string jsonResult = CachedResponse[cacheKey];
 
-                ResponseWithStatusAsString(CDVResponseStatus.Ok, command.CallbackIdentifier, jsonResult);
+                ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, jsonResult);
                 return;
             }
 
-            IList<IPublisherModel> result = await publisherService.GetPublishers(customParams, VisibilityType.PRIVATE).ConfigureAwait(false);
+            IList<IPublisherModel> result = await publisherService.GetPublishers(customParams, VisibilityType.Private).ConfigureAwait(false);
             Send(result, command.CallbackIdentifier, "", false, cacheKey);
         }
 
         /// <summary>
         /// The first argument must be an integer category id, and the optional second is JSON
-        /// parameters. Any failure, including a missing argument, answers Error with the exception
+        /// parameters. Any failure, including a missing argument, answers ERROR with the exception
         /// message.
         /// </summary>
         public async void PrivatePublishersByCategory(ICDVCommand command)
@@ -456,17 +456,17 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 {
                     string jsonResult = CachedResponse[cacheKey];
 
-                    ResponseWithStatusAsString(CDVResponseStatus.Ok, command.CallbackIdentifier, jsonResult);
+                    ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, jsonResult);
                     return;
                 }
 
-                IList<IPublisherModel> result = await publisherService.GetPublishers(CategoryId, customParams, VisibilityType.PRIVATE).ConfigureAwait(false);
+                IList<IPublisherModel> result = await publisherService.GetPublishers(CategoryId, customParams, VisibilityType.Private).ConfigureAwait(false);
                 Send(result, command.CallbackIdentifier, "", false, cacheKey);
 
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
@@ -488,37 +488,37 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 {
                     string jsonResult = CachedResponse[cacheKey];
 
-                    ResponseWithStatusAsString(CDVResponseStatus.Ok, command.CallbackIdentifier, jsonResult);
+                    ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, jsonResult);
                     return;
                 }
 
-                IList<IPublisherModel> result = await publisherService.GetPublishers(CategoryId, customParams, VisibilityType.PUBLIC).ConfigureAwait(false);
+                IList<IPublisherModel> result = await publisherService.GetPublishers(CategoryId, customParams, VisibilityType.Public).ConfigureAwait(false);
                 Send(result, command.CallbackIdentifier, "", false, cacheKey);
 
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
         [Obsolete]
         public async void PublicTopAuthors(ICDVCommand command)
         {
-            List<IAuthorModel> result = await authorService.LocalTopAuthors(VisibilityType.PUBLIC).ConfigureAwait(false);
+            List<IAuthorModel> result = await authorService.LocalTopAuthors(VisibilityType.Public).ConfigureAwait(false);
             Send(result, command.CallbackIdentifier);
         }
 
         [Obsolete]
         public async void PrivateTopAuthors(ICDVCommand command)
         {
-            List<IAuthorModel> result = await authorService.LocalTopAuthors(VisibilityType.PRIVATE).ConfigureAwait(false);
+            List<IAuthorModel> result = await authorService.LocalTopAuthors(VisibilityType.Private).ConfigureAwait(false);
             Send(result, command.CallbackIdentifier);
         }
 
         /// <summary>
         /// Answers are cached per argument string. Exceptions from parsing or the service are
-        /// reported as Error with their message.
+        /// reported as ERROR with their message.
         /// </summary>
         public async void PublicAuthors(ICDVCommand command)
         {
@@ -537,17 +537,17 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 {
                     string jsonResult = CachedResponse[cacheKey];
 
-                    ResponseWithStatusAsString(CDVResponseStatus.Ok, command.CallbackIdentifier, jsonResult);
+                    ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, jsonResult);
                     return;
                 }
 
-                IList<IAuthorModel> result = await authorService.GetAuthors(customParams, VisibilityType.PUBLIC).ConfigureAwait(false);
+                IList<IAuthorModel> result = await authorService.GetAuthors(customParams, VisibilityType.Public).ConfigureAwait(false);
                 List<WrapperLibraryAuthor> response = await WrapperLibraryAuthor.Make(result);
                 Send(response, command.CallbackIdentifier, "", false, cacheKey);
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
@@ -568,17 +568,17 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 {
                     string jsonResult = CachedResponse[cacheKey];
 
-                    ResponseWithStatusAsString(CDVResponseStatus.Ok, command.CallbackIdentifier, jsonResult);
+                    ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, jsonResult);
                     return;
                 }
 
-                IList<IAuthorModel> result = await authorService.GetAuthors(customParams, VisibilityType.PRIVATE).ConfigureAwait(false);
+                IList<IAuthorModel> result = await authorService.GetAuthors(customParams, VisibilityType.Private).ConfigureAwait(false);
                 List<WrapperLibraryAuthor> response = await WrapperLibraryAuthor.Make(result);
                 Send(response, command.CallbackIdentifier, "", false, cacheKey);
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
@@ -600,18 +600,18 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 {
                     string jsonResult = CachedResponse[cacheKey];
 
-                    ResponseWithStatusAsString(CDVResponseStatus.Ok, command.CallbackIdentifier, jsonResult);
+                    ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, jsonResult);
                     return;
                 }
 
-                IList<IAuthorModel> result = await authorService.GetAuthors(CategoryId, customParams, VisibilityType.PUBLIC).ConfigureAwait(false);
+                IList<IAuthorModel> result = await authorService.GetAuthors(CategoryId, customParams, VisibilityType.Public).ConfigureAwait(false);
                 List<WrapperLibraryAuthor> response = await WrapperLibraryAuthor.Make(result);
                 Send(response, command.CallbackIdentifier, "", false, cacheKey);
 
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
@@ -633,17 +633,17 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 {
                     string jsonResult = CachedResponse[cacheKey];
 
-                    ResponseWithStatusAsString(CDVResponseStatus.Ok, command.CallbackIdentifier, jsonResult);
+                    ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, jsonResult);
                     return;
                 }
 
-                IList<IAuthorModel> result = await authorService.GetAuthors(CategoryId, customParams, VisibilityType.PRIVATE).ConfigureAwait(false);
+                IList<IAuthorModel> result = await authorService.GetAuthors(CategoryId, customParams, VisibilityType.Private).ConfigureAwait(false);
                 List<WrapperLibraryAuthor> response = await WrapperLibraryAuthor.Make(result);
                 Send(response, command.CallbackIdentifier, "", false, cacheKey);
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
@@ -674,13 +674,13 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
         /// <summary>
         /// The first argument must be a non-zero list id; a value that fails to convert stays 0 and
-        /// answers Error.
+        /// answers ERROR.
         /// </summary>
         public async void UserPersonalizedList(ICDVCommand command)
         {
             if (command.Arguments.Count < 1)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -692,7 +692,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             if (userListId == 0)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -713,7 +713,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         {
             if (command.Arguments.Count == 0)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -733,7 +733,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             if (name == null)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -741,7 +741,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             if (userList == null)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -753,13 +753,13 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
         /// <summary>
         /// Takes the list id and then the new name. A missing second argument throws inside the try
-        /// and leaves the name empty, which answers Error.
+        /// and leaves the name empty, which answers ERROR.
         /// </summary>
         public async void ChangeUserListName(ICDVCommand command)
         {
             if (command.Arguments.Count < 1)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -777,7 +777,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             if (userListId == 0 || string.IsNullOrEmpty(newName))
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -787,7 +787,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             if (userList == null)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -796,7 +796,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             userList.LastUpdate = DateTime.Now;
             await userList.Update();
 
-            ResponseWithStatus(CDVResponseStatus.Ok, command.CallbackIdentifier, false);
+            ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier, false);
         }
         /// <summary>
         /// Takes a list id and a JSON array of edition ids to add. If either fails to parse, the
@@ -806,7 +806,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         {
             if (command.Arguments.Count < 1)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -823,7 +823,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             if (userListId == 0 || editionIds == null)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -831,14 +831,14 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             if (userList == null)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
             
             bool result = await userPersonalizedListService.InsertEditions(userList, editionIds).ConfigureAwait(false);
             if (result == false)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -856,7 +856,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         {
             if (command.Arguments.Count == 0)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -876,30 +876,30 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             if (userList == null)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
             bool result = await userPersonalizedListService.RemoveEditions(userList, editionIds).ConfigureAwait(false);
             if (result == false)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
-            ResponseWithStatus(CDVResponseStatus.Ok, command.CallbackIdentifier, false);
+            ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier, false);
         }
 
 
         /// <summary>
-        /// Needs a non-zero list id matching a stored list; the answer is Ok or Error depending on
+        /// Needs a non-zero list id matching a stored list; the answer is OK or ERROR depending on
         /// the service result.
         /// </summary>
         public async void DeleteUserPersonalizedList(ICDVCommand command)
         {
             if (command.Arguments.Count == 0)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -912,7 +912,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             if (userListId == 0)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -920,18 +920,18 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             if (userList == null)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
             bool result = await userPersonalizedListService.DeleteUserList(userList).ConfigureAwait(false);
             if (result == false)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
             }
             else
             {
-                ResponseWithStatus(CDVResponseStatus.Ok, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier, false);
             }
         }
 
@@ -993,7 +993,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             // The rewrite runs after caching, so what is cached differs from what is sent here,
             // and a cache hit sends the unrewritten text.
             serializedObj = await cacheFileNameBuilder.ExtractAndCacheUri(serializedObj);
-            ResponseWithStatusAsString(CDVResponseStatus.Ok, callbackId, serializedObj, keepCallback);
+            ResponseWithStatusAsString(CDVResponseStatus.OK, callbackId, serializedObj, keepCallback);
         }
 
         /// <summary>

@@ -159,7 +159,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 // Unlike the other handlers, this one reports the error as a system message and
                 // returns no message text to the web layer.
                 IxvelioSystemMessage.Create(SystemMessageType.Error, ex).Send();
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
             }
         }
 
@@ -189,7 +189,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
@@ -208,7 +208,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                     // already downloaded earlier in the loop are kept.
                     if (editionModel == null)
                     {
-                        ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                        ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                         return;
                     }
                     // Epub editions take a separate download path with no reading-permission step.
@@ -227,7 +227,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
@@ -247,7 +247,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
@@ -289,7 +289,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                     // connection, a null list reaches Send<T>, which returns without replying.
                     if (list == null && !NetworkReachabilty.HasInternet())
                     {
-                        ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                        ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                         return;
                     }
                     // The cache is checked before the remote call, so a repeated offset and filter
@@ -299,7 +299,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception)
             {
-                ResponseWithStatus(CDVResponseStatus.JsonException, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
             }
         }
 
@@ -334,7 +334,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                     var list = await EditionService.ListRemotePublicEditionsFromFilters(parameters, offset);
                     if (list == null && !NetworkReachabilty.HasInternet())
                     {
-                        ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                        ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                         return;
                     }
                     // Here a null list becomes an empty array, so a connected but empty result
@@ -344,7 +344,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception)
             {
-                ResponseWithStatus(CDVResponseStatus.JsonException, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
             }
         }
 
@@ -356,7 +356,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         {
             if (command.Arguments.Count == 0)
             {
-                ResponseWithStatus(CDVResponseStatus.JsonException, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
                 return;
             }
 
@@ -404,7 +404,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 var list = await EditionService.ListRemotePublicEditionsFromCategory(category, offset, parameters);
                 if (list == null)
                 {
-                    ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                     return;
                 }
                 // This is wrapped here rather than passed to the IEditionModel overload, so it
@@ -425,7 +425,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         {
             if (command.Arguments.Count == 0)
             {
-                ResponseWithStatus(CDVResponseStatus.JsonException, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
                 return;
             }
 
@@ -470,7 +470,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 var list = await EditionService.ListRemotePrivateEditionsFromCategory(category, offset, parameters);
                 if (list == null)
                 {
-                    ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                     return;
                 }
                 Send(list ?? new List<IEditionModel>(), command.CallbackIdentifier, key);
@@ -481,7 +481,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         {
             if (command.Arguments.Count == 0)
             {
-                ResponseWithStatus(CDVResponseStatus.JsonException, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
                 return;
             }
 
@@ -525,7 +525,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 var list = await EditionService.ListRemoteStoreEditionsFromCategory(category, offset, parameters);
                 if (list == null)
                 {
-                    ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                     return;
                 }
                 Send(list ?? new List<IEditionModel>(), command.CallbackIdentifier, key);
@@ -563,7 +563,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
@@ -591,7 +591,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
@@ -622,7 +622,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
@@ -651,7 +651,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
@@ -666,7 +666,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 // such check and passes the result straight to Populate.
                 if (facetableLibrary == null)
                 {
-                    ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                     return;
                 }
 
@@ -678,7 +678,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
@@ -698,7 +698,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 
@@ -836,7 +836,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception ex)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, ex.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, ex.Message);
             }
         }
 

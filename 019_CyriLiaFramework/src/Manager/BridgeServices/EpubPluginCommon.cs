@@ -42,19 +42,19 @@ namespace CyriLia.Framework.Manager.BridgeServices
         /// reader is torn down.
         /// </summary>
         public void BackToShelf(ICDVCommand command) {
-            ResponseWithStatus(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier);
-            IxvelioMessageUserInteraction.Create(IxvelioMessageUserInteractionType.COMMAND_CLOSE_READER).Send();
-            IxvelioMessageInteraction.Create(IXVELIOMessageType.COMMAND_CLOSE_READER).Send();
+            ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
+            IxvelioMessageUserInteraction.Create(IxvelioMessageUserInteractionType.CloseReader).Send();
+            IxvelioMessageInteraction.Create(IXVELIOMessageType.CloseReader).Send();
         }
 
 
         /// <summary>
         /// The edition is captured before the dialog opens. Removal is requested only on the
-        /// positive button, and the page has already been told OkAndCompleted regardless of the
+        /// positive button, and the page has already been told OK regardless of the
         /// choice.
         /// </summary>
         public void DeleteEdition(ICDVCommand command) {
-            ResponseWithStatus(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier);
+            ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
             var readerol = Mvx.IoCProvider.Resolve<IGlobalInstances>().Get<IReaderViewer>();
             var edition = readerol?.Edition;
             ICoreAlertView alertDialog = Mvx.IoCProvider.Resolve<ICoreAlertView>();
@@ -63,8 +63,8 @@ namespace CyriLia.Framework.Manager.BridgeServices
             alertDialog.NegativeLabel = UiMessages.RemoveEditionMessageButtonCancel;
             alertDialog.PositiveLabel = UiMessages.RemoveEditionMessageButtonConfirm;
             alertDialog.Show((_, button) => {
-                if ((int) button == (int) AlertButtonResult.POSITIVE) {
-                    IxvelioMessageUserInteraction.Create(IxvelioMessageUserInteractionType.REMOVE_EDITION, edition).Send();
+                if ((int) button == (int) AlertButtonResult.Positive) {
+                    IxvelioMessageUserInteraction.Create(IxvelioMessageUserInteractionType.RemoveEdition, edition).Send();
                 }
             });
         }
@@ -73,28 +73,28 @@ namespace CyriLia.Framework.Manager.BridgeServices
         #region LESSON_READER_INTERACTION
 
         /// <summary>
-        /// Maps "preto" to DARK and "sepia" to SEPHIA; any other value gives LIGHT. Settings are
+        /// Maps "preto" to Black and "sepia" to Sepia; any other value gives White. Settings are
         /// saved only when the value actually changes.
         /// </summary>
         public async void ChangeColorStyle(ICDVCommand command)
         {
             if(string.IsNullOrEmpty(command.CallbackIdentifier) || command.Arguments.Count <= 0) {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                 return;
             }
             string colorStyle = command.Arguments[0];
             IEpubSettingsModel setting = await epubService.Settings();
-            EpubColorStyle newValue = EpubColorStyle.LIGHT;
+            EpubColorStyle newValue = EpubColorStyle.White;
             if ("preto".Equals(colorStyle)) {
-                newValue = EpubColorStyle.DARK;
+                newValue = EpubColorStyle.Black;
             } else if ("sepia".Equals(colorStyle)) {
-                newValue = EpubColorStyle.SEPHIA;
+                newValue = EpubColorStyle.Sepia;
             }
             if (setting.ColorStyle != newValue) {
                 setting.ColorStyle = newValue;
                 await epubService.UpdateSettings(setting);
             }
-            ResponseWithStatus(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier);
+            ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         /// </summary>
         public async void ChangeFontStyle(ICDVCommand command) {
             if (string.IsNullOrEmpty(command.CallbackIdentifier) || command.Arguments.Count <= 0) {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                 return;
             }
             string fontStyle = command.Arguments[0].ToLower();
@@ -111,7 +111,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 setting.FontFamily = fontStyle;
                 await epubService.UpdateSettings(setting);
             }
-            ResponseWithStatus(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier);
+            ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             if (lastValue != setting.FontLevel) {
                 await epubService.UpdateSettings(setting);
             }
-            ResponseWithStatus(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier);
+            ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
         }
 
         public async void IncreaseFontSize(ICDVCommand command) {
@@ -136,12 +136,12 @@ namespace CyriLia.Framework.Manager.BridgeServices
             if (lastValue != setting.FontLevel) {
                 await epubService.UpdateSettings(setting);
             }
-            ResponseWithStatus(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier);
+            ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
         }
 
         public void ChangeReadingOrientation(ICDVCommand command) {
             if (string.IsNullOrEmpty(command.CallbackIdentifier) || command.Arguments.Count <= 0) {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                 return;
             }
             string orientation = command.Arguments[0];
@@ -150,18 +150,18 @@ namespace CyriLia.Framework.Manager.BridgeServices
         public void OpenUrl(ICDVCommand command)
         {
             if (command.Arguments.Count == 0) {
-                ResponseWithStatus(CDVResponseStatus.MalFormedCommand, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
                 return;
             }
 
             string link = command.Arguments[0];
             deviceInfo.OpenExternalUrl(link, true);
-            ResponseWithStatus(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier);
+            ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
         }
 
         /// <summary>
         /// For a non-EPUB edition, or when the chapter list is null, the method returns without
-        /// answering the callback. A null edition throws inside the try and is reported as Error.
+        /// answering the callback. A null edition throws inside the try and is reported as ERROR.
         /// </summary>
         public async void Summaries(ICDVCommand command)
         {
@@ -169,7 +169,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             List<IEpubChapter> summaries = new List<IEpubChapter>();
             try
             {
-                if (edition.ContentType != ContentType.EPUB) {
+                if (edition.ContentType != ContentType.Epub) {
                     return;
                 }
                 var list = await epubService.Chapters(edition);
@@ -179,11 +179,11 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 summaries.AddRange(list);
             }
             catch (Exception) {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                 return;
             }
             // The chapter list is sent as a plain JSON array.
-            ResponseWithStatusAsString(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier, JsonConvert.SerializeObject(summaries));
+            ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, JsonConvert.SerializeObject(summaries));
         }
 
         /// <summary>
@@ -194,7 +194,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         {
             IEditionModel edition = Mvx.IoCProvider.Resolve<IGlobalInstances>().Get<IReaderViewer>()?.Edition;
             if (edition == null) {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, true);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, true);
                 return;
             }
             var highlights = await highlightEpubService.Models(edition);
@@ -212,7 +212,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             Dictionary<string, T> dic = new Dictionary<string, T> { { jsonKey, obj } };
             string json = JsonConvert.SerializeObject(dic);
-            ResponseWithStatusAsString(CDVResponseStatus.OkAndCompleted, callbackId, json, keepCallback);
+            ResponseWithStatusAsString(CDVResponseStatus.OK, callbackId, json, keepCallback);
         }
 
         public void GoToChapter(ICDVCommand command)

@@ -50,7 +50,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             catch (Exception e)
             {
                 // Success sends no reply; the callback id is kept for later message delivery.
-                this.ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                this.ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
             }
         }
 
@@ -64,7 +64,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception e)
             {
-                this.ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                this.ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
             }
         }
 
@@ -94,7 +94,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception e)
             {
-                this.ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                this.ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
             }
         }
 

@@ -99,17 +99,17 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch (Exception err)
             {
-                IxvelioSystemMessage.Create(SystemMessageType.ERROR_APP, err).Send();
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                IxvelioSystemMessage.Create(SystemMessageType.ErrorApp, err).Send();
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                 return;
             }
             this.ConfigUpdated?.Invoke();
-            ResponseWithStatus(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier);
+            ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
         }
 
         /// <summary>
         /// Missing keys stay -1, which marks them as unspecified. With no argument or invalid JSON,
-        /// null is passed on, and the page always receives OkAndCompleted.
+        /// null is passed on, and the page always receives OK.
         /// </summary>
         public void ShowOrHide(ICDVCommand command)
         {
@@ -135,7 +135,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             } catch (Exception) {
             }
             ShowOrHideContent?.Invoke(rect);
-            ResponseWithStatus(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier);
+            ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
         }
 
         #region Content
@@ -178,13 +178,13 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 String offerId = command.Arguments[0];
                 var learningOffer = await this.ContentService.UpdateOffer(offerId, null);
                 this.LearninService.RegisterOffer(learningOffer);
-                ResponseWithStatus(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
             }
             catch (Exception err)
             {
                 err.Data["command"] = command;
-                IxvelioSystemMessage.Create(SystemMessageType.ERROR_APP, err).Send();
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                IxvelioSystemMessage.Create(SystemMessageType.ErrorApp, err).Send();
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
             }
         }
 
@@ -194,18 +194,18 @@ namespace CyriLia.Framework.Manager.BridgeServices
             {
                 int contentIndex = Convert.ToInt32(command.Arguments[0].ToString());
                 RequestContent?.Invoke(contentIndex);
-                ResponseWithStatus(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
             }
             catch (Exception err)
             {
-                IxvelioSystemMessage.Create(SystemMessageType.ERROR_APP, err).Send();
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                IxvelioSystemMessage.Create(SystemMessageType.ErrorApp, err).Send();
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
             }
         }
 
         /// <summary>
         /// Reply from the page to a RequestContentInfo call. Argument 0 must match a pending id, or
-        /// the lookup throws and Error is returned. The entry is removed before the task is
+        /// the lookup throws and ERROR is returned. The entry is removed before the task is
         /// completed, so a later request for the same id starts a new round trip.
         /// </summary>
         public void ContentInfo(ICDVCommand command)
@@ -219,12 +219,12 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 this.ContentInfoMap.Remove(contentId);
                 this.ContentTypeMap.Remove(contentId);
                 source.TrySetResult(content);
-                ResponseWithStatus(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
             }
             catch (Exception err)
             {
-               IxvelioSystemMessage.Create(SystemMessageType.ERROR_APP, err).Send();
-               ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+               IxvelioSystemMessage.Create(SystemMessageType.ErrorApp, err).Send();
+               ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
             }
         }
 
@@ -250,7 +250,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 // Example: index 3 is sent as {"content_index":3}. The callback is kept open so it
                 // can be reused.
                 var jsonPacket = JsonConvert.SerializeObject(new Dictionary<string,int>(){{"content_index",contentIndex}});
-                ResponseWithStatusAsString(CDVResponseStatus.OkAndCompleted, this.contentInfoRequestCallback, jsonPacket, true);
+                ResponseWithStatusAsString(CDVResponseStatus.OK, this.contentInfoRequestCallback, jsonPacket, true);
             }            
             return (T) await source.Task;
         }
@@ -272,7 +272,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             } else {
                 this.ContentInfoMap[contentJson] = source;
                 this.ContentTypeMap[contentJson] = typeof(T);
-                ResponseWithStatusAsString(CDVResponseStatus.OkAndCompleted, this.contentInfoRequestCallback, contentJson, true);
+                ResponseWithStatusAsString(CDVResponseStatus.OK, this.contentInfoRequestCallback, contentJson, true);
             }            
             return (T) await source.Task;
         }
@@ -291,7 +291,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             else
             {
                 var jsonPacket = JsonConvert.SerializeObject(new Dictionary<string,int>(){{"content_index",index}});
-                ResponseWithStatusAsString(CDVResponseStatus.OkAndCompleted, this.activeContentCallback, jsonPacket, true);
+                ResponseWithStatusAsString(CDVResponseStatus.OK, this.activeContentCallback, jsonPacket, true);
             }
         }
 
@@ -312,7 +312,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
                 if(wrapper == null)
                 {
-                    ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                     return;
                 }
 
@@ -333,11 +333,11 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 // The continuation may resume off the calling thread because of
                 // ConfigureAwait(false).
                 var result = await this.LearninService.RegisterInteraction(data).ConfigureAwait(false);
-                ResponseWithStatus(result ? CDVResponseStatus.OkAndCompleted : CDVResponseStatus.Error, command.CallbackIdentifier);
+                ResponseWithStatus(result ? CDVResponseStatus.OK : CDVResponseStatus.ERROR, command.CallbackIdentifier);
             }
             catch(Exception err) {
-                IxvelioSystemMessage.Create(SystemMessageType.ERROR_APP, err).Send();
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                IxvelioSystemMessage.Create(SystemMessageType.ErrorApp, err).Send();
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
             }
         }
         #endregion
@@ -373,8 +373,8 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch(Exception err)
             {
-                IxvelioSystemMessage.Create(SystemMessageType.ERROR_APP, err).Send();
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                IxvelioSystemMessage.Create(SystemMessageType.ErrorApp, err).Send();
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
             }
         }
         #endregion

@@ -68,11 +68,11 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
                 var result = await this.PurchaseService.Purchase(product);
 
-                this.ResponseWithStatus(result ? CDVResponseStatus.OK : CDVResponseStatus.JSONException, command.CallbackIdentifier);
+                this.ResponseWithStatus(result ? CDVResponseStatus.OK : CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
             }
             catch
             {
-                this.ResponseWithStatus(CDVResponseStatus.JSONException, command.CallbackIdentifier);
+                this.ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
             }
         }
 
@@ -83,7 +83,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         public async void RestorePurchases(ICDVCommand command)
         {
             var result = await this.PurchaseService.Restore();
-            this.ResponseWithStatus(result ? CDVResponseStatus.OK : CDVResponseStatus.JSONException, command.CallbackIdentifier);
+            this.ResponseWithStatus(result ? CDVResponseStatus.OK : CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
         }
 
         private async void SendProducts(List<IPurchaseProductModel> products = null)

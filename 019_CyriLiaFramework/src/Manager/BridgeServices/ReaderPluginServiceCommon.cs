@@ -144,7 +144,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             var pages   = reader?.Pages;
             var edition = reader?.Edition;
             if(pages == null || edition == null){
-                ResponseWithStatus(CDVResponseStatus.JsonError, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -176,7 +176,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         public void Pages(ICDVCommand command) {
             var pagesModel = reader?.Pages;
             if (pagesModel == null) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier, false);
                 return;
             }
             var pubOrientation = PublicationOrientation.Portrait;
@@ -237,7 +237,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             // falls through every case and is silently ignored.
             switch (model.Model) {
                 case FavoritePageModel favorite when favorite.EditionFK == reader.Edition.Id:
-                    if (model.Type == MessageModelType.Add) {
+                    if (model.Type == MessageModelType.Inserted) {
                         var page = await favorite.Page();
                         // The page is checked against the edition again, because favorite.Page()
                         // resolves it separately. A null page sends nothing.
@@ -260,7 +260,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                     }
                     break;
                 case AnnotationModel annotation when annotation.EditionFK == reader.Edition.Id:
-                    if (model.Type == MessageModelType.Add) {
+                    if (model.Type == MessageModelType.Inserted) {
                         var annotations = new List<IAnnotationModel> { annotation };
                         Send(annotations, KeyAnnotations, resultUpdateCallback);
                     }
@@ -274,7 +274,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                     }
                     break;
                 case HighlightPdfModel highlight when highlight.EditionFk == reader.Edition.Id:
-                    if (model.Type == MessageModelType.Add) {
+                    if (model.Type == MessageModelType.Inserted) {
                         var highlights = new List<IHighlightPdfModel> { highlight };
                         Send(highlights, KeyHighlight, resultUpdateCallback);
                     }
@@ -288,7 +288,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                     }
                     break;
                 case RichAnnotationModel richAnnotation when richAnnotation.EditionFK == reader.Edition.Id:
-                    if (model.Type == MessageModelType.Add) {
+                    if (model.Type == MessageModelType.Inserted) {
                         var wrapper = new WrapperRichAnnotation();
                         await wrapper.Populate(richAnnotation);
                         var richAnnotations = new List<WrapperRichAnnotation> { wrapper };
@@ -370,7 +370,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
         public async void RemoveFavorite(ICDVCommand command) {
             if (command.Arguments.Count == 0 || !int.TryParse(command.Arguments[0], out var pageSetId)) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -495,7 +495,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             var pages   = reader?.Pages;
 
             if (edition == null || pages == null) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, callbackIdentifier, true);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, callbackIdentifier, true);
                 return;
             }
 
@@ -525,7 +525,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             var pages   = reader?.Pages;
 
             if (edition == null || pages == null) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, callbackIdentifier, true);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, callbackIdentifier, true);
                 return;
             }
 
@@ -547,7 +547,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             if (string.IsNullOrEmpty(resultReplaceCallback) ||
                 reader                          == null ||
                 (edition = reader.Edition)      == null) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -593,7 +593,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
         /// <summary>
         /// Each search replaces the previous repository and opens the edition's search database.
-        /// When the file cannot be opened, the page is answered with JsonError and a download alert
+        /// When the file cannot be opened, the page is answered with JSON_EXCEPTION and a download alert
         /// is shown. The alert wording depends on connectivity.
         /// </summary>
         public async void Search(string query, string callback) {
@@ -610,7 +610,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             var bdConnected = await searchRepository.SetDatabaseFile(url);
 
             if (!bdConnected) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, callback, false);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, callback, false);
                 var message    = Mvx.IoCProvider.Resolve<ICoreAlertView>();
                 message.Title  = UiMessages.SearchDownloadTitle;
                 message.Message = Mvx.IoCProvider.Resolve<Net.INetworkReachabilty>().HasInternet()
@@ -654,7 +654,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             resultSearches?.Clear();
             ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier, false);
 
-            Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new IxvelioMessageInteraction(IXVELIOMessageType.SearchResultClean, searchResults));
+            Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new IxvelioMessageInteraction(IXVELIOMessageType.SearchClean, searchResults));
             // When no repository is open, one is resolved only to clear the stored search, then
             // released.
             searchRepository = searchRepository ?? Mvx.IoCProvider.Resolve<ISearchRepository>();
@@ -691,7 +691,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         public async void BackToCover(ICDVCommand command) {
             var pages = reader?.Pages;
             if (pages == null) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -699,7 +699,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             pages = pages.Where(model => model.Orientation == pubOrientation).ToList();
             var firstPageLabel = pages.FirstOrDefault()?.PageLabel;
             if (string.IsNullOrEmpty(firstPageLabel)) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -790,9 +790,9 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
         public void ShowPage(ICDVCommand command) {
             // The page may pass ids either bare or prefixed, so "PageModel42" and "42" both parse
-            // to 42. Anything else, or no argument, is answered with JsonError.
+            // to 42. Anything else, or no argument, is answered with JSON_EXCEPTION.
             if (command.Arguments.Count == 0 || !int.TryParse(command.Arguments[0].Replace("PageModel", ""), out var pageId)) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -803,14 +803,14 @@ namespace CyriLia.Framework.Manager.BridgeServices
             var pages = reader?.Pages;
             var item  = pages?.Find(model => model.Id == pageId);
             if (item == null) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, callback, false);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, callback, false);
                 return;
             }
             var pageSetId = item.PageSetId;
 
             // O align page == 1 muda no epub o a ordem da página, compensando
             // na visão de leitura.
-            if (reader.Orientation == InterfaceOrientation.Horizontal) {
+            if (reader.Orientation == InterfaceOrientation.Landscape) {
                 pageSetId = item.Relationship;
             }
 
@@ -828,7 +828,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
         public void ShowPageSet(ICDVCommand command) {
             if (command.Arguments.Count == 0 || !int.TryParse(command.Arguments[0].Replace("PageModel", ""), out var pageId)) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -841,13 +841,13 @@ namespace CyriLia.Framework.Manager.BridgeServices
             // are not interchangeable for the same number.
             var item  = pages?.Find(model => model.PageSetId == pageSetId);
             if (item == null) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, callback, false);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, callback, false);
                 return;
             }
 
             // O align page == 1 muda no epub o a ordem da página, compensando
             // na visão de leitura.
-            if (reader.Orientation == InterfaceOrientation.Horizontal) {
+            if (reader.Orientation == InterfaceOrientation.Landscape) {
                 pageSetId = item.Relationship;
             }
 
@@ -863,7 +863,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
         public void OpenUrl(ICDVCommand command) {
             if (command.Arguments.Count == 0) {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -873,10 +873,10 @@ namespace CyriLia.Framework.Manager.BridgeServices
         }
 
         public void Download(ICDVCommand command) {
-            // Missing arguments are answered with JsonError. A URL without "http" returns without
+            // Missing arguments are answered with JSON_EXCEPTION. A URL without "http" returns without
             // answering the page at all.
             if (command.Arguments.Count == 0) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, command.CallbackIdentifier, false);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier, false);
                 return;
             }
 
@@ -887,16 +887,16 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             var request = Mvx.IoCProvider.Resolve<Net.IDownloadArgs>();
             request.Url = url;
-            request.Method = Net.DownloadMethod.Medium;
-            request.Type = Net.DownloadType.Cache;
+            request.Method = Net.DownloadMethod.GET;
+            request.Type = Net.DownloadType.InDisk;
             // The callback runs when the download finishes. A success sends {"localPath":
-            // fullPath} and closes the callback, and a failure sends JsonError.
+            // fullPath} and closes the callback, and a failure sends JSON_EXCEPTION.
             request.Callback = result => {
                 if (result.ResponseSuccess) {
                     Send(result.FullPath, KeyLocalPath, command.CallbackIdentifier, false);
                 }
                 else {
-                    ResponseWithStatus(CDVResponseStatus.JsonError, command.CallbackIdentifier, false);
+                    ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier, false);
                 }
             };
 
@@ -988,7 +988,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         }
 
         /// <summary>
-        /// A non-numeric or missing id is answered with JsonError. A known id navigates to its page
+        /// A non-numeric or missing id is answered with JSON_EXCEPTION. A known id navigates to its page
         /// set before answering OK.
         /// </summary>
         public async void ShowRichAnnotation(ICDVCommand command) {
@@ -997,7 +997,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             try {
                 id = Convert.ToInt32(command.Arguments[0]);
             } catch (Exception) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, command.CallbackIdentifier, true);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier, true);
                 return;
             }
 
@@ -1006,7 +1006,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 var message = new[] {$"{model.PageSetId}", "true"};
                 IxvelioMessageInteraction.Create(IXVELIOMessageType.OpenPage, message).Send();
             }
-            ResponseWithStatus(model == null ? CDVResponseStatus.JsonError : CDVResponseStatus.OK, command.CallbackIdentifier, true);
+            ResponseWithStatus(model == null ? CDVResponseStatus.JSON_EXCEPTION : CDVResponseStatus.OK, command.CallbackIdentifier, true);
         }
 
         public void AddRichAnnotation(ICDVCommand command) {
@@ -1052,7 +1052,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             var edition = reader?.Edition;
             var pages   = reader?.Pages;
             if (reader == null || pages == null) {
-                ResponseWithStatus(CDVResponseStatus.JsonError, callback, true);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, callback, true);
                 return;
             }
 
@@ -1076,7 +1076,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 id = Convert.ToInt32(command.Arguments[0]);
             } catch (Exception ex) {
                 IxvelioSystemMessage.Create(SystemMessageType.Crash, ex).Send();
-                ResponseWithStatus(CDVResponseStatus.JsonError, command.CallbackIdentifier, true);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier, true);
                 return;
             }
 

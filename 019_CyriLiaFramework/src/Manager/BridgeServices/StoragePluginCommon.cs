@@ -66,7 +66,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         }
 
         /// <summary>
-        /// Always answers OkAndCompleted, so a missing key, a missing argument and a stored empty
+        /// Always answers OK, so a missing key, a missing argument and a stored empty
         /// string all reach the page as "".
         /// </summary>
         public async void GetValue(ICDVCommand command)
@@ -77,7 +77,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 value = await storageService.GetValue(command.Arguments[0].ToString());
             }
            
-            ResponseWithStatusAsString(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier, value != null ? value : "");
+            ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, value != null ? value : "");
         }
 
     }

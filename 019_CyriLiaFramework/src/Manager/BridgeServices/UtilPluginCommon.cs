@@ -36,7 +36,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         {
             if(command.Arguments.Count < 3)
             {
-                ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                 return;
             }
 
@@ -73,7 +73,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 }else if ((int)button == 2){
                     value = options[2];
                 }
-                ResponseWithStatusAsString(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier, value);
+                ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, value);
             });
         }
 
@@ -81,7 +81,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         /// <summary>
         /// Argument 0 is a JSON object with the url, clientId, redirectUrl, scope and type keys.
         /// Authorization runs only when type is absent or equals "Authorize"; any other type leaves
-        /// code empty and the call is reported as Error.
+        /// code empty and the call is reported as ERROR.
         /// </summary>
         public async void OAuth2(ICDVCommand command)
         {
@@ -94,14 +94,14 @@ namespace CyriLia.Framework.Manager.BridgeServices
                     code = await Mvx.IoCProvider.Resolve<IAuthService>().OAuthAuthorize(data);   
                 }
           
-                ResponseWithStatusAsString(string.IsNullOrEmpty(code) ? CDVResponseStatus.Error : CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier, code);
+                ResponseWithStatusAsString(string.IsNullOrEmpty(code) ? CDVResponseStatus.ERROR : CDVResponseStatus.OK, command.CallbackIdentifier, code);
        
             }
             catch(Exception e)
             {
-                // An exception is reported as OkAndCompleted with the exception message as the
+                // An exception is reported as OK with the exception message as the
                 // payload, so the page cannot tell it apart from a code by status alone.
-                ResponseWithStatusAsString(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier, e.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, e.Message);
             }
 
            
@@ -119,19 +119,19 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 var service = Mvx.IoCProvider.Resolve<IAuthService>();
                 string code = await service.OAuth2Login();
                 // Success means the code obtained from login was forwarded and accepted; only then
-                // does the page get OkAndCompleted.
+                // does the page get OK.
                 if (await service.OAuth2ForwardToken(code))
                 {
-                    ResponseWithStatus(CDVResponseStatus.OkAndCompleted, command.CallbackIdentifier);
+                    ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
                 }
                 else
                 {
-                    ResponseWithStatus(CDVResponseStatus.Error, command.CallbackIdentifier);
+                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
                 }
             }
             catch(Exception e)
             {
-                ResponseWithStatusAsString(CDVResponseStatus.Error, command.CallbackIdentifier, e.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, e.Message);
             }
             IxvelioSystemMessage.Create(SystemMessageType.POS_LOGIN).Send();
         }

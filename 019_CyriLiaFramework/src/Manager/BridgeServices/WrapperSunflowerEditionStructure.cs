@@ -77,7 +77,7 @@ namespace CyriLia.Framework.Manager.BridgeServices {
         [JsonProperty("editionType")]
         public string EditionType {
             get {
-                return this.Model.ContentType == ContentType.Facsimilar ? "FACSIMILAR" : "EPUB";
+                return this.Model.ContentType == ContentType.Ixvelio ? "FACSIMILAR" : "EPUB";
             }
             set {
                 this.Model.ContentType = this.CorrectContentType(value);
@@ -214,10 +214,10 @@ namespace CyriLia.Framework.Manager.BridgeServices {
             {
                 case "tablet":
                 case "facsimilar":
-                    result = ContentType.Facsimilar;
+                    result = ContentType.Ixvelio;
                     break;
                 case "epub":
-                    result = ContentType.Webpage;
+                    result = ContentType.Epub;
                     break;
             }
 
@@ -225,7 +225,7 @@ namespace CyriLia.Framework.Manager.BridgeServices {
         }
 
         private PublicationSectionDistribution GetPublicationDistribution(string distribution) {
-            return distribution != null && distribution.ToLower() == "stacked" ? PublicationSectionDistribution.Scrollable : PublicationSectionDistribution.Cover;
+            return distribution != null && distribution.ToLower() == "stacked" ? PublicationSectionDistribution.Stacked : PublicationSectionDistribution.Sequential;
         }
 
         private PublicationOrientation GetPublicationOrientation(string orientation) {
@@ -244,7 +244,7 @@ namespace CyriLia.Framework.Manager.BridgeServices {
         }
 
         private InterfaceOrientation GetPublicationNavigation(bool portrait, bool landscape) {
-            var result = InterfaceOrientation.Universal;
+            var result = InterfaceOrientation.Portrait | InterfaceOrientation.Landscape;
 
             if (portrait && !landscape) {
                 result = InterfaceOrientation.Portrait;

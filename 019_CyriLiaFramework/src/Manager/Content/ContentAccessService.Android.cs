@@ -451,7 +451,7 @@ namespace CyriLia.Framework.Manager.Content
                 return null;
             }
 
-            args.Type = DownloadType.Json;
+            args.Type = DownloadType.InMemory;
             var result = await downloadManager.Execute(args);
             if (result.ResponseSuccess)
             {
@@ -608,32 +608,32 @@ namespace CyriLia.Framework.Manager.Content
                 }
                 if (!mapHeaders.ContainsKey(userAgentKey))
                 {
-                    args.AddParameter(userAgentKey, userAgent, ParameterType.Headers);
+                    args.AddParameter(userAgentKey, userAgent, ParameterType.Header);
                 }
                 if (!mapHeaders.ContainsKey(deviceKey))
                 {
-                    args.AddParameter(deviceKey, deviceId, ParameterType.Headers);
+                    args.AddParameter(deviceKey, deviceId, ParameterType.Header);
                 }
                 if (!mapHeaders.ContainsKey(snowplowKey))
                 {
-                    args.AddParameter(snowplowKey, "mob", ParameterType.Headers);
+                    args.AddParameter(snowplowKey, "mob", ParameterType.Header);
                 }
                 if (!mapHeaders.ContainsKey(appIdKey))
                 {
-                    args.AddParameter(appIdKey, appId, ParameterType.Headers);
+                    args.AddParameter(appIdKey, appId, ParameterType.Header);
                 }
                 if (!mapHeaders.ContainsKey(deviceGlobalKey))
                 {
-                    args.AddParameter(deviceGlobalKey, deviceId, ParameterType.Headers);
+                    args.AddParameter(deviceGlobalKey, deviceId, ParameterType.Header);
                 }
                 if (!mapHeaders.ContainsKey(projectKey))
                 {
                     // The subscription key is left out when the request already carries a "token"
                     // URL parameter.
-                    if (args.Parameters?.FirstOrDefault(p => p.Name == "token" && p.Type == ParameterType.Url) == null)
+                    if (args.Parameters?.FirstOrDefault(p => p.Name == "token" && p.Type == ParameterType.GetOrPost) == null)
                     {
                         var sub = await configManager.GetValue<string>(ConfigType.IXVELIOWebServiceSubProject, true).ConfigureAwait(false);
-                        args.AddParameter(projectKey, sub, ParameterType.Headers);
+                        args.AddParameter(projectKey, sub, ParameterType.Header);
                     }
                 }
             }

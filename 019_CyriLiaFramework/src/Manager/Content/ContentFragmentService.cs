@@ -171,8 +171,8 @@ namespace CyriLia.Framework.Manager.Content
             var customTask = new TaskCompletionSource<string>();
 
             var requestArgs = Mvx.Resolve<IDownloadArgs>();
-            requestArgs.Method = DownloadMethod.Content;
-            requestArgs.Type = DownloadType.Default;
+            requestArgs.Method = DownloadMethod.GET;
+            requestArgs.Type = DownloadType.InMemory;
             requestArgs.UrlServiceModel = fragmentsDownloadInfo;
             // The callback always completes the task, either with the content or with null on
             // failure, so the await below cannot hang on a reported failure.
@@ -218,7 +218,7 @@ namespace CyriLia.Framework.Manager.Content
                     // When several pages share the page set, the horizontal one supplies the
                     // thumbnail. Find returns null if none is horizontal.
                     if (results.Count > 1)
-                        pageResult = results.Find(obj => obj.Orientation == PublicationOrientation.Horizontal);
+                        pageResult = results.Find(obj => obj.Orientation == PublicationOrientation.Landscape);
                     else
                         pageResult = results.FirstOrDefault();
 

@@ -51,8 +51,8 @@ namespace CyriLia.Framework.Manager.Edition
 		/// </summary>
 		private static PaymentType GetPaymentType(XElement element)
 		{
-			// Only the type "noConsumable" maps to Paid; any other value, or none, gives MetaWeb.
-			return "noConsumable" == element.GetAttributeValue("type") ? PaymentType.Paid : PaymentType.MetaWeb;
+			// Only the type "noConsumable" maps to NoConsumable; any other value, or none, gives MetaWeb.
+			return "noConsumable" == element.GetAttributeValue("type") ? PaymentType.NoConsumable : PaymentType.MetaWeb;
 		}
 
 		/// <summary>

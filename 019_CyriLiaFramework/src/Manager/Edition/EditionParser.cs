@@ -97,7 +97,7 @@ namespace CyriLia.Framework.Manager.Edition
             // the root fields.
             switch (edition.ContentType)
             {
-                case ContentType.Facsimile:
+                case ContentType.Ixvelio:
                     await ExtractInfoFromIxvelioContent(docXml, edition);
                     break;
                 case ContentType.Epub:
@@ -320,7 +320,7 @@ namespace CyriLia.Framework.Manager.Edition
 
         private ContentType GetContentType(string type)
         {
-            ContentType eType = ContentType.None;
+            ContentType eType = ContentType.Undefined;
 
             if (type == null) return eType;
 
@@ -329,10 +329,10 @@ namespace CyriLia.Framework.Manager.Edition
             switch (type)
             {
                 // "tablet" and "facsimilar" both mean a facsimile edition; the match ignores case
-                // and unknown values give None.
+                // and unknown values give Undefined.
                 case "tablet":
                 case "facsimilar":
-                    eType = ContentType.Facsimile;
+                    eType = ContentType.Ixvelio;
                     break;
                 case "epub":
                     eType = ContentType.Epub;
@@ -344,14 +344,14 @@ namespace CyriLia.Framework.Manager.Edition
 
         /// <summary>
         /// Returns a single orientation only when exactly one flag is true; both or neither give
-        /// Any.
+        /// Portrait | Landscape.
         /// </summary>
         private InterfaceOrientation GetPublicationNavigation(string inPortrait, string inLandscape)
         {
             var portrait = Convert.ToBoolean(inPortrait);
             var landscape = Convert.ToBoolean(inLandscape);
 
-            var inOrientation = InterfaceOrientation.Any;
+            var inOrientation = InterfaceOrientation.Portrait | InterfaceOrientation.Landscape;
 
             if (portrait && !landscape)
             {
@@ -394,11 +394,11 @@ namespace CyriLia.Framework.Manager.Edition
 
         private PublicationSectionDistribution GetPublicationDistribution(string distribution)
         {
-            // Only "stacked", in any case, selects Stacked; everything else falls back to Pageset.
+            // Only "stacked", in any case, selects Stacked; everything else falls back to Sequential.
             if (distribution != null && distribution.ToLower() == "stacked")
                 return PublicationSectionDistribution.Stacked;
 
-            return PublicationSectionDistribution.Pageset;
+            return PublicationSectionDistribution.Sequential;
         }
 
         /// <summary>
@@ -412,7 +412,7 @@ namespace CyriLia.Framework.Manager.Edition
             type = type.ToLower();
 
             if (type == "pdf") return CyriLia.Framework.Model.AssetType.Pdf;
-            if (type == "zip") return CyriLia.Framework.Model.AssetType.Zip;
+            if (type == "zip") return CyriLia.Framework.Model.AssetType.ZipFile;
 
             return CyriLia.Framework.Model.AssetType.Other;
 

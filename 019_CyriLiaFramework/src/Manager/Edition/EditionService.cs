@@ -344,7 +344,7 @@ namespace CyriLia.Framework.Manager.Edition
             }
 
             var page = await repository.QueryFirst<PageModel>(p => p.Order == history.PageIndex &&
-                                                                   p.EditionFK == history.EditionFk && p.Orientation == PublicationOrientation.Vertical).ConfigureAwait(false);
+                                                                   p.EditionFK == history.EditionFk && p.Orientation == PublicationOrientation.Portrait).ConfigureAwait(false);
             if (page == null)
             {
                 page = await repository.QueryFirst<PageModel>(p => p.Order == history.PageIndex &&
@@ -387,7 +387,7 @@ namespace CyriLia.Framework.Manager.Edition
             var model = await repository.QueryFirst<EditionHistoryReading>(r => r.EditionFk == correctPage.EditionFK && r.CredentialLevelFk == activeUser.Id) .ConfigureAwait(false);
             await correctPage.Edition().ConfigureAwait(false);
 
-            if (page.Orientation != PublicationOrientation.Vertical)
+            if (page.Orientation != PublicationOrientation.Portrait)
             {
                 var pageSetId = page.Relationship;
                 var gotPage = await PageFromPageSetId(pageSetId);
@@ -483,8 +483,8 @@ namespace CyriLia.Framework.Manager.Edition
             var task = new TaskCompletionSource<List<IEditionModel>>();
 
             downloadArgs.UrlServiceModel = urlService;
-            downloadArgs.Type = DownloadType.Service;
-            downloadArgs.Method = DownloadMethod.Post;
+            downloadArgs.Type = DownloadType.InMemory;
+            downloadArgs.Method = DownloadMethod.POST;
             downloadArgs.Callback = async obj =>
             {
                 var result = await EditionListLoadResult(obj, removeOldContent).ConfigureAwait(false);
@@ -563,7 +563,7 @@ namespace CyriLia.Framework.Manager.Edition
             }
 
             var downloadInfo = await urlService.Convert(service).ConfigureAwait(false);
-            downloadInfo.Type = DownloadType.Service;
+            downloadInfo.Type = DownloadType.InMemory;
 
             customParams?.ForEach(obj => downloadInfo.AddParameter(obj.Key, obj.Value));
 
@@ -687,7 +687,7 @@ namespace CyriLia.Framework.Manager.Edition
 
             var service = await urlService.ServiceInfo(ServiceType.Edition).ConfigureAwait(false);
             var downloadInfo = await urlService.Convert(service).ConfigureAwait(false);
-            downloadInfo.Type = DownloadType.Service;
+            downloadInfo.Type = DownloadType.InMemory;
 
             var result = await downloadManager.Execute(downloadInfo).ConfigureAwait(false);
 
@@ -736,7 +736,7 @@ namespace CyriLia.Framework.Manager.Edition
             }
 
             var downloadInfo = await urlService.Convert(service).ConfigureAwait(false);
-            downloadInfo.Type = DownloadType.Service;
+            downloadInfo.Type = DownloadType.InMemory;
 
             var result = await downloadManager.Execute(downloadInfo).ConfigureAwait(false);
             try
@@ -781,7 +781,7 @@ namespace CyriLia.Framework.Manager.Edition
 
             var service = await urlService.ServiceInfo(ServiceType.Edition).ConfigureAwait(false);
             var args = await urlService.Convert(service).ConfigureAwait(false);
-            args.Type = DownloadType.Service;
+            args.Type = DownloadType.InMemory;
 
             // The PrepareEditionRequest hook may replace the request arguments. If it returns
             // null, the prepared defaults are kept.
@@ -864,7 +864,7 @@ namespace CyriLia.Framework.Manager.Edition
 
             IDownloadArgs lowDownloadInfo = Mvx.IoCProvider.Resolve<IDownloadArgs>();
             lowDownloadInfo.UrlServiceModel = lowService;
-            lowDownloadInfo.Type = DownloadType.Service;
+            lowDownloadInfo.Type = DownloadType.InMemory;
 
             foreach (var key in filter.Keys)
             {
@@ -978,7 +978,7 @@ namespace CyriLia.Framework.Manager.Edition
             try
             {
                 var downloadInfo = await urlService.Convert(service).ConfigureAwait(false);
-                downloadInfo.Type = DownloadType.Service;
+                downloadInfo.Type = DownloadType.InMemory;
 
                 foreach (var key in filter.Keys)
                 {
@@ -992,7 +992,7 @@ namespace CyriLia.Framework.Manager.Edition
                 result = await EditionFacetable.FromJson(response.Response.Content).ConfigureAwait(false);
 
                 result.Editions = await SynchronizeEditions(result.Editions, false).ConfigureAwait(false);
-                result.Authors = await authorService.SyncLocalAuthors(result.Authors, privateInfo ? VisibilityType.Authenticated : VisibilityType.Public).ConfigureAwait(false);
+                result.Authors = await authorService.SyncLocalAuthors(result.Authors, privateInfo ? VisibilityType.Private : VisibilityType.Public).ConfigureAwait(false);
 
             }
             catch (Exception e)
@@ -1014,7 +1014,7 @@ namespace CyriLia.Framework.Manager.Edition
             }
 
             IDownloadArgs lowDownloadInfo = await urlService.Convert(service).ConfigureAwait(false);
-            lowDownloadInfo.Type = DownloadType.Service;
+            lowDownloadInfo.Type = DownloadType.InMemory;
 
             foreach (var key in filter.Keys)
             {
@@ -1046,8 +1046,8 @@ namespace CyriLia.Framework.Manager.Edition
             log.DebugFormat("Indo fazer download do banco de busca: {0}", edition.SearchUrl);
 
             IDownloadArgs args = Mvx.IoCProvider.Resolve<IDownloadArgs>();
-            args.Method = DownloadMethod.Post;
-            args.Type = DownloadType.Search;
+            args.Method = DownloadMethod.POST;
+            args.Type = DownloadType.InDisk;
             args.Url = edition.SearchUrl;
 
             var editionArgsTask = PrepareEditionRequest?.Invoke(args, edition);
@@ -1292,7 +1292,7 @@ namespace CyriLia.Framework.Manager.Edition
 
         private async Task UpdatePageList(IEditionModel currentEdition, IEditionModel newEdition)
         {
-            // Pages are keyed by page set id and orientation, e.g. "42:Vertical". This lets
+            // Pages are keyed by page set id and orientation, e.g. "42:Portrait". This lets
             // portrait and landscape pages sharing a page set id stay distinct.
             const string fmt = "{0}:{1}";
 
@@ -1471,12 +1471,12 @@ namespace CyriLia.Framework.Manager.Edition
             var allPages = await edition.Pages().ConfigureAwait(false);
             var pages = allPages;
 
-            var pagesPortrait = pages.FindAll(page => page.Orientation == PublicationOrientation.Vertical && fragment.PageSets.FirstOrDefault(st => st.Contains(page.PageSetId.ToString())) != null);
-            var pagesLandscape = pages.FindAll(page => page.Orientation == PublicationOrientation.Horizontal &&
+            var pagesPortrait = pages.FindAll(page => page.Orientation == PublicationOrientation.Portrait && fragment.PageSets.FirstOrDefault(st => st.Contains(page.PageSetId.ToString())) != null);
+            var pagesLandscape = pages.FindAll(page => page.Orientation == PublicationOrientation.Landscape &&
                                                pagesPortrait.Find(pp => pp.Relationship == page.PageSetId) != null);
             // A landscape page still related to a downloaded portrait page is kept.
             pagesLandscape.RemoveAll(page =>
-                                     pages.Find(p => p.Orientation == PublicationOrientation.Vertical &&
+                                     pages.Find(p => p.Orientation == PublicationOrientation.Portrait &&
                                                 p.DownloadStatus != EditionDownloadStatus.Deleted &&
                                                 p.DownloadStatus != EditionDownloadStatus.NotDownloaded &&
                                                 p.Relationship == page.PageSetId) != null);
@@ -1670,7 +1670,7 @@ namespace CyriLia.Framework.Manager.Edition
                 return;
             }
 
-            var sectionWithPages = await model.Sections(PublicationOrientation.All).ConfigureAwait(false);
+            var sectionWithPages = await model.Sections(PublicationOrientation.PortraitAndLandscape).ConfigureAwait(false);
             var allPages = sectionWithPages.FindAll(obj => sections.Contains(obj.First().Bookmark)).SelectMany(arg => arg).GroupBy(arg => arg.RichPack).Select(arg => arg.First());
 
             await repository.InTransaction(obj =>
@@ -1905,7 +1905,7 @@ namespace CyriLia.Framework.Manager.Edition
             var task = new TaskCompletionSource<List<IEditionModel>>();
 
             IDownloadArgs downloadInfo = await urlService.Convert(service).ConfigureAwait(false);
-            downloadInfo.Type = DownloadType.Service;
+            downloadInfo.Type = DownloadType.InMemory;
             downloadInfo.Callback = async obj =>
             {
                 var result = await UpdateEditionListSuccess(obj, false).ConfigureAwait(false);

@@ -134,7 +134,7 @@ namespace CyriLia.Framework.Manager.Favorite
             var pageSetId = page.PageSetId;
             // A landscape page stands for a spread, so the favourite is stored against the related
             // page set instead. A portrait page uses its own PageSetId.
-            if (page.Orientation == PublicationOrientation.LANDSCAPE)
+            if (page.Orientation == PublicationOrientation.Landscape)
             {
                 pageSetId = page.Relationship;
             }

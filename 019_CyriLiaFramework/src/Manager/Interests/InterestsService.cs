@@ -50,7 +50,7 @@ namespace CyriLia.Framework.Manager.Interests
         /// The task service runs this only when there is internet and the user is signed in.
         /// </summary>
         public List<TaskRequirements> Requirements { get; set; } =
-            new List<TaskRequirements> {TaskRequirements.Internet, TaskRequirements.Authenticated};
+            new List<TaskRequirements> {TaskRequirements.Internet, TaskRequirements.LoggedIn};
 
         public InterestsService(IDownloadManager downloadManager, IUrlService urlService, IRepository repository,
             INetworkReachabilty networkReachabilty, IAuthService authService, ICategoryService categoryService,
@@ -124,7 +124,7 @@ namespace CyriLia.Framework.Manager.Interests
             if (serviceModel == null) return null;
 
             var args = await UrlService.Convert(serviceModel).ConfigureAwait(false);
-            args.Type = DownloadType.DATA;
+            args.Type = DownloadType.InMemory;
             args.Callback = callback;
             args.Method = DownloadMethod.PUT;
             // Unlike the GET requests in this class, this write sets its own timeout.
@@ -272,7 +272,7 @@ namespace CyriLia.Framework.Manager.Interests
             if (serviceModel == null) return null;
 
             var args = await UrlService.Convert(serviceModel).ConfigureAwait(false);
-            args.Type = DownloadType.DATA;
+            args.Type = DownloadType.InMemory;
             args.Callback = callback;
             args.Method = DownloadMethod.GET;
 
@@ -393,7 +393,7 @@ namespace CyriLia.Framework.Manager.Interests
             if (serviceModel == null) return null;
 
             var args = await UrlService.Convert(serviceModel).ConfigureAwait(false);
-            args.Type = DownloadType.DATA;
+            args.Type = DownloadType.InMemory;
             args.Callback = callback;
             args.Method = DownloadMethod.GET;
             if (customParams != null)
@@ -508,7 +508,7 @@ namespace CyriLia.Framework.Manager.Interests
             if (serviceModel == null) return null;
 
             var args = await UrlService.Convert(serviceModel).ConfigureAwait(false);
-            args.Type = DownloadType.DATA;
+            args.Type = DownloadType.InMemory;
             args.Callback = callback;
             args.Method = DownloadMethod.GET;
             if (customParams != null)
@@ -528,12 +528,12 @@ namespace CyriLia.Framework.Manager.Interests
             var credential = await AuthService.ActiveLevel().ConfigureAwait(false);
 
             var args = Mvx.IoCProvider.Resolve<IDownloadArgs>();
-            args.Type = DownloadType.DATA;
+            args.Type = DownloadType.InMemory;
             args.TimeOut = 10;
             var token = credential.TokenType + " " + credential.Token;
             token = token.Replace("= ", "=");
             if (!string.IsNullOrEmpty(token))
-                args.AddParameter("Authorization", token, ParameterType.HEADR);
+                args.AddParameter("Authorization", token, ParameterType.Header);
 
             return args;
         }
@@ -553,7 +553,7 @@ namespace CyriLia.Framework.Manager.Interests
             catch (Exception e)
             {
                 var message = Mvx.IoCProvider.Resolve<IRDPSystemMessage>();
-                message.Type = SystemMessageType.EXCEPTION;
+                message.Type = SystemMessageType.Exception;
                 message.Data = e;
                 message.Send();
             }

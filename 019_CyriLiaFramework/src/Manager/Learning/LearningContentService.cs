@@ -85,10 +85,10 @@ namespace CyriLia.Framework.Manager.Learning
                 }
 
                 var args = await urlService.Convert(service);
-                args.Type = DownloadType.PostJson;
+                args.Type = DownloadType.InMemory;
 
                 // Every filter entry becomes a field of the JSON POST body under its own key.
-                filters.Keys.ForEach(k => args.AddParameter(k, filters[k], ParameterType.PostJsonBody));
+                filters.Keys.ForEach(k => args.AddParameter(k, filters[k], ParameterType.GetOrPost));
 
                 var response = await downloadManager.Execute(args).ConfigureAwait(false);
 
@@ -139,7 +139,7 @@ namespace CyriLia.Framework.Manager.Learning
                     if (offer?.ServerSignature != token || offer?.ServerSignature == null)
                     {
                         var args = await urlService.Convert(service);
-                        args.Type = DownloadType.PostJson;
+                        args.Type = DownloadType.InMemory;
                         response = await downloadManager.Execute(args);
                         // UpdateOffer returns null when parsing fails, so the dereference on the
                         // next line would then throw out of this method; only the semaphore

@@ -229,7 +229,7 @@ namespace CyriLia.Framework.Manager.Learning
                 // silently.
                 switch (activityModel.Type)
                 {
-                    case ActivityType.ActivityIxvelioContent:
+                    case ActivityType.IxvelioContent:
                         var result = await ActivityIxvelioContent.Create(activityModel.JsonProperties);
                         if (result != null)
                         {
@@ -238,7 +238,7 @@ namespace CyriLia.Framework.Manager.Learning
                             await Download(result);
                         }
                         break;
-                    case ActivityType.ActivityWebContent:
+                    case ActivityType.HtmlContent:
                         await Download(activityModel);
                         break;
                 }
@@ -280,7 +280,7 @@ namespace CyriLia.Framework.Manager.Learning
             {
                 // Only content activities remove anything from disk; extracted web-content folders
                 // stay in place.
-                if (activityModel.Type == ActivityType.ActivityIxvelioContent)
+                if (activityModel.Type == ActivityType.IxvelioContent)
                 {
                     var result = await ActivityIxvelioContent.Create(activityModel.JsonProperties);
                     if (result != null)
@@ -327,11 +327,11 @@ namespace CyriLia.Framework.Manager.Learning
 
             var allActivities = offer == null ? await repository.Execute<ActivityModel>(a => a.CredentialLevelFk == activeLevel.Id &&
             ids.Contains(a.ContentId) &&
-            (a.Type == ActivityType.ActivityIxvelioContent || a.Type == ActivityType.ActivityWebContent)) :
+            (a.Type == ActivityType.IxvelioContent || a.Type == ActivityType.HtmlContent)) :
             await repository.Execute<ActivityModel>(a =>
             a.OfferServerId == offer.ServerId && a.CredentialLevelFk == activeLevel.Id &&
             ids.Contains(a.ContentId) &&
-            (a.Type == ActivityType.ActivityIxvelioContent || a.Type == ActivityType.ActivityWebContent));
+            (a.Type == ActivityType.IxvelioContent || a.Type == ActivityType.HtmlContent));
 
             // An activity counts as downloaded only when a downloaded edition matches its content.
             // The edition must also have the same publisher or a publisher id of 0, which matches
@@ -376,10 +376,10 @@ namespace CyriLia.Framework.Manager.Learning
             }
 
             var allActivities = offeServerId == -1 ? await repository.Execute<ActivityModel>(a =>
-            a.CredentialLevelFk == activeLevel.Id && (a.Type == ActivityType.ActivityIxvelioContent || a.Type == ActivityType.ActivityWebContent))
+            a.CredentialLevelFk == activeLevel.Id && (a.Type == ActivityType.IxvelioContent || a.Type == ActivityType.HtmlContent))
             .ConfigureAwait(false) :
             await repository.Execute<ActivityModel>(a =>
-            a.OfferServerId == offeServerId && a.CredentialLevelFk == activeLevel.Id && (a.Type == ActivityType.ActivityIxvelioContent || a.Type == ActivityType.ActivityWebContent))
+            a.OfferServerId == offeServerId && a.CredentialLevelFk == activeLevel.Id && (a.Type == ActivityType.IxvelioContent || a.Type == ActivityType.HtmlContent))
             .ConfigureAwait(false);
 
             var editionsOk = allActivities.FindAll(a => {
@@ -425,7 +425,7 @@ namespace CyriLia.Framework.Manager.Learning
         public async Task<string> ActivityLocalPath(IActivityModel model)
         {
             // Only web-content activities have a local path; every other type gives null.
-            if (model.Type != ActivityType.ActivityWebContent)
+            if (model.Type != ActivityType.HtmlContent)
             {
                 return null;
             }
@@ -459,7 +459,7 @@ namespace CyriLia.Framework.Manager.Learning
 
             // Edition changes are reported only on progress messages that have reached 100;
             // smaller progress steps raise no activity event.
-            if (ixvelioMessageDownload?.Type == IxvelioMessageDownloadProgressType.Progress && model != null &&
+            if (ixvelioMessageDownload?.Type == IxvelioMessageDownloadProgressType.EditionProgressUpdated && model != null &&
                 model.DownloadProgress >= 100)
             {
                 NotifyDownloadStatus(model);
@@ -522,7 +522,7 @@ namespace CyriLia.Framework.Manager.Learning
             alert.OptionListen += async (Components.Primitive.ICoreAlertView a,
                 Components.Primitive.AlertButtonResult button) =>
             {
-                if (button != Components.Primitive.AlertButtonResult.Ok)
+                if (button != Components.Primitive.AlertButtonResult.Positive)
                 {
                     return;
                 }
@@ -567,7 +567,7 @@ namespace CyriLia.Framework.Manager.Learning
 
         private async Task Download(IActivityModel model)
         {
-            if (model.Type != ActivityType.ActivityWebContent)
+            if (model.Type != ActivityType.HtmlContent)
             {
                 return;
             }
@@ -587,8 +587,8 @@ namespace CyriLia.Framework.Manager.Learning
             }
 
             var args = Mvx.IoCProvider.Resolve<IDownloadArgs>();
-            args.Type = DownloadType.File;
-            args.Method = DownloadMethod.GetFile;
+            args.Type = DownloadType.InDisk;
+            args.Method = DownloadMethod.GET;
             args.Url = result.ZipContent;
             args.DownloadId = model.Token();            
             args.SaveFileName = folder + ".zip";

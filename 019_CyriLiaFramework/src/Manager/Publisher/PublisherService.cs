@@ -72,10 +72,10 @@ namespace CyriLia.Framework.Manager.Publisher
 
         public async Task<IList<IPublisherModel>> LocalPublishers(VisibilityType type)
         {
-            // With no active level, or when Everyone is requested, the Everyone level decides
+            // With no active level, or when Public is requested, the Everyone level decides
             // which local publishers are visible.
             var activeLvl = await authService.ActiveLevel().ConfigureAwait(false);
-            if (activeLvl == null || type == VisibilityType.Everyone)
+            if (activeLvl == null || type == VisibilityType.Public)
             {
                 activeLvl = await authService.EveryoneLevel().ConfigureAwait(false);
             }
@@ -137,7 +137,7 @@ namespace CyriLia.Framework.Manager.Publisher
             // The level must match the one LocalPublishers resolves, or synced publishers would
             // not be found offline.
             var activeLvl = await authService.ActiveLevel().ConfigureAwait(false);
-            if (activeLvl == null || type == VisibilityType.Everyone)
+            if (activeLvl == null || type == VisibilityType.Public)
             {
                 activeLvl = await authService.EveryoneLevel().ConfigureAwait(false);
             }
@@ -277,14 +277,14 @@ namespace CyriLia.Framework.Manager.Publisher
                 return null;
             }
             var args = await urlService.Convert(service);
-            args.Type = DownloadType.Json;
-            args.Method = DownloadMethod.Get;
+            args.Type = DownloadType.InMemory;
+            args.Method = DownloadMethod.GET;
             args.Callback = callback;
             if (customParams != null)
             {
                 foreach (string key in customParams.Keys)
                 {
-                    args.AddParameter(key, customParams[key], ParameterType.GetParameter);
+                    args.AddParameter(key, customParams[key], ParameterType.GetOrPost);
                 }
             }
             // If the download manager never invokes the callback, the awaited task never
@@ -294,11 +294,11 @@ namespace CyriLia.Framework.Manager.Publisher
         }
 
         /// <summary>
-        /// fromCategory picks the by-category endpoint; type picks the Everyone or Private variant.
+        /// fromCategory picks the by-category endpoint; type picks the Public or Private variant.
         /// </summary>
         private async Task<IUrlServiceModel> GetService(VisibilityType type, bool fromCategory)
         {
-            if (type == VisibilityType.Everyone)
+            if (type == VisibilityType.Public)
             {
                 return await urlService.ServiceInfo(fromCategory ? ServiceType.ApiUrl_Publishers_By_Catagory_Everyone : ServiceType.ApiUrl_Library_Publishers_Everyone);
             }
@@ -333,12 +333,12 @@ namespace CyriLia.Framework.Manager.Publisher
             try
             {
                 var args = await urlService.Convert(service);
-                args.Type = DownloadType.Json;
+                args.Type = DownloadType.InMemory;
                 // filter must not be null here; a null filter would throw and be caught below,
                 // returning an empty list.
                 foreach (string key in filter.Keys)
                 {
-                    args.AddParameter(key, filter[key], ParameterType.GetParameter);
+                    args.AddParameter(key, filter[key], ParameterType.GetOrPost);
                 }
                 var downloadResult = await downloadManager.Execute(args);
                 if (!downloadResult.ResponseSuccess)

@@ -45,7 +45,7 @@ namespace CyriLia.Framework.Manager.Rating
         public List<TaskRequirements> Requirements { get; set; } = new List<TaskRequirements>
         {
             TaskRequirements.Internet,
-            TaskRequirements.ActiveUser
+            TaskRequirements.LoggedIn
         };
 
         public RatingService(IAuthService authService, IRepository repository, ITaskService taskService, IUrlService urlService, IDownloadManager downloadManager)
@@ -203,8 +203,8 @@ namespace CyriLia.Framework.Manager.Rating
                 return null;
 
             var downloadArgs = await urlService.Convert(serviceModel).ConfigureAwait(false);
-            // The download type is forced to Public whatever Convert produced.
-            downloadArgs.Type = DownloadType.Public;
+            // The download type is forced to InMemory whatever Convert produced.
+            downloadArgs.Type = DownloadType.InMemory;
 
             var downloadResult = await downloadManager.Execute(downloadArgs);
 
@@ -241,8 +241,8 @@ namespace CyriLia.Framework.Manager.Rating
             // host leaves only the path.
             args.Url = host + $"/users/publications/{rating.EditionIsbn}/ratings.json";
             args.AddParameter("rating[rvalue]", rating.RatingValue);
-            args.Method = DownloadMethod.Post;
-            args.Type = DownloadType.Public;
+            args.Method = DownloadMethod.POST;
+            args.Type = DownloadType.InMemory;
             var info = await downloadManager.Execute(args);
             if (info.ResponseSuccess)
             {
@@ -270,7 +270,7 @@ namespace CyriLia.Framework.Manager.Rating
                 level = await authService.ActiveLevel();
             
             var args = Mvx.IoCProvider.Resolve<IDownloadArgs>();
-            args.Type = DownloadType.Public;
+            args.Type = DownloadType.InMemory;
             args.TimeOut = 10;
 
             var auth = level.TokenType + " " + level.Token;

@@ -164,7 +164,7 @@ namespace CyriLia.Framework.Manager.RichPacks
                 await ResetDownloadStatus(editionModel.Id);
             }
             else if (o is IIxvelioMessageUserInteraction m
-                && (m.Type == IxvelioMessageUserInteractionType.Logout || m.Type == IxvelioMessageUserInteractionType.SignInUpForm || m.Type == IxvelioMessageUserInteractionType.ApplicationEnterBackground))
+                && (m.Type == IxvelioMessageUserInteractionType.Logout || m.Type == IxvelioMessageUserInteractionType.SignInUpForm || m.Type == IxvelioMessageUserInteractionType.AppInBackground))
             {
                 // Leaving the session or going to background drops all parsed configurations; they
                 // are rebuilt from disk on the next load.
@@ -175,7 +175,7 @@ namespace CyriLia.Framework.Manager.RichPacks
         private void NotifyPageDownloaded(IPageModel page)
         {
             IXVELIOMessageProgressDownload
-                .Create(IxvelioMessageDownloadProgressType.Finished, page)
+                .Create(IxvelioMessageDownloadProgressType.FinishDowloadPage, page)
                 .Send();
 
             PagesDownloaded?.Invoke(page);
@@ -191,11 +191,11 @@ namespace CyriLia.Framework.Manager.RichPacks
             // -1 means every edition; any other value limits the reset to that edition's pages.
             if (editionId == -1)
             {
-                pageModels = await repository.Execute<PageModel>(model => model.DownloadStatus != EditionDownloadStatus.Complete);
+                pageModels = await repository.Execute<PageModel>(model => model.DownloadStatus != EditionDownloadStatus.Downloaded);
             }
             else
             {
-                pageModels = await repository.Execute<PageModel>(model => model.DownloadStatus != EditionDownloadStatus.Complete
+                pageModels = await repository.Execute<PageModel>(model => model.DownloadStatus != EditionDownloadStatus.Downloaded
                                                                             && model.EditionFK == editionId);
             }
 
@@ -356,12 +356,12 @@ namespace CyriLia.Framework.Manager.RichPacks
                         {
                             avoidDuplication.Add(page.RichPack, page);
 
-                            if (page.DownloadStatus == EditionDownloadStatus.Complete)
+                            if (page.DownloadStatus == EditionDownloadStatus.Downloaded)
                             {
                                 toEnd.Add(page);
                             }
-                            else if (page.DownloadStatus == EditionDownloadStatus.None
-                                    || page.DownloadStatus == EditionDownloadStatus.Failed
+                            else if (page.DownloadStatus == EditionDownloadStatus.Undefined
+                                    || page.DownloadStatus == EditionDownloadStatus.DownloadFailed
                                     || page.DownloadStatus == EditionDownloadStatus.Canceled)
                             {
                                 // Pages never started or left failed or canceled are marked for a
@@ -440,7 +440,7 @@ namespace CyriLia.Framework.Manager.RichPacks
                     // DownloadRequest time is saved.
                     if (oldStatus != newStatus.DownloadStatus || newStatus.DownloadStatus == EditionDownloadStatus.Waiting)
                     {
-                        if (oldStatus != EditionDownloadStatus.Complete && newStatus.DownloadStatus == EditionDownloadStatus.Complete)
+                        if (oldStatus != EditionDownloadStatus.Downloaded && newStatus.DownloadStatus == EditionDownloadStatus.Downloaded)
                         {
                             pageResult.PagesDownloaded.Add(newStatus);
                         }
@@ -549,7 +549,7 @@ namespace CyriLia.Framework.Manager.RichPacks
             // touching disk or repository.
             if (!string.IsNullOrEmpty(page.Layout))
             {
-                page.DownloadStatus = EditionDownloadStatus.Complete;
+                page.DownloadStatus = EditionDownloadStatus.Downloaded;
                 return page;
             }
 
@@ -602,7 +602,7 @@ namespace CyriLia.Framework.Manager.RichPacks
             }
             else
             {
-                newPage.DownloadStatus = EditionDownloadStatus.Complete;
+                newPage.DownloadStatus = EditionDownloadStatus.Downloaded;
             }
 
             return newPage;
@@ -619,7 +619,7 @@ namespace CyriLia.Framework.Manager.RichPacks
 
             var newPages = await UpdatePacksWithStatus(pageModelUpdated, pageModelUpdated.DownloadStatus);
 
-            if (pageModelUpdated.DownloadStatus == EditionDownloadStatus.Complete)
+            if (pageModelUpdated.DownloadStatus == EditionDownloadStatus.Downloaded)
             {
                 newPages.ForEach(NotifyPageDownloaded);
             }
@@ -840,17 +840,17 @@ namespace CyriLia.Framework.Manager.RichPacks
             {
                 log.DebugFormat("cancelado download, pois a url não é via http");
 
-                // A non-http base frees the slot and resets the pages to None, so they do not come
+                // A non-http base frees the slot and resets the pages to Undefined, so they do not come
                 // back as Waiting in this loop.
                 await RemoveInQueue(page);
-                await UpdatePacksWithStatus(page, EditionDownloadStatus.None);
+                await UpdatePacksWithStatus(page, EditionDownloadStatus.Undefined);
 
                 PostVerifyQueue();
 
                 return;
             }
 
-            args.Type = DownloadType.RichPack;
+            args.Type = DownloadType.InDisk;
             args.Method = DownloadMethod.HEAD;
             args.DownloadId = await page.PageToken();
             args.SaveFileName = editionService.RichPackTempLocalPath(page);
@@ -931,13 +931,13 @@ namespace CyriLia.Framework.Manager.RichPacks
                 }
 
                 var message = new List<object> { result, page };
-                IxvelioMessageUserInteraction.Create(IxvelioMessageUserInteractionType.NewRichPackDownloaded, message).Send();
+                IxvelioMessageUserInteraction.Create(IxvelioMessageUserInteractionType.RichPackDownloaded, message).Send();
             }
             else if (currentPage != null && currentPage.DownloadStatus != EditionDownloadStatus.Canceled)
             {
-                // Canceled pages are left canceled; other failures are marked Failed so a later
+                // Canceled pages are left canceled; other failures are marked DownloadFailed so a later
                 // reset can queue them again.
-                await UpdatePacksWithStatus(page, EditionDownloadStatus.Failed);
+                await UpdatePacksWithStatus(page, EditionDownloadStatus.DownloadFailed);
             }
 
             PostVerifyQueue();

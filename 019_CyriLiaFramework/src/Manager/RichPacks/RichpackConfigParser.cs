@@ -544,10 +544,10 @@ namespace CyriLia.Framework.Manager.RichPacks
                     {
                         ComponentActionType type;
                         // Enum.TryParse is case-sensitive and leaves the default enum value on
-                        // failure, so unknown types are dropped only if that default is NoAction.
+                        // failure, so unknown types are dropped only if that default is Undefined.
                         Enum.TryParse<ComponentActionType>(eventEffect.GetAttributeValue("type"), out type);
 
-                        if (type != ComponentActionType.NoAction)
+                        if (type != ComponentActionType.Undefined)
                         {
                             string selector = eventEffect.GetAttributeValue("selector");
                             // A missing delay converts to 0.
@@ -626,9 +626,9 @@ namespace CyriLia.Framework.Manager.RichPacks
                     desc.SubjectStyle.Hidden = Convert.ToBoolean(xSubjectStyle.GetAttributeValue("hidden"));
                     desc.SubjectStyle.Size = Convert.ToInt32(xSubjectStyle.GetAttributeValue("size"));
 
-                    // Only the exact lowercase "fullscreen" selects Sticky. Any other value
-                    // selects Scrollable, and a missing mode attribute throws.
-                    image.Mode = styles.GetAttributeValue("mode").Equals("fullscreen") ? StyleMode.Sticky : StyleMode.Scrollable;
+                    // Only the exact lowercase "fullscreen" selects Fullscreen. Any other value
+                    // selects Other, and a missing mode attribute throws.
+                    image.Mode = styles.GetAttributeValue("mode").Equals("fullscreen") ? StyleMode.Fullscreen : StyleMode.Other;
                     image.Description = desc;
 
                     var xBg = styles.GetElement("background");
@@ -696,7 +696,7 @@ namespace CyriLia.Framework.Manager.RichPacks
                     }
 
                     // The mode match here ignores case, unlike the plain image case.
-                    image.Mode = styles?.GetAttributeValue("mode")?.ToLower()?.Equals("fullscreen") == true ? StyleMode.Sticky : StyleMode.Scrollable;
+                    image.Mode = styles?.GetAttributeValue("mode")?.ToLower()?.Equals("fullscreen") == true ? StyleMode.Fullscreen : StyleMode.Other;
                     image.Description = desc;
 
                     var xBg = styles.GetElement("background");
@@ -886,9 +886,9 @@ namespace CyriLia.Framework.Manager.RichPacks
         internal TapEventType ExtractTapEventType(XElement element)
         {
             string t = element.GetAttributeValue("type");
-            TapEventType result = TapEventType.Undefined;
+            TapEventType result = TapEventType.Unknown;
             // On a failed parse TryParse sets result to the enum's default value, overwriting the
-            // Undefined set above. Matching is case-sensitive.
+            // Unknown set above. Matching is case-sensitive.
             Enum.TryParse<TapEventType>(t, out result);
             return result;
         }

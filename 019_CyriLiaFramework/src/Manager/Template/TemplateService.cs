@@ -174,7 +174,7 @@ namespace CyriLia.Framework.Manager.Template
         {
             var initFile = "index.html";
             var downloadIfNecessary = true;
-            if (subType == SubTypeTemplates.Fixed)
+            if (subType == SubTypeTemplates.FixedMenu)
             {
                 initFile = "index_fixed.html";
                 downloadIfNecessary = false;
@@ -438,7 +438,7 @@ namespace CyriLia.Framework.Manager.Template
                 await fileSystem.Directory.Delete(path, true);
             }
 
-            args.Type = DownloadType.File;
+            args.Type = DownloadType.InDisk;
             args.SaveFileName = path;
             args.DownloadId = serviceName;
             var result = await downloadManager.Execute (args);
@@ -491,14 +491,14 @@ namespace CyriLia.Framework.Manager.Template
 
         private SystemMessageType SystemMessageFromConfig(ConfigType config)
         {
-            var systemType = SystemMessageType.ShelfTemplate;
+            var systemType = SystemMessageType.ShelfTemplateUpdated;
             switch (config)
             {
                 case ConfigType.MenuTemplate:
-                    systemType = SystemMessageType.MenuTemplate;
+                    systemType = SystemMessageType.MenuTemplateUpdated;
                     break;
                 case ConfigType.EpubWatermarkTemplate :
-                    systemType = SystemMessageType.EpubWatermarkTemplate;
+                    systemType = SystemMessageType.MenuEpubTemplateUpdated;
                     break;
             }
 

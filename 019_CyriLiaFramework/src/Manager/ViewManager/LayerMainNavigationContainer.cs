@@ -264,7 +264,7 @@ namespace CyriLia.Framework.Manager.ViewManager
             // Pressing the alert's first button closes the whole player through Model.Close.
             view.OptionListen = async (ICoreAlertView arg1, AlertButtonResult arg2) =>
             {
-                if (arg2 == AlertButtonResult.Button1Pressed)
+                if (arg2 == AlertButtonResult.Positive)
                 {
                     Close();
                 }
@@ -396,7 +396,7 @@ namespace CyriLia.Framework.Manager.ViewManager
             // Hiding slides the lesson area down to the container height, off the bottom; showing
             // slides it to the main plugin's top margin.
             int topAnimation = hidden ? rect.Height : DeviceInfo.AdjustDpi(Plugin.MarginTop);
-            Contents.View.ApplyAnimation(new CoreViewAnimation { FloatValue =  topAnimation, Type = CoreViewAnimationType.Top });
+            Contents.View.ApplyAnimation(new CoreViewAnimation { FloatValue =  topAnimation, Type = CoreViewAnimationType.AxisY });
         }
 
         private void SideMenuShowOrHideContent(ICoreRect rect)
@@ -433,7 +433,7 @@ namespace CyriLia.Framework.Manager.ViewManager
                     animations.Add(new CoreViewAnimation()
                     {
                         FloatValue = DeviceInfo.AdjustDpi(customRect.X),
-                        Type = CoreViewAnimationType.Left
+                        Type = CoreViewAnimationType.AxisX
                     });
                 }
 
@@ -442,7 +442,7 @@ namespace CyriLia.Framework.Manager.ViewManager
                     animations.Add(new CoreViewAnimation()
                     {
                         FloatValue = DeviceInfo.AdjustDpi(customRect.Y),
-                        Type = CoreViewAnimationType.Top
+                        Type = CoreViewAnimationType.AxisY
                     });
                 }
 
@@ -476,7 +476,7 @@ namespace CyriLia.Framework.Manager.ViewManager
                 int leftAnimationValue = hidden ? leftMargin - width : leftMargin + width;
 
 
-                animations.Add(new CoreViewAnimation() { FloatValue = leftAnimationValue, Type = CoreViewAnimationType.Left });
+                animations.Add(new CoreViewAnimation() { FloatValue = leftAnimationValue, Type = CoreViewAnimationType.AxisX });
                 animations.Add(new CoreViewAnimation() { FloatValue = width, Type = CoreViewAnimationType.Width });
 
                 SideMenu.View.ApplyAnimations(animations);
@@ -765,7 +765,7 @@ namespace CyriLia.Framework.Manager.ViewManager
             // Types not listed here, and a null model, give null.
             switch (model?.Type)
             {
-                case ActivityType.Ixvelio:
+                case ActivityType.IxvelioContent:
 
                     var ixvelio = Mvx.IoCProvider.Resolve<ILayerIxvelioContent>();
 

@@ -203,7 +203,7 @@ namespace CyriLia.Framework.Manager.Watermark
             var downloadArgs = MvvmCross.Mvx.IoCProvider.Resolve<Net.IDownloadArgs>();
             var tempPath = localPath + ".temp";
             downloadArgs.Url = url;
-            downloadArgs.Type = Net.DownloadType.File;
+            downloadArgs.Type = Net.DownloadType.InDisk;
             downloadArgs.Method = Net.DownloadMethod.GET;
             downloadArgs.SaveFileName = tempPath;
             var result = await dowloader.Execute (downloadArgs);

@@ -10,7 +10,9 @@ namespace CyriLia.Framework.Components.Reader
 	public enum ChoiceType
 	{
 		Single,
-		Multiple
+		Multiple,
+		Bookmark,
+		StatePage
 	}
 
     /// <summary>

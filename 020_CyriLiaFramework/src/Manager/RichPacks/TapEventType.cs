@@ -5,6 +5,7 @@ namespace CyriLia.Framework.Manager.RichPacks
     /// </summary>
     public enum TapEventType
     {
-        Unknown, Close, CloseAll, Event, Dynamic, Video, Audio, Link, Share, ShareFacebook, ShareTwitter, ShareEmail, NextState, PreviousState, ChangeState
+        Unknown, Close, CloseAll, Event, Dynamic, Video, Audio, Link, Share, ShareFacebook, ShareTwitter, ShareEmail, NextState, PreviousState, ChangeState,
+        Id, Next, Previous, SAudio, SCloseAll, SCloseCurrent, SContentMessage, SContext, SEvent, SFileHotspot, SHotSpot, SLink, SNumberQuiz, SPageChange, SPageDynamic, STextQuiz, SVideo
     }
 }

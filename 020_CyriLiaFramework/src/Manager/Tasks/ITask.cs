@@ -25,6 +25,6 @@ namespace CyriLia.Framework.Manager.Tasks
     /// </summary>
     public enum TaskRequirements
     {
-        Undefined, Internet, LoggedIn
+        Undefined, Internet, LoggedIn, NOTIFICATION
     }
 }

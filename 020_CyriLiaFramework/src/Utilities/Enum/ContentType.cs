@@ -10,6 +10,10 @@ namespace CyriLia.Framework.Utilities.Enum
         Video,
         Epub,
         Html,
-        VideoConference
+        VideoConference,
+        Pdf,
+        Normal,
+        Controlled,
+        Tablet
     }
 }

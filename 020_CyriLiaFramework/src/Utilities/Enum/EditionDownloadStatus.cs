@@ -38,6 +38,10 @@ namespace CyriLia.Framework.Utilities.Enum
         /// <summary>
         /// Falhou ao baixar os dados da edição
         /// </summary>
-        DownloadFailed
+        DownloadFailed,
+        Canceled,
+        Deleted,
+        NotDownloaded,
+        WaitingForDownloadFirstTime
     }
 }

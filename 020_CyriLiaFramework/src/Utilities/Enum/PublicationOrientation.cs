@@ -10,5 +10,7 @@ namespace CyriLia.Framework.Utilities.Enum
         PortraitAndLandscape,
         Undefined,
         LandscapeDoublePage,
+        Automatic,
+        Universal,
     }
 }

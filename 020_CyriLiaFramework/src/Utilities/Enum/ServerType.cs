@@ -5,6 +5,7 @@ namespace CyriLia.Framework.Utilities.Enum
     /// </summary>
     public enum ServerType
     {
-        Underfined, Sunflower, Cactus, Library, Learning, Manager
+        Underfined, Sunflower, Cactus, Library, Learning, Manager,
+        Default, Gamification, NoAuth, Open, OpenAPI, Production, ProductionFifthCore, SistemasWebLibraryServer, SistemasWebPrincipalServer, TestServer
     }
 }

@@ -94,13 +94,13 @@ namespace CyriLia.Framework.Model
             // expects these exact strings.
             switch (ColorStyle)
             {
-                case EpubColorStyle.none:
+                case EpubColorStyle.None:
                     return "setColorStyle('none')";
-                case EpubColorStyle.white:
+                case EpubColorStyle.White:
                     return "setColorStyle('branco')";
-                case EpubColorStyle.black:
+                case EpubColorStyle.Black:
                     return "setColorStyle('preto')";
-                case EpubColorStyle.sepia:
+                case EpubColorStyle.Sepia:
                     return "setColorStyle('sepia')";
                 default:
                     break;
@@ -142,16 +142,16 @@ namespace CyriLia.Framework.Model
 
         public string GetBackgroundColorForColorStyle()
         {
-            // none and white share the same background; an unlisted enum value gives null, so
+            // None and White share the same background; an unlisted enum value gives null, so
             // callers must handle it.
             switch (ColorStyle)
             {
-                case EpubColorStyle.none:
-                case EpubColorStyle.white:
+                case EpubColorStyle.None:
+                case EpubColorStyle.White:
                     return "#FFFFFF";
-                case EpubColorStyle.black:
+                case EpubColorStyle.Black:
                     return "#000000";
-                case EpubColorStyle.sepia:
+                case EpubColorStyle.Sepia:
                     return "#B9AE9A";
                 default:
                     break;
@@ -164,12 +164,12 @@ namespace CyriLia.Framework.Model
             // Text colour is paired with the background above, light on dark and dark on light.
             switch (ColorStyle)
             {
-                case EpubColorStyle.none:
-                case EpubColorStyle.white:
+                case EpubColorStyle.None:
+                case EpubColorStyle.White:
                     return "#000000";
-                case EpubColorStyle.black:
+                case EpubColorStyle.Black:
                     return "#FFFFFF";
-                case EpubColorStyle.sepia:
+                case EpubColorStyle.Sepia:
                     return "#333332";
                 default:
                     break;
@@ -284,9 +284,9 @@ namespace CyriLia.Framework.Model
             if (Repository != null && MessageModel != null)
             {
                 // The save is awaited before the message is sent, so listeners receiving
-                // UpdateModel see a row already written.
+                // Updated see a row already written.
                 await Repository.Update(this);
-                MessageModel.Type = MessageModelType.UpdateModel;
+                MessageModel.Type = MessageModelType.Updated;
                 MessageModel.Model = this;
                 MessageModel.Send();
             }

@@ -42,7 +42,7 @@ namespace Manager.Api.Service
         /// Built only from the local store of downloaded editions, not from a remote fetch, so it
         /// works without the catalogue service.
         /// </summary>
-        [ServiceApi(PathName = "/publications/downloaded.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/publications/downloaded.json", Method = DownloadMethod.GET)]
 		public async Task<object> PublicationsDownloaded(ServiceApiAttribute service)
 		{
 			string result = "";
@@ -77,7 +77,7 @@ namespace Manager.Api.Service
 			return result;
 		}
 
-        [ServiceApi(PathName = "/publications/{publicationId}.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/publications/{publicationId}.json", Method = DownloadMethod.GET)]
         public async Task<object> PublicPublicationInfo(ServiceApiAttribute service)
         {
             var result = await ReplaceRemoteReferencesToLocal(service, TimeSpan.FromMinutes(5)) as string;
@@ -98,7 +98,7 @@ namespace Manager.Api.Service
             return result;
         }
         
-        [ServiceApi(PathName = "/{routeType}/publications/{publicationId}.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/{routeType}/publications/{publicationId}.json", Method = DownloadMethod.GET)]
         public async Task<object> PublicationInfo(ServiceApiAttribute service)
         {
             var result = await ReplaceRemoteReferencesToLocal(service, TimeSpan.FromMinutes(5)) as string;
@@ -115,7 +115,7 @@ namespace Manager.Api.Service
             }
             return result;
         }
-        [ServiceApi(PathName = "/group/{publicationId}/publications.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/group/{publicationId}/publications.json", Method = DownloadMethod.GET)]
         public async Task<object> GroupPublication(ServiceApiAttribute service)
         {
             var result = await ReplaceRemoteReferencesToLocal(service, TimeSpan.FromMinutes(5)) as string;
@@ -137,76 +137,76 @@ namespace Manager.Api.Service
         /// The listing routes pass their route segment through so visibility is marked per area;
         /// the public listing fixes it to public.
         /// </summary>
-        [ServiceApi(PathName = "/{routeType}/publications/pages/{pageId}.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/{routeType}/publications/pages/{pageId}.json", Method = DownloadMethod.GET)]
         public Task<object> PublicationsPaginable(ServiceApiAttribute service, string routeType)
         {
             return ListEditionsResult(service, routeType);
         }
-        [ServiceApi(PathName = "/publications.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/publications.json", Method = DownloadMethod.GET)]
         public Task<object> PublicPublications(ServiceApiAttribute service)
         {
             return ListEditionsResult(service, "public");
         }
-        [ServiceApi(PathName = "/{routeType}/publications.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/{routeType}/publications.json", Method = DownloadMethod.GET)]
         public Task<object> Publications(ServiceApiAttribute service, string routeType)
         {
             return ListEditionsResult(service, routeType);
         }
 
-        [ServiceApi(PathName = "/{routeType}/publications/search.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/{routeType}/publications/search.json", Method = DownloadMethod.GET)]
         public Task<object> PublicationsSearch(ServiceApiAttribute service, string routeType)
         {
             return ListEditionsResult(service, routeType);
         }
-        [ServiceApi(PathName = "/{routeType}/publications/facetable/search.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/{routeType}/publications/facetable/search.json", Method = DownloadMethod.GET)]
         public Task<object> PublicationsSearchFacetable(ServiceApiAttribute service, string routeType)
         {
             return ListEditionsResult(service, routeType);
         }
-        [ServiceApi(PathName = "/{routeType}/providers/publisher/publications/search.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/{routeType}/providers/publisher/publications/search.json", Method = DownloadMethod.GET)]
         public Task<object> PublicationsSearchPublisher(ServiceApiAttribute service, string routeType)
         {
             return ListEditionsResult(service, routeType);
         }
-        [ServiceApi(PathName = "/{routeType}/providers/publisher_v2/publications/v2/search.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/{routeType}/providers/publisher_v2/publications/v2/search.json", Method = DownloadMethod.GET)]
         public Task<object> PublicationsSearchPublisherV2(ServiceApiAttribute service, string routeType)
         {
             return ListEditionsResult(service, routeType);
         }
 
-        [ServiceApi(PathName = "/{routeType}/publications/v3/search.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/{routeType}/publications/v3/search.json", Method = DownloadMethod.GET)]
         public Task<object> PublicationsSearchPublisherv3(ServiceApiAttribute service, string routeType)
         {
             return ListEditionsResult(service, routeType);
         }
 
 
-        [ServiceApi(PathName = "/{routeType}/categories/{categoryId}/publications.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/{routeType}/categories/{categoryId}/publications.json", Method = DownloadMethod.GET)]
         public Task<object> PublicationsFromCategory(ServiceApiAttribute service, string routeType)
         {
             return ListEditionsResult(service, routeType);
         }
-        [ServiceApi(PathName = "/{routeType}/authors/{authorsId}/publications.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/{routeType}/authors/{authorsId}/publications.json", Method = DownloadMethod.GET)]
         public Task<object> PublicationsFromAuthor(ServiceApiAttribute service, string routeType)
         {
             return ListEditionsResult(service, routeType);
         }
-        [ServiceApi(PathName = "/{routeType}/categories/{categoryId}/publications/{page}.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/{routeType}/categories/{categoryId}/publications/{page}.json", Method = DownloadMethod.GET)]
         public Task<object> PublicationsFromCategoryWithPage(ServiceApiAttribute service, string routeType)
         {
             return ListEditionsResult(service, routeType);
         }
-        [ServiceApi(PathName = "/{routeType}/categories/{categoryId}/publications/pages/{page}.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/{routeType}/categories/{categoryId}/publications/pages/{page}.json", Method = DownloadMethod.GET)]
         public Task<object> PublicationsFromCategoryWithPageV2(ServiceApiAttribute service, string routeType)
         {
             return ListEditionsResult(service, routeType);
         }
-        [ServiceApi(PathName = "/{routeType}/publications/search.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/{routeType}/publications/search.json", Method = DownloadMethod.GET)]
         public Task<object> Search(ServiceApiAttribute service, string routeType)
         {
             return ListEditionsResult(service, routeType);
         }
-        [ServiceApi(PathName = "/{routeType}/interests/publications.json", Method = DownloadMethod.GET_JSON)]
+        [ServiceApi(PathName = "/{routeType}/interests/publications.json", Method = DownloadMethod.GET)]
         public Task<object> PublicationsFromInterests(ServiceApiAttribute service, string routeType)
         {
             return ListEditionsResult(service, routeType);

@@ -27,7 +27,7 @@ namespace Manager.Api.Service
         /// Handles POST "/users/sign_in.json". The "user" parameter must hold JSON with login and
         /// password members; a missing parameter or member throws rather than returning null.
         /// </summary>
-        [ServiceApi(PathName = "/users/sign_in.json", Method = DownloadMethod.Post)]
+        [ServiceApi(PathName = "/users/sign_in.json", Method = DownloadMethod.POST)]
         public async Task<object> UserInfo(ServiceApiAttribute service)
         {
             var result = await ReplaceRemoteReferencesToLocal(service);

@@ -53,7 +53,7 @@ namespace CyriLia.Framework.Components.Page.Layers
         private List<IElementAction> HasActionTypeLongPress()
         {
             // Requires Setup to have been called first, since Page is null until then.
-            actionsOptions = this.Page.Actions(ActionType.LongTap);
+            actionsOptions = this.Page.Actions(ActionType.LongPress);
             actionsOptions = actionsOptions.Where(a => a.Enabled()).ToList();
             return actionsOptions;
         }

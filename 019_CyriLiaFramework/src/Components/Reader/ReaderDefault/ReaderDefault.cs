@@ -267,7 +267,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
                 return;
 
             // Data[0] is the PageSetId. The optional data[1] sets animation and defaults to false.
-            if (message.Type == IXVELIOMessageType.ToPageId) {
+            if (message.Type == IXVELIOMessageType.ReaderFindAndShowPageId) {
                 int pageId = Convert.ToInt32(data[0]);
                 bool animated = false;
                 if (data.Length > 1)
@@ -284,9 +284,9 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
                 return;
             }
 
-            if (message.Type == IxvelioMessageUserInteractionType.NextPage) {
+            if (message.Type == IxvelioMessageUserInteractionType.ShowNextPage) {
                 PageNavigation.UpdateCurrentIndex(PageNavigation.CurrentIndex + 1);
-            } else if (message.Type == IxvelioMessageUserInteractionType.PreviousPage) {
+            } else if (message.Type == IxvelioMessageUserInteractionType.ShowPreviousPage) {
                 PageNavigation.UpdateCurrentIndex(PageNavigation.CurrentIndex - 1);
             } else if (message.Type == IxvelioMessageUserInteractionType.OpenTargetPageIndex) {
                 // Data is cast directly to int and used as a group index.
@@ -306,9 +306,9 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
         /// Atualiza as propriedades da navegação com base nas propriedades do reader.
         /// E necessario calcular levando em consideração as margens.
         /// </summary>
-        void UpdateNavigationPosition(InterfaceOrientation newOrientation = InterfaceOrientation.None) {
+        void UpdateNavigationPosition(InterfaceOrientation newOrientation = InterfaceOrientation.Undefined) {
 
-            if (newOrientation == InterfaceOrientation.None) {
+            if (newOrientation == InterfaceOrientation.Undefined) {
                 newOrientation = Orientation;
             }
 
@@ -442,10 +442,10 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
 
             IEditionModel editionModel = await model.Edition();
 
-            // For editions in Both, the supported orientations follow the pages of the focused
+            // For editions in PortraitAndLandscape, the supported orientations follow the pages of the focused
             // page's set and its related set. Only one orientation is locked when every such page
             // is of that orientation.
-            if (editionModel.Orientation == PublicationOrientation.Both) {
+            if (editionModel.Orientation == PublicationOrientation.PortraitAndLandscape) {
                 List<IPageModel> pages = await PagesAvailable(pageModel =>
                     pageModel.PageSetId == model.PageSetId || pageModel.PageSetId == model.Relationship);
                 if (pages.Count == 0) {
@@ -472,7 +472,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
                 } else if (!supportLandscape && supportPortrait) {
                     orientation = InterfaceOrientation.Portrait;
                 } else {
-                    orientation = InterfaceOrientation.Both;
+                    orientation = InterfaceOrientation.Portrait | InterfaceOrientation.Landscape;
                 }
 
                 ReaderViewModel.SupportedOrientations = orientation;
@@ -495,7 +495,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
             if (landscapePages.Count > 0 && portraitPages.Count > 0) {
 
                 // Any orientation can show content here, so the result is always true.
-                ReaderViewModel.SupportedOrientations = InterfaceOrientation.Both;
+                ReaderViewModel.SupportedOrientations = InterfaceOrientation.Portrait | InterfaceOrientation.Landscape;
                 reloadContent = true;
             } else if (landscapePages.Count > 0) {
                 ReaderViewModel.SupportedOrientations = InterfaceOrientation.Landscape;
@@ -531,10 +531,10 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
                     bool supportPortrait = false;
 
                     // A page is added to an orientation's list only if both the page and the
-                    // edition allow that orientation. A page marked Both can therefore appear in
+                    // edition allow that orientation. A page marked PortraitAndLandscape can therefore appear in
                     // both lists.
                     switch (page.Orientation) {
-                        case PublicationOrientation.Both:
+                        case PublicationOrientation.PortraitAndLandscape:
                             supportPortrait = supportLandscape = true;
                             break;
                         case PublicationOrientation.Portrait:
@@ -547,14 +547,14 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
 
                     if (supportPortrait) {
                         if (orientation == PublicationOrientation.Portrait ||
-                            orientation == PublicationOrientation.Both) {
+                            orientation == PublicationOrientation.PortraitAndLandscape) {
                             listPortrait.Add(page);
                         }
                     }
 
                     if (supportLandscape) {
                         if (orientation == PublicationOrientation.Landscape ||
-                            orientation == PublicationOrientation.Both) {
+                            orientation == PublicationOrientation.PortraitAndLandscape) {
                             listLandscape.Add(page);
                         }
                     }

@@ -187,7 +187,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault
                 new CoreViewAnimation
                 {
                     FloatValue = 0,
-                    Type = CoreViewAnimationType.X
+                    Type = CoreViewAnimationType.AxisX
                 },
                 new CoreViewAnimation
                 {
@@ -209,7 +209,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault
                     // Slides out by the full container width so the bar ends entirely off screen,
                     // matching its start position.
                     FloatValue = -barRect.Width,
-                    Type = CoreViewAnimationType.X
+                    Type = CoreViewAnimationType.AxisX
                 },
                 new CoreViewAnimation
                 {

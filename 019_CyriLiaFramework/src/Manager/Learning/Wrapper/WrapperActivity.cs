@@ -44,7 +44,7 @@ namespace CyriLia.Framework.Manager.Learning.Wrapper
             get => (int) Model.Type;
             set
             {
-                var type = ActivityType.None;
+                var type = ActivityType.Undefined;
                 try
                 {
                     // Casting an int to an enum does not check the value, so this catch does not

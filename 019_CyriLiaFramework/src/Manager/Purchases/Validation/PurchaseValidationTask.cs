@@ -22,7 +22,7 @@ namespace CyriLia.Framework.Manager.Purchases.Validation
         public TimeSpan Interval { set; get; } = TimeSpan.FromMinutes(5);
         public List<TaskRequirements> Requirements { set; get; } = new List<TaskRequirements>
         {
-            TaskRequirements.UserLoggedIn
+            TaskRequirements.LoggedIn
         };
 
         public DateTime LastActivity

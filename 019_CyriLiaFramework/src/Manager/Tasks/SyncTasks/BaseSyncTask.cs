@@ -68,8 +68,8 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
             TaskCompletionSource<bool> result = new TaskCompletionSource<bool>();
             
             var downloadArgs = await UrlService.Convert(service).ConfigureAwait(false);
-            downloadArgs.Method = DownloadMethod.GET_HEADER;
-            downloadArgs.Type = DownloadType.TEXT;
+            downloadArgs.Method = DownloadMethod.HEAD;
+            downloadArgs.Type = DownloadType.InMemory;
             downloadArgs.Callback = (info) =>
             {
                 if (!info.ResponseSuccess)
@@ -146,7 +146,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
             }
 
             var downloadArgs = await UrlService.Convert(service);
-            downloadArgs.Type =  DownloadType.TEXT;
+            downloadArgs.Type =  DownloadType.InMemory;
             downloadArgs.Method = DownloadMethod.GET;
             downloadArgs.Callback = callback;
             DownloadManager.Request(downloadArgs);
@@ -169,14 +169,14 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
             }
     
             var downloadArgs = MvvmCross.Mvx.IoCProvider.Resolve<IDownloadArgs>();
-            downloadArgs.Type = DownloadType.TEXT;
+            downloadArgs.Type = DownloadType.InMemory;
             downloadArgs.TimeOut = 10;
             
             var authorizationContent = level.TokenType + " " + level.Token;
             // Removes a space after '=', for example "Bearer x= y" becomes "Bearer x=y".
             authorizationContent = authorizationContent.Replace("= ", "=");
             
-            downloadArgs.AddParameter("Authorization", authorizationContent  , ParameterType.HEADER);
+            downloadArgs.AddParameter("Authorization", authorizationContent  , ParameterType.Header);
             return downloadArgs;
         }
 

@@ -27,7 +27,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
         /// Runs every 45 seconds, only while the user is signed in and online.
         /// </summary>
         public TimeSpan Interval { get; set; } = new TimeSpan(0, 0, 45);
-        public List<TaskRequirements> Requirements { get; set; } = new List<TaskRequirements> { TaskRequirements.Authentication, TaskRequirements.Connectivity };
+        public List<TaskRequirements> Requirements { get; set; } = new List<TaskRequirements> { TaskRequirements.LoggedIn, TaskRequirements.Internet };
 
         public HistoryReadingSyncTask(IUrlService urlService, IDownloadManager downloadManager, IAuthService authService, IRepository repository, IEditionService editionService, ITaskService taskService) : base(urlService, downloadManager, authService, repository, editionService)
         {
@@ -187,7 +187,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
             var args = await DefaultAuthArgs(history);
             args.Url = await Host() + "/users/history_readings.json";
             args.Callback = callback;
-            args.Method = DownloadMethod.Post;
+            args.Method = DownloadMethod.POST;
 
             AddParameters(args, history);
 
@@ -231,7 +231,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
             var args = await DefaultAuthArgs(history);
             args.Url = await Host() + string.Format("/users/history_readings/{0}.json", history.ServerId);
             args.Callback = callback;
-            args.Method = DownloadMethod.Put;
+            args.Method = DownloadMethod.PUT;
 
             AddParameters(args, history);
 
@@ -270,7 +270,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
             // The DELETE request carries no history parameters, only the authorization header.
             args.Url = await Host() + string.Format("/users/history_readings/{0}.json", serverId);
             args.Callback = callback;
-            args.Method = DownloadMethod.Delete;
+            args.Method = DownloadMethod.DELETE;
 
             DownloadManager.Request(args);
 
@@ -300,7 +300,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
             }
 
             var args = Mvx.IoCProvider.Resolve<IDownloadArgs>();
-            args.Type = DownloadType.Text;
+            args.Type = DownloadType.InMemory;
             // The request timeout is set to 10, in whatever unit the download manager uses.
             args.TimeOut = 10;
 
@@ -308,7 +308,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
             // Drops a space that follows '=' in the joined header. For example, "Bearer abc= def"
             // becomes "Bearer abc=def".
             token = token.Replace("= ", "=");
-            args.AddParameter("Authorization", token, ParameterType.HttpHeader);
+            args.AddParameter("Authorization", token, ParameterType.Header);
 
             return args;
         }

@@ -22,7 +22,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
         public List<TaskRequirements> Requirements { get; set; } = new List<TaskRequirements>()
         {
             TaskRequirements.NOTIFICATION,
-            TaskRequirements.AUTHENTICATED_USER
+            TaskRequirements.LoggedIn
         };
 
         /// <summary>

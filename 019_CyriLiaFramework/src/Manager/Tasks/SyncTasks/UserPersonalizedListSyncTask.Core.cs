@@ -26,7 +26,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
         private IRDPMessageModel ModelMessage { get; set; }
         public string Name { get; set; } = "User Personal List Sync";
         public TimeSpan Interval { get; set; } = new TimeSpan(0, 1, 0);
-        public List<TaskRequirements> Requirements { get; set; } = new List<TaskRequirements>() { TaskRequirements.UserLogged, TaskRequirements.Connection };
+        public List<TaskRequirements> Requirements { get; set; } = new List<TaskRequirements>() { TaskRequirements.LoggedIn, TaskRequirements.Internet };
         private SemaphoreSlim SemaphoreSlim = new SemaphoreSlim(1);
 
         public UserPersonalizedListSyncTask(Net.IUrlService urlService, Net.IDownloadManager downloadManager, IAuthService authService, IRepository repository, IEditionService editionService, IUserPersonalizedListService personalListService, IRDPMessageModel modelMessage, ITaskService taskService) : base(urlService, downloadManager, authService, repository, editionService)
@@ -389,7 +389,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
                 activeLevel = await this.AuthService.ActiveLevel().ConfigureAwait(false);
             }
             Net.IDownloadArgs args = Mvx.IoCProvider.Resolve<Net.IDownloadArgs>();
-            args.Type = Net.DownloadType.JSON_GIGYA;
+            args.Type = Net.DownloadType.InMemory;
             // A ten-second timeout. The unit comes from the download manager.
             args.TimeOut = 10;
             //Custom list authentication parameter
@@ -397,7 +397,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
             // Removes the space after '=' in the joined token type and token. For example,
             // "Bearer= abc" becomes "Bearer=abc".
             auth = auth.Replace("= ", "=");
-            args.AddParameter("Authorization", auth, Net.ParameterType.HEADER);
+            args.AddParameter("Authorization", auth, Net.ParameterType.Header);
             return args;
         }
 

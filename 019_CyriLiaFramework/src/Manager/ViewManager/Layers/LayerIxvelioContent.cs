@@ -274,7 +274,7 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
             {
                 // Only the right-hand button reloads the edition; any other choice keeps the
                 // current content.
-                if (button != AlertButtonResult.Right) return;
+                if (button != AlertButtonResult.Positive) return;
 
                 LoadEdition();
             };
@@ -326,7 +326,7 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
             // empty or null list keeps all pages.
             if (FilterSections?.Count > 0)
             {
-                var sections = await Edition.Sections(PublicationOrientation.Both, pages);
+                var sections = await Edition.Sections(PublicationOrientation.PortraitAndLandscape, pages);
 
                 pages = await Filter(sections, FilterSections);
             }
@@ -475,7 +475,7 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
             alert.NegativeLabel = UiMessages.LoadEditionFailButtonCancel;
             alert.OptionListen = (view, selected) =>
             {
-                if (selected == AlertButtonResult.Right)
+                if (selected == AlertButtonResult.Positive)
                 {
                     LoadEdition();
                     return;

@@ -113,9 +113,9 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
 		}
 		public Task<bool> Render(IActivityModel model)
 		{
-			// Only Collection and Learning activities can be shown here; a null model is also
+			// Only Collection and Link activities can be shown here; a null model is also
 			// refused with false.
-			if(model?.Type != ActivityType.Collection && model?.Type != ActivityType.Learning)
+			if(model?.Type != ActivityType.Collection && model?.Type != ActivityType.Link)
 				return Task.FromResult(false);
 
 			ActivityModel = model;
@@ -162,7 +162,7 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
 			{
 				// Orientation is unlocked and the URL loaded; an exception from either is
 				// swallowed, so a failed load leaves the view empty.
-				DeviceInto.OrientationSupported = InterfaceOrientation.Both;
+				DeviceInto.OrientationSupported = InterfaceOrientation.Portrait | InterfaceOrientation.Landscape;
 				((ICDVView)WebView).LoadUrl(Url);
 			}
 			catch (Exception)
@@ -194,10 +194,10 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
 			var uri = "";
 			switch (model.Type)
 			{
-				case ActivityType.Learning:
+				case ActivityType.Link:
 					var link = await ActivityIxvelioLink.Create(model.JsonProperties);
 					uri = link?.Url;
-					// A Learning link that points to a .zip is treated as a packaged collection:
+					// A Link activity that points to a .zip is treated as a packaged collection:
 					// the model's type is changed for good and resolved again.
 					if (link?.Url.EndsWith(".zip", StringComparison.InvariantCulture) == true)
 					{

@@ -7,5 +7,6 @@ namespace CyriLia.Framework.Manager.RichPacks.Events
 public enum ComponentActionType
         {
             Undefined,  OneTap, DoubleTap, SwipeHorizontal, SwipeVertical, DidAppear,
+            CoreReset, CoreSetVariable, CoreToogleState, NextState, ToogleAutoSlide,
         }
 }

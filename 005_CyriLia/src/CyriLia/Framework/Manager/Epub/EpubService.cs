@@ -152,7 +152,7 @@ namespace CyriLia.Framework.Manager.Epub
         private async Task<EpubBookRef> InternalPrepare(IEditionModel model)
         {
             // Only EPUB editions are opened; a null model also returns null.
-            if (model?.ContentType != ContentType.EPUB)
+            if (model?.ContentType != ContentType.Epub)
                 return null;
 
             // A file already on disk is used first; a download happens only when no local file
@@ -280,7 +280,7 @@ namespace CyriLia.Framework.Manager.Epub
                 settings = new EpubSettingsModel();
                 settings.CredentialLevelId = activeLevel.Id;
                 settings.FontLevel = -1;
-                settings.ColorStyle = EpubColorStyle.Default;
+                settings.ColorStyle = EpubColorStyle.None;
                 settings.FontFamily = "";
                 await Repository.Insert(settings).ConfigureAwait(false);
             }
@@ -365,7 +365,7 @@ namespace CyriLia.Framework.Manager.Epub
             var args = InstanceService.Resolve<IDownloadArgs>();
             IRDPDownloadProgressInteraction downloadMessage = null;
             args.Url = model.DirectContentUrl;
-            args.Type = DownloadType.File;
+            args.Type = DownloadType.InDisk;
             args.Method = DownloadMethod.GET;
             args.SaveFileName = savePath;
             // Progress arrives as a fraction from 0 to 1; for example, 0.42 becomes 42 and "42%".

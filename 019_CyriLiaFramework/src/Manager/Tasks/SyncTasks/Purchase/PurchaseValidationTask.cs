@@ -25,7 +25,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks.Purchase
         public List<TaskRequirements> Requirements { get; set; } = new List<TaskRequirements>()
         {
             TaskRequirements.NOTIFICATION,
-            TaskRequirements.AUTHENTICATED_USER
+            TaskRequirements.LoggedIn
         };
 
         public PurchaseValidationTask(

@@ -214,7 +214,7 @@ namespace CyriLia.Framework.iOS.Linked.Manager.Categories
             // result exactly once, or the await below never finishes.
             var result = new TaskCompletionSource<string>();
 
-            args.Type = DownloadType.String;
+            args.Type = DownloadType.InMemory;
             args.Callback = response =>
             {
                 var responseContent = response.Response.Content;

@@ -235,7 +235,7 @@ namespace CyriLia.Framework.Components.Reader.Epub
                 return;
             switch (message.Type)
             {
-                case MessageModelType.Add:
+                case MessageModelType.Inserted:
                     await PrepareHighlights();
                     break;
             }
@@ -288,11 +288,11 @@ namespace CyriLia.Framework.Components.Reader.Epub
             ProgressView.Alpha = 0.1f;
             ProgressView.Hidden(true);
             var animation = InstanceService.Resolve<ICoreViewAnimation>();
-            animation.Type = CoreViewAnimationType.FloatAlpha;
+            animation.Type = CoreViewAnimationType.Alpha;
             animation.FloatValue = 1f;
 
             var wBackground = InstanceService.Resolve<ICoreViewAnimation>();
-            wBackground.Type = CoreViewAnimationType.FloatAlpha;
+            wBackground.Type = CoreViewAnimationType.Alpha;
             WebView.View.ApplyAnimation(animation, 0.4f, 0);
             wBackground.FloatValue = 0.1f;
             await WebView.ExecuteScript("HorizontalAndroid()");
