@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using LanroRel.Service;
 using CyriLia.Framework.Config;
 using CyriLia.Framework.Log;
 using CyriLia.Framework.Manager.BridgeServices.Abstractions;

@@ -7,7 +7,6 @@ using LogManager = CyriLia.Framework.Log.LogManager;
 
 using MvvmCross;
 using CyriLia.Framework.Config;
-using CyriLia.Framework.Manager.Account.Entity;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Net;
 using CyriLia.Framework.Repository;

@@ -25,4 +25,11 @@ namespace CyriLia.Framework.Manager.Assets
         Task<bool> Prepare(IAssetModel model);
         Task<string> ContentPath(IAssetModel model);
     }
+
+    /// <summary>
+    /// Pdf assets are opened as pdf services, given to callers through Process.
+    /// </summary>
+    public interface IAssetTypePdf : IAssetTypeBase
+    {
+    }
 }

@@ -8,14 +8,12 @@ using MvvmCross;
 using Newtonsoft.Json;
 using CyriLia.Framework.Authentication;
 using CyriLia.Framework.Config;
-using CyriLia.Framework.Manager.Download;
 using CyriLia.Framework.Manager.Edition;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Net;
 using CyriLia.Framework.Notification;
 using CyriLia.Framework.Repository;
 using CyriLia.Framework.Utilities.Enum;
-using TaskExtensionMethods = CyriLia.Framework.Repository.TaskExtensionMethods;
 
 namespace CyriLia.Framework.Manager.Content
 {

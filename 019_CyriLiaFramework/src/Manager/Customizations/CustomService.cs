@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using MvvmCross;
 using MvvmCross.IoC;
-using CyriLia.Framework.Manager.Auth;
 using CyriLia.Framework.Utilities;
 
 namespace CyriLia.Framework.Manager.Customizations

@@ -9,7 +9,6 @@ using CyriLia.Framework.Utilities;
 using CyriLia.Framework.Utilities.Enum;
 using CyriLia.Framework.Extensions;
 using System.Threading.Tasks;
-using CyriLia.Framework.Interfaces.Parser;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using CyriLia.Framework.Manager.BridgeServices;

@@ -26,8 +26,7 @@ using CyriLia.Framework.Manager.Purchase;
 using CyriLia.Framework.Manager.Content;
 using CyriLia.Framework.Manager.Author;
 using CyriLia.Framework.Manager.Tasks;
-using CyriLia.FrameWork.Extensions;
-using CyriLia.FrameWork.Notification;
+using CyriLia.Framework.Extensions;
 
 namespace CyriLia.Framework.Manager.Edition
 {
@@ -1587,7 +1586,7 @@ namespace CyriLia.Framework.Manager.Edition
             EditionContentRemoved?.Invoke(edition, edition.Id);
             IxvelioMessageInteraction.Send(IXVELIOMessageType.EditionPagesRemoved, edition);
 
-            IXVELIOMessageProgressDownload.Create(IxvelioMessageDownloadProgressType.Remove, edition).Send();
+            IxvelioMessageDownloadProgress.Create(IxvelioMessageDownloadProgressType.Remove, edition).Send();
 
             return true;
         }

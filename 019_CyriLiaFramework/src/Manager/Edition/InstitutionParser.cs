@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using CyriLia.Framework.Log;
-using CyriLia.Framework.Mapper;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Notification;
 

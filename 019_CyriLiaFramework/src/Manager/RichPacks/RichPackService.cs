@@ -10,9 +10,8 @@ namespace CyriLia.Framework.Manager.RichPacks
     using Net;
     using Newtonsoft.Json;
     using Notification;
-    using Plugin.CurrentActivity;
-    using CyriLia.FrameWork.Extensions;
-    using CyriLia.FrameWork.Notification;
+    using CyriLia.Framework.Extensions;
+    using CyriLia.Framework.Notification;
     using Repository;
     using System;
     using System.Collections.Generic;
@@ -174,7 +173,7 @@ namespace CyriLia.Framework.Manager.RichPacks
 
         private void NotifyPageDownloaded(IPageModel page)
         {
-            IXVELIOMessageProgressDownload
+            IxvelioMessageDownloadProgress
                 .Create(IxvelioMessageDownloadProgressType.FinishDowloadPage, page)
                 .Send();
 
@@ -515,8 +514,8 @@ namespace CyriLia.Framework.Manager.RichPacks
                 {
                     log.DebugFormat("Order: {0}-{1}", pageSub.Order, pageSub.RichPackName);
 
-                    if (page.DownloadStatus == EditionDownloadStatus.WaitingForDownloadFirstTime)
-                        page.DownloadStatus = EditionDownloadStatus.Waiting;
+                    if (pageSub.DownloadStatus == EditionDownloadStatus.WaitingForDownloadFirstTime)
+                        pageSub.DownloadStatus = EditionDownloadStatus.Waiting;
 
                     pageSub.DownloadRequest = time++;
                     // Priority 1 sorts these ahead of every page reset to priority 0.
@@ -855,23 +854,21 @@ namespace CyriLia.Framework.Manager.RichPacks
             args.DownloadId = await page.PageToken();
             args.SaveFileName = editionService.RichPackTempLocalPath(page);
 
-            // Hook that lets the host rewrite the request per page; a null task or null result
-            // keeps the default args.
+            // Hook that lets the host rewrite the request per page; a null task keeps the default
+            // args, a null result cancels the download.
             var downloadArgsResult = PreparePageRequest?.Invoke(args, page);
 
             if (downloadArgsResult != null)
             {
-                var newArgs = await downloadArgsResult;
-
-                if (newArgs != null)
-                {
-                    args = newArgs;
-                }
+                args = await downloadArgsResult;
             }
 
             if (args == null)
             {
+                await RemoveInQueue(page);
                 await UpdatePacksWithStatus(page, EditionDownloadStatus.Canceled);
+                PostVerifyQueue();
+                return;
             }
 
             IDownloadResult downloadResult = null;
@@ -880,7 +877,7 @@ namespace CyriLia.Framework.Manager.RichPacks
 
             ProcessRichPackDownload(page, downloadResult);
 
-            IXVELIOMessageProgressDownload
+            IxvelioMessageDownloadProgress
                 .Create(IxvelioMessageDownloadProgressType.Prepared, page)
                 .Send();
         }

@@ -844,8 +844,7 @@ namespace CyriLia.Framework.Manager.RichPacks
         }
 
         /// <summary>
-        /// Matching is case-sensitive, so "aspectFit" maps to Unknown. "scaletofill" maps to
-        /// AspectFill.
+        /// Matching is case-sensitive, so "aspectFit" maps to Unknown.
         /// </summary>
         private ContentMode ExtractContentMode(XElement element)
         {
@@ -855,32 +854,32 @@ namespace CyriLia.Framework.Manager.RichPacks
                 switch (value)
                 {
                     case "center":
-                        return CyriLia.Framework.ContentMode.Center;
+                        return ContentMode.Center;
                     case "aspectfit":
-                        return CyriLia.Framework.ContentMode.AspectFit;
+                        return ContentMode.AspectFit;
                     case "scaletofill":
-                        return CyriLia.Framework.ContentMode.AspectFill;
+                        return ContentMode.ScaleToFill;
                     case "top":
-                        return CyriLia.Framework.ContentMode.Top;
+                        return ContentMode.Top;
                     case "topleft":
-                        return CyriLia.Framework.ContentMode.TopLeft;
+                        return ContentMode.TopLeft;
                     case "topright":
-                        return CyriLia.Framework.ContentMode.TopRight;
+                        return ContentMode.TopRight;
                     case "bottom":
-                        return CyriLia.Framework.ContentMode.Bottom;
+                        return ContentMode.Bottom;
                     case "bottomleft":
-                        return CyriLia.Framework.ContentMode.BottomLeft;
+                        return ContentMode.BottomLeft;
                     case "bottomright":
-                        return CyriLia.Framework.ContentMode.BottomRight;
+                        return ContentMode.BottomRight;
                     case "left":
-                        return CyriLia.Framework.ContentMode.Left;
+                        return ContentMode.Left;
                     case "right":
-                        return CyriLia.Framework.ContentMode.Right;
+                        return ContentMode.Right;
                     case "redraw":
-                        return CyriLia.Framework.ContentMode.Redraw;
+                        return ContentMode.Redraw;
                 }
             }
-            return CyriLia.Framework.ContentMode.Unknown;
+            return ContentMode.Unknown;
         }
 
         internal TapEventType ExtractTapEventType(XElement element)

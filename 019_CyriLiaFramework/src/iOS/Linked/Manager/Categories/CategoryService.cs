@@ -2,16 +2,13 @@ using System;
 using CyriLia.Framework.Net;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using CyriLia.Framework.Net.Model;
 using CyriLia.Framework.Manager.Edition;
 using CyriLia.Framework.Manager.Categories;
 using CyriLia.Framework.Repository;
 using CyriLia.Framework.Model;
-using CyriLia.Framework.Repository.Query;
 using System.Linq;
 using System.Linq.Expressions;
-using CyriLia.Framework.Manager.Queries;
-using CyriLia.FrameWork.Extensions;
+using CyriLia.Framework.Extensions;
 using CyriLia.Framework;
 
 namespace CyriLia.Framework.iOS.Linked.Manager.Categories
