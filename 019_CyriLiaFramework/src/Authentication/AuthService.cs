@@ -15,6 +15,7 @@ using CyriLia.Framework.Notification;
 using CyriLia.Framework.Repository;
 using CyriLia.Framework.Utilities;
 using CyriLia.Framework.Utilities.Enum;
+using IXVELIOMenuStandard.SharedUtilities;
 using Android.Content;
 using MvvmCross;
 using MvvmCross.Plugin.Messenger;

@@ -26,5 +26,29 @@ namespace CyriLia.Framework.Extensions
         {
             return element?.Element(name);
         }
+
+        /// <summary>
+        /// GetAttributeValue under the name the edition parsers use.
+        /// </summary>
+        public static string SafeAttributeValue(this XElement element, string attributeName)
+        {
+            return element.GetAttributeValue(attributeName);
+        }
+
+        /// <summary>
+        /// GetElementValue that also accepts a null element (null result).
+        /// </summary>
+        public static string SafeElementValue(this XElement element, string name)
+        {
+            return element?.GetElementValue(name);
+        }
+
+        /// <summary>
+        /// The child's text read as "true"/"false" (any case); missing or other text gives defaultValue.
+        /// </summary>
+        public static bool SafeBooleanElementValue(this XElement element, string name, bool defaultValue)
+        {
+            return bool.TryParse(element.SafeElementValue(name), out bool value) ? value : defaultValue;
+        }
     }
 }

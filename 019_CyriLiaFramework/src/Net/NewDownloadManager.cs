@@ -13,6 +13,7 @@ using CyriLia.Framework.Log;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Notification;
 using CyriLia.Framework.Utilities;
+using IXVELIOMenuStandard.SharedUtilities;
 
 namespace CyriLia.Framework.Net
 {

@@ -685,7 +685,7 @@ namespace CyriLia.Framework.Manager.Content
             {
                 if (downloadResult.Response.StatusCode == HttpStatusCode.Unauthorized)
                 {
-                    if (await authService.Logged())
+                    if (await authService.IsLogged())
                     {
                         await authService.Logout();
                     }

@@ -7,6 +7,7 @@ using CyriLia.Framework.Log;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Notification;
 using CyriLia.Framework.Utilities;
+using CyriLia.Framework.Extensions;
 
 namespace CyriLia.Framework.Manager.Edition
 {

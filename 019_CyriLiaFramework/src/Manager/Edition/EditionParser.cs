@@ -180,12 +180,12 @@ namespace CyriLia.Framework.Manager.Edition
             // "true" or "false".
             edition.DrmProtected = Convert.ToBoolean(root.GetAttributeValue("drmProtected"));
 
-            edition.Created = root.GetAttributeValue("date").SafeParse();
+            edition.Created = DateTimeUtils.SafeParse(root.GetAttributeValue("date"));
 
 			// lastUpdate is a timestamp, and a missing attribute converts to 0 before
 			// ConvertFromTimestamp is applied.
 			edition.LastStructureSync =
-				Convert.ToInt64(root.GetAttributeValue("lastUpdate")).ConvertFromTimestamp();
+				DateTimeUtils.ConvertFromTimestamp(Convert.ToInt64(root.GetAttributeValue("lastUpdate")));
 
 			// The watermark is keyed by edition.Id as it stands at this point.
 			var watermark = new WatermarkModel

@@ -719,7 +719,7 @@ namespace CyriLia.Framework.Manager.Edition
         /// </summary>
         public async Task<IEditionModel> LoadEdition(string editionName)
         {
-            var edition = await repository.QueryFirst<EditionModel>(q => q.Title.Equals(editionName));
+            IEditionModel edition = await repository.QueryFirst<EditionModel>(q => q.Title.Equals(editionName));
             if (edition != null)
             {
                 return await LoadEdition(edition);

@@ -149,7 +149,7 @@ namespace CyriLia.Framework.Manager.Template
             {
                 var minutes = await configManager.GetValue<int>(ConfigType.AutoSyncTemplate);
                 if (minutes == 0) minutes = 360;
-                await Task.Delay(TimeSpan.FromSeconds(minutes));
+                await Task.Delay(TimeSpan.FromMinutes(minutes));
             }
 
             // The update is skipped when another update changed sessionUpdate during the wait.
@@ -443,7 +443,7 @@ namespace CyriLia.Framework.Manager.Template
             args.DownloadId = serviceName;
             var result = await downloadManager.Execute (args);
 
-            if (result.ResponseSuccess.Negate() || lastModified <= 0)
+            if (!result.ResponseSuccess || lastModified <= 0)
             {
                 return null;
             }

@@ -37,7 +37,7 @@ namespace CyriLia.Framework.Manager.Watermark
 			if (!await watermarkService.HasWatermark(edition) || LayerManager?.Container == null)
 				return;
 			
-			var watermarkRaw = await watermarkService.ImageLocalPath(edition);
+			var watermarkRaw = await watermarkService.ImageLocalPath(edition, LayerManager?.Page?.Orientation == PublicationOrientation.Landscape ? InterfaceOrientation.Landscape : InterfaceOrientation.Portrait);
 			
 			// The container is read again after the awaits, since the layer manager may have
 			// changed during them.

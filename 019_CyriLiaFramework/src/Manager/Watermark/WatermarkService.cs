@@ -37,7 +37,7 @@ namespace CyriLia.Framework.Manager.Watermark
         /// </summary>
         public async Task<List<IWatermarkModel>> Watermarks(IEditionModel model)
         {
-            return await repository.Query<WatermarkModel>(m => m.EditionFK == model.Id).ConfigureAwait(false) as List<IWatermarkModel>;
+            return new List<IWatermarkModel>(await repository.Execute<WatermarkModel>(m => m.EditionFK == model.Id).ConfigureAwait(false));
         }
 
         public async Task AddWatermark(IEditionModel editionModel, List<IWatermarkModel> models)
