@@ -850,7 +850,7 @@ namespace CyriLia.Framework.Manager.RichPacks
             }
 
             args.Type = DownloadType.InDisk;
-            args.Method = DownloadMethod.HEAD;
+            args.Method = DownloadMethod.GET;
             args.DownloadId = await page.PageToken();
             args.SaveFileName = editionService.RichPackTempLocalPath(page);
 
