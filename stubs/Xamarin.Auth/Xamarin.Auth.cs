@@ -19,10 +19,6 @@ namespace Xamarin.Auth
     /// </summary>
     public class Account
     {
-        public Account() : this("", new Dictionary<string, string>())
-        {
-        }
-
         public Account(string username, IDictionary<string, string> properties)
         {
             Username = username ?? "";
@@ -119,7 +115,7 @@ namespace Xamarin.Auth
             var query = new Dictionary<string, string>
             {
                 { "client_id", clientId },
-                { "redirect_uri", redirectUrl.AbsoluteUri },
+                { "redirect_uri", redirectUrl.OriginalString },
                 { "response_type", accessTokenUrl == null ? "token" : "code" },
                 { "scope", scope },
                 { "state", requestState },
