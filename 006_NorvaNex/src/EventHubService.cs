@@ -60,7 +60,7 @@ namespace NorvaNex
             var timespan = EpochTimeUtil.GetNowEpochUtc() - TimeSpan.FromDays(15).TotalMilliseconds;
             // Sent rows with a null send time match too, so they are purged however old they are.
             var query = await this.Repository.Query<EventModel>(m => m.Sended == true && (m.SendedAt <= timespan || m.SendedAt == null)).ConfigureAwait(false);
-            query.Take(1000);
+            query = query.Take(1000);
             var result = await query.AsList().ConfigureAwait(false);
             // Deletes run in one transaction; an empty result still opens it.
             await this.Repository.InTransaction(_transaction =>

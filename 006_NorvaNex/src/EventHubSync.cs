@@ -44,6 +44,7 @@ namespace NorvaNex
 
             switch (sysmsg.Type)
             {
+                case SystemMessageType.ConfigurationsUpdated:
                 case SystemMessageType.HostUpdate:
                     UpdateConfig();
                     break;
@@ -51,23 +52,23 @@ namespace NorvaNex
         }
 
         /// <summary>
-        /// Reads the Network config and builds the conf from the "config" object of the module
-        /// named "NorvaNex" inside "modules".
+        /// Reads the module config and builds the conf from the "config" object of the module
+        /// named "NorvaNex".
         /// </summary>
         private async void UpdateConfig()
         {
             try
             {
                 await Semaphore.WaitAsync();
-                var value = await ConfigManager.GetValue<string>(ConfigType.Network, true);
+                var value = await ConfigManager.LoadConfig();
                 // If parsing fails, eventHubConf stays null, the error is broadcast, and the
                 // previously applied conf is kept.
                 EventHubConf eventHubConf = null;
-                if (!string.IsNullOrEmpty(value))
+                if (value != null)
                 {
                     try
                     {
-                        Dictionary<string, string> config = ((JsonConvert.DeserializeObject<Dictionary<string, List<Dictionary<string, object>>>>(value))["modules"]
+                        Dictionary<string, string> config = (value
                                                             .Find(m => m["name"].ToString() == "NorvaNex")["config"] as Newtonsoft.Json.Linq.JContainer)?.ToObject<Dictionary<string, string>>();
                         eventHubConf = new EventHubConf(config);
                     }

@@ -80,7 +80,7 @@ namespace NorvaNex
 			var session = new UserSessionInteractionModel
 			{
 				Id = id,
-				Sequence = 1,
+				Sequence = 0,
 				Udid = Guid.NewGuid().ToString()
 			};
 			await storageService.InsertValue( new Dictionary<string, string> { { SessionKey, id.ToString() } }, true ).ConfigureAwait(false);

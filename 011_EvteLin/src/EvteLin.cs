@@ -63,6 +63,7 @@ namespace EvteLin
 
             switch (msg.Type)
             {
+                case SystemMessageType.ConfigurationsUpdated:
                 case SystemMessageType.SYNC_CONFIG_FINISHED:
                     UpdateConfig();
                     break;
@@ -76,14 +77,11 @@ namespace EvteLin
         private async void UpdateConfig()
         {
             await semaphore.WaitAsync();
-            var rawLibraryTrackConfig = await configManager.GetValue<string>(ConfigType.LIBRARYTRACK, true);
-            if (!string.IsNullOrEmpty(rawLibraryTrackConfig))
+            List<dynamic> libObject = await configManager.LoadConfig();
+            if (libObject != null)
             {
                 try
                 {
-                    dynamic jRes = JsonConvert.DeserializeObject<System.Object>(rawLibraryTrackConfig);
-                    var jObj = jRes.modules as JContainer;
-                    List<dynamic> libObject = jObj?.ToObject<List<System.Object>>();
                     // Takes the first module whose name is exactly "EvteLin"; a null entry is
                     // skipped rather than throwing.
                     var obj = libObject != null ? libObject.Find(o => o != null && o.name.ToString() == "EvteLin") : null;
@@ -101,7 +99,7 @@ namespace EvteLin
                 }
             }
 
-            // Reached only if nothing above throws outside the try; an exception from GetValue
+            // Reached only if nothing above throws outside the try; an exception from LoadConfig
             // would leave the semaphore held and block every later update.
             semaphore.Release();
         }

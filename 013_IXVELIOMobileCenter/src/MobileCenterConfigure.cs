@@ -72,6 +72,7 @@ namespace IXVELIOMobileCenter
                     case SystemMessageType.Error:
                         this.RegisterError(message);
                         break;
+                    case SystemMessageType.ConfigurationsUpdated:
                     case SystemMessageType.PLATFORM_CONFIG:
                         this.UpdateConfig();
                         break;
@@ -89,7 +90,7 @@ namespace IXVELIOMobileCenter
         {
             string appCenterAppId = string.Empty;
 
-            var config = configManager.LoadConfig();
+            var config = await configManager.LoadConfig();
             if (config != null)
             {
                 dynamic appCenterConfg = config.FirstOrDefault(m => m["name"].ToString() == "IXVELIOMobileCenter");

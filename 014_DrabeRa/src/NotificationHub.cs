@@ -81,8 +81,8 @@ namespace DrabeRa
             var message = o as IRDPSystemMessage;
             if (message == null)
                 return;
-            // Only update-availability messages reload the hub configuration.
-            if (message.Type == SystemMessageType.Update_Availability)
+            // Update-availability and configuration-update messages reload the hub configuration.
+            if (message.Type == SystemMessageType.Update_Availability || message.Type == SystemMessageType.ConfigurationsUpdated)
                 this.UpdateHubConfig();
         }
 
@@ -103,16 +103,15 @@ namespace DrabeRa
         /// </summary>
         async void UpdateHubConfig()
         {
-            var moduleJson = await this.configManager.GetValue<string>(ConfigType.Onsignal_Module_Config);
-            if (string.IsNullOrEmpty(moduleJson))
+            var moduleInformation = await this.configManager.LoadConfig();
+            if (moduleInformation == null)
             {
                 return;
             }
 
-            var moduleInformation = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(moduleJson);
             // Looks up the entry whose "name" is "DrabeRa"; a missing match becomes an empty
             // dictionary, so the Count check below ends the update.
-            var info = moduleInformation.Find(m => m["name"].ToString() == "DrabeRa") ?? new Dictionary<string, object>();
+            Dictionary<string, object> info = moduleInformation.Find(m => m["name"].ToString() == "DrabeRa")?.ToObject<Dictionary<string, object>>() ?? new Dictionary<string, object>();
             if (info == null || info.Count == 0)
             {
                 // no information for us
@@ -127,6 +126,7 @@ namespace DrabeRa
             }
 
             await this.ProcessModuleInformation(dic);
+            await this.UpdateConfiguration(this.Connection, this.Hub);
         }
 
         public virtual Task ProcessModuleInformation(Dictionary<string, string> moduleConfigs)

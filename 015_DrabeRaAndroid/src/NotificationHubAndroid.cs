@@ -61,9 +61,8 @@ namespace DrabeRa.Android
 
             var appContext = global::Android.App.Application.Context.ApplicationContext;
             notificationHub = new WindowsAzure.Messaging.NotificationHub(hub, connection, appContext);
-            // SetResult throws if Initialized is already completed, so a second successful
-            // configuration fails here.
-            Initialized.SetResult(true);
+            // Initialized completes once; a later configuration only replaces the hub.
+            Initialized.TrySetResult(true);
             await Task.FromResult(0);
         }
 

@@ -43,6 +43,7 @@ namespace ZenvaLix.Portable
             if (systemMessage == null) return;
             switch (systemMessage.Type)
             {
+                case SystemMessageType.ConfigurationsUpdated:
                 case SystemMessageType.CONFIG:
                     UpdateConfig();
                     break;

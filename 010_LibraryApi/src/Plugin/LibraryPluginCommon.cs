@@ -3,6 +3,7 @@ using CyriLia.Framework.Components.ServicesBridge.Plugins;
 using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Library.Api.Service;
 using Library.Api.Interfaces;
@@ -120,7 +121,10 @@ namespace Library.Api.Plugin
                 // Handed to service methods that take an Action<string>; each call sends an OK
                 // reply and keeps the callback open for more.
                 Action<string> response = (str) => { Response(command, CDVResponseStatus.OK, str, true); };
-                foreach (var property in item.GetType().GetMethods())
+                // Templates with fewer placeholders are tried first, so a literal route such as
+                // /{routeType}/publications/search.json is not taken by
+                // /{routeType}/publications/{publicationId}.json.
+                foreach (var property in item.GetType().GetMethods().OrderBy(m => m.GetCustomAttribute<ServiceApiAttribute>()?.PathName?.Count(c => c == '{') ?? 0))
                 {
                     var attribute = property.GetCustomAttribute<ServiceApiAttribute>();
                     if (attribute == null) continue;

@@ -1,4 +1,3 @@
-using Library.Api.Client;
 using Library.Api.Interfaces;
 using CyriLia.Framework.Authentication;
 using CyriLia.Framework.Model;

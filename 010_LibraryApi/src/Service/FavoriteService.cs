@@ -1,4 +1,3 @@
-using Library.Api.Client;
 using Library.Api.Interfaces;
 using Library.Api.Util;
 using Library.Api.Wrapper;

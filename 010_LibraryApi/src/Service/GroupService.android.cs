@@ -1,9 +1,7 @@
-using Library.Api.Data;
+using Library.Api.Interfaces;
 using Library.Api.Util;
 using Library.Api.Wrapper;
 using Newtonsoft.Json;
-using CyriLia.Framework.Api;
-using CyriLia.Framework.Data.Remote;
 using CyriLia.Framework.Manager.Edition;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Net;
@@ -14,7 +12,7 @@ using System.Linq;
 using System.Threading.Tasks;
 namespace Library.Api.Service
 {
-    public class GroupService : BaseService
+    public class GroupService : BaseService, IServiceBase
     {
         private IEditionService editionService { get; set; }
 

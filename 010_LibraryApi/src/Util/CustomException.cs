@@ -27,12 +27,12 @@ namespace Library.Api.Util {
         public override string Message => base.Message;
 
         [JsonProperty("stackTrace")]
-        public override string StackTrace { get; }
+        public override string StackTrace => base.StackTrace;
 
         [JsonProperty("helpLink")]
         public override string HelpLink { get; set; }
 
         [JsonProperty("data")]
-        public override IDictionary Data { get; }
+        public override IDictionary Data => base.Data;
     }
 }

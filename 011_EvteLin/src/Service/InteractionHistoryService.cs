@@ -1,5 +1,4 @@
 using EvteLin.Models;
-using EvteLin.Repository;
 using EvteLin.Util;
 using CyriLia.Framework.Authentication;
 using CyriLia.Framework.Model;

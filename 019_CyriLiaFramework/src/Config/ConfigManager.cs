@@ -8,6 +8,8 @@ using System.Threading;
 using CyriLia.Framework.Repository;
 using CyriLia.Framework.Notification;
 using CyriLia.Framework.Log;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace CyriLia.Framework.Config
 {
@@ -244,6 +246,36 @@ namespace CyriLia.Framework.Config
                     configModel.Delete(i);
                 }
             });
+        }
+
+        /// <summary>
+        /// The modules' settings all come in one config value, the module list, a JSON array of
+        /// {name, …} entries (e.g. NorvaNex, EvteLin, IXVELIOMobileCenter, DrabeRa, ZenvaLix).
+        /// </summary>
+        public Task<string> GetPluginConfigContent()
+        {
+            return GetValue<string>(ConfigType.Onsignal_Module_Config, true);
+        }
+
+        /// <summary>
+        /// The module list parsed into one JSON object per module. An empty value gives null; a
+        /// value that is not a JSON array reports a crash and gives null.
+        /// </summary>
+        public async Task<List<dynamic>> LoadConfig()
+        {
+            var content = await GetPluginConfigContent().ConfigureAwait(false);
+            if (string.IsNullOrWhiteSpace(content))
+                return null;
+
+            try
+            {
+                return JsonConvert.DeserializeObject<JArray>(content)?.ToObject<List<dynamic>>();
+            }
+            catch (Exception e)
+            {
+                IxvelioSystemMessage.Create(SystemMessageType.Crash, e).Send();
+                return null;
+            }
         }
     }
 }

@@ -27,9 +27,11 @@ namespace CyriLia.Framework.Services
         {
             MessageProgress = Mvx.IoCProvider.Resolve<IRDPDownloadProgressInteraction>();
             MessageProgress.NewMessage += NewMessage;
+            MessageProgress.Subscribe();
 
             UserInteraction = Mvx.IoCProvider.Resolve<IIxvelioMessageUserInteraction>();
             UserInteraction.NewMessage += NewUserInteractionMessage;
+            UserInteraction.Subscribe();
 
             notificationDictionary = new Dictionary<int, NotificationProvider>();
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyriLia.Framework.Model;
 
@@ -38,5 +39,17 @@ namespace CyriLia.Framework.Config
         /// Erases the stored configuration.
         /// </summary>
         Task Erase();
+
+        /// <summary>
+        /// The plugin (module) config as stored: a JSON array with one object per module, each
+        /// named by "name"; null or empty when none has been received.
+        /// </summary>
+        Task<string> GetPluginConfigContent();
+
+        /// <summary>
+        /// The module config parsed: one JSON object per module ({name, version, config,
+        /// customContent, …}), read by name; null when none is stored or it is not a JSON array.
+        /// </summary>
+        Task<List<dynamic>> LoadConfig();
     }
 }

@@ -13,7 +13,7 @@ namespace Library.Api.Android.Plugin
     /// same name as the plugin key.
     /// </summary>
     [Preserve(AllMembers = true), Register(LibraryCordovaPlugin.PluginName)]
-    [IxvelioModuleAttribute(IxvelioModuleTypeService.IoC, SpecificType = typeof(LibraryCordovaPlugin))]
+    [IxvelioModuleAttributeIoC(SpecificType = typeof(LibraryCordovaPlugin))]
     public class LibraryCordovaPlugin : Cordova.Droid.CdvPlugin, ICDVPlugin
 
     {

@@ -18,7 +18,7 @@ namespace Library.Api.Android.Services
     /// <summary>
     /// Registered as a single IoC instance, so the plugin map below is built by that one service.
     /// </summary>
-    [IxvelioModuleAttribute(IxvelioModuleTypeService.SingletonIoC, SpecificType = typeof(LibraryService))]
+    [IxvelioModuleAttributeSingletonIoC(SpecificType = typeof(LibraryService))]
     public class LibraryService : LibraryApiService
     {
         public LibraryService(IInstanceService instanceService, IDownloadManager downloadManager, IStorageServices storageService, IWebviewPluginService webviewPluginService, IUrlService urlService, ICacheFileNameBuilder cacheFileName, INetworkReachabilty networkReachabilty) : base(instanceService, downloadManager, storageService, webviewPluginService, urlService, cacheFileName, networkReachabilty)

@@ -7,8 +7,7 @@ using CyriLia.Framework.Utilities;
 using CyriLia.Framework.Authentication;
 using MvvmCross;
 using CyriLia.Framework.Components.Primitive;
-using CyriLia.Framework.Category;
-using CyriLia.Framework.InApp;
+using IXVELIOMenuStandard.SharedUtilities;
 
 namespace CyriLia.Framework.Manager.Notification
 {

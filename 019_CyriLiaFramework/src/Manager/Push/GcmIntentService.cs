@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Support.V4.Content;
 using Android.Util;
 using Android.Support.V4.App;
-using CyriLia.Framework.Managers;
 
 namespace CyriLia.Framework.Manager.Push
 {

@@ -23,7 +23,7 @@ namespace CyriLia.Framework.Manager.Push
         {
             try
             {
-                string senderId = await Mvx.IoCProvider.Resolve<IConfigManager>().GetValue<string>(ConfigType.GooglePushAppId, true);
+                string senderId = await Mvx.IoCProvider.Resolve<IConfigManager>().GetValue<string>(ConfigType.GCMSenderID, true);
 
                 if (string.IsNullOrEmpty(senderId))
                     return;

@@ -13,11 +13,7 @@ using CyriLia.Framework.Repository;
 using CyriLia.Framework.Manager.Edition;
 using CyriLia.Framework.IO;
 using CyriLia.Framework.Manager.Purchase;
-using CyriLia.Framework.Manager.Parser;
-using CyriLia.Framework.Manager.User;
-using CyriLia.Framework.Manager.Edition.Cache;
 using System.Threading.Tasks;
-using Library.Api.Domain;
 
 namespace Manager.Api.Service
 {

@@ -7,12 +7,16 @@ namespace Manager.Api.Service
 
     using global::Library.Api;
 
+    using global::Library.Api.Interfaces;
+
+    using global::Library.Api.Util;
+
     using Newtonsoft.Json;
 
     using CyriLia.Framework.Authentication;
     using CyriLia.Framework.Net;
 
-    public class UserService : BaseService, IDisposable
+    public class UserService : BaseService, IServiceBase
     {
         private IAuthService AuthService { get; set; }
 
@@ -40,9 +44,9 @@ namespace Manager.Api.Service
             // otherwise null is passed.
             var authResult = await this.AuthService.Authenticate(raw.login.ToString(), raw.password.ToString(), result as string).ConfigureAwait(false);
 
-            // A null authentication result yields null, not the rewritten request.
+            // A failed authentication answers with an error, so the page's callback completes.
             if (authResult == null)
-                return null;
+                throw new CustomException(result as string, "authentication failed", 401);
 
             return result;
         }

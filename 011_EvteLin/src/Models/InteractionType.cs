@@ -1,0 +1,10 @@
+namespace EvteLin.Models
+{
+    /// <summary>
+    /// Kind of user interaction a UserInteraction row records.
+    /// </summary>
+    public enum InteractionType
+    {
+        PageView
+    }
+}
