@@ -1,4 +1,5 @@
-// Stand-in for the Android host's Java.IO: a file path over System.IO.
+// Stand-in for the Android host's Java.IO: a file path over System.IO, the serializable marker, the input stream base and its exception.
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -16,6 +17,8 @@ namespace Java.IO
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
         public string Name => System.IO.Path.GetFileName(Path);
+        public string Parent => System.IO.Path.GetDirectoryName(AbsolutePath);
+        public File ParentFile => Parent == null ? null : new File(Parent);
         public bool IsDirectory => Directory.Exists(Path);
         public bool IsFile => System.IO.File.Exists(Path);
 
@@ -23,9 +26,20 @@ namespace Java.IO
 
         public long Length() => IsFile ? new FileInfo(Path).Length : 0;
 
+        public long LastModified() => Exists() ? new DateTimeOffset(System.IO.File.GetLastWriteTimeUtc(Path)).ToUnixTimeMilliseconds() : 0;
+
         public File[] ListFiles() => IsDirectory ? Directory.GetFileSystemEntries(Path).Select(p => new File(p)).ToArray() : null;
 
         public Task<File[]> ListFilesAsync() => Task.FromResult(ListFiles());
+
+        public string[] List() => IsDirectory ? Directory.GetFileSystemEntries(Path).Select(System.IO.Path.GetFileName).ToArray() : null;
+
+        public bool Mkdir()
+        {
+            if (Exists() || !Directory.Exists(Parent ?? "")) return false;
+            Directory.CreateDirectory(Path);
+            return true;
+        }
 
         public bool Mkdirs()
         {
@@ -43,6 +57,51 @@ namespace Java.IO
             return true;
         }
 
+        public bool RenameTo(File dest)
+        {
+            try
+            {
+                if (IsFile) System.IO.File.Move(Path, dest.Path);
+                else if (IsDirectory) Directory.Move(Path, dest.Path);
+                else return false;
+                return true;
+            }
+            catch (IOException) { return false; }
+        }
+
         public override string ToString() => Path;
+    }
+
+    public interface ISerializable : Android.Runtime.IJavaObject { }
+
+    public class IOException : Java.Lang.Exception
+    {
+        public IOException() { }
+        public IOException(string message) : base(message) { }
+    }
+
+    /// <summary>A byte stream read one byte at a time (Read() gives -1 at the end).</summary>
+    public abstract class InputStream : Java.Lang.Object
+    {
+        protected InputStream() { }
+        protected InputStream(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public abstract int Read();
+
+        public virtual int Read(byte[] b, int off, int len)
+        {
+            var n = 0;
+            for (; n < len; n++)
+            {
+                var c = Read();
+                if (c < 0) return n == 0 ? -1 : n;
+                b[off + n] = (byte)c;
+            }
+            return n;
+        }
+
+        public virtual int Available() => 0;
+
+        public virtual void Close() { }
     }
 }

@@ -1,0 +1,44 @@
+// Stand-in for the Android host's Android.Text: text-changed events, HTML turned into plain text, and the text enums.
+using System;
+using System.Text.RegularExpressions;
+
+namespace Android.Text
+{
+    public class TextChangedEventArgs : EventArgs
+    {
+        public TextChangedEventArgs(string text, int start, int before, int after) { Text = text; Start = start; BeforeCount = before; AfterCount = after; }
+        public string Text { get; }
+        public int Start { get; }
+        public int BeforeCount { get; }
+        public int AfterCount { get; }
+    }
+
+    public interface ISpanned : Java.Lang.ICharSequence { }
+
+    public static class Html
+    {
+        private sealed class Spanned : Java.Lang.Object, ISpanned
+        {
+            private readonly string text;
+            public Spanned(string text) { this.text = text; }
+            public int Length() => text.Length;
+            public override string ToString() => text;
+        }
+
+        /// <summary>The text of the HTML: tags dropped, &lt;br&gt; and paragraphs as new lines, entities decoded.</summary>
+        public static ISpanned FromHtml(string source)
+        {
+            var text = Regex.Replace(source ?? "", @"<br\s*/?>|</p>", "\n", RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, "<[^>]+>", "");
+            return new Spanned(System.Net.WebUtility.HtmlDecode(text));
+        }
+    }
+
+    [Flags]
+    public enum InputTypes { Null = 0, ClassText = 1, ClassNumber = 2, TextFlagMultiLine = 131072, TextVariationPassword = 128 }
+
+    public static class TextUtils
+    {
+        public enum TruncateAt { Start = 0, Middle = 1, End = 2, Marquee = 3 }
+    }
+}
