@@ -22,24 +22,16 @@ namespace Android.Animation
 
     public abstract class Animator : Java.Lang.Object
     {
-        private readonly List<IAnimatorListener> listeners = new List<IAnimatorListener>();
         private bool running;
 
         public virtual long Duration { get; set; } = 300;
-        public virtual long StartDelay { get; set; }
         public bool IsRunning => running;
-        public bool IsStarted => running;
-        protected ITimeInterpolator Interpolator { get; private set; }
+        internal ITimeInterpolator Interpolator { get; private set; }
 
-        public event EventHandler AnimationStart;
         public event EventHandler AnimationEnd;
-        public event EventHandler AnimationCancel;
 
         public virtual Animator SetDuration(long duration) { Duration = duration; return this; }
         public virtual void SetInterpolator(ITimeInterpolator value) => Interpolator = value;
-        public void AddListener(IAnimatorListener listener) => listeners.Add(listener);
-        public void RemoveListener(IAnimatorListener listener) => listeners.Remove(listener);
-        public void RemoveAllListeners() => listeners.Clear();
 
         public virtual void Start()
         {
@@ -48,24 +40,19 @@ namespace Android.Animation
             Looper.MainLooper.Post(() =>
             {
                 if (!running) return;
-                foreach (var l in listeners.ToList()) l.OnAnimationStart(this);
-                AnimationStart?.Invoke(this, EventArgs.Empty);
                 Looper.MainLooper.Post(() =>
                 {
                     if (!running) return;
                     Frame(1f);
                     End();
                 }, Duration);
-            }, StartDelay);
+            });
         }
 
         internal virtual void Frame(float fraction) { }
 
         public virtual void Cancel()
         {
-            if (!running) return;
-            foreach (var l in listeners.ToList()) l.OnAnimationCancel(this);
-            AnimationCancel?.Invoke(this, EventArgs.Empty);
             End();
         }
 
@@ -74,85 +61,39 @@ namespace Android.Animation
             if (!running) return;
             Frame(1f);
             running = false;
-            foreach (var l in listeners.ToList()) l.OnAnimationEnd(this);
             AnimationEnd?.Invoke(this, EventArgs.Empty);
         }
-
-        public interface IAnimatorListener : IJavaObject
-        {
-            void OnAnimationCancel(Animator animation);
-            void OnAnimationEnd(Animator animation);
-            void OnAnimationRepeat(Animator animation);
-            void OnAnimationStart(Animator animation);
-        }
-    }
-
-    public abstract class AnimatorListenerAdapter : Java.Lang.Object, Animator.IAnimatorListener
-    {
-        public virtual void OnAnimationCancel(Animator animation) { }
-        public virtual void OnAnimationEnd(Animator animation) { }
-        public virtual void OnAnimationRepeat(Animator animation) { }
-        public virtual void OnAnimationStart(Animator animation) { }
     }
 
     public class ValueAnimator : Animator
     {
-        private readonly List<IAnimatorUpdateListener> updateListeners = new List<IAnimatorUpdateListener>();
         private float[] floats;
         private int[] ints;
-        private Java.Lang.Object[] objects;
-        private ITypeEvaluator evaluator;
-
-        public ValueAnimator() { }
 
         public float AnimatedFraction { get; private set; }
-        public Java.Lang.Object AnimatedValue { get; private set; }
 
-        public static ValueAnimator OfFloat(params float[] values) => new ValueAnimator { floats = values };
-        public static ValueAnimator OfInt(params int[] values) => new ValueAnimator { ints = values };
-        public static ValueAnimator OfObject(ITypeEvaluator evaluator, params Java.Lang.Object[] values) => new ValueAnimator { evaluator = evaluator, objects = values };
+        internal static ValueAnimator OfFloat(params float[] values) => new ValueAnimator { floats = values };
 
-        public void SetFloatValues(params float[] values) { floats = values; ints = null; objects = null; }
-        public void SetIntValues(params int[] values) { ints = values; floats = null; objects = null; }
-        public void SetEvaluator(ITypeEvaluator value) => evaluator = value;
-        public override Animator SetDuration(long duration) { Duration = duration; return this; }
-        public void AddUpdateListener(IAnimatorUpdateListener listener) => updateListeners.Add(listener);
-        public void RemoveAllUpdateListeners() => updateListeners.Clear();
-
-        public event EventHandler<AnimatorUpdateEventArgs> Update;
+        internal void SetFloatValues(float[] values) { floats = values; ints = null; }
+        internal void SetIntValues(int[] values) { ints = values; floats = null; }
 
         internal override void Frame(float fraction)
         {
             AnimatedFraction = fraction;
             var f = Interpolator?.GetInterpolation(fraction) ?? fraction;
-            AnimatedValue = ValueAt(f);
-            Apply(AnimatedValue);
-            foreach (var l in updateListeners.ToList()) l.OnAnimationUpdate(this);
-            Update?.Invoke(this, new AnimatorUpdateEventArgs(this));
-        }
-
-        internal virtual void Apply(Java.Lang.Object value) { }
-
-        private Java.Lang.Object ValueAt(float f)
-        {
+            object value = null;
             if (floats != null && floats.Length > 0)
-                return new Java.Lang.Float(floats.Length == 1 ? floats[0] : floats[floats.Length - 2] + (floats[floats.Length - 1] - floats[floats.Length - 2]) * f);
-            if (ints != null && ints.Length > 0)
-                return new Java.Lang.Integer(ints.Length == 1 ? ints[0] : (int)Math.Round(ints[ints.Length - 2] + (ints[ints.Length - 1] - ints[ints.Length - 2]) * f));
-            if (objects != null && objects.Length > 0)
-                return objects.Length == 1 || evaluator == null ? objects[objects.Length - 1] : evaluator.Evaluate(f, objects[objects.Length - 2], objects[objects.Length - 1]);
-            return null;
+                value = floats.Length == 1 ? floats[0] : floats[floats.Length - 2] + (floats[floats.Length - 1] - floats[floats.Length - 2]) * f;
+            else if (ints != null && ints.Length > 0)
+                value = ints.Length == 1 ? ints[0] : (int)Math.Round(ints[ints.Length - 2] + (ints[ints.Length - 1] - ints[ints.Length - 2]) * f);
+            if (value != null) Apply(value);
         }
+
+        internal virtual void Apply(object value) { }
 
         public interface IAnimatorUpdateListener : IJavaObject
         {
             void OnAnimationUpdate(ValueAnimator animation);
-        }
-
-        public class AnimatorUpdateEventArgs : EventArgs
-        {
-            public AnimatorUpdateEventArgs(ValueAnimator animation) { Animation = animation; }
-            public ValueAnimator Animation { get; }
         }
     }
 
@@ -176,16 +117,11 @@ namespace Android.Animation
             return a;
         }
 
-        public Java.Lang.Object Target { get => target; set => target = value; }
-        public string PropertyName { get => propertyName; set => propertyName = value; }
 
-        public override Animator SetDuration(long duration) { Duration = duration; return this; }
-
-        internal override void Apply(Java.Lang.Object value)
+        internal override void Apply(object boxed)
         {
-            if (target == null || propertyName == null || value == null) return;
+            if (target == null || propertyName == null || boxed == null) return;
             var name = char.ToUpperInvariant(propertyName[0]) + propertyName.Substring(1);
-            object boxed = value is Java.Lang.Float f ? f.FloatValue() : value is Java.Lang.Integer i ? i.IntValue() : (object)value;
             var type = target.GetType();
             var property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
             if (property != null && property.CanWrite)
@@ -204,9 +140,7 @@ namespace Android.Animation
     {
         private readonly List<Animator> children = new List<Animator>();
 
-        public void PlayTogether(params Animator[] items) => children.AddRange(items);
         public void PlayTogether(ICollection<Animator> items) => children.AddRange(items);
-        public void PlaySequentially(params Animator[] items) => children.AddRange(items);
         public override Animator SetDuration(long duration) { Duration = duration; foreach (var c in children) c.Duration = duration; return this; }
         public override void SetInterpolator(ITimeInterpolator value) { base.SetInterpolator(value); foreach (var c in children) c.SetInterpolator(value); }
 
@@ -245,38 +179,29 @@ namespace Android.Views.Animations
     {
         private bool running;
         private View view;
-        private IAnimationListener listener;
 
         public long Duration { get; set; }
-        public long StartOffset { get; set; }
         public bool FillAfter { get; set; }
         public IInterpolator Interpolator { get; set; }
-        public bool HasEnded { get; private set; }
         public bool HasStarted { get; private set; }
         public bool FillBefore { get; set; } = true;
         public bool FillEnabled { get; set; }
 
-        public event EventHandler<AnimationStartEventArgs> AnimationStart;
         public event EventHandler<AnimationEndEventArgs> AnimationEnd;
-        public event EventHandler<AnimationRepeatEventArgs> AnimationRepeat;
 
         public void SetInterpolator(IInterpolator i) => Interpolator = i;
-        public void SetAnimationListener(IAnimationListener listener) => this.listener = listener;
 
         internal void Run(View target)
         {
             view = target;
             running = true;
-            HasEnded = false;
             HasStarted = false;
             Looper.MainLooper.Post(() =>
             {
                 if (!running) return;
                 HasStarted = true;
-                listener?.OnAnimationStart(this);
-                AnimationStart?.Invoke(this, new AnimationStartEventArgs(this));
                 Looper.MainLooper.Post(() => { if (running) Finish(); }, Duration);
-            }, StartOffset);
+            });
         }
 
         public void Cancel() { if (running) Finish(); }
@@ -284,36 +209,15 @@ namespace Android.Views.Animations
         private void Finish()
         {
             running = false;
-            HasEnded = true;
             if (FillAfter) ApplyEnd(view);
-            listener?.OnAnimationEnd(this);
             AnimationEnd?.Invoke(this, new AnimationEndEventArgs(this));
         }
 
         internal virtual void ApplyEnd(View target) { }
 
-        public interface IAnimationListener : IJavaObject
-        {
-            void OnAnimationEnd(Animation animation);
-            void OnAnimationRepeat(Animation animation);
-            void OnAnimationStart(Animation animation);
-        }
-
-        public class AnimationStartEventArgs : EventArgs
-        {
-            public AnimationStartEventArgs(Animation animation) { Animation = animation; }
-            public Animation Animation { get; }
-        }
-
         public class AnimationEndEventArgs : EventArgs
         {
             public AnimationEndEventArgs(Animation animation) { Animation = animation; }
-            public Animation Animation { get; }
-        }
-
-        public class AnimationRepeatEventArgs : EventArgs
-        {
-            public AnimationRepeatEventArgs(Animation animation) { Animation = animation; }
             public Animation Animation { get; }
         }
     }
@@ -323,19 +227,5 @@ namespace Android.Views.Animations
         private readonly float to;
         public AlphaAnimation(float fromAlpha, float toAlpha) { to = toAlpha; }
         internal override void ApplyEnd(View target) { if (target != null) target.Alpha = to; }
-    }
-
-    public class TranslateAnimation : Animation
-    {
-        private readonly float toX, toY;
-        public TranslateAnimation(float fromXDelta, float toXDelta, float fromYDelta, float toYDelta) { toX = toXDelta; toY = toYDelta; }
-        internal override void ApplyEnd(View target) { if (target != null) { target.TranslationX = toX; target.TranslationY = toY; } }
-    }
-
-    public class ScaleAnimation : Animation
-    {
-        private readonly float toX, toY;
-        public ScaleAnimation(float fromX, float toX, float fromY, float toY) { this.toX = toX; this.toY = toY; }
-        internal override void ApplyEnd(View target) { if (target != null) { target.ScaleX = toX; target.ScaleY = toY; } }
     }
 }

@@ -30,13 +30,9 @@ namespace Android.App
 
         public virtual void OnCreate() { }
 
-        public virtual void OnTerminate() { }
-
         public virtual void OnLowMemory() { }
 
         public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { lock (callbacks) callbacks.Add(callback); }
-
-        public void UnregisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { lock (callbacks) callbacks.Remove(callback); }
 
         internal static void Dispatch(Action<IActivityLifecycleCallbacks> call)
         {
@@ -95,8 +91,6 @@ namespace Android.App
 
         public bool IsFinishing { get; internal set; }
 
-        public bool IsDestroyed => State == LifeState.Destroyed;
-
         public virtual ScreenOrientation RequestedOrientation
         {
             get => requestedOrientation;
@@ -117,13 +111,9 @@ namespace Android.App
             Window.SetContentView(view);
         }
 
-        public virtual void AddContentView(View view, ViewGroup.LayoutParams @params) => Window.AddContentView(view, @params);
-
         public View FindViewById(int id) => Window.FindViewById(id);
 
         public T FindViewById<T>(int id) where T : View => Window.FindViewById(id) as T;
-
-        public View CurrentFocus => null;
 
         public bool RequestWindowFeature(WindowFeatures featureId) => true;
 
@@ -136,8 +126,6 @@ namespace Android.App
         protected virtual void OnPostCreate(Bundle savedInstanceState) { }
 
         protected virtual void OnResume() => Application.Dispatch(c => c.OnActivityResumed(this));
-
-        protected virtual void OnPostResume() { }
 
         protected virtual void OnPause() => Application.Dispatch(c => c.OnActivityPaused(this));
 
@@ -167,31 +155,15 @@ namespace Android.App
 
         public virtual bool OnTouchEvent(MotionEvent e) => false;
 
-        public virtual bool DispatchKeyEvent(KeyEvent e) => false;
-
-        public virtual bool OnKeyDown([GeneratedEnum] Keycode keyCode, KeyEvent e)
-        {
-            if (keyCode == Keycode.Back) { OnBackPressed(); return true; }
-            return false;
-        }
-
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
-
-        public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
 
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 
         public virtual bool OnContextItemSelected(IMenuItem item) => false;
 
-        public virtual void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo) { }
-
         public virtual void OnActionModeStarted(ActionMode mode) { }
 
         public virtual void OnActionModeFinished(ActionMode mode) { }
-
-        public virtual void OnWindowFocusChanged(bool hasFocus) { }
-
-        public virtual void InvalidateOptionsMenu() { }
 
         public void RunOnUiThread(Action action)
         {
@@ -228,7 +200,7 @@ namespace Android.App
         internal void PerformStart(Bundle state) { State = LifeState.Started; OnStart(); if (state != null || !postCreated) { postCreated = true; OnPostCreate(state); } }
         private bool postCreated;
         internal void PerformRestart() => OnRestart();
-        internal void PerformResume() { State = LifeState.Resumed; OnResume(); OnPostResume(); }
+        internal void PerformResume() { State = LifeState.Resumed; OnResume(); }
         internal void PerformPause() { State = LifeState.Paused; OnPause(); }
         internal void PerformStop() { State = LifeState.Stopped; OnStop(); }
         internal void PerformDestroy() { State = LifeState.Destroyed; OnDestroy(); }
@@ -297,17 +269,21 @@ namespace Android.App
         internal static void FinishStartedBy(Activity caller, int requestCode) =>
             Run(() => { foreach (var a in Activities.Where(a => a.Caller == caller && a.RequestCode == requestCode).Reverse()) DoFinish(a); });
 
+        // While the main looper is being pumped, transitions asked for on other threads go to it; otherwise they run here.
         private static void Run(Action transition)
         {
             var main = Looper.MainLooper;
-            if (main.Thread != null && !main.IsCurrentThread)
+            if (main.IsPumping && !main.IsCurrentThread)
             {
                 main.Post(() => Run(transition));
                 return;
             }
-            lock (pending) pending.Enqueue(transition);
-            if (busy) return;
-            busy = true;
+            lock (pending)
+            {
+                pending.Enqueue(transition);
+                if (busy) return;
+                busy = true;
+            }
             try
             {
                 while (true)
@@ -315,17 +291,17 @@ namespace Android.App
                     Action next;
                     lock (pending)
                     {
-                        if (pending.Count == 0) break;
+                        if (pending.Count == 0) { busy = false; break; }
                         next = pending.Dequeue();
                     }
                     next();
                     Changed?.Invoke(null, EventArgs.Empty);
                 }
             }
-            finally
+            catch
             {
-                busy = false;
-                lock (pending) pending.Clear();
+                lock (pending) { pending.Clear(); busy = false; }
+                throw;
             }
         }
 
@@ -471,11 +447,6 @@ namespace Android.App
         public string Icon { get; set; }
         public string Name { get; set; }
         public string Theme { get; set; }
-        public bool AllowBackup { get; set; }
-        public bool Debuggable { get; set; }
-        public bool HardwareAccelerated { get; set; }
-        public bool LargeHeap { get; set; }
-        public bool UsesCleartextTraffic { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -494,11 +465,7 @@ namespace Android.App
         public string[] Categories { get; set; }
         public string DataMimeType { get; set; }
         public string DataScheme { get; set; }
-        public string DataHost { get; set; }
         public string DataPath { get; set; }
-        public string DataPathPrefix { get; set; }
-        public string Label { get; set; }
-        public int Priority { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class, AllowMultiple = true)]
@@ -510,7 +477,7 @@ namespace Android.App
         public string Value { get; set; }
     }
 
-    /// <summary>A started service: created on StartService, handed each intent, destroyed on StopService/StopSelf.</summary>
+    /// <summary>A started service: created on the first StartService, handed each intent, destroyed on StopService.</summary>
     public abstract class Service : ContextWrapper
     {
         private static readonly Dictionary<Type, Service> running = new Dictionary<Type, Service>();
@@ -522,16 +489,12 @@ namespace Android.App
 
         public virtual void OnCreate() { }
 
-        [return: GeneratedEnum]
-        public virtual StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
-
-        public abstract IBinder OnBind(Intent intent);
-
         public virtual void OnDestroy() { }
 
         public virtual void OnRebind(Intent intent) { }
 
-        public void StopSelf() => Stop(GetType());
+        // What a start hands the service; IntentService and JobIntentService pass it to their worker.
+        internal virtual void HandleStart(Intent intent) { }
 
         internal static ComponentName Start(Context from, Intent intent)
         {
@@ -547,26 +510,13 @@ namespace Android.App
                     created = true;
                 }
             if (created) service.OnCreate();
-            service.OnStartCommand(intent, 0, 1);
+            service.HandleStart(intent);
             return intent.Component;
         }
 
-        internal static bool Stop(Intent intent) => intent.Component?.Type != null && Stop(intent.Component.Type);
-
-        private static bool Stop(Type type)
-        {
-            Service service;
-            lock (running)
-            {
-                if (!running.TryGetValue(type, out service)) return false;
-                running.Remove(type);
-            }
-            service.OnDestroy();
-            return true;
-        }
     }
 
-    /// <summary>Handles each intent on a worker, one at a time, then stops.</summary>
+    /// <summary>Handles each intent on a worker thread, one at a time.</summary>
     public abstract class IntentService : Service
     {
         private readonly object gate = new object();
@@ -577,19 +527,8 @@ namespace Android.App
 
         protected abstract void OnHandleIntent(Intent intent);
 
-        public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
-        {
-            System.Threading.Tasks.Task.Run(() => { lock (gate) OnHandleIntent(intent); });
-            return StartCommandResult.NotSticky;
-        }
-
-        public override IBinder OnBind(Intent intent) => null;
+        internal override void HandleStart(Intent intent) => System.Threading.Tasks.Task.Run(() => { lock (gate) OnHandleIntent(intent); });
     }
-
-    public enum StartCommandResult { NotSticky = 2, Sticky = 1, RedeliverIntent = 3 }
-
-    [Flags]
-    public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
 
     public class PendingIntent : Java.Lang.Object
     {
@@ -602,7 +541,7 @@ namespace Android.App
         public int RequestCode { get; }
         public Intent Intent { get; }
         public PendingIntentFlags Flags { get; }
-        public bool IsBroadcast { get; }
+        private bool IsBroadcast { get; }
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent(context, requestCode, intent, flags, false);
 
@@ -680,8 +619,6 @@ namespace Android.App
 
         public void Cancel(int id) { lock (posted) posted.Remove(id); }
 
-        public void CancelAll() { lock (posted) posted.Clear(); }
-
         public void CreateNotificationChannel(NotificationChannel channel) { lock (channels) channels[channel.Id] = channel; }
 
         public NotificationChannel GetNotificationChannel(string channelId) { lock (channels) return channels.TryGetValue(channelId, out var c) ? c : null; }
@@ -702,29 +639,10 @@ namespace Android.App
     public class ActivityManager : Java.Lang.Object
     {
         internal static readonly ActivityManager Instance = new ActivityManager();
-
-        public int MemoryClass => 256;
-
-        public void GetMemoryInfo(MemoryInfo outInfo)
-        {
-            var info = GC.GetGCMemoryInfo();
-            outInfo.TotalMem = info.TotalAvailableMemoryBytes;
-            outInfo.AvailMem = Math.Max(0, info.TotalAvailableMemoryBytes - info.MemoryLoadBytes);
-            outInfo.Threshold = 64L * 1024 * 1024;
-            outInfo.LowMemory = outInfo.AvailMem < outInfo.Threshold;
-        }
-
-        public class MemoryInfo : Java.Lang.Object
-        {
-            public long AvailMem { get; set; }
-            public long TotalMem { get; set; }
-            public long Threshold { get; set; }
-            public bool LowMemory { get; set; }
-        }
     }
 
-    /// <summary>A dialog: Show/Dismiss tracked, the one showing is listed in <see cref="Showing"/>.</summary>
-    public class Dialog : Java.Lang.Object, IDialogInterface
+    /// <summary>A dialog: the ones showing are listed in <see cref="Showing"/>.</summary>
+    public class Dialog : Java.Lang.Object
     {
         private static readonly List<Dialog> showing = new List<Dialog>();
 
@@ -735,29 +653,17 @@ namespace Android.App
 
         public Context Context { get; }
         public bool IsShowing { get; private set; }
-        public Window Window => window ??= new Window(Context);
-        private Window window;
+        public bool Cancelable { get; private set; } = true;
 
-        public event EventHandler DismissEvent;
-        public event EventHandler CancelEvent;
+        public void SetCancelable(bool flag) => Cancelable = flag;
 
         public virtual void Show() { IsShowing = true; lock (showing) if (!showing.Contains(this)) showing.Add(this); }
 
         public virtual void Dismiss()
         {
-            if (!IsShowing) return;
             IsShowing = false;
             lock (showing) showing.Remove(this);
-            DismissEvent?.Invoke(this, EventArgs.Empty);
         }
-
-        public virtual void Cancel() { CancelEvent?.Invoke(this, EventArgs.Empty); Dismiss(); }
-
-        public void SetCancelable(bool flag) => Cancelable = flag;
-        public bool Cancelable { get; private set; } = true;
-
-        public void SetContentView(View view) => Window.SetContentView(view);
-        public void SetContentView(int layoutResID) => Window.SetContentView(LayoutInflater.From(Context).Inflate(layoutResID, null));
     }
 
     /// <summary>An alert with a title, message and up to three buttons; <see cref="Press"/> presses one.</summary>
@@ -769,9 +675,6 @@ namespace Android.App
 
         public string Title { get; private set; }
         public string Message { get; private set; }
-
-        public void SetTitle(string title) => Title = title;
-        public void SetMessage(string message) => Message = message;
 
         /// <summary>The text on a button, or null when there is none.</summary>
         public string ButtonText(DialogButtonType which) => buttons.TryGetValue(which, out var b) ? b.Text : null;
@@ -813,7 +716,6 @@ namespace Android.App
         public Activity Activity { get; private set; }
         public Context Context => Activity;
         public View View { get; private set; }
-        public bool IsAdded => Activity != null;
 
         public virtual void OnAttach(Context context) { if (context is Activity a) OnAttach(a); }
         public virtual void OnAttach(Activity activity) { }
@@ -821,14 +723,12 @@ namespace Android.App
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
         public virtual void OnViewCreated(View view, Bundle savedInstanceState) { }
-        public virtual void OnActivityCreated(Bundle savedInstanceState) { }
         public virtual void OnStart() { }
         public virtual void OnResume() { }
         public virtual void OnPause() { }
         public virtual void OnStop() { }
         public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
-        public virtual void OnDetach() { }
 
         internal void Attach(Activity activity, ViewGroup container)
         {
@@ -837,7 +737,6 @@ namespace Android.App
             OnCreate(null);
             View = OnCreateView(activity.LayoutInflater, container, null);
             if (View != null) OnViewCreated(View, null);
-            OnActivityCreated(null);
             OnStart();
             OnResume();
         }
@@ -848,7 +747,6 @@ namespace Android.App
             OnStop();
             OnDestroyView();
             OnDestroy();
-            OnDetach();
             View = null;
             Activity = null;
         }
@@ -866,8 +764,6 @@ namespace Android.App
 
         // Transactions here never go on a back stack, so there is nothing to pop.
         public void PopBackStack() { }
-
-        public Fragment FindFragmentById(int id) => added.LastOrDefault(a => a.ContainerId == id).Fragment;
 
         internal void Add(int containerId, Fragment fragment)
         {

@@ -25,35 +25,24 @@ namespace Android.Content.PM
     public enum Permission { Granted = 0, Denied = -1 }
 
     [Flags]
-    public enum PackageInfoFlags { Activities = 1, MetaData = 128, Permissions = 4096 }
+    public enum PackageInfoFlags { Activities = 1, MetaData = 128 }
 
     public class PackageInfo : Java.Lang.Object
     {
         public string PackageName { get; set; }
         public string VersionName { get; set; }
         public int VersionCode { get; set; }
-        public long LongVersionCode => VersionCode;
-        public ApplicationInfo ApplicationInfo { get; set; }
-        public long FirstInstallTime { get; set; }
-        public long LastUpdateTime { get; set; }
     }
 
     public class ApplicationInfo : Java.Lang.Object
     {
         public string PackageName { get; set; }
-        public string DataDir { get; set; }
-        public string SourceDir { get; set; }
-        public int Icon { get; set; }
-        public Android.OS.Bundle MetaData { get; set; } = new Android.OS.Bundle();
     }
 
     public class PackageStats : Java.Lang.Object
     {
         public PackageStats(string pkgName) { PackageName = pkgName; }
         public string PackageName { get; }
-        public long CacheSize { get; set; }
-        public long CodeSize { get; set; }
-        public long DataSize { get; set; }
     }
 
     public class PackageManager : Java.Lang.Object
@@ -61,7 +50,6 @@ namespace Android.Content.PM
         public const string FeatureTelephony = "android.hardware.telephony";
 
         internal static readonly PackageManager Instance = new PackageManager();
-        private static readonly long installed = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
         /// <summary>The features the device reports; the host or a test may change them.</summary>
         public static ISet<string> SystemFeatures { get; } = new HashSet<string> { FeatureTelephony };
@@ -77,24 +65,20 @@ namespace Android.Content.PM
         {
             if (!Ours(packageName)) throw new NameNotFoundException(packageName);
             var m = Android.Content.Res.Resources.Manifest;
-            return new PackageInfo
-            {
-                PackageName = packageName, VersionName = m.VersionName, VersionCode = m.VersionCode,
-                ApplicationInfo = GetApplicationInfo(packageName, 0), FirstInstallTime = installed, LastUpdateTime = installed,
-            };
+            return new PackageInfo { PackageName = packageName, VersionName = m.VersionName, VersionCode = m.VersionCode };
         }
 
         public ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags)
         {
             if (!Ours(packageName)) throw new NameNotFoundException(packageName);
-            return new ApplicationInfo { PackageName = packageName, DataDir = Android.OS.Environment.DataRoot, SourceDir = AppContext.BaseDirectory };
+            return new ApplicationInfo { PackageName = packageName };
         }
 
         public Intent GetLaunchIntentForPackage(string packageName)
         {
             if (!Ours(packageName)) return null;
             var main = Android.App.ActivityStack.FindMainLauncher();
-            return main == null ? null : new Intent(Android.App.Application.Context, main).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
+            return main == null ? null : new Intent(Android.App.Application.Context, main) { Action = "android.intent.action.MAIN" };
         }
 
         public bool HasSystemFeature(string name) => SystemFeatures.Contains(name);

@@ -14,20 +14,14 @@ namespace Android.Content.Res
 
     public class ColorStateList : Java.Lang.Object
     {
-        public ColorStateList(int[][] states, int[] colors) { Colors = colors; }
-        public int[] Colors { get; }
-        public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList(new[] { new int[0] }, new[] { color.ToArgb() });
+        private ColorStateList() { }
     }
 
     public class Configuration : Java.Lang.Object
     {
         public Configuration() { }
-        public Configuration(Configuration o) { Orientation = o.Orientation; ScreenWidthDp = o.ScreenWidthDp; ScreenHeightDp = o.ScreenHeightDp; }
 
         public Orientation Orientation { get; set; } = Orientation.Portrait;
-        public int ScreenWidthDp { get; set; } = 540;
-        public int ScreenHeightDp { get; set; } = 960;
-        public int DensityDpi { get; set; } = 320;
     }
 
     /// <summary>
@@ -96,17 +90,13 @@ namespace Android.Content.Res
 
         public string GetString(int id) => Value("string", id) ?? throw new NotFoundException("String resource ID #0x" + id.ToString("x"));
 
-        public string GetString(int id, params Java.Lang.Object[] formatArgs) => string.Format(CultureInfo.InvariantCulture, JavaFormat(GetString(id)), formatArgs.Select(a => (object)a?.ToString()).ToArray());
-
         public int GetIdentifier(string name, string defType, string defPackage) => Tables.IdOf(defType, name);
 
         public int GetDimensionPixelSize(int id) => (int)Math.Round(GetDimension(id));
 
-        public float GetDimension(int id) => ParseDimension(Value("dimen", id) ?? throw new NotFoundException("Dimension resource ID #0x" + id.ToString("x")));
+        private float GetDimension(int id) => ParseDimension(Value("dimen", id) ?? throw new NotFoundException("Dimension resource ID #0x" + id.ToString("x")));
 
         public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable { ResourceId = id };
-
-        public Android.Graphics.Color GetColor(int id) => Android.Graphics.Color.ParseColor(Value("color", id) ?? throw new NotFoundException("Color resource ID #0x" + id.ToString("x")));
 
         public class NotFoundException : Java.Lang.Exception
         {
@@ -172,7 +162,7 @@ namespace Android.Content.Res
                 return Value("string", value.Substring(8)) ?? value;
             if (value != null && value.StartsWith("@android:string/", StringComparison.Ordinal))
                 return value.Substring(16);
-            return value;
+            return value == null ? null : Unescape(value);
         }
 
         /// <summary>"12dp", "4px", "16sp" or "@dimen/x", in pixels of the stand-in screen.</summary>
@@ -193,13 +183,6 @@ namespace Android.Content.Res
             s = s.Trim();
             if (s.Length >= 2 && s[0] == '"' && s[s.Length - 1] == '"') s = s.Substring(1, s.Length - 2);
             return s.Replace("\\n", "\n").Replace("\\'", "'").Replace("\\\"", "\"").Replace("\\t", "\t");
-        }
-
-        private static string JavaFormat(string format)
-        {
-            // "%1$s" / "%s" / "%d" to {0}
-            var i = 0;
-            return global::System.Text.RegularExpressions.Regex.Replace(format, @"%(?:(\d+)\$)?[sdf]", m => "{" + (m.Groups[1].Success ? int.Parse(m.Groups[1].Value) - 1 : i++) + "}");
         }
 
         internal static ManifestInfo Manifest => manifest ??= ManifestInfo.Read(Root);

@@ -12,12 +12,10 @@ namespace Android.Content
         public const string ActivityService = "activity";
         public const string ClipboardService = "clipboard";
         public const string ConnectivityService = "connectivity";
-        public const string InputMethodService = "input_method";
         public const string LayoutInflaterService = "layout_inflater";
         public const string NotificationService = "notification";
         public const string SearchService = "search";
         public const string TelephonyService = "phone";
-        public const string WindowService = "window";
 
         private static string DataDir => Android.OS.Environment.DataRoot;
 
@@ -55,8 +53,7 @@ namespace Android.Content
         /// <summary>Every permission is granted here.</summary>
         public virtual Android.Content.PM.Permission CheckCallingOrSelfPermission(string permission) => Android.Content.PM.Permission.Granted;
 
-        public int ThemeResId { get; private set; }
-        public virtual void SetTheme(int resid) => ThemeResId = resid;
+        public virtual void SetTheme(int resid) { }
 
         public virtual Java.Lang.Object GetSystemService(string name) => SystemServices.Get(name, this);
 
@@ -70,20 +67,13 @@ namespace Android.Content
             return null;
         }
 
-        public virtual void UnregisterReceiver(BroadcastReceiver receiver) => BroadcastReceiver.Unregister(receiver);
-
         public virtual ComponentName StartService(Intent service) => Android.App.Service.Start(this, service);
-
-        public virtual bool StopService(Intent service) => Android.App.Service.Stop(service);
     }
 
     public class ContextWrapper : Context
     {
         public ContextWrapper() { }
         protected ContextWrapper(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public ContextWrapper(Context context) { BaseContext = context; }
-        public Context BaseContext { get; private set; }
-        protected virtual void AttachBaseContext(Context @base) { BaseContext = @base; }
     }
 
     public enum FileCreationMode { Private = 0, WorldReadable = 1, WorldWriteable = 2, Append = 32768 }
@@ -108,9 +98,7 @@ namespace Android.Content
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
-        public const string ActionMain = "android.intent.action.MAIN";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
-        public const string CategoryLauncher = "android.intent.category.LAUNCHER";
         public const string ExtraText = "android.intent.extra.TEXT";
         public const string ExtraSubject = "android.intent.extra.SUBJECT";
 
@@ -124,7 +112,6 @@ namespace Android.Content
         {
             Action = o.Action; Data = o.Data; Type = o.Type; Flags = o.Flags; Component = o.Component;
             if (o.extras != null) extras = new Bundle(o.extras);
-            Categories.UnionWith(o.Categories);
         }
 
         public string Action { get; set; }
@@ -132,42 +119,29 @@ namespace Android.Content
         public string Type { get; set; }
         public ActivityFlags Flags { get; set; }
         public ComponentName Component { get; set; }
-        public ISet<string> Categories { get; } = new HashSet<string>();
 
+        /// <summary>A copy of the extras, or null when there are none.</summary>
         public Bundle Extras => extras == null ? null : new Bundle(extras);
 
         private Bundle Values => extras ??= new Bundle();
 
-        public Intent SetAction(string action) { Action = action; return this; }
-        public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetType(string type) { Type = type; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent AddCategory(string category) { Categories.Add(category); return this; }
-        public Intent SetClass(Context packageContext, Type cls) { Component = new ComponentName(packageContext, cls); return this; }
 
         public Intent PutExtra(string name, string value) { Values.PutString(name, value); return this; }
         public Intent PutExtra(string name, int value) { Values.PutInt(name, value); return this; }
-        public Intent PutExtra(string name, long value) { Values.PutLong(name, value); return this; }
-        public Intent PutExtra(string name, bool value) { Values.PutBoolean(name, value); return this; }
-        public Intent PutExtra(string name, double value) { Values.PutDouble(name, value); return this; }
-        public Intent PutExtra(string name, string[] value) { Values.PutStringArray(name, value); return this; }
-        public Intent PutExtra(string name, Bundle value) { Values.PutBundle(name, value); return this; }
-        public Intent PutExtra(string name, IParcelable value) { Values.PutParcelable(name, value); return this; }
-        public Intent PutExtras(Bundle extras) { Values.PutAll(extras); return this; }
+        public Intent PutExtras(Bundle extras) { if (extras != null) Values.PutAll(extras); return this; }
         public Intent PutExtras(Intent src) { if (src.extras != null) Values.PutAll(src.extras); return this; }
 
-        public bool HasExtra(string name) => extras?.ContainsKey(name) == true;
         public string GetStringExtra(string name) => extras?.GetString(name);
-        public int GetIntExtra(string name, int defaultValue) => extras?.GetInt(name, defaultValue) ?? defaultValue;
-        public long GetLongExtra(string name, long defaultValue) => extras?.GetLong(name, defaultValue) ?? defaultValue;
-        public bool GetBooleanExtra(string name, bool defaultValue) => extras?.GetBoolean(name, defaultValue) ?? defaultValue;
-        public double GetDoubleExtra(string name, double defaultValue) => extras?.ContainsKey(name) == true ? extras.GetDouble(name) : defaultValue;
-        public string[] GetStringArrayExtra(string name) => extras?.GetStringArray(name);
-        public Bundle GetBundleExtra(string name) => extras?.GetBundle(name);
 
-        public static Intent CreateChooser(Intent target, string title) => new Intent("android.intent.action.CHOOSER").PutExtra("android.intent.extra.INTENT", target.Action).PutExtra("android.intent.extra.TITLE", title).WithTarget(target);
+        /// <summary>The chooser the system shows; the intent chosen for is in its extras' stand-in field <see cref="Target"/>.</summary>
+        public static Intent CreateChooser(Intent target, string title) => new Intent("android.intent.action.CHOOSER") { Target = target }.PutExtra("android.intent.extra.TITLE", title);
+
+        /// <summary>For a chooser: the intent the user is to choose a handler for.</summary>
+        public Intent Target { get; private set; }
 
         /// <summary>The app's activity when the intent names one; otherwise, for an action to view or send, the system's handler
         /// (nothing handles other implicit intents).</summary>
@@ -176,9 +150,6 @@ namespace Android.Content
             if (Component != null) return Component;
             return Action == ActionView || Action == ActionSend ? new ComponentName("android", "com.android.internal.app.ResolverActivity") : null;
         }
-
-        internal Intent Target { get; private set; }
-        private Intent WithTarget(Intent target) { Target = target; return this; }
     }
 
     public class IntentFilter : Java.Lang.Object
@@ -187,8 +158,7 @@ namespace Android.Content
         public IntentFilter() { }
         public IntentFilter(string action) { AddAction(action); }
         public void AddAction(string action) => actions.Add(action);
-        public bool HasAction(string action) => actions.Contains(action);
-        public int CountActions() => actions.Count;
+        internal bool HasAction(string action) => actions.Contains(action);
     }
 
     /// <summary>Receives the broadcasts whose action matches the filter it was registered with.</summary>
@@ -205,8 +175,6 @@ namespace Android.Content
 
         internal static void Register(BroadcastReceiver receiver, IntentFilter filter) { lock (registered) registered.Add((receiver, filter)); }
 
-        internal static void Unregister(BroadcastReceiver receiver) { lock (registered) registered.RemoveAll(r => r.Receiver == receiver); }
-
         internal static void Deliver(Context context, Intent intent)
         {
             List<BroadcastReceiver> targets;
@@ -218,15 +186,11 @@ namespace Android.Content
 
     public interface ISharedPreferences : Android.Runtime.IJavaObject
     {
-        IDictionary<string, object> All { get; }
         bool Contains(string key);
         ISharedPreferencesEditor Edit();
         bool GetBoolean(string key, bool defValue);
-        float GetFloat(string key, float defValue);
         int GetInt(string key, int defValue);
-        long GetLong(string key, long defValue);
         string GetString(string key, string defValue);
-        ICollection<string> GetStringSet(string key, ICollection<string> defValues);
     }
 
     public interface ISharedPreferencesEditor : Android.Runtime.IJavaObject
@@ -235,11 +199,8 @@ namespace Android.Content
         ISharedPreferencesEditor Clear();
         bool Commit();
         ISharedPreferencesEditor PutBoolean(string key, bool value);
-        ISharedPreferencesEditor PutFloat(string key, float value);
         ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutLong(string key, long value);
         ISharedPreferencesEditor PutString(string key, string value);
-        ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values);
         ISharedPreferencesEditor Remove(string key);
     }
 
@@ -261,26 +222,22 @@ namespace Android.Content
 
         private T Read<T>(string key, T defValue) { lock (values) return values.TryGetValue(key, out var v) && v is T t ? t : defValue; }
 
-        public IDictionary<string, object> All { get { lock (values) return new Dictionary<string, object>(values); } }
         public bool Contains(string key) { lock (values) return values.ContainsKey(key); }
         public ISharedPreferencesEditor Edit() => new Editor(this);
         public bool GetBoolean(string key, bool defValue) => Read(key, defValue);
-        public float GetFloat(string key, float defValue) => Read(key, defValue);
         public int GetInt(string key, int defValue) => Read(key, defValue);
-        public long GetLong(string key, long defValue) => Read(key, defValue);
         public string GetString(string key, string defValue) => Read(key, defValue);
-        public ICollection<string> GetStringSet(string key, ICollection<string> defValues) => Read(key, defValues);
 
+        // Changes are kept apart until Commit/Apply, which write them all at once (Clear first, as Android does).
         private sealed class Editor : Java.Lang.Object, ISharedPreferencesEditor
         {
             private readonly SharedPreferences owner;
             private readonly Dictionary<string, object> changes = new Dictionary<string, object>();
-            private readonly HashSet<string> removed = new HashSet<string>();
             private bool clear;
 
             public Editor(SharedPreferences owner) { this.owner = owner; }
 
-            private ISharedPreferencesEditor Put(string key, object value) { changes[key] = value; removed.Remove(key); return this; }
+            private ISharedPreferencesEditor Put(string key, object value) { changes[key] = value; return this; }
 
             public void Apply() => Commit();
             public ISharedPreferencesEditor Clear() { clear = true; return this; }
@@ -289,20 +246,17 @@ namespace Android.Content
                 lock (owner.values)
                 {
                     if (clear) owner.values.Clear();
-                    foreach (var key in removed) owner.values.Remove(key);
                     foreach (var kv in changes)
                         if (kv.Value == null) owner.values.Remove(kv.Key); else owner.values[kv.Key] = kv.Value;
                 }
-                changes.Clear(); removed.Clear(); clear = false;
+                changes.Clear();
+                clear = false;
                 return true;
             }
             public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-            public ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, value);
             public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
-            public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
             public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
-            public ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values) => Put(key, values?.ToList());
-            public ISharedPreferencesEditor Remove(string key) { changes.Remove(key); removed.Add(key); return this; }
+            public ISharedPreferencesEditor Remove(string key) => Put(key, null);
         }
     }
 
@@ -312,8 +266,6 @@ namespace Android.Content
         private readonly List<(Android.Net.Uri Uri, bool Descendants, Android.Database.ContentObserver Observer)> observers = new();
 
         public void RegisterContentObserver(Android.Net.Uri uri, bool notifyForDescendents, Android.Database.ContentObserver observer) { lock (observers) observers.Add((uri, notifyForDescendents, observer)); }
-
-        public void UnregisterContentObserver(Android.Database.ContentObserver observer) { lock (observers) observers.RemoveAll(o => o.Observer == observer); }
 
         public void NotifyChange(Android.Net.Uri uri, Android.Database.ContentObserver observer)
         {
@@ -350,12 +302,6 @@ namespace Android.Content
         public abstract bool OnCreate();
     }
 
-    public interface IDialogInterface : Android.Runtime.IJavaObject
-    {
-        void Cancel();
-        void Dismiss();
-    }
-
     public class DialogClickEventArgs : EventArgs
     {
         public DialogClickEventArgs(int which) { Which = which; }
@@ -371,11 +317,9 @@ namespace Android.Content
             Context.ConnectivityService => Android.Net.ConnectivityManager.Instance,
             Context.TelephonyService => Android.Telephony.TelephonyManager.Instance,
             Context.NotificationService => Android.App.NotificationManager.Instance,
-            Context.WindowService => Android.Views.WindowManager.Instance,
             Context.ActivityService => Android.App.ActivityManager.Instance,
             Context.ClipboardService => ClipboardManager.Instance,
             Context.SearchService => Android.App.SearchManager.Instance,
-            Context.InputMethodService => Android.Views.InputMethods.InputMethodManager.Instance,
             _ => null,
         };
     }

@@ -9,7 +9,7 @@ namespace Android.OS
 {
     /// <summary>
     /// A queue of work run by one thread. <see cref="MainLooper"/> is the app's main thread: the host installs it on its own
-    /// thread with <see cref="Prepare"/> (or <see cref="PrepareMainLooper"/>) and pumps it with <see cref="Loop"/>,
+    /// thread with <see cref="Prepare"/> and pumps it with <see cref="Loop"/>,
     /// <see cref="RunUntilIdle"/> or <see cref="RunUntil"/>. Work posted while nothing pumps waits in the queue.
     /// </summary>
     public sealed class Looper : Java.Lang.Object
@@ -19,7 +19,6 @@ namespace Android.OS
             public long Due;
             public long Order;
             public Action Action;
-            public object Token;
         }
 
         private static readonly Looper main = new Looper();
@@ -42,12 +41,14 @@ namespace Android.OS
 
         public bool IsCurrentThread => Thread == System.Threading.Thread.CurrentThread;
 
+        /// <summary>Whether a thread is pumping this looper right now (in Loop, RunUntil or RunUntilIdle).</summary>
+        public bool IsPumping => pumping > 0;
+        private int pumping;
+
         public static Looper MyLooper() => current ?? (main.IsCurrentThread ? main : null);
 
-        /// <summary>Makes the calling thread the main thread: <see cref="MainLooper"/> runs here and is its SynchronizationContext.</summary>
-        public static void PrepareMainLooper() => main.Attach();
-
-        /// <summary>Same as <see cref="PrepareMainLooper"/> on the first thread that calls it; on another thread, gives it a looper of its own.</summary>
+        /// <summary>On the first thread that calls it, makes that thread the main thread (MainLooper runs there and is its
+        /// SynchronizationContext); on another thread, gives it a looper of its own.</summary>
         public static void Prepare()
         {
             if (main.Thread == null || main.IsCurrentThread) main.Attach();
@@ -76,21 +77,14 @@ namespace Android.OS
         /// <summary>Number of posts waiting, due or not.</summary>
         public int PendingCount { get { lock (gate) return queue.Count; } }
 
-        internal void Post(Action action, long delayMillis = 0, object token = null)
+        internal void Post(Action action, long delayMillis = 0)
         {
             lock (gate)
             {
-                queue.Add(new Item { Due = System.Environment.TickCount64 + Math.Max(0, delayMillis), Order = order++, Action = action, Token = token });
+                queue.Add(new Item { Due = System.Environment.TickCount64 + Math.Max(0, delayMillis), Order = order++, Action = action });
                 Monitor.PulseAll(gate);
             }
         }
-
-        internal void Remove(Func<Action, object, bool> match)
-        {
-            lock (gate) queue.RemoveAll(i => match(i.Action, i.Token));
-        }
-
-        internal bool Has(object token) { lock (gate) return queue.Any(i => i.Token == token); }
 
         private Item TakeDue()
         {
@@ -155,8 +149,10 @@ namespace Android.OS
             Thread = System.Threading.Thread.CurrentThread;
             current = this;
             SynchronizationContext.SetSynchronizationContext(SynchronizationContext);
+            Interlocked.Increment(ref pumping);
             return new Restore(() =>
             {
+                Interlocked.Decrement(ref pumping);
                 SynchronizationContext.SetSynchronizationContext(previousContext);
                 current = previousLooper;
                 if (previousThread != null) Thread = previousThread;
@@ -198,15 +194,10 @@ namespace Android.OS
 
         public Looper Looper { get; }
 
-        public bool Post(Action action) { Looper.Post(action, 0, this); return true; }
+        public bool Post(Action action) { Looper.Post(action); return true; }
 
-        public bool Post(Java.Lang.IRunnable r) => Post(r.Run);
+        public bool PostDelayed(Action action, long delayMillis) { Looper.Post(action, delayMillis); return true; }
 
-        public bool PostDelayed(Action action, long delayMillis) { Looper.Post(action, delayMillis, this); return true; }
-
-        public bool PostDelayed(Java.Lang.IRunnable r, long delayMillis) => PostDelayed(r.Run, delayMillis);
-
-        public void RemoveCallbacksAndMessages(Java.Lang.Object token) => Looper.Remove((a, t) => t == this);
     }
 
     /// <summary>A thread with a looper of its own.</summary>
@@ -240,53 +231,22 @@ namespace Android.OS
 
         public Bundle() { }
 
-        public Bundle(Bundle b) { if (b != null) foreach (var kv in b.values) values[kv.Key] = kv.Value; }
+        public Bundle(Bundle b) { if (b != null) PutAll(b); }
 
-        internal object this[string key] { get => values.TryGetValue(key, out var v) ? v : null; set => values[key] = value; }
+        internal void PutAll(Bundle bundle) { foreach (var kv in bundle.values) values[kv.Key] = kv.Value; }
 
-        public ICollection<string> KeySet() => values.Keys.ToList();
+        private T Read<T>(string key, T defaultValue) => values.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
 
         public bool ContainsKey(string key) => values.ContainsKey(key);
-
-        public bool IsEmpty => values.Count == 0;
-
-        public int Size() => values.Count;
-
-        public void Remove(string key) => values.Remove(key);
-
-        public void PutAll(Bundle bundle) { foreach (var kv in bundle.values) values[kv.Key] = kv.Value; }
-
-        public Java.Lang.Object Get(string key) => this[key] switch { null => null, Java.Lang.Object o => o, string s => new Java.Lang.String(s), bool b => new Java.Lang.Boolean(b), int i => new Java.Lang.Integer(i), var o => new Java.Lang.String(Convert.ToString(o, System.Globalization.CultureInfo.InvariantCulture)) };
-
         public void PutString(string key, string value) => values[key] = value;
-        public string GetString(string key) => this[key] as string;
-        public string GetString(string key, string defaultValue) => this[key] as string ?? defaultValue;
+        public string GetString(string key) => Read<string>(key, null);
+        public string GetString(string key, string defaultValue) => Read(key, defaultValue);
         public void PutInt(string key, int value) => values[key] = value;
-        public int GetInt(string key) => GetInt(key, 0);
-        public int GetInt(string key, int defaultValue) => this[key] is int i ? i : defaultValue;
-        public void PutLong(string key, long value) => values[key] = value;
-        public long GetLong(string key) => GetLong(key, 0);
-        public long GetLong(string key, long defaultValue) => this[key] is long l ? l : defaultValue;
+        public int GetInt(string key) => Read(key, 0);
+        public int GetInt(string key, int defaultValue) => Read(key, defaultValue);
         public void PutBoolean(string key, bool value) => values[key] = value;
-        public bool GetBoolean(string key) => GetBoolean(key, false);
-        public bool GetBoolean(string key, bool defaultValue) => this[key] is bool b ? b : defaultValue;
-        public void PutDouble(string key, double value) => values[key] = value;
-        public double GetDouble(string key) => this[key] is double d ? d : 0;
-        public void PutFloat(string key, float value) => values[key] = value;
-        public float GetFloat(string key) => this[key] is float f ? f : 0;
-        public void PutStringArray(string key, string[] value) => values[key] = value;
-        public string[] GetStringArray(string key) => this[key] as string[];
-        public void PutBundle(string key, Bundle value) => values[key] = value;
-        public Bundle GetBundle(string key) => this[key] as Bundle;
-        public void PutSerializable(string key, Java.IO.ISerializable value) => values[key] = value;
-        public Java.IO.ISerializable GetSerializable(string key) => this[key] as Java.IO.ISerializable;
-        public void PutParcelable(string key, IParcelable value) => values[key] = value;
-        public Java.Lang.Object GetParcelable(string key) => this[key] as Java.Lang.Object;
+        public bool GetBoolean(string key) => Read(key, false);
     }
-
-    public interface IParcelable : Android.Runtime.IJavaObject { }
-
-    public interface IBinder : Android.Runtime.IJavaObject { }
 
     public enum BuildVersionCodes
     {
@@ -300,8 +260,6 @@ namespace Android.OS
         public static string Manufacturer => "Google";
         public static string Model => "Pixel 3";
         public static string Product => "blueline";
-        public static string Brand => "google";
-        public static string Device => "blueline";
 
         public static class VERSION
         {
@@ -314,19 +272,12 @@ namespace Android.OS
     public static class Environment
     {
         public const string MediaMounted = "mounted";
-        public static string DirectoryDownloads => "Download";
-        public static string DirectoryDocuments => "Documents";
-        public static string DirectoryPictures => "Pictures";
 
         internal static string DataRoot => System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData, System.Environment.SpecialFolderOption.DoNotVerify), "CalnoTor");
 
         public static string ExternalStorageState => MediaMounted;
 
         public static Java.IO.File ExternalStorageDirectory => Folder(System.IO.Path.Combine(DataRoot, "sdcard"));
-
-        public static Java.IO.File DataDirectory => Folder(DataRoot);
-
-        public static Java.IO.File GetExternalStoragePublicDirectory(string type) => Folder(System.IO.Path.Combine(DataRoot, "sdcard", type));
 
         internal static Java.IO.File Folder(string path)
         {
@@ -354,8 +305,7 @@ namespace Android.OS
         public int AvailableBlocks => (int)Math.Min(int.MaxValue, AvailableBlocksLong);
         public long BlockCountLong => TotalBytes / BlockSizeLong;
         public long AvailableBlocksLong => AvailableBytes / BlockSizeLong;
-        public long AvailableBytes => drive.AvailableFreeSpace;
-        public long FreeBytes => drive.TotalFreeSpace;
-        public long TotalBytes => drive.TotalSize;
+        private long AvailableBytes => drive.AvailableFreeSpace;
+        private long TotalBytes => drive.TotalSize;
     }
 }

@@ -77,7 +77,6 @@ namespace Javax.Microedition.Khronos.Egl
         public static Java.Lang.Object EglDefaultDisplay => null;
         public static EGLContext EglNoContext => null;
         public static EGLSurface EglNoSurface => null;
-        public static EGLDisplay EglNoDisplay => null;
     }
 }
 

@@ -54,11 +54,10 @@ namespace Android.Preferences
             context.GetSharedPreferences((context?.PackageName ?? Android.App.Application.PackageNameValue) + "_preferences", FileCreationMode.Private);
     }
 
-    /// <summary>A fragment listing preferences from an XML resource; the resource is only remembered.</summary>
+    /// <summary>A fragment listing preferences from an XML resource; the resource is not read.</summary>
     public class PreferenceFragment : Android.App.Fragment
     {
-        public int PreferencesResId { get; private set; }
-        public void AddPreferencesFromResource(int preferencesResId) => PreferencesResId = preferencesResId;
+        public void AddPreferencesFromResource(int preferencesResId) { }
     }
 }
 
@@ -67,7 +66,6 @@ namespace Android.Database
     public abstract class DataSetObserver : Java.Lang.Object
     {
         public virtual void OnChanged() { }
-        public virtual void OnInvalidated() { }
     }
 
     public abstract class ContentObserver : Java.Lang.Object

@@ -22,12 +22,9 @@ namespace Android.Runtime
     public sealed class RegisterAttribute : Attribute
     {
         public RegisterAttribute(string name) { Name = name; }
-        public RegisterAttribute(string name, string signature, string connector) : this(name) { Signature = signature; Connector = connector; }
+        public RegisterAttribute(string name, string signature, string connector) : this(name) { }
         public string Name { get; }
-        public string Signature { get; set; }
-        public string Connector { get; set; }
         public bool DoNotGenerateAcw { get; set; }
-        public int ApiSince { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
@@ -63,8 +60,8 @@ namespace Android.Runtime
     {
         public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
 
-        // The host calls this with an exception that escaped to the main looper; true when a handler took it.
-        public static bool RaiseThrowable(Exception exception)
+        // An exception that escaped to the main looper goes to the handlers first; true when one took it.
+        internal static bool RaiseThrowable(Exception exception)
         {
             var args = new RaiseThrowableEventArgs(exception);
             UnhandledExceptionRaiser?.Invoke(null, args);

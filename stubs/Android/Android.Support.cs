@@ -21,30 +21,21 @@ namespace Android.Support.V4.App
         public Context Context => Activity;
         public Android.Views.View View { get; internal set; }
         public Bundle Arguments { get; set; }
-        public bool IsAdded => Activity != null;
-        public bool IsVisible => IsAdded && View != null;
+        public bool IsVisible => Activity != null && View != null;
         public string Tag { get; internal set; }
-        public bool HasOptionsMenu { get; private set; }
         public bool RetainInstance { get; set; }
         public Android.Content.Res.Resources Resources => (Activity ?? Android.App.Application.Context).Resources;
         public FragmentManager FragmentManager => Activity?.SupportFragmentManager;
-        public FragmentManager ChildFragmentManager => childManager ??= new FragmentManager(Activity);
-        private FragmentManager childManager;
-
-        public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
-
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual Android.Views.View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
         public virtual void OnViewCreated(Android.Views.View view, Bundle savedInstanceState) { }
-        public virtual void OnActivityCreated(Bundle savedInstanceState) { }
         public virtual void OnStart() { }
         public virtual void OnResume() { }
         public virtual void OnPause() { }
         public virtual void OnStop() { }
         public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
-        public virtual void OnDetach() { }
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
         public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
         public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
@@ -56,7 +47,6 @@ namespace Android.Support.V4.App
             OnCreate(null);
             View = OnCreateView(LayoutInflater.From(activity), container, null);
             if (View != null) OnViewCreated(View, null);
-            OnActivityCreated(null);
             OnStart();
             OnResume();
         }
@@ -67,7 +57,6 @@ namespace Android.Support.V4.App
             OnStop();
             OnDestroyView();
             OnDestroy();
-            OnDetach();
             View = null;
             Activity = null;
         }
@@ -88,9 +77,6 @@ namespace Android.Support.V4.App
         public event EventHandler BackStackChanged;
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-
-        public Fragment FindFragmentById(int id) => added.LastOrDefault(a => a.ContainerId == id).Fragment;
-        public Fragment FindFragmentByTag(string tag) => added.LastOrDefault(a => a.Fragment.Tag == tag).Fragment;
 
         public void PopBackStack() => Android.OS.Looper.MainLooper.Post(() => PopBackStackImmediate());
 
@@ -143,7 +129,6 @@ namespace Android.Support.V4.App
     public class FragmentTransaction : Java.Lang.Object
     {
         public const int TransitFragmentOpen = 4097;
-        public const int TransitFragmentClose = 8194;
 
         private readonly FragmentManager manager;
         private readonly List<Action<List<Action>>> ops = new List<Action<List<Action>>>();
@@ -158,7 +143,6 @@ namespace Android.Support.V4.App
         public FragmentTransaction Remove(Fragment fragment) { ops.Add(u => manager.Remove(fragment, u)); return this; }
         public FragmentTransaction AddToBackStack(string name) { toBackStack = true; return this; }
         public FragmentTransaction SetTransition(int transit) => this;
-        public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
 
         public int Commit()
         {
@@ -168,8 +152,6 @@ namespace Android.Support.V4.App
             manager.Committed(undo, toBackStack);
             return 0;
         }
-
-        public int CommitAllowingStateLoss() => Commit();
     }
 
     public class FragmentActivity : Android.App.Activity
@@ -193,20 +175,11 @@ namespace Android.Support.V4.App
 
         protected abstract void OnHandleWork(Intent intent);
 
-        public override Android.App.StartCommandResult OnStartCommand(Intent intent, Android.App.StartCommandFlags flags, int startId)
-        {
-            System.Threading.Tasks.Task.Run(() => OnHandleWork(intent));
-            return Android.App.StartCommandResult.NotSticky;
-        }
-
-        public override IBinder OnBind(Intent intent) => null;
+        internal override void HandleStart(Intent intent) => System.Threading.Tasks.Task.Run(() => OnHandleWork(intent));
     }
 
     public static class NotificationCompat
     {
-        public const int PriorityDefault = 0;
-        public const int PriorityHigh = 1;
-
         public abstract class Style : Java.Lang.Object { }
 
         public class BigTextStyle : Style
@@ -230,13 +203,11 @@ namespace Android.Support.V4.App
             public Builder SetContentIntent(Android.App.PendingIntent intent) { n.ContentIntent = intent; return this; }
             public Builder SetSmallIcon(int icon) { n.SmallIcon = icon; return this; }
             public Builder SetAutoCancel(bool autoCancel) { n.Flags = autoCancel ? n.Flags | Android.App.NotificationFlags.AutoCancel : n.Flags & ~Android.App.NotificationFlags.AutoCancel; return this; }
-            public Builder SetOngoing(bool ongoing) { n.Flags = ongoing ? n.Flags | Android.App.NotificationFlags.OngoingEvent : n.Flags & ~Android.App.NotificationFlags.OngoingEvent; return this; }
             public Builder SetProgress(int max, int progress, bool indeterminate) { n.ProgressMax = max; n.Progress = progress; n.ProgressIndeterminate = indeterminate; return this; }
             public Builder AddAction(int icon, string title, Android.App.PendingIntent intent) { actions.Add(new Android.App.Notification.Action(icon, title, intent)); return this; }
             public Builder SetSound(Android.Net.Uri sound) => this;
             public Builder SetTicker(string tickerText) { n.TickerText = tickerText; return this; }
             public Builder SetDefaults(int defaults) { n.Defaults = (Android.App.NotificationDefaults)defaults; return this; }
-            public Builder SetPriority(int pri) => this;
             public Builder SetStyle(Style style) { if (style is BigTextStyle b) n.BigText = b.Text; return this; }
             public Builder SetLargeIcon(Android.Graphics.Bitmap icon) => this;
 
@@ -251,12 +222,6 @@ namespace Android.Support.V4.App
 
 namespace Android.Support.V4.Content
 {
-    public class ContextCompat : Java.Lang.Object
-    {
-        public static Android.Graphics.Color GetColor(Context context, int id) => context.Resources.GetColor(id);
-        public static Android.Content.PM.Permission CheckSelfPermission(Context context, string permission) => Android.Content.PM.Permission.Granted;
-    }
-
     public class FileProvider : ContentProvider
     {
         public override bool OnCreate() => true;
@@ -272,7 +237,6 @@ namespace Android.Support.V4.View
     {
         private readonly List<Android.Database.DataSetObserver> observers = new List<Android.Database.DataSetObserver>();
         public abstract int Count { get; }
-        public virtual int GetItemPosition(Java.Lang.Object @object) => -1;
         public virtual void NotifyDataSetChanged() { foreach (var o in observers.ToList()) o.OnChanged(); }
         public void RegisterDataSetObserver(Android.Database.DataSetObserver observer) => observers.Add(observer);
         public void UnregisterDataSetObserver(Android.Database.DataSetObserver observer) => observers.Remove(observer);
@@ -297,11 +261,9 @@ namespace Android.Support.V4.View
         }
 
         public int CurrentItem { get => current; set => SetCurrentItem(value, true); }
-        public int OffscreenPageLimit { get; set; } = 1;
 
         public event EventHandler<PageSelectedEventArgs> PageSelected;
         public event EventHandler<PageScrollStateChangedEventArgs> PageScrollStateChanged;
-        public event EventHandler<PageScrolledEventArgs> PageScrolled;
 
         public virtual void SetCurrentItem(int item, bool smoothScroll)
         {
@@ -310,12 +272,9 @@ namespace Android.Support.V4.View
             adapter.Release(this, current);
             current = item;
             Show();
-            PageScrolled?.Invoke(this, new PageScrolledEventArgs(item, 0, 0));
             PageSelected?.Invoke(this, new PageSelectedEventArgs(item));
             PageScrollStateChanged?.Invoke(this, new PageScrollStateChangedEventArgs(0));
         }
-
-        public void SetPageTransformer(bool reverseDrawingOrder, IPageTransformer transformer) { }
 
         private void Show()
         {
@@ -340,14 +299,6 @@ namespace Android.Support.V4.View
         {
             public PageScrollStateChangedEventArgs(int state) { State = state; }
             public int State { get; }
-        }
-
-        public class PageScrolledEventArgs : EventArgs
-        {
-            public PageScrolledEventArgs(int position, float positionOffset, int positionOffsetPixels) { Position = position; PositionOffset = positionOffset; PositionOffsetPixels = positionOffsetPixels; }
-            public int Position { get; }
-            public float PositionOffset { get; }
-            public int PositionOffsetPixels { get; }
         }
     }
 
@@ -412,7 +363,6 @@ namespace Android.Support.V4.Widget
         protected DrawerLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public void AddDrawerListener(IDrawerListener listener) => listeners.Add(listener);
-        public void RemoveDrawerListener(IDrawerListener listener) => listeners.Remove(listener);
 
         private Android.Views.View Drawer() => Enumerable.Range(0, ChildCount).Select(GetChildAt).Skip(1).FirstOrDefault() ?? this;
 
@@ -430,10 +380,6 @@ namespace Android.Support.V4.Widget
             foreach (var l in listeners.ToList()) l.OnDrawerClosed(Drawer());
         }
 
-        public void CloseDrawers() { foreach (var g in open.ToList()) CloseDrawer(g); }
-
-        public void SetDrawerLockMode(int lockMode) { }
-
         public interface IDrawerListener : IJavaObject
         {
             void OnDrawerClosed(Android.Views.View drawerView);
@@ -449,16 +395,9 @@ namespace Android.Support.V7.App
     public class ActionBar : Java.Lang.Object
     {
         public string Title { get; set; }
-        public string Subtitle { get; set; }
-        public bool IsShowing { get; private set; } = true;
-        public bool DisplayHomeAsUpEnabled { get; private set; }
         public int NavigationItemCount => 0;
-        public bool HomeButtonEnabled { get; private set; }
-        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayHomeAsUpEnabled = showHomeAsUp;
-        public void SetHomeButtonEnabled(bool enabled) => HomeButtonEnabled = enabled;
-        public void SetDisplayShowTitleEnabled(bool showTitle) { }
-        public void Show() => IsShowing = true;
-        public void Hide() => IsShowing = false;
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) { }
+        public void SetHomeButtonEnabled(bool enabled) { }
     }
 
     public class AppCompatActivity : Android.Support.V4.App.FragmentActivity
@@ -469,8 +408,6 @@ namespace Android.Support.V7.App
         public ActionBar SupportActionBar { get; private set; }
 
         public void SetSupportActionBar(Android.Support.V7.Widget.Toolbar toolbar) => SupportActionBar = toolbar == null ? null : new ActionBar();
-
-        public virtual bool OnSupportNavigateUp() => false;
     }
 
     public class ActionBarDrawerToggle : Java.Lang.Object, Android.Support.V4.Widget.DrawerLayout.IDrawerListener
@@ -514,14 +451,10 @@ namespace Android.Support.V7.Widget
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         protected Toolbar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public string Title { get; set; }
-        public string Subtitle { get; set; }
-        public Android.Graphics.Color TitleTextColor { get; private set; }
-        public Android.Graphics.Color SubtitleTextColor { get; private set; }
         public IMenu Menu { get; } = new Menu();
 
-        public void SetTitleTextColor(Android.Graphics.Color color) => TitleTextColor = color;
-        public void SetSubtitleTextColor(Android.Graphics.Color color) => SubtitleTextColor = color;
+        public void SetTitleTextColor(Android.Graphics.Color color) { }
+        public void SetSubtitleTextColor(Android.Graphics.Color color) { }
     }
 
     public class SearchView : Android.Widget.LinearLayout
@@ -530,35 +463,23 @@ namespace Android.Support.V7.Widget
         public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public string Query { get; private set; } = "";
-        public string QueryHint { get; set; }
 
         public event EventHandler<QueryTextSubmitEventArgs> QueryTextSubmit;
-        public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
 
-        /// <summary>Types a query and, when submit is true, presses search.</summary>
+        /// <summary>Types a query and, when submit is true, presses search (as Android's setQuery does).</summary>
         public void SetQuery(string query, bool submit)
         {
             Query = query ?? "";
-            QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(false, Query));
             if (submit) QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(false, Query));
         }
 
-        public void SetIconifiedByDefault(bool iconified) { }
-        public Android.App.SearchableInfo SearchableInfo { get; private set; }
-        public void SetSearchableInfo(Android.App.SearchableInfo searchable) => SearchableInfo = searchable;
+        public void SetSearchableInfo(Android.App.SearchableInfo searchable) { }
 
         public class QueryTextSubmitEventArgs : EventArgs
         {
             public QueryTextSubmitEventArgs(bool handled, string query) { Handled = handled; Query = query; }
             public bool Handled { get; set; }
             public string Query { get; }
-        }
-
-        public class QueryTextChangeEventArgs : EventArgs
-        {
-            public QueryTextChangeEventArgs(bool handled, string newText) { Handled = handled; NewText = newText; }
-            public bool Handled { get; set; }
-            public string NewText { get; }
         }
     }
 
@@ -587,21 +508,15 @@ namespace Android.Support.V7.Widget
 
         public virtual void SetLayoutManager(LayoutManager layout) => this.layout = layout;
 
-        public ViewHolder FindViewHolderForAdapterPosition(int position) => position >= 0 && position < ChildCount ? holders[position] : null;
-
-        private readonly List<ViewHolder> holders = new List<ViewHolder>();
-
         internal void Populate()
         {
             RemoveAllViews();
-            holders.Clear();
             if (adapter == null) return;
             for (var i = 0; i < adapter.ItemCount; i++)
             {
                 var holder = adapter.OnCreateViewHolder(this, adapter.GetItemViewType(i));
                 holder.Position = i;
                 adapter.OnBindViewHolder(holder, i);
-                holders.Add(holder);
                 AddView(holder.ItemView);
             }
         }
@@ -615,10 +530,6 @@ namespace Android.Support.V7.Widget
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public void NotifyDataSetChanged() => Owner?.Populate();
-            public void NotifyItemChanged(int position) => Owner?.Populate();
-            public void NotifyItemInserted(int position) => Owner?.Populate();
-            public void NotifyItemRemoved(int position) => Owner?.Populate();
-            public void NotifyItemRangeChanged(int positionStart, int itemCount) => Owner?.Populate();
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -627,7 +538,6 @@ namespace Android.Support.V7.Widget
             public Android.Views.View ItemView { get; }
             internal int Position { get; set; } = -1;
             public int AdapterPosition => Position;
-            public int LayoutPosition => Position;
         }
 
         public abstract class LayoutManager : Java.Lang.Object { }
@@ -635,18 +545,12 @@ namespace Android.Support.V7.Widget
 
     public class LinearLayoutManager : RecyclerView.LayoutManager
     {
-        public const int Horizontal = 0;
-        public const int Vertical = 1;
-        public LinearLayoutManager(Context context) : this(context, Vertical, false) { }
-        public LinearLayoutManager(Context context, int orientation, bool reverseLayout) { Orientation = orientation; ReverseLayout = reverseLayout; }
-        public int Orientation { get; set; }
-        public bool ReverseLayout { get; set; }
+        public LinearLayoutManager(Context context) { }
     }
 
     public class GridLayoutManager : LinearLayoutManager
     {
         public GridLayoutManager(Context context, int spanCount) : base(context) { SpanCount = spanCount; }
-        public GridLayoutManager(Context context, int spanCount, int orientation, bool reverseLayout) : base(context, orientation, reverseLayout) { SpanCount = spanCount; }
         public int SpanCount { get; set; }
     }
 }
@@ -655,28 +559,22 @@ namespace Android.Support.Design.Widget
 {
     public class NavigationView : Android.Widget.FrameLayout
     {
-        private readonly List<Android.Views.View> headers = new List<Android.Views.View>();
-
         public NavigationView(Context context) : base(context) { }
         public NavigationView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         protected NavigationView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public IMenu Menu { get; } = new Menu();
-        public int CheckedItemId { get; private set; }
 
         public event EventHandler<NavigationItemSelectedEventArgs> NavigationItemSelected;
 
         public Android.Views.View InflateHeaderView(int res)
         {
             var header = LayoutInflater.From(Context).Inflate(res, this, false);
-            headers.Add(header);
+            AddView(header, 0);
             return header;
         }
 
-        public Android.Views.View GetHeaderView(int index) => headers[index];
-        public int HeaderCount => headers.Count;
-
-        public void SetCheckedItem(int id) => CheckedItemId = id;
+        public void SetCheckedItem(int id) { }
 
         /// <summary>The user picks an item of the menu.</summary>
         public bool Select(IMenuItem item)

@@ -35,10 +35,5 @@ namespace Android.Text
     }
 
     [Flags]
-    public enum InputTypes { Null = 0, ClassText = 1, ClassNumber = 2, TextFlagMultiLine = 131072, TextVariationPassword = 128 }
-
-    public static class TextUtils
-    {
-        public enum TruncateAt { Start = 0, Middle = 1, End = 2, Marquee = 3 }
-    }
+    public enum InputTypes { Null = 0, ClassText = 1, TextFlagMultiLine = 131072 }
 }

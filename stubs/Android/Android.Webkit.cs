@@ -28,14 +28,9 @@ namespace Android.Webkit
     public class WebResourceResponse : Java.Lang.Object
     {
         public WebResourceResponse(string mimeType, string encoding, System.IO.Stream data) { MimeType = mimeType; Encoding = encoding; Data = data; }
-        public WebResourceResponse(string mimeType, string encoding, int statusCode, string reasonPhrase, IDictionary<string, string> responseHeaders, System.IO.Stream data)
-            : this(mimeType, encoding, data) { StatusCode = statusCode; ReasonPhrase = reasonPhrase; ResponseHeaders = responseHeaders; }
-        public string MimeType { get; set; }
-        public string Encoding { get; set; }
-        public System.IO.Stream Data { get; set; }
-        public int StatusCode { get; private set; } = 200;
-        public string ReasonPhrase { get; private set; } = "OK";
-        public IDictionary<string, string> ResponseHeaders { get; set; }
+        public string MimeType { get; }
+        public string Encoding { get; }
+        public System.IO.Stream Data { get; }
     }
 
     public abstract class WebSettings : Java.Lang.Object
@@ -43,33 +38,13 @@ namespace Android.Webkit
         public virtual bool JavaScriptEnabled { get; set; }
         public virtual bool DomStorageEnabled { get; set; }
         public virtual bool DatabaseEnabled { get; set; }
-        public virtual bool AllowFileAccess { get; set; } = true;
-        public virtual bool AllowContentAccess { get; set; } = true;
-        public virtual bool AllowFileAccessFromFileURLs { get; set; }
-        public virtual bool AllowUniversalAccessFromFileURLs { get; set; }
         public virtual bool UseWideViewPort { get; set; }
-        public virtual bool LoadWithOverviewMode { get; set; }
         public virtual bool BuiltInZoomControls { get; set; }
         public virtual bool DisplayZoomControls { get; set; } = true;
-        public virtual bool MediaPlaybackRequiresUserGesture { get; set; } = true;
-        public virtual bool JavaScriptCanOpenWindowsAutomatically { get; set; }
-        public virtual CacheModes CacheMode { get; set; } = CacheModes.Default;
-        public virtual MixedContentHandling MixedContentMode { get; set; } = MixedContentHandling.NeverAllow;
-        public virtual string UserAgentString { get; set; } = "Mozilla/5.0 (Linux; Android 10; Pixel 3) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/120.0 Mobile Safari/537.36";
-        public virtual int TextZoom { get; set; } = 100;
-        public virtual string DefaultTextEncodingName { get; set; } = "UTF-8";
-        public virtual LayoutAlgorithm LayoutAlgorithm { get; set; }
         public virtual void SetSupportZoom(bool support) { }
-        public virtual void SetAppCacheEnabled(bool flag) { }
-        public virtual void SetRenderPriority(RenderPriority priority) { }
 
         internal sealed class Impl : WebSettings { }
     }
-
-    public enum CacheModes { Default = -1, Normal = 0, CacheElseNetwork = 1, NoCache = 2, CacheOnly = 3 }
-    public enum MixedContentHandling { AlwaysAllow = 0, NeverAllow = 1, CompatibilityMode = 2 }
-    public enum LayoutAlgorithm { Normal = 0, SingleColumn = 1, NarrowColumns = 2, TextAutosizing = 3 }
-    public enum RenderPriority { Normal = 0, High = 1, Low = 2 }
 
     /// <summary>
     /// A web view: <see cref="Requests"/> lists, in order, every LoadUrl / LoadData / EvaluateJavascript asked of it; loading a URL
@@ -79,6 +54,8 @@ namespace Android.Webkit
     {
         private readonly List<string> requests = new List<string>();
         private readonly Dictionary<string, Java.Lang.Object> javascriptInterfaces = new Dictionary<string, Java.Lang.Object>();
+        private WebViewClient webViewClient = new WebViewClient();
+        private WebChromeClient webChromeClient;
 
         public WebView(Context context) : base(context) { }
         public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -88,31 +65,25 @@ namespace Android.Webkit
         /// <summary>Everything asked of the view, oldest first: "url:…", "data:…" or "js:…".</summary>
         public IReadOnlyList<string> Requests { get { lock (requests) return requests.ToList(); } }
 
-        /// <summary>What EvaluateJavascript hands its callback; the host may set it (null gives "null").</summary>
+        /// <summary>What EvaluateJavascript hands its callback, by script; the host may set it (unset, the answer is "null").</summary>
         public Func<string, string> JavascriptResult { get; set; }
 
+        /// <summary>The objects added with AddJavascriptInterface, by name.</summary>
         public IReadOnlyDictionary<string, Java.Lang.Object> JavascriptInterfaces => javascriptInterfaces;
 
         public WebSettings Settings { get; } = new WebSettings.Impl();
-        public WebViewClient WebViewClient { get; private set; } = new WebViewClient();
-        public WebChromeClient WebChromeClient { get; private set; }
         public string Url { get; private set; }
-        public string OriginalUrl { get; private set; }
         public string Title { get; private set; }
         public int Progress { get; private set; }
-        public int ContentHeight { get; private set; }
-        public float Scale { get; private set; } = 1f;
-        public bool CanGoBack() => history.Count > 1;
-        private readonly List<string> history = new List<string>();
+        public float Scale => 1f;
 
-        public virtual void SetWebViewClient(WebViewClient client) => WebViewClient = client;
-        public virtual void SetWebChromeClient(WebChromeClient client) => WebChromeClient = client;
+        public virtual void SetWebViewClient(WebViewClient client) => webViewClient = client;
+        public virtual void SetWebChromeClient(WebChromeClient client) => webChromeClient = client;
 
         private void Record(string what) { lock (requests) requests.Add(what); }
 
-        public virtual void LoadUrl(string url) => LoadUrl(url, null);
-
-        public virtual void LoadUrl(string url, IDictionary<string, string> additionalHttpHeaders)
+        /// <summary>Records the URL ("javascript:" ones as scripts); unless the client takes it, the page starts and finishes.</summary>
+        public virtual void LoadUrl(string url)
         {
             if (url != null && url.StartsWith("javascript:", StringComparison.Ordinal))
             {
@@ -120,18 +91,16 @@ namespace Android.Webkit
                 return;
             }
             Record("url:" + url);
-            if (WebViewClient != null && WebViewClient.ShouldOverrideUrlLoading(this, url)) return;
+            if (webViewClient != null && webViewClient.ShouldOverrideUrlLoading(this, url)) return;
             Navigate(url);
         }
 
         private void Navigate(string url)
         {
-            Url = OriginalUrl = url;
-            history.Add(url);
+            Url = url;
             Progress = 100;
-            WebViewClient?.OnPageStarted(this, url, null);
-            WebChromeClient?.OnProgressChanged(this, 100);
-            WebViewClient?.OnPageFinished(this, url);
+            webViewClient?.OnPageStarted(this, url, null);
+            webViewClient?.OnPageFinished(this, url);
         }
 
         public virtual void LoadData(string data, string mimeType, string encoding)
@@ -146,6 +115,7 @@ namespace Android.Webkit
             Navigate(baseUrl ?? "about:blank");
         }
 
+        /// <summary>Records the script; the callback gets the answer on the main looper.</summary>
         public virtual void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
             Record("js:" + script);
@@ -155,25 +125,13 @@ namespace Android.Webkit
         }
 
         public virtual void AddJavascriptInterface(Java.Lang.Object @object, string name) => javascriptInterfaces[name] = @object;
-        public virtual void RemoveJavascriptInterface(string name) => javascriptInterfaces.Remove(name);
 
-        public virtual void Reload() { if (Url != null) Navigate(Url); }
-        public virtual void StopLoading() { }
-        public virtual void GoBack() { if (history.Count > 1) { history.RemoveAt(history.Count - 1); Url = history[history.Count - 1]; } }
-        public virtual void ClearCache(bool includeDiskFiles) { }
-        public virtual void ClearHistory() => history.Clear();
         public virtual void OnPause() { }
         public virtual void OnResume() { }
-        public virtual void Destroy() { RemoveAllViews(); }
-        public virtual void ScrollTo(int x, int y) { ScrollX = x; ScrollY = y; OnScrollChanged(x, y, ScrollX, ScrollY); }
+        public virtual void ScrollTo(int x, int y) { int ox = ScrollX, oy = ScrollY; ScrollX = x; ScrollY = y; OnScrollChanged(x, y, ox, oy); }
         public virtual void ScrollBy(int x, int y) => ScrollTo(ScrollX + x, ScrollY + y);
         protected virtual void OnScrollChanged(int l, int t, int oldl, int oldt) { }
         protected virtual int ComputeHorizontalScrollRange() => Width;
-        protected virtual int ComputeVerticalScrollRange() => Height;
-        public bool VerticalScrollBarEnabled { get; set; } = true;
-        public bool HorizontalScrollBarEnabled { get; set; } = true;
-
-        public static void SetWebContentsDebuggingEnabled(bool enabled) { }
     }
 
     public class WebViewClient : Java.Lang.Object
@@ -185,39 +143,22 @@ namespace Android.Webkit
         public virtual WebResourceResponse ShouldInterceptRequest(WebView view, IWebResourceRequest request) => null;
         public virtual void OnPageStarted(WebView view, string url, Bitmap favicon) { }
         public virtual void OnPageFinished(WebView view, string url) { }
-        public virtual void OnLoadResource(WebView view, string url) { }
     }
 
     public class WebChromeClient : Java.Lang.Object
     {
         public WebChromeClient() { }
         protected WebChromeClient(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public virtual void OnProgressChanged(WebView view, int newProgress) { }
         public virtual void OnShowCustomView(View view, ICustomViewCallback callback) { }
         public virtual void OnHideCustomView() { }
         public virtual bool OnShowFileChooser(WebView webView, IValueCallback filePathCallback, FileChooserParams fileChooserParams) => false;
-        public virtual bool OnConsoleMessage(ConsoleMessage consoleMessage) => false;
 
         public interface ICustomViewCallback : IJavaObject
         {
             void OnCustomViewHidden();
         }
 
-        public abstract class FileChooserParams : Java.Lang.Object
-        {
-            public abstract string[] GetAcceptTypes();
-            public abstract Intent CreateIntent();
-        }
-    }
-
-    public class ConsoleMessage : Java.Lang.Object
-    {
-        public ConsoleMessage(string message, string sourceId, int lineNumber) { text = message; source = sourceId; line = lineNumber; }
-        private readonly string text, source;
-        private readonly int line;
-        public string Message() => text;
-        public string SourceId() => source;
-        public int LineNumber() => line;
+        public abstract class FileChooserParams : Java.Lang.Object { }
     }
 
     /// <summary>Cookies kept in memory, per URL host.</summary>
@@ -226,11 +167,6 @@ namespace Android.Webkit
         private readonly Dictionary<string, Dictionary<string, string>> cookies = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
 
         public static CookieManager Instance { get; } = new CookieManager();
-
-        public bool AcceptCookie() => accept;
-        private bool accept = true;
-        public void SetAcceptCookie(bool accept) => this.accept = accept;
-        public void SetAcceptThirdPartyCookies(WebView webview, bool accept) { }
 
         private static string Host(string url) => Uri.TryCreate(url, UriKind.Absolute, out var u) ? u.Host : url ?? "";
 
@@ -252,8 +188,6 @@ namespace Android.Webkit
             lock (cookies)
                 return cookies.TryGetValue(Host(url), out var jar) && jar.Count > 0 ? string.Join("; ", jar.Select(kv => kv.Key + "=" + kv.Value)) : null;
         }
-
-        public bool HasCookies() { lock (cookies) return cookies.Values.Any(j => j.Count > 0); }
 
         public void RemoveAllCookie() { lock (cookies) cookies.Clear(); }
 
@@ -282,17 +216,13 @@ namespace Android.Webkit
         public void Sync() => CookieManager.Instance.Flush();
     }
 
-    /// <summary>The web view's storage (localStorage and friends); there is none to keep, so it only counts what it was told to delete.</summary>
+    /// <summary>The web view's storage (localStorage and friends); none is kept here, so there is nothing to delete.</summary>
     public class WebStorage : Java.Lang.Object
     {
         public static WebStorage Instance { get; } = new WebStorage();
-        public int DeleteAllDataCount { get; private set; }
-        public void DeleteAllData() => DeleteAllDataCount++;
-        public void DeleteOrigin(string origin) { }
+        public void DeleteAllData() { }
     }
 
-    [AttributeUsage(AttributeTargets.Method)]
-    public sealed class JavascriptInterfaceAttribute : Attribute { }
 }
 
 namespace Android.Widget

@@ -32,8 +32,6 @@ namespace Android.Widget
 
         public static Toast MakeText(Context context, int resId, [GeneratedEnum] ToastLength duration) => MakeText(context, context.GetString(resId), duration);
 
-        public void SetText(string s) => Text = s;
-
         public virtual void Show() { lock (shown) shown.Add(this); }
 
         public virtual void Cancel() { }
@@ -46,8 +44,8 @@ namespace Android.Widget
         public FrameLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected FrameLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
-        protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
+        internal override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
+        internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -68,7 +66,6 @@ namespace Android.Widget
         protected LinearLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public Orientation Orientation { get; set; }
-        public float WeightSum { get; set; } = -1;
         public GravityFlags Gravity { get; private set; }
         public void SetGravity(GravityFlags gravity) => Gravity = gravity;
 
@@ -80,8 +77,8 @@ namespace Android.Widget
             if (gravity != null) Gravity = Xml.Gravity(gravity);
         }
 
-        public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
-        protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
+        internal override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
+        internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -115,8 +112,8 @@ namespace Android.Widget
         public GravityFlags Gravity { get; private set; }
         public void SetGravity(GravityFlags gravity) => Gravity = gravity;
 
-        public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
-        protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
+        internal override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
+        internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -138,8 +135,6 @@ namespace Android.Widget
 
             public void AddRule(LayoutRules verb) => rules[(int)verb] = True;
             public void AddRule(LayoutRules verb, int subject) => rules[(int)verb] = subject;
-            public void RemoveRule(LayoutRules verb) => rules[(int)verb] = 0;
-            public int[] GetRules() => (int[])rules.Clone();
         }
     }
 
@@ -147,19 +142,7 @@ namespace Android.Widget
     {
         public GridLayout(Context context) : base(context) { }
         public GridLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public int ColumnCount { get; set; }
-        public int RowCount { get; set; }
     }
-
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context) : base(context) { }
-        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public void ScrollTo(int x, int y) { ScrollX = x; ScrollY = y; }
-        public void SmoothScrollTo(int x, int y) => ScrollTo(x, y);
-    }
-
-    public enum TextAlignment { Inherit = 0, Gravity = 1, TextStart = 2, TextEnd = 3, Center = 4, ViewStart = 5, ViewEnd = 6 }
 
     public class TextView : View, ViewTreeObserver.IOnPreDrawListener
     {
@@ -184,28 +167,18 @@ namespace Android.Widget
 
         public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
 
-        public void SetText(string value, BufferType type) => Text = value;
-        public void SetText(int resid) => Text = Context.GetString(resid);
-
         public string Hint { get; set; }
-        public Color CurrentTextColor { get; private set; } = Color.Black;
         public float TextSize { get; set; } = 28f;
         public GravityFlags Gravity { get; set; } = GravityFlags.Top | GravityFlags.Start;
         public Typeface Typeface { get; private set; }
-        public int MaxLines { get; private set; } = int.MaxValue;
-        public Android.Text.TextUtils.TruncateAt Ellipsize { get; set; }
         public Android.Text.InputTypes InputType { get; set; }
         public Android.Views.InputMethods.ImeAction ImeOptions { get; set; }
-        public int LineCount => Text.Split('\n').Length;
         public Paint Paint { get; } = new Paint();
 
-        public virtual void SetTextColor(Color color) => CurrentTextColor = color;
+        public virtual void SetTextColor(Color color) { }
         public void SetTextSize(ComplexUnitType unit, float size) => TextSize = TypedValue.ApplyDimension(unit, size, Resources.DisplayMetrics);
         public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf;
         public void SetTypeface(Typeface tf) => Typeface = tf;
-        public void SetMaxLines(int maxLines) => MaxLines = maxLines;
-        public void SetLines(int lines) => MaxLines = lines;
-        public void SetSingleLine(bool singleLine) => MaxLines = singleLine ? 1 : int.MaxValue;
         public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
 
         public virtual bool OnPreDraw() => true;
@@ -228,15 +201,11 @@ namespace Android.Widget
             if (t != null) text = Android.Content.Res.Resources.Text(t);
             var hint = attrs.GetAttributeValue(Xml.Android, "hint");
             if (hint != null) Hint = Android.Content.Res.Resources.Text(hint);
-            var color = attrs.GetAttributeValue(Xml.Android, "textColor");
-            if (color != null && color.StartsWith("#", StringComparison.Ordinal)) CurrentTextColor = Color.ParseColor(color);
             var size = attrs.GetAttributeValue(Xml.Android, "textSize");
             if (size != null) TextSize = Android.Content.Res.Resources.ParseDimension(size);
             var gravity = attrs.GetAttributeValue(Xml.Android, "gravity");
             if (gravity != null) Gravity = Xml.Gravity(gravity);
         }
-
-        public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
 
         public class EditorActionEventArgs : EventArgs
         {
@@ -249,10 +218,8 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { Focusable = true; }
-        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { Focusable = true; }
-        public void SetSelection(int index) => SelectionStart = index;
-        public int SelectionStart { get; private set; }
+        public EditText(Context context) : base(context) { }
+        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class Button : TextView
@@ -291,9 +258,14 @@ namespace Android.Widget
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
 
-        public virtual void Toggle() => Checked = !Checked;
-
-        public override bool PerformClick() { Toggle(); return base.PerformClick() || true; }
+        /// <summary>A tap toggles the button (CheckedChange runs), then Click runs.</summary>
+        public override bool PerformClick()
+        {
+            if (!Enabled) return false;
+            Checked = !Checked;
+            base.PerformClick();
+            return true;
+        }
 
         internal override void ApplyAttributes(IAttributeSet attrs)
         {
@@ -328,29 +300,20 @@ namespace Android.Widget
         protected ImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public Android.Graphics.Drawables.Drawable Drawable { get; private set; }
-        public Bitmap ImageBitmap { get; private set; }
-        public int ImageResource { get; private set; }
-        public ScaleType GetScaleType() => scaleType;
         private ScaleType scaleType = ScaleType.FitCenter;
-        public bool AdjustViewBounds { get; private set; }
-        public void SetAdjustViewBounds(bool adjustViewBounds) => AdjustViewBounds = adjustViewBounds;
+        public void SetAdjustViewBounds(bool adjustViewBounds) { }
 
-        public virtual void SetImageBitmap(Bitmap bm) { ImageBitmap = bm; Drawable = bm == null ? null : new Android.Graphics.Drawables.BitmapDrawable(bm); }
-        public virtual void SetImageResource(int resId) { ImageResource = resId; Drawable = Resources.GetDrawable(resId); }
-        public virtual void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) { Drawable = drawable; ImageBitmap = (drawable as Android.Graphics.Drawables.BitmapDrawable)?.Bitmap; }
+        public virtual void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new Android.Graphics.Drawables.BitmapDrawable(bm);
+        public virtual void SetImageResource(int resId) => Drawable = Resources.GetDrawable(resId);
+        public virtual void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) => Drawable = drawable;
         public void SetScaleType(ScaleType scaleType) => this.scaleType = scaleType;
-        public void SetColorFilter(Color color) { }
 
         public sealed class ScaleType : Java.Lang.Object
         {
             private readonly string name;
             private ScaleType(string name) { this.name = name; }
             public static ScaleType Center { get; } = new ScaleType("CENTER");
-            public static ScaleType CenterCrop { get; } = new ScaleType("CENTER_CROP");
-            public static ScaleType CenterInside { get; } = new ScaleType("CENTER_INSIDE");
             public static ScaleType FitCenter { get; } = new ScaleType("FIT_CENTER");
-            public static ScaleType FitEnd { get; } = new ScaleType("FIT_END");
-            public static ScaleType FitStart { get; } = new ScaleType("FIT_START");
             public static ScaleType FitXy { get; } = new ScaleType("FIT_XY");
             public static ScaleType Matrix { get; } = new ScaleType("MATRIX");
             public override string ToString() => name;
@@ -376,13 +339,9 @@ namespace Android.Widget
 
         public virtual int Max { get; set; } = 100;
         public virtual int Progress { get => progress; set => progress = Math.Max(0, Math.Min(Max, value)); }
-        public virtual int SecondaryProgress { get; set; }
-        public virtual bool Indeterminate { get; set; }
         public Android.Graphics.Drawables.Drawable ProgressDrawable { get; set; }
-        public Android.Graphics.Drawables.Drawable IndeterminateDrawable { get; set; }
 
         public void SetProgress(int progress, bool animate) => Progress = progress;
-        public void IncrementProgressBy(int diff) => Progress += diff;
 
         internal override void ApplyAttributes(IAttributeSet attrs)
         {
@@ -390,14 +349,11 @@ namespace Android.Widget
             if (attrs == null) return;
             Max = attrs.GetAttributeIntValue(Xml.Android, "max", Max);
             progress = attrs.GetAttributeIntValue(Xml.Android, "progress", progress);
-            Indeterminate = attrs.GetAttributeBooleanValue(Xml.Android, "indeterminate", Indeterminate);
         }
     }
 
     public class SeekBar : ProgressBar
     {
-        private IOnSeekBarChangeListener listener;
-
         public SeekBar(Context context) : base(context) { }
         public SeekBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public SeekBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
@@ -413,32 +369,20 @@ namespace Android.Widget
         public event EventHandler<StartTrackingTouchEventArgs> StartTrackingTouch;
         public event EventHandler<StopTrackingTouchEventArgs> StopTrackingTouch;
 
-        public void SetOnSeekBarChangeListener(IOnSeekBarChangeListener l) => listener = l;
-
         private void SetProgressFrom(int value, bool fromUser)
         {
             var before = base.Progress;
             base.Progress = value;
             if (before == base.Progress) return;
-            listener?.OnProgressChanged(this, base.Progress, fromUser);
             ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, base.Progress, fromUser));
         }
 
         /// <summary>The user drags the thumb to a value: start tracking, progress changes, stop tracking.</summary>
         public void Drag(int progress)
         {
-            listener?.OnStartTrackingTouch(this);
             StartTrackingTouch?.Invoke(this, new StartTrackingTouchEventArgs(this));
             SetProgressFrom(progress, true);
-            listener?.OnStopTrackingTouch(this);
             StopTrackingTouch?.Invoke(this, new StopTrackingTouchEventArgs(this));
-        }
-
-        public interface IOnSeekBarChangeListener : IJavaObject
-        {
-            void OnProgressChanged(SeekBar seekBar, int progress, bool fromUser);
-            void OnStartTrackingTouch(SeekBar seekBar);
-            void OnStopTrackingTouch(SeekBar seekBar);
         }
 
         public class ProgressChangedEventArgs : EventArgs
@@ -462,28 +406,20 @@ namespace Android.Widget
         }
     }
 
-    public interface IAdapter : IJavaObject
+    public interface IListAdapter : IJavaObject
     {
         int Count { get; }
+        bool HasStableIds { get; }
+        bool IsEmpty { get; }
+        int ViewTypeCount { get; }
+        bool AreAllItemsEnabled();
+        bool IsEnabled(int position);
         Java.Lang.Object GetItem(int position);
         long GetItemId(int position);
+        int GetItemViewType(int position);
         View GetView(int position, View convertView, ViewGroup parent);
         void RegisterDataSetObserver(Android.Database.DataSetObserver observer);
         void UnregisterDataSetObserver(Android.Database.DataSetObserver observer);
-    }
-
-    public interface IListAdapter : IAdapter { }
-
-    public abstract class BaseAdapter : Java.Lang.Object, IListAdapter
-    {
-        private readonly List<Android.Database.DataSetObserver> observers = new List<Android.Database.DataSetObserver>();
-        public abstract int Count { get; }
-        public abstract Java.Lang.Object GetItem(int position);
-        public abstract long GetItemId(int position);
-        public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public void RegisterDataSetObserver(Android.Database.DataSetObserver observer) => observers.Add(observer);
-        public void UnregisterDataSetObserver(Android.Database.DataSetObserver observer) => observers.Remove(observer);
-        public void NotifyDataSetChanged() { foreach (var o in observers.ToList()) o.OnChanged(); }
     }
 
     /// <summary>A list: setting the adapter builds a child view per item (no recycling, no scrolling).</summary>
@@ -507,19 +443,6 @@ namespace Android.Widget
             }
         }
 
-        public event EventHandler<ItemClickEventArgs> ItemClick;
-
-        public int SelectedItemPosition { get; private set; } = -1;
-        public void SetSelection(int position) => SelectedItemPosition = position;
-
-        /// <summary>Taps the item at a position.</summary>
-        public bool PerformItemClick(View view, int position, long id)
-        {
-            if (ItemClick == null) return false;
-            ItemClick(this, new ItemClickEventArgs(this, view, position, id));
-            return true;
-        }
-
         private void Populate()
         {
             RemoveAllViews();
@@ -537,15 +460,6 @@ namespace Android.Widget
             public Observer(AdapterView owner) { this.owner = owner; }
             public override void OnChanged() => owner.Populate();
         }
-
-        public class ItemClickEventArgs : EventArgs
-        {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
-            public AdapterView Parent { get; }
-            public View View { get; }
-            public int Position { get; }
-            public long Id { get; }
-        }
     }
 
     public class ListView : AdapterView
@@ -558,21 +472,16 @@ namespace Android.Widget
     {
         public GridView(Context context) : base(context) { }
         public GridView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public int NumColumns { get; set; } = 1;
-        public void SetNumColumns(int numColumns) => NumColumns = numColumns;
     }
 
     /// <summary>A popup: its content view is kept and <see cref="IsShowing"/> tells whether it shows.</summary>
     public class PopupWindow : Java.Lang.Object
     {
-        public PopupWindow(Context context) { }
-        public PopupWindow(View contentView, int width, int height) : this(contentView, width, height, false) { }
-        public PopupWindow(View contentView, int width, int height, bool focusable) { ContentView = contentView; Width = width; Height = height; Focusable = focusable; }
+        public PopupWindow(View contentView, int width, int height) { ContentView = contentView; Width = width; Height = height; }
 
-        public View ContentView { get; set; }
+        public View ContentView { get; }
         public int Width { get; set; }
         public int Height { get; set; }
-        public bool Focusable { get; set; }
         public bool OutsideTouchable { get; set; }
         public float Elevation { get; set; }
         public bool IsShowing { get; private set; }
@@ -584,7 +493,6 @@ namespace Android.Widget
         public void ShowAsDropDown(View anchor) => ShowAsDropDown(anchor, 0, 0);
         public void ShowAsDropDown(View anchor, int xoff, int yoff) { Anchor = anchor; IsShowing = true; }
         public void ShowAsDropDown(View anchor, int xoff, int yoff, [GeneratedEnum] GravityFlags gravity) => ShowAsDropDown(anchor, xoff, yoff);
-        public void ShowAtLocation(View parent, [GeneratedEnum] GravityFlags gravity, int x, int y) { Anchor = parent; IsShowing = true; }
         public void Update(int x, int y, int width, int height) { Width = width; Height = height; }
         public void Update(View anchor, int width, int height) { Anchor = anchor; Width = width; Height = height; }
         public void Dismiss()
@@ -603,10 +511,9 @@ namespace Android.Widget
         public IMenu Menu { get; } = new Android.Views.Menu();
         public bool IsShowing { get; private set; }
         public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
-        public event EventHandler<DismissEventArgs> DismissEvent;
         public void Inflate(int menuRes) { }
         public void Show() => IsShowing = true;
-        public void Dismiss() { if (!IsShowing) return; IsShowing = false; DismissEvent?.Invoke(this, new DismissEventArgs(this)); }
+        public void Dismiss() => IsShowing = false;
 
         /// <summary>The user picks an item: MenuItemClick runs and the menu closes.</summary>
         public bool Click(IMenuItem item)
@@ -623,25 +530,15 @@ namespace Android.Widget
             public bool Handled { get; set; }
             public IMenuItem Item { get; }
         }
-
-        public class DismissEventArgs : EventArgs
-        {
-            public DismissEventArgs(PopupMenu menu) { Menu = menu; }
-            public PopupMenu Menu { get; }
-        }
     }
 
     public class MediaController : FrameLayout
     {
         public MediaController(Context context) : base(context) { }
         public MediaController(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public void SetAnchorView(View view) => AnchorView = view;
-        public View AnchorView { get; private set; }
         public void Show() => IsShowing = true;
         public void Hide() => IsShowing = false;
         public bool IsShowing { get; private set; }
-        public void SetMediaPlayer(IMediaPlayerControl player) => Player = player;
-        public IMediaPlayerControl Player { get; private set; }
 
         public interface IMediaPlayerControl : IJavaObject
         {

@@ -18,7 +18,6 @@ namespace Java.IO
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
         public string Name => System.IO.Path.GetFileName(Path);
         public string Parent => System.IO.Path.GetDirectoryName(AbsolutePath);
-        public File ParentFile => Parent == null ? null : new File(Parent);
         public bool IsDirectory => Directory.Exists(Path);
         public bool IsFile => System.IO.File.Exists(Path);
 
@@ -55,18 +54,6 @@ namespace Java.IO
             else if (IsDirectory) Directory.Delete(Path);
             else return false;
             return true;
-        }
-
-        public bool RenameTo(File dest)
-        {
-            try
-            {
-                if (IsFile) System.IO.File.Move(Path, dest.Path);
-                else if (IsDirectory) Directory.Move(Path, dest.Path);
-                else return false;
-                return true;
-            }
-            catch (IOException) { return false; }
         }
 
         public override string ToString() => Path;

@@ -30,9 +30,13 @@ namespace Java.Lang
 
         public Class Class => new Class(GetType());
 
-        public static T GetObject<T>(IntPtr handle, JniHandleOwnership transfer) where T : class => Runtime.JavaObjects.Find<T>(handle);
+        // Handles from Java: only the null one can come here, and it stands for null.
+        public static T GetObject<T>(IntPtr handle, JniHandleOwnership transfer) where T : class => Find<T>(handle);
 
-        public static T GetObject<T>(IntPtr jnienv, IntPtr handle, JniHandleOwnership transfer) where T : class => Runtime.JavaObjects.Find<T>(handle);
+        public static T GetObject<T>(IntPtr jnienv, IntPtr handle, JniHandleOwnership transfer) where T : class => Find<T>(handle);
+
+        private static T Find<T>(IntPtr handle) where T : class =>
+            handle == IntPtr.Zero ? null : throw new NotSupportedException("No Java object stands behind handle " + handle + ".");
 
         public void Dispose()
         {
@@ -41,10 +45,6 @@ namespace Java.Lang
         }
 
         protected virtual void Dispose(bool disposing) { }
-
-        public static implicit operator Object(string value) => value == null ? null : new String(value);
-        public static implicit operator Object(bool value) => new Boolean(value);
-        public static implicit operator Object(int value) => new Integer(value);
     }
 
     /// <summary>The class of a Java object: here its managed type (Name is the type's full name).</summary>
@@ -53,8 +53,6 @@ namespace Java.Lang
         internal Class(Type type) { Type = type; }
         internal Type Type { get; }
         public string Name => Type.FullName;
-        public string SimpleName => Type.Name;
-        public static Class FromType(Type type) => new Class(type);
     }
 
     public interface IRunnable : IJavaObject
@@ -86,7 +84,6 @@ namespace Java.Lang
     {
         private readonly bool value;
         public Boolean(bool value) { this.value = value; }
-        public bool BooleanValue() => value;
         public override string ToString() => value ? "true" : "false";
         public static explicit operator bool(Boolean value) => value.value;
         public static explicit operator Boolean(bool value) => new Boolean(value);
@@ -95,24 +92,6 @@ namespace Java.Lang
     public interface ICharSequence : IJavaObject
     {
         int Length();
-    }
-
-    public sealed class Float : Object
-    {
-        private readonly float value;
-        public Float(float value) { this.value = value; }
-        public float FloatValue() => value;
-        public override string ToString() => value.ToString(System.Globalization.CultureInfo.InvariantCulture);
-        public static explicit operator float(Float value) => value.value;
-    }
-
-    public sealed class Integer : Object
-    {
-        private readonly int value;
-        public Integer(int value) { this.value = value; }
-        public int IntValue() => value;
-        public override string ToString() => value.ToString(System.Globalization.CultureInfo.InvariantCulture);
-        public static explicit operator int(Integer value) => value.value;
     }
 
     public abstract class Enum : Object
@@ -139,18 +118,12 @@ namespace Java.Lang
         public Exception(string message) : base(message) { }
     }
 
-    public class RuntimeException : Exception
-    {
-        public RuntimeException() { }
-        public RuntimeException(string message) : base(message) { }
-    }
-
-    public class IllegalStateException : RuntimeException
+    public class IllegalStateException : Exception
     {
         public IllegalStateException(string message) : base(message) { }
     }
 
-    public class IllegalArgumentException : RuntimeException
+    public class IllegalArgumentException : Exception
     {
         public IllegalArgumentException(string message) : base(message) { }
     }
@@ -161,19 +134,6 @@ namespace Java.Lang
         public static Runtime GetRuntime() => runtime;
         public long MaxMemory() => GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
         public long TotalMemory() => GC.GetTotalMemory(false) + 16 * 1024 * 1024;
-        public long FreeMemory() => 16 * 1024 * 1024;
-
-        // The handles that binding code passes around, back to their managed objects.
-        internal static class JavaObjects
-        {
-            private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<object, object> none = new();
-            internal static T Find<T>(IntPtr handle) where T : class
-            {
-                if (handle == IntPtr.Zero)
-                    return null;
-                throw new NotSupportedException("No Java object stands behind handle " + handle + ".");
-            }
-        }
     }
 
     public static class JavaSystem

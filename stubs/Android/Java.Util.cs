@@ -16,15 +16,9 @@ namespace Java.Util
 
 namespace Java.Util.Concurrent
 {
-    public interface IExecutor : IJavaObject
+    public interface IExecutorService : IJavaObject
     {
         void Execute(Java.Lang.IRunnable command);
-    }
-
-    public interface IExecutorService : IExecutor
-    {
-        bool IsShutdown { get; }
-        void Shutdown();
     }
 
     public static class Executors
@@ -33,17 +27,9 @@ namespace Java.Util.Concurrent
 
         private sealed class TaskExecutor : Java.Lang.Object, IExecutorService
         {
-            public bool IsShutdown { get; private set; }
-            public void Shutdown() => IsShutdown = true;
-            public void Execute(Java.Lang.IRunnable command)
-            {
-                if (IsShutdown) throw new RejectedExecutionException();
-                Task.Run(command.Run);
-            }
+            public void Execute(Java.Lang.IRunnable command) => Task.Run(command.Run);
         }
     }
-
-    public class RejectedExecutionException : Java.Lang.RuntimeException { }
 }
 
 namespace Java.Net
@@ -59,12 +45,7 @@ namespace Java.Net
         protected Socket(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
-    public abstract class URLConnection : Java.Lang.Object
-    {
-        protected URLConnection(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-    }
-
-    public abstract class HttpURLConnection : URLConnection
+    public abstract class HttpURLConnection : Java.Lang.Object
     {
         protected HttpURLConnection(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
