@@ -1,5 +1,5 @@
 // Stand-in for the Android host's Android.Animation and Android.Views.Animations: animators and view animations that run on the
-// main looper — they start on its next turn, set their end values after their duration and then call their listeners.
+// main looper — they start on its next turn, set their end values after their duration, then raise AnimationEnd.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for the Android host's Java.IO: a file path over System.IO, the serializable marker, the input stream base and its exception.
+// Stand-in for the Android host's Java.IO: a file path over System.IO, the input stream base and its exception.
 using System;
 using System.IO;
 using System.Linq;
@@ -58,8 +58,6 @@ namespace Java.IO
 
         public override string ToString() => Path;
     }
-
-    public interface ISerializable : Android.Runtime.IJavaObject { }
 
     public class IOException : Java.Lang.Exception
     {

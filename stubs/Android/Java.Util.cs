@@ -6,12 +6,7 @@ using Android.Runtime;
 
 namespace Java.Util
 {
-    public interface IIterator : IJavaObject
-    {
-        bool HasNext { get; }
-        Java.Lang.Object Next();
-        void Remove();
-    }
+    public interface IIterator : IJavaObject { }
 }
 
 namespace Java.Util.Concurrent
