@@ -40,10 +40,11 @@ namespace IxriTia
         #region Implemented Methods
 
         /// <summary>
-        /// Ignores every config change except the server config.
+        /// Keeps the API domain setting and ignores every other config change except the server config.
         /// </summary>
         void ConfigManager_ConfigUpdated(IConfigManager manager, IConfigModel model)
         {
+            if (model.ConfigType == ConfigType.IXVELIOLibraryDomain) { ApiDomain = model.Value; }
             if (model.ConfigType != ConfigType.ServerConfig) { return; }
 
             // Not awaited; failures in this call are not observed here.
@@ -62,6 +63,7 @@ namespace IxriTia
         async Task CreateInstances()
         {
             var server = await this.ConfigManager.GetValue<ServerType>(ConfigType.ServerType, true);
+            ApiDomain = await this.ConfigManager.GetValue<string>(ConfigType.IXVELIOLibraryDomain, false);
             var t = this.TaskService;
             // Guard runs after the await, so a config update arriving while the first call is
             // still awaiting can pass it too.

@@ -68,5 +68,15 @@ namespace IxriTia
 			}
 			return results;
 		}
+
+		/// <summary>
+		/// The shipped API address, or the same path on the DataSync.ApiDomain setting when one is
+		/// stored (runs and tests point it at the stand-in server).
+		/// </summary>
+		public static string ApiHost(string api)
+		{
+			if (string.IsNullOrEmpty(DataSync.ApiDomain)) { return api; }
+			return DataSync.ApiDomain.TrimEnd('/') + new Uri(api).AbsolutePath;
+		}
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using Android.Sax;
 using Newtonsoft.Json;
 using CyriLia.Framework.Manager.BridgeServices.Wrapper;
 using CyriLia.Framework.Manager.Learning.Wrapper;

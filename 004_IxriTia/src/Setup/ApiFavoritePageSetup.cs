@@ -16,7 +16,7 @@ namespace IxriTia.Setup
 	[Preserve]
 	public class ApiFavoritePageSetup
 	{
-		const string Api = "https://api.reader.example/user/v1.1/favorites";
+		static string Api => Util.ApiHost("https://api.reader.example/user/v1.1/favorites");
 
 		static IConfigManager ConfigManager { get; set; }
 

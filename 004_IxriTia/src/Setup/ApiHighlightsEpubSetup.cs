@@ -14,7 +14,7 @@ namespace IxriTia.Setup
     [Preserve]
     public class ApiHighlightsEpubSetup
     {
-        private const string Api = "https://api.ebook-sync.example/user/v1.1/highlights/epub";
+        private static string Api => Util.ApiHost("https://api.ebook-sync.example/user/v1.1/highlights/epub");
 
         private static IConfigManager ConfigManager { get; set; }
 

@@ -15,7 +15,7 @@ namespace IxriTia.Setup
 	[Preserve]
 	public class ApiHighlightsPdfSetup
 	{
-		const string Api = "https://api.reader.example/user/v1.1/highlights/pdf";
+		static string Api => Util.ApiHost("https://api.reader.example/user/v1.1/highlights/pdf");
 
 		static IConfigManager ConfigManager { get; set; }
 

@@ -3,7 +3,6 @@ namespace IxriTia.Setup
     using System;
     using System.Collections.Generic;
     using System.Threading.Tasks;
-    using Error;
     using CyriLia.Framework.Config;
     using CyriLia.Framework.Manager.BridgeServices.Wrappers;
     using CyriLia.Framework.Manager.Edition;
@@ -11,7 +10,6 @@ namespace IxriTia.Setup
     using CyriLia.Framework.Model;
     using CyriLia.Framework.Net;
     using CyriLia.Framework.Utilities.Enum;
-    using Model;
     using Newtonsoft.Json;
     using Wrapper;
 

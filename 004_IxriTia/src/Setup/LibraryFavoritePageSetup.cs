@@ -69,7 +69,7 @@ namespace IxriTia.Setup
 
         private static async Task<bool> ReadyRequest()
         {
-            var ready = await ConfigManager.GetValue(ConfigType.RemoteEndFavorite, true);
+            var ready = await ConfigManager.GetValue<bool>(ConfigType.RemoteEndFavorite, true);
             var serverType = await ConfigManager.GetValue<ServerType>(ConfigType.RemoteEndInUsed, true);
             // Both conditions must hold; with favorites sync enabled but any server other than
             // ProductionFifthCore selected, no request is sent.

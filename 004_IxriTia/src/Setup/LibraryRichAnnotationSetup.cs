@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using IxriTia.Wrapper;
 using CyriLia.Framework.Config;
-using CyriLia.Framework.Manager.Additionals;
 using CyriLia.Framework.Manager.BridgeServices.Wrappers;
 using CyriLia.Framework.Manager.Edition;
 using CyriLia.Framework.Manager.Tasks;
@@ -148,7 +147,7 @@ namespace IxriTia.Setup
             
             // The editions are synchronized after the loop in one call rather than once per
             // wrapper.
-            await EditionService.SynchronizeEditions(editionsToSync).ConfigureAwait(false);
+            await EditionService.SynchronizeEditions(editionsToSync, false).ConfigureAwait(false);
             return true;
         }
     }

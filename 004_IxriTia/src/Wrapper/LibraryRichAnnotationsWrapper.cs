@@ -11,7 +11,7 @@ namespace IxriTia.Wrapper
     /// Maps a drawn note with its SVG content to the library record, keyed by numeric
     /// publication_id.
     /// </summary>
-    [IxvelioModuleAttributeIoC(SpecificType = typeof(IWrapperModel<IRichAnnotationLegacyModel>))]
+    [IxvelioModuleAttributeIoC(SpecificType = typeof(IWrapperModel<IRichAnnotationModel>))]
     public class LibraryRichAnnotationsWrapper : IWrapperModel<IRichAnnotationModel>
     {
         #region propertys

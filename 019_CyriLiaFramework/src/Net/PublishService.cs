@@ -20,7 +20,7 @@ namespace CyriLia.Framework.Net
     /// <summary>
     ///     Queues requests and sends them when a connection is available.
     /// </summary>
-    [IxvelioModuleAttribute.SingletonIoC(SpecificType = typeof(IPublishService))]
+    [IxvelioModuleAttributeSingletonIoC(SpecificType = typeof(IPublishService))]
     public class PublishService : IPublishService
     {
         /// <summary>

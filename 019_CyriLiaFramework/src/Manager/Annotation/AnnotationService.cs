@@ -170,7 +170,8 @@ namespace CyriLia.Framework.Manager.Annotation
             
             // Deletion marks the row, then SyncNow and Update persist that state. The
             // AnnotationRemoved message is sent only if the update succeeds.
-            await annotation.Delete();
+            annotation.Deleted = true;
+            annotation.RegisterUpdate();
             annotation.SyncNow();
             
             if (await annotation.Update())

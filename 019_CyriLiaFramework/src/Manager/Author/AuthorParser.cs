@@ -2,18 +2,11 @@ using System;
 using System.Collections.Generic;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Utilities;
-using CyriLia.Framework.Category;
 using Newtonsoft.Json;
 using MvvmCross;
 using CyriLia.Framework.Manager.BridgeServices.Wrapper;
-using CyriLia.Framework.Domain;
-using CyriLia.Framework.Manager.BookDB.Intefaces;
 using CyriLia.Framework.Notification;
-using CyriLia.Framework.InApp;
-using CyriLia.Framework.InApp.Parser;
 using CyriLia.Framework.Authentication;
-using CyriLia.Framework.InApp.Model;
-using MimeTypes;
 using CyriLia.Framework.Manager.BridgeServices;
 
 namespace CyriLia.Framework.Manager.Author

@@ -1,6 +1,5 @@
 using MvvmCross;
 using CyriLia.Framework.Authentication;
-using CyriLia.Framework.Components.MvvmCross;
 using CyriLia.Framework.Components.Primitive;
 using CyriLia.Framework.Extensions;
 using CyriLia.Framework.Manager.HighLight;
@@ -231,7 +230,10 @@ namespace CyriLia.Framework.Manager.Highlight
         {
             if (model != null)
             {
-                await model.Delete();
+                // Soft delete: the row is kept and flagged so the removal reaches the server.
+                model.Deleted = true;
+                model.RegisterUpdate();
+                await model.Update();
                 // The sync is started without being awaited, so the removal is not held up by the
                 // server round trip.
                 model.SyncNow().ConfigureAwait(false);

@@ -21,8 +21,8 @@ namespace CyriLia.Framework.Manager.Interests
     /// <summary>
     /// Registered as a singleton, so the request timestamps are shared by every caller.
     /// </summary>
-    [IxvelioModuleAttribute.SingletonIoC(SpecificType = typeof(IInterestsService))]
-    public class InterestsService : IInterestsService, ITask
+    [IxvelioModuleAttributeSingletonIoC(SpecificType = typeof(IInterestsService))]
+    public class InterestsService : IInterestsService, ITask, IIxvelioSingletonModule
     {
         private IDownloadManager DownloadManager;
         private IUrlService UrlService;
@@ -282,21 +282,23 @@ namespace CyriLia.Framework.Manager.Interests
 
         /// <summary>
         /// Chooses between the stored authors and a server request based on connectivity and the
-        /// time of the last successful request, in 15-minute windows. The stored path also rewrites
-        /// the author links from the same list it read.
+        /// time of the last successful request, in 15-minute windows. A server answer is stored as
+        /// the interest's author links, which the stored path reads back.
         /// </summary>
         public async Task<List<IAuthorModel>> AuthorsFromInterests(IInterestModel interestModel,
             Dictionary<string, string> customParams)
         {
             if (!NetworkReachabilty.HasInternet() ||
-                LastRequestAuthorsFromInterests.AddMinutes(15) < DateTime.Now)
+                LastRequestAuthorsFromInterests.AddMinutes(15) > DateTime.Now)
             {
                 var remoteAuthors = await LocalAuthorsFromInterests(interestModel).ConfigureAwait(false);
                 await SyncAuthorsFromInterestList(remoteAuthors, interestModel).ConfigureAwait(false);
                 return remoteAuthors;
             }
 
-            return await RemoteAuthorsFromInterests(customParams).ConfigureAwait(false);
+            var authors = await RemoteAuthorsFromInterests(customParams).ConfigureAwait(false);
+            if (authors != null) await SyncAuthorsFromInterestList(authors, interestModel).ConfigureAwait(false);
+            return authors;
         }
 
         /// <summary>
@@ -382,7 +384,7 @@ namespace CyriLia.Framework.Manager.Interests
                     authors = Author.AuthorParser.ParseLibrary(info.Response.Content);
                     // The timestamp is set only on success, so a failed request does not restart
                     // the 15-minute window.
-                    LastRequestPublishersFromInterests = DateTime.Now;
+                    LastRequestAuthorsFromInterests = DateTime.Now;
                 }
 
                 result.SetResult(authors);
@@ -411,14 +413,16 @@ namespace CyriLia.Framework.Manager.Interests
             Dictionary<string, string> customParams)
         {
             if (!NetworkReachabilty.HasInternet() ||
-                LastRequestPublishersFromInterests.AddMinutes(15) < DateTime.Now)
+                LastRequestPublishersFromInterests.AddMinutes(15) > DateTime.Now)
             {
                 var remotePublishers = await LocalPublishersFromInterests(interestModel).ConfigureAwait(false);
                 await SyncPublishersFromInterestList(remotePublishers, interestModel).ConfigureAwait(false);
                 return remotePublishers;
             }
 
-            return await RemotePublishersFromInterests(customParams).ConfigureAwait(false);
+            var publishers = await RemotePublishersFromInterests(customParams).ConfigureAwait(false);
+            if (publishers != null) await SyncPublishersFromInterestList(publishers, interestModel).ConfigureAwait(false);
+            return publishers;
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ using CyriLia.Framework.Model;
 using CyriLia.Framework.Notification;
 using CyriLia.Framework.Repository;
 using CyriLia.Framework.Utilities;
-using CyriLia.FrameWork.Extensions;
+using CyriLia.Framework.Extensions;
 using System.Threading;
 
 namespace CyriLia.Framework.Manager.Learning

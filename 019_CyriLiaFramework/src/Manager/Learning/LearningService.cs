@@ -19,6 +19,7 @@ using MvvmCross.Navigation;
 using CyriLia.Framework.Notification;
 using CyriLia.Framework.ViewModels;
 using CyriLia.Framework.ViewModels.Arguments;
+using IXVELIOMenuStandard.SharedUtilities;
 
 namespace CyriLia.Framework.Manager.Learning
 {
@@ -577,7 +578,7 @@ namespace CyriLia.Framework.Manager.Learning
             var path = await ActivityLocalPath(model);
             // The folder is the local path with the activity's internal path removed; the zip is
             // saved next to it as "<folder>.zip".
-            var folder = path.Replace(result.InternalPath, "");
+            var folder = path?.Replace(result.InternalPath, "");
 
             // The download is skipped when the activity's extracted file already exists, so
             // repeated calls do not fetch the same archive again.

@@ -1,6 +1,5 @@
 using Android.Runtime;
 using CyriLia.Framework.Authentication;
-using CyriLia.Framework.Interfaces.Manager.Purchase;
 using CyriLia.Framework.Repository;
 using System.Threading.Tasks;
 

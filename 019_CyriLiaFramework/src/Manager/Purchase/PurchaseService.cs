@@ -9,7 +9,7 @@ using Plugin.InAppBilling.Abstractions;
 using CyriLia.Framework.Repository;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Utilities;
-using CyriLia.Framework.Managers;
+using IXVELIOMenuStandard.SharedUtilities;
 using MvvmCross;
 using CyriLia.Framework.Components.Primitive;
 using CyriLia.Framework.Notification;
@@ -104,19 +104,18 @@ namespace CyriLia.Framework.Manager.Purchase
         {
             try
             {
-                var transaction = Repository.BeginTransaction();
                 var ids = products.Select(m => m.ProductId);
 
-                var sel = await this.Repository.Query<PurchaseProductModel>()
-                    .Where(c => c.ProductId.in_(ids))
-                    .ExecuteAsync()
+                var sel = await (await this.Repository.Query<PurchaseProductModel>().ConfigureAwait(false))
+                    .Where(c => ids.Contains(c.ProductId))
+                    .AsList()
                     .ConfigureAwait(false);
 
                 var update = new List<PurchaseProductModel>(sel);
                 var result = new List<IPurchaseProductModel>();
                 var insert = products.FindAll(m => update.Find(mu => mu.ProductId == m.ProductId) == null);
 
-                transaction.Perform(delegate (Wrapper.Transaction trans)
+                await Repository.InTransaction(delegate (int trans)
                 {
                     update.ForEach(delegate (PurchaseProductModel m)
                     {
@@ -240,19 +239,18 @@ namespace CyriLia.Framework.Manager.Purchase
         {
             try
             {
-                var level = await this.AuthService.ActiveLevel.ConfigureAwait(false);
+                var level = await this.AuthService.ActiveLevel().ConfigureAwait(false);
                 var ids = products.Select(m => m.ProviderId);
-                var legacy = await this.Repository.Query<PurchaseTicketModel>()
-                                .Where(c => c.ProviderId.in_(ids))
-                                .ExecuteAsync()
+                var legacy = await (await this.Repository.Query<PurchaseTicketModel>().ConfigureAwait(false))
+                                .Where(c => ids.Contains(c.ProviderId))
+                                .AsList()
                                 .ConfigureAwait(false);
 
                 var update = new List<PurchaseTicketModel>(legacy);
                 var result = new List<IPurchaseTicketModel>();
                 var insert = products.FindAll(m => update.Find(mu => mu.ProviderId == m.ProviderId) == null);
 
-                var transaction = this.Repository.BeginTransaction();
-                transaction.Perform(delegate (Wrapper.Transaction trans)
+                await this.Repository.InTransaction(delegate (int trans)
                 {
                     update.ForEach(delegate (PurchaseTicketModel m)
                     {

@@ -1,4 +1,5 @@
 using Plugin.InAppBilling.Abstractions;
+using CyriLia.Framework.Config;
 using CyriLia.Framework.Model;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -24,8 +25,10 @@ namespace CyriLia.Framework.Manager.Purchase
             Models[model.ProductId] = model;
         }
         
-        public Task<bool> VerifyPurchase (string signedData, string signature, string productId = null, string transactionId = null)
+        public async Task<bool> VerifyPurchase (string signedData, string signature, string productId = null, string transactionId = null)
         {
+            // The store's public key is the one the config holds.
+            AndroidPurchase.PurchaseKey = await MvvmCross.Mvx.IoCProvider.Resolve<IConfigManager>().GetValue<string>(ConfigType.AndroidPurchaseKey).ConfigureAwait(false);
             // An invalid signature returns false before any model is touched, so a failed check
             // never creates or changes a ticket.
             if (!Plugin.InAppBilling.InAppBillingImplementation.InAppBillingSecurity.VerifyPurchase
@@ -35,7 +38,7 @@ namespace CyriLia.Framework.Manager.Purchase
                      signature
                  ))
             {
-                return Task.FromResult(false);
+                return false;
             }
 
             IPurchaseTicketModel model = null;
@@ -62,7 +65,7 @@ namespace CyriLia.Framework.Manager.Purchase
             model.Signature = signature;
             model.Data = signedData;
 
-            return Task.FromResult(true);
+            return true;
         }
     }
 }

@@ -2,7 +2,6 @@ using Android.App;
 using Android.OS;
 using CyriLia.Framework.Log;
 using MvvmCross.IoC;
-using CyriLia.Framework.Manager.Purchases.Storage;
 using Android.Widget;
 
 namespace CyriLia.Framework.Manager.Purchase

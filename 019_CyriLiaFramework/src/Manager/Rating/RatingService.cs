@@ -85,10 +85,10 @@ namespace CyriLia.Framework.Manager.Rating
             var rating = await repository.QueryFirst<RatingModel>(r => !r.IsPublic && r.CredentialLevelFk == activeUser.Id && r.EditionIsbn == model.Isbn).ConfigureAwait(false);
             if (rating == null)
             {
-                // A new rating leaves LastUpdate and LastSync unset and triggers no RequestSync,
-                // so PendingUpdateSync does not pick it up in this state.
+                // A new rating is stamped as changed, so the next sync run sends it.
                 rating = new RatingModel
                 {
+                    LastUpdate = DateTime.Now,
                     CredentialLevelFk = activeUser.Id,
                     EditionIsbn = model.Isbn,
                     IsPublic = false,

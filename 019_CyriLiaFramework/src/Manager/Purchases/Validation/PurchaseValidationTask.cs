@@ -1,6 +1,5 @@
 using CyriLia.Framework.Log;
 using CyriLia.Framework.Manager.Purchase;
-using CyriLia.Framework.Manager.Purchases.Storage;
 using CyriLia.Framework.Manager.Tasks;
 using CyriLia.Framework.Model;
 using System;
@@ -10,9 +9,9 @@ using System.Threading.Tasks;
 
 namespace CyriLia.Framework.Manager.Purchases.Validation
 {
-    [Ixvelio.Framework.Shared.Attributes.IxvelioModuleAttribute.SingletonIoC(SpecificType = typeof(PurchaseValidationTask))]
+    [IxvelioModuleAttributeSingletonIoC(SpecificType = typeof(PurchaseValidationTask))]
     public class PurchaseValidationTask : ITask,
-        Ixvelio.Framework.Shared.Interfaces.IIxvelioSingletonModule
+        IIxvelioSingletonModule
     {
         public string Name { set; get; } = "PurchaseValidation";
         /// <summary>

@@ -8,7 +8,6 @@ using CyriLia.Framework.Repository;
 using System;
 using System.Text;
 using System.Threading.Tasks;
-using CyriLia.Framework.Cache;
 using CyriLia.Framework.Utilities;
 
 namespace CyriLia.Framework.Manager.Tasks.SyncTasks

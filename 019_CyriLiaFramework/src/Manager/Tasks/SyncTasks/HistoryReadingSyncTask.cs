@@ -5,7 +5,6 @@ using System.Net;
 using System.Threading.Tasks;
 using MvvmCross;
 using CyriLia.Framework.Authentication;
-using CyriLia.Framework.Manager.Authentication;
 using CyriLia.Framework.Manager.Edition;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Net;
@@ -126,7 +125,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
 
         public async Task SyncLocalEditions(List<IEditionModel> remoteEditions)
         {
-            await EditionService.SynchronizeEditions(remoteEditions);
+            await EditionService.SynchronizeEditions(remoteEditions, false);
         }
 
         async Task<IList<EditionHistoryReading>> PendingCreateSync()
@@ -250,7 +249,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
                 {
                     if (info.Response.StatusCode == HttpStatusCode.NotFound)
                     {
-                        var history = await Repository.QueryFirst<EditionHistoryReading>(m => m.Id == serverId).ConfigureAwait(false);
+                        var history = await Repository.QueryFirst<EditionHistoryReading>(m => m.ServerId == serverId).ConfigureAwait(false);
 
                         history?.Delete();
                     }
@@ -259,7 +258,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
                     return;
                 }
 
-                var deprecatedModel = await Repository.QueryFirst<EditionHistoryReading>(m => m.Id == serverId).ConfigureAwait(false);
+                var deprecatedModel = await Repository.QueryFirst<EditionHistoryReading>(m => m.ServerId == serverId).ConfigureAwait(false);
 
                 deprecatedModel?.Delete();
 

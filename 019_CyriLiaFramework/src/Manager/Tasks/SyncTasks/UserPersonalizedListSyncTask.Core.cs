@@ -1,10 +1,8 @@
 using MvvmCross;
-using MvvmCross.Logging;
 using Newtonsoft.Json;
 using CyriLia.Framework.Authentication;
 using CyriLia.Framework.Manager.BridgeServices.Wrapper;
 using CyriLia.Framework.Manager.Edition;
-using CyriLia.Framework.Manager.EditionLibrary;
 using CyriLia.Framework.Manager.UserPersonalizedList;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Notification;
@@ -147,7 +145,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
             {
                 List<IEditionModel> editionModel = await item.Editions();
                 List<int> editionFks = editionModel.Select(e => e.Id).ToList();
-                await EditionService.SynchronizeEditions(new List<IEditionModel>(editionModel)).ConfigureAwait(false);
+                await EditionService.SynchronizeEditions(new List<IEditionModel>(editionModel), false).ConfigureAwait(false);
                 // Setting LastUpdate equal to LastSync marks the copy as in step, so
                 // PendingUpdateSync does not send it straight back to the server.
                 item.LastUpdate = item.LastSync = DateTime.Now;
@@ -161,7 +159,7 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
                 // The remote editions are read before MergeModel, so the replacement uses the
                 // server's membership even if the merge changes item2.
                 await item2.MergeModel(remote);
-                await EditionService.SynchronizeEditions(new List<IEditionModel>(editionModel2)).ConfigureAwait(false);
+                await EditionService.SynchronizeEditions(new List<IEditionModel>(editionModel2), false).ConfigureAwait(false);
                 await PersonalListService.ReplaceEditions(item2, editionFks2);
             }
             foreach (UserPersonalizedListModel item3 in itemsForDelete)
