@@ -133,7 +133,7 @@ namespace CyriLia.Framework
 					continue;
 				}
 
-				pair.ServiceTypes.RemoveAll(type => !type.FullName.Contains("IXVELIO"));
+				pair.ServiceTypes.RemoveAll(type => !type.FullName.Contains("CyriLia.Framework"));
 			}
 
 			foreach (var pair in instances)
@@ -147,7 +147,7 @@ namespace CyriLia.Framework
 					continue;
 				}
 
-				pair.ServiceTypes.RemoveAll(type => !type.FullName.Contains("IXVELIO"));
+				pair.ServiceTypes.RemoveAll(type => !type.FullName.Contains("CyriLia.Framework"));
 			}
 
 			// Lazy-singleton classes are also registered dynamically under their own type, so

@@ -400,9 +400,17 @@ namespace CyriLia.Framework
                 Container.RemoveSubView(Laser.View);
         }
 
+        /// <summary>
+        /// Called with each new configuration (a rotation, say), after the activity has taken it.
+        /// </summary>
+        public virtual void NewConfig(global::Android.Content.Res.Configuration config)
+        {
+        }
+
         public override void OnConfigurationChanged(global::Android.Content.Res.Configuration newConfig)
         {
             base.OnConfigurationChanged(newConfig);
+            NewConfig(newConfig);
             // Other values, such as undefined or square, are not passed to the device info
             // service.
             if (newConfig.Orientation == Android.Content.Res.Orientation.Landscape || newConfig.Orientation == Android.Content.Res.Orientation.Portrait)

@@ -15,7 +15,6 @@ using MvvmCross.Droid.Support.V7.AppCompat;
 using MvvmCross.Platforms.Android;
 using CyriLia.Framework.Config;
 using CyriLia.Framework.Interfaces.Android.Activity;
-using CyriLia.Framework.Interfaces.Logical;
 using CyriLia.Framework.Utilities;
 using CyriLia.Framework.Utils;
 using Activity = Android.App.Activity;
@@ -212,6 +211,7 @@ namespace CyriLia.Framework
 
             this.SetDefaultAppSettings();
             this.SetupContentObservers();
+            this.HandlerDownloadNotificationMessage();
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using MvvmCross.ViewModels;
 using MvvmCross.Navigation;
 using MvvmCross;
 using System.Threading.Tasks;
-using CyriLia.Framework.Routing;
 using CyriLia.Framework.IO;
 
 namespace CyriLia.Framework.Utilities

@@ -1,5 +1,6 @@
 using Android.Media;
 using System.IO;
+using Stream = System.IO.Stream;
 
 namespace CyriLia.Framework.Utils
 {

@@ -2,9 +2,7 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using MvvmCross;
 using CyriLia.Framework.Components.Primitive;
-using CyriLia.Framework.Instrumentation;
 using CyriLia.Framework.Notification;
-using CyriLia.Framework.ORM;
 using System;
 
 namespace CyriLia.Framework.Utils

@@ -25,6 +25,7 @@ using CyriLia.Framework.Notification;
 using CyriLia.Framework.Repository;
 using CyriLia.Framework.Security;
 using CyriLia.Framework.Utilities;
+using UiMessages = IXVELIOMenuStandard.SharedUtilities.UiMessages;
 
 namespace CyriLia.Framework.ViewModels
 {

@@ -17,7 +17,8 @@ namespace CyriLia.Framework.ViewModels
     using CyriLia.Framework.Manager.Watermark;
     using CyriLia.Framework.Model;
     using CyriLia.Framework.ViewModels.Arguments;
-    using CyriLia.FrameWork.Extensions;
+    using CyriLia.Framework.Extensions;
+    using UiMessages = IXVELIOMenuStandard.SharedUtilities.UiMessages;
     using CyriLia.Framework.Net;
     using CyriLia.Framework.Notification;
     using CyriLia.Framework.Repository;
@@ -365,7 +366,7 @@ namespace CyriLia.Framework.ViewModels
         {
             // Access is checked first with forced authentication; on refusal the fail alert is
             // shown, and its retry button runs this method again.
-            var accessOk = await ContentAccess.CanUse(Edition, forceAuthenticated: true);
+            var accessOk = await ContentAccess.CanUse(Edition, verifyOnServer: true);
             if (!accessOk)
             {
                 ShowMessageLoadFail(UiMessages.LoadEditionFailNotAuthorized);
@@ -488,7 +489,7 @@ namespace CyriLia.Framework.ViewModels
         {
             // The Wi-Fi-only setting defaults to true, so downloads need Wi-Fi unless the setting
             // is turned off.
-            var onlyWifi = await ConfigManager.GetValue(ConfigType.DOWNLOAD_ONLY_WIFI, true);
+            var onlyWifi = await ConfigManager.GetValue<bool>(ConfigType.DOWNLOAD_ONLY_WIFI, true);
             return !onlyWifi || NetworkReachability.IsOnWiFiConnection();
         }
 

@@ -1,4 +1,3 @@
-using CyriLia.Consts;
 using CyriLia.Framework;
 using CyriLia.Framework.Config;
 using CyriLia.Framework.Log;

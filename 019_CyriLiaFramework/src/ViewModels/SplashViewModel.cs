@@ -1,6 +1,4 @@
-using CyriLia.Framework.InitPipeline;
 using CyriLia.Framework.Manager;
-using CyriLia.Framework.Manager.Configuration;
 using CyriLia.Framework.Utilities;
 using Java.Lang;
 using Java.Util.Concurrent;

@@ -4,7 +4,6 @@ using CyriLia.Framework.Utilities.Enum;
 using CyriLia.Framework.Utilities;
 using CyriLia.Framework.Components.Primitive;
 using CyriLia.Framework.ViewModels.Arguments;
-using CyriLia.Framework.Layouts;
 using CyriLia.Framework.Manager.ViewManager;
 using CyriLia.Framework.Manager.ViewManager.Interfaces;
 using CyriLia.Framework.ViewModels.Commands;

@@ -4,7 +4,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Content.PM;
-using CyriLia.Framework.Androids;
 using Android.Widget;
 using Android.Webkit;
 using CyriLia.Framework.Components.Primitive;
@@ -14,6 +13,7 @@ using Android.Views;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross;
 using CyriLia.Framework.Manager.BridgeServices;
+using Resource = CalnoTor.Resource;
 
 namespace CyriLia.Framework.Views
 {

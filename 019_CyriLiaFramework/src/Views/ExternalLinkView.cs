@@ -11,7 +11,6 @@ using MvvmCross.Navigation;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.ViewModels;
 using CyriLia.Framework.Components.Primitive;
-using CyriLia.Framework.Components.ServicesBridge.Services;
 using CyriLia.Framework.Manager.BridgeServices;
 using CyriLia.Framework.Manager.WebviewPluginService;
 using CyriLia.Framework.Utilities;

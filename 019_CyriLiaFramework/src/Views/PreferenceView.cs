@@ -1,6 +1,6 @@
 using Android.App;
 using Android.OS;
-using CyriLia.Framework.Androids;
+using Resource = CalnoTor.Resource;
 
 namespace CyriLia.Framework.Views
 {

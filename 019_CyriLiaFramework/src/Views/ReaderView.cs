@@ -8,11 +8,9 @@ using Android.Views;
 using Android.Widget;
 using Android.Preferences;
 using MvvmCross;
-using MvvmCross.Base;
 using MvvmCross.IoC;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.ViewModels;
-using MvvmCross.Views;
 using CyriLia.Framework.Config;
 using CyriLia.Framework.Components.Primitive;
 using CyriLia.Framework.Components.Reader;
@@ -24,6 +22,7 @@ using System.Threading.Tasks;
 using Java.Interop;
 using Android.Support.V7.App;
 using Android.Support.V4.Widget;
+using Android.Support.V4.View;
 
 namespace CyriLia.Framework.Views
 {
@@ -46,7 +45,7 @@ Categories = new[] {
     [MvxActivityPresentation]
     [MetaData("android.app.searchable",
         Resource = "@xml/searchable")]
-    public class ReaderView : CyriLiaActivity<ReaderViewModel>
+    public class ReaderView : IxvelioActivity<ReaderViewModel>
     {
         // Inner container handed to the view model as its View; mainContainer wraps it and is what
         // actually gets shown.

@@ -6,6 +6,7 @@ using Android.OS;
 using Android.Widget;
 using Plugin.InAppBilling;
 using MvvmCross.Droid.Support.V7.AppCompat;
+using Resource = CalnoTor.Resource;
 
 namespace CyriLia.Framework.Views
 {

@@ -30,7 +30,7 @@ namespace CyriLia.Framework.Views
        ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize,
         HardwareAccelerated = true)]
     [MvxActivityPresentation]
-    public class WebPlayerView : CyriLiaActivity<WebPlayerViewModel>
+    public class WebPlayerView : IxvelioActivity<WebPlayerViewModel>
     {
         const string ContentUrlKey = "contentUrl";
         private ICoreView Container { get; set; }

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using CyriLia.Consts;
 using CyriLia.Framework.Authentication;
 using CyriLia.Framework.Config;
-using CyriLia.Framework.Entities;
 using CyriLia.Framework.IO;
 using CyriLia.Framework.Manager.Edition;
 using CyriLia.Framework.Manager.Views;
