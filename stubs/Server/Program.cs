@@ -35,6 +35,16 @@ namespace StandInServer
                 return Results.Text(list.ToJsonString(), "application/json");
             });
 
+            // The web templates (shelf, reader menu, EPUB menu): HEAD answers their Last-Modified.
+            app.MapMethods("/templates/{name}", new[] { "GET", "HEAD" }, (HttpContext context, string name) =>
+            {
+                var file = data.File(System.IO.Path.Combine("templates", System.IO.Path.GetFileName(name)));
+                if (!File.Exists(file))
+                    return Results.NotFound();
+                context.Response.Headers.LastModified = File.GetLastWriteTimeUtc(file).ToString("R");
+                return HttpMethods.IsHead(context.Request.Method) ? Results.Ok() : Results.File(file, "application/zip");
+            });
+
             return app;
         }
     }
