@@ -27,15 +27,15 @@ namespace Cordova.Droid
 
 		public CdvPlugin()
 		{
-			// Captured so that queued calls and string replies run on the thread that built the
-			// plugin. If no context was current, they are never run.
-			this.synchronization = System.Threading.SynchronizationContext.Current;
+			// Queued calls and string replies run on the main looper, whichever thread built the
+			// plugin.
+			this.synchronization = global::Android.OS.Looper.MainLooper.SynchronizationContext;
 		}
 
-		public CdvPlugin(IntPtr handle, Android.Runtime.JniHandleOwnership jniHandle)
+		public CdvPlugin(IntPtr handle, global::Android.Runtime.JniHandleOwnership jniHandle)
 			: base(handle, jniHandle)
 		{
-			this.synchronization = System.Threading.SynchronizationContext.Current;
+			this.synchronization = global::Android.OS.Looper.MainLooper.SynchronizationContext;
 		}
 
 		protected override void Dispose(bool disposing)

@@ -26,12 +26,12 @@ namespace Cordova.Droid
 	public class CdvView: ICDVView, IDisposable
 	{
 
-		Android.Content.Context context;
+		global::Android.Content.Context context;
 		/// <summary>
 		/// This static hook is shared by every instance. A null hook or a null result falls back to
 		/// DefaultEngine.
 		/// </summary>
-		public static Func<Android.Content.Context, ICustomWebViewEngine> CustomEngine { get; set; }
+		public static Func<global::Android.Content.Context, ICustomWebViewEngine> CustomEngine { get; set; }
 		public string StartUrl { get; set; }
 		public Action StartLoad { get; set; }
 		public Action EndLoad { get; set; }
@@ -43,7 +43,7 @@ namespace Cordova.Droid
 		}
         bool inFullScreen;
 
-		public CdvView(Android.Content.Context context, string url = "")
+		public CdvView(global::Android.Content.Context context, string url = "")
 		{
             this.context = context;
 			SetupWebView();
@@ -187,7 +187,7 @@ namespace Cordova.Droid
 
 		public void LoadData(string html, string baseDirectory = null)
 		{
-
+			(CordovaImpl?.View as global::Android.Webkit.WebView)?.LoadDataWithBaseURL(baseDirectory, html, "text/html", "UTF-8", null);
 		}
 	
 		/// <summary>
@@ -222,6 +222,10 @@ namespace Cordova.Droid
 
 		public Task ResetData()
 		{
+			// The page's cache, web storage and cookies are cleared.
+			(CordovaImpl?.View as global::Android.Webkit.WebView)?.ClearCache(true);
+			WebStorage.Instance.DeleteAllData();
+			CookieManager.Instance.RemoveAllCookie();
 			return Task.FromResult(0);
 		}
 

@@ -18,7 +18,7 @@ namespace Cordova.Droid
 		/// <summary>
 		/// StartLoad fires after Cordova's own page-start handling.
 		/// </summary>
-		public override void OnPageStarted(Android.Webkit.WebView view, string url, Bitmap favicon)
+		public override void OnPageStarted(global::Android.Webkit.WebView view, string url, Bitmap favicon)
 		{
 			base.OnPageStarted(view, url, favicon);
 			this.StartLoad?.Invoke();
@@ -27,7 +27,7 @@ namespace Cordova.Droid
 		/// <summary>
 		/// EndLoad fires after Cordova's own page-finish handling.
 		/// </summary>
-		public override void OnPageFinished(Android.Webkit.WebView view, string url)
+		public override void OnPageFinished(global::Android.Webkit.WebView view, string url)
 		{
 			base.OnPageFinished(view, url);
 			this.EndLoad?.Invoke();

@@ -95,6 +95,9 @@ namespace Android.Webkit
             Navigate(url);
         }
 
+        // Needed by 003 CustomWebViewEngine.LoadUrl (every load carries a Referer header; no request is made here).
+        public virtual void LoadUrl(string url, IDictionary<string, string> additionalHttpHeaders) => LoadUrl(url);
+
         private void Navigate(string url)
         {
             Url = url;
@@ -125,6 +128,9 @@ namespace Android.Webkit
         }
 
         public virtual void AddJavascriptInterface(Java.Lang.Object @object, string name) => javascriptInterfaces[name] = @object;
+
+        // Needed by 003 CdvView.ResetData (no cache is kept here).
+        public virtual void ClearCache(bool includeDiskFiles) { }
 
         public virtual void OnPause() { }
         public virtual void OnResume() { }

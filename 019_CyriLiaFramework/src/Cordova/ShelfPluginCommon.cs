@@ -1254,6 +1254,25 @@ namespace CyriLia.Framework.Cordova
 			Send(list ?? new List<IEditionModel>(), command.CallbackIdentifier, null, KeyAvailableEditionList);
 		}
 
+		/// <summary>
+		/// The filters the page sent as JSON objects, from the argument at start on, merged into one
+		/// dictionary (for example {"page": 2, "category": 5}); malformed JSON throws.
+		/// </summary>
+		private Dictionary<string, object> GetFiltersDictionary(ICDVCommand command, int start = 0)
+		{
+			var filters = new Dictionary<string, object>();
+			for (int i = start; i < command.Arguments.Count; i++)
+			{
+				var values = JsonConvert.DeserializeObject<Dictionary<string, object>>(command.Arguments[i]);
+				if (values == null)
+					continue;
+				foreach (var pair in values)
+					filters[pair.Key] = pair.Value;
+			}
+
+			return filters;
+		}
+
 		private Dictionary<string, object> ConvertDictionary(Dictionary<string, object> dict)
 		{
 			Dictionary<string, object> result = new Dictionary<string, object>();
@@ -1749,7 +1768,7 @@ namespace CyriLia.Framework.Cordova
                     if(options?.ContainsKey("filterSections") == true)
                     {
                         List<string> sections = (options["filterSections"] as Newtonsoft.Json.Linq.JArray).ToObject<List<string>>();
-                        readerViewArguments = this.shelfService.BuildOpenEditionArguments(editionId, sections: sections);
+                        readerViewArguments = this.shelfService.BuildOpenEditionArguments(editionId, filterSections: sections);
                     }
 
     				if (options?.ContainsKey("page_id") == true)
@@ -1834,6 +1853,52 @@ namespace CyriLia.Framework.Cordova
 			shelfService.OpenEdition(arguments);
 
 			ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, "{}");
+		}
+
+		/// <summary>
+		/// Opens a learning activity: the arguments are the edition id, the activity id and the
+		/// activity's domain, and the legacy learning service opens its edition.
+		/// </summary>
+		public async void OpenActivity(ICDVCommand command)
+		{
+			try
+			{
+				int editionId = Convert.ToInt32(command.Arguments[0]);
+				int activityId = Convert.ToInt32(command.Arguments[1]);
+				var opened = await Mvx.IoCProvider.Resolve<LearningServiceLegacy>().OpenActivity(editionId, activityId, command.Arguments[2]);
+
+				ResponseWithStatusAsString(opened ? CDVResponseStatus.OK : CDVResponseStatus.ERROR, command.CallbackIdentifier, "{}");
+			}
+			catch (Exception e)
+			{
+				ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, e.Message);
+			}
+		}
+
+		/// <summary>
+		/// Opens the edition of a fragment, given the fragment's id as GetEditionFragments sent it;
+		/// the reader's access checks decide which of its pages can be read.
+		/// </summary>
+		public async void OpenEditionFragment(ICDVCommand command)
+		{
+			try
+			{
+				int fragmentId = Convert.ToInt32(command.Arguments[0]);
+				var fragment = await repository.QueryFirst<EditionFragmentModel>(it => it.ServerId == fragmentId);
+				if (fragment == null)
+				{
+					ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
+					return;
+				}
+
+				shelfService.OpenEdition(this.shelfService.BuildOpenEditionArguments(fragment.EditionFK));
+
+				ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, "{}");
+			}
+			catch (Exception e)
+			{
+				ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, e.Message);
+			}
 		}
 
 		public async void GetLocalEdition(ICDVCommand command)

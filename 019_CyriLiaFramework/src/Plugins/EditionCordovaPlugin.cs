@@ -19,7 +19,7 @@ namespace CyriLia.Framework.Plugins
     /// </summary>
     [Register("EditionCordovaPlugin")]
     [InstanceIoCAttribute(SpecificType = typeof(IEditionPlugin))]
-    public class EditionCordovaPlugin : Cordova.Droid.CdvPlugin, IEditionPluginServices<ICDVCommand>
+    public class EditionCordovaPlugin : global::Cordova.Droid.CdvPlugin, IEditionPluginServices<ICDVCommand>
     {
         public IEditionPluginCommon Common { get; set; }
 

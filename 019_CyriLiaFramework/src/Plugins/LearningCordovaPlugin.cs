@@ -5,7 +5,6 @@ using MvvmCross;
 using Newtonsoft.Json;
 using CyriLia.Framework.Components.ServicesBridge.Models;
 using CyriLia.Framework.Components.ServicesBridge.Plugins;
-using CyriLia.Framework.Interfaces;
 using CyriLia.Framework.Manager.BridgeServices;
 
 namespace CyriLia.Framework.Plugins
@@ -53,9 +52,18 @@ namespace CyriLia.Framework.Plugins
 
         private void InitialisePlugin()
 		{
+			// With no service registered the plugin is still built, and answers every command as
+			// an invalid action (see Execute).
+			if (!Mvx.IoCProvider.CanResolve<ILearningPluginCommon>())
+				return;
 		    common = Mvx.IoCProvider.Resolve<ILearningPluginCommon>();
 			// common keeps this reference to the plugin until Dispose clears it.
 			common.plugin = this;		
+		}
+
+		public override bool Execute(string p0, string p1, Org.Apache.Cordova.CallbackContext p2)
+		{
+			return common != null && base.Execute(p0, p1, p2);
 		}
 
 		public void ApplicationHost (ICDVCommand command)

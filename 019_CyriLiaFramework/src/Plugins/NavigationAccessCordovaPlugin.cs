@@ -1,6 +1,5 @@
 using CyriLia.Framework.Components.ServicesBridge.Models;
 using CyriLia.Framework.Manager.BridgeServices;
-using CyriLia.Framework.Service.Modal;
 
 namespace CyriLia.Framework.Plugins
 {

@@ -16,7 +16,7 @@ namespace CyriLia.Framework.Plugins
     /// </summary>
     [Android.Runtime.RegisterAttribute("PaywallCordovaPlugin")]
     [InstanceIoC(SpecificType = typeof(IPaywallPlugin))]
-    public class PaywallCordovaPlugin : Cordova.Droid.CdvPlugin, IPaywallPluginServices<ICDVCommand>
+    public class PaywallCordovaPlugin : global::Cordova.Droid.CdvPlugin, IPaywallPluginServices<ICDVCommand>
     {
         private IPaywallPluginCommon common;
 
@@ -49,10 +49,17 @@ namespace CyriLia.Framework.Plugins
 
         private void InitialisePlugin()
         {
-            // Resolve throws when no service is registered, so the plugin cannot be built without
-            // one.
+            // With no service registered the plugin is still built, and answers every command as
+            // an invalid action (see Execute).
+            if (!Mvx.IoCProvider.CanResolve<IPaywallPluginCommon>())
+                return;
             common = Mvx.IoCProvider.Resolve<IPaywallPluginCommon>();
             common.plugin = this;
+        }
+
+        public override bool Execute(string p0, string p1, Org.Apache.Cordova.CallbackContext p2)
+        {
+            return common != null && base.Execute(p0, p1, p2);
         }
 
         /// <summary>

@@ -6,7 +6,6 @@ using MvvmCross;
 using Newtonsoft.Json;
 using CyriLia.Framework.Components.ServicesBridge.Models;
 using CyriLia.Framework.Components.ServicesBridge.Plugins;
-using CyriLia.Framework.Interfaces;
 using CyriLia.Framework.Manager.BridgeServices;
 
 namespace CyriLia.Framework.Plugins

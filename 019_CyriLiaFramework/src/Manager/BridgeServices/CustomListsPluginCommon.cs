@@ -2,14 +2,12 @@ using MvvmCross;
 using Newtonsoft.Json;
 using CyriLia.Framework;
 using CyriLia.Framework.Authentication;
-using CyriLia.Framework.Bridges.Models;
 using CyriLia.Framework.Config;
 using CyriLia.Framework.Extensions;
 using CyriLia.Framework.IO;
 using CyriLia.Framework.Manager.Author;
 using CyriLia.Framework.Manager.Epub;
 using CyriLia.Framework.Manager.BridgeServices.Wrapper;
-using CyriLia.Framework.Manager.Comment;
 using CyriLia.Framework.Manager.Edition;
 using CyriLia.Framework.Manager.Interests;
 using CyriLia.Framework.Manager.Publisher;
@@ -116,7 +114,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 // shorter than `quantity`.
                 if (edition != null )
                 {
-                    string contentType = edition.ContentType;
+                    var contentType = edition.ContentType;
                     await wrapperEdition.Populate(edition);
                     // The cast assumes every history item is an EditionHistoryReading; any other
                     // implementation throws here.
@@ -942,7 +940,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         /// an empty list, so the caller still gets an answer instead of the silent return in the
         /// generic Send.
         /// </summary>
-        private void Send(IList<IPublisherModel> obj, string callbackId, string jsonKey, bool keepCallback = false, string cacheKey = null)
+        private void Send(IList<IPublisherModel> obj, string callbackId, string jsonKey = "", bool keepCallback = false, string cacheKey = null)
         {
             List<WrapperLibraryPublisher> wrapperPublishers = new List<WrapperLibraryPublisher>();
             if (obj != null)
@@ -963,7 +961,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
         /// jsonKey is set, the payload is wrapped as an object with that one key; otherwise it is
         /// sent as it is.
         /// </summary>
-        private async void Send<T>(T obj, string callbackId, string jsonKey, bool keepCallback = false, string cacheKey = null)
+        private async void Send<T>(T obj, string callbackId, string jsonKey = "", bool keepCallback = false, string cacheKey = null)
         {
             if (EqualityComparer<T>.Default.Equals(obj, default(T)) || callbackId == null)
             {

@@ -10,7 +10,6 @@ using CyriLia.Framework.Net;
 using CyriLia.Framework.Manager.Author;
 using CyriLia.Framework.Manager.Publisher;
 using Newtonsoft.Json;
-using CyriLia.Framework.Exceptions;
 using CyriLia.Framework.Utilities.Enum;
 using CyriLia.Framework.Config;
 using CyriLia.Framework.Manager.Epub;
@@ -21,7 +20,6 @@ using CyriLia.Framework.Authentication;
 using System.Runtime.CompilerServices;
 using System.Timers;
 using CyriLia.Framework.Model;
-using CyriLia.Framework.Network;
 using CyriLia.Framework.Notification;
 
 namespace CyriLia.Framework.Manager.BridgeServices

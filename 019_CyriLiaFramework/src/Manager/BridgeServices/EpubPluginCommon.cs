@@ -6,7 +6,6 @@ using CyriLia.Framework.Components.Primitive;
 using CyriLia.Framework.Components.Reader;
 using CyriLia.Framework.Components.ServicesBridge.Models;
 using CyriLia.Framework.Components.ServicesBridge.Plugins;
-using CyriLia.Framework.Global;
 using CyriLia.Framework.Manager.BridgeServices;
 using CyriLia.Framework.Manager.Epub;
 using CyriLia.Framework.Manager.HighLight;
@@ -14,6 +13,7 @@ using CyriLia.Framework.Model;
 using CyriLia.Framework.Notification;
 using CyriLia.Framework.Utilities;
 using CyriLia.Framework.Utilities.Enum;
+using IXVELIOMenuStandard.SharedUtilities;
 
 namespace CyriLia.Framework.Manager.BridgeServices
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CyriLia.FrameWork.Extensions;
+using CyriLia.Framework.Extensions;
 using CyriLia.Framework;
 
 namespace CyriLia.Framework.Manager.BridgeServices

@@ -5,7 +5,6 @@ using CyriLia.Framework.Manager.BridgeServices.Wrapper;
 using CyriLia.Framework.Components.Primitive;
 using CyriLia.Framework.Components.ServicesBridge.Models;
 using CyriLia.Framework.Components.ServicesBridge.Plugins;
-using CyriLia.Framework.Global;
 using CyriLia.Framework.Manager.BridgeServices;
 using CyriLia.Framework.Manager.Learning;
 using CyriLia.Framework.Model;

@@ -16,7 +16,6 @@ using CyriLia.Framework.Components.Primitive;
 using CyriLia.Framework.Components.Reader;
 using CyriLia.Framework.Components.ServicesBridge.Models;
 using CyriLia.Framework.Components.ServicesBridge.Plugins;
-using CyriLia.Framework.Components.ServicesBridge.Services;
 using CyriLia.Framework.Components.ServicesBridge.Views;
 using CyriLia.Framework.Manager.Annotation;
 using CyriLia.Framework.Manager.BridgeServices.Wrapper;
@@ -25,15 +24,13 @@ using CyriLia.Framework.Manager.Epub;
 using CyriLia.Framework.Manager.Favorite;
 using CyriLia.Framework.Manager.HighLight;
 using CyriLia.Framework.Model;
-using CyriLia.Framework.Model.Notification;
 using CyriLia.Framework.Model.Search;
 using CyriLia.Framework.Notification;
 using CyriLia.Framework.Repository;
 using CyriLia.Framework.Repository.Search;
-using CyriLia.Framework.Repository.Sqlite;
-using CyriLia.Framework.Repository.Util;
 using CyriLia.Framework.Utilities;
 using CyriLia.Framework.Utilities.Enum;
+using IXVELIOMenuStandard.SharedUtilities;
 
 namespace CyriLia.Framework.Manager.BridgeServices
 {

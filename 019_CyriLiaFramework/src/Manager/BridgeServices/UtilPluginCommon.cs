@@ -6,7 +6,6 @@ using CyriLia.Framework.Authentication;
 using CyriLia.Framework.Components.Primitive;
 using CyriLia.Framework.Components.ServicesBridge.Models;
 using CyriLia.Framework.Components.ServicesBridge.Plugins;
-using CyriLia.Framework.Global;
 using CyriLia.Framework.Manager.BridgeServices;
 using CyriLia.Framework.Manager.Storage;
 using CyriLia.Framework.Notification;

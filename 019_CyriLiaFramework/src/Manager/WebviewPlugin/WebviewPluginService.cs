@@ -1,21 +1,7 @@
 using MvvmCross;
-using CyriLia.Framework.Components.ServicesBridge.Controllers;
 using CyriLia.Framework.Components.ServicesBridge.Plugins;
 using CyriLia.Framework.Components.ServicesBridge.Views;
-using CyriLia.Framework.Manager.Config;
-using CyriLia.Framework.Manager.FileStorage;
-using CyriLia.Framework.Manager.WebserverEntry;
-using CyriLia.Framework.Manager.WebserverEntry.Data;
 using CyriLia.Framework.Manager.WebviewPluginService;
-using CyriLia.Framework.Manager.WebviewPluginService.Plugins;
-using CyriLia.Framework.PluginAPIs.FastStartAPI;
-using CyriLia.Framework.Util.Services;
-using CyriLia.Framework.Util.Services.Config;
-using CyriLia.Framework.Util.Services.MarkdownService;
-using CyriLia.Framework.Util.Services.Message;
-using CyriLia.Framework.Util.Services.Store;
-using CyriLia.Framework.Util.Services.Store.Youtube;
-using CyriLia.Framework.Util.Store;
 using System;
 using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using CyriLia.Framework.Manager.BridgeServices.JsonConverter;
 using CyriLia.Framework.Model;
 using System;
 

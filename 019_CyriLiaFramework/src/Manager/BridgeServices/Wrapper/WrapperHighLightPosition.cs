@@ -1,20 +1,10 @@
 using System.IO;
 using LanroRel;
 using CyriLia.Framework.Components.Primitive;
-using CyriLia.Framework.Interfaces;
-using CyriLia.Framework.Manager.EventArgs;
-using CyriLia.Framework.Manager.Managers;
-using CyriLia.Framework.Manager.Repositories;
-using CyriLia.Framework.Manager.ViewModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using File = Java.IO.File;
-using MvvmCross.Plugins.Messenger;
-using CyriLia.Framework.Extentions.Messages.Runtime;
-using CyriLia.Framework.Extentions.Messages.Action;
-using CyriLia.Framework.Manager.Messages.Service;
 
-using CyriLia.Framework.Extentions.Messages.Utility;
 
 namespace CyriLia.Framework.Manager.BridgeServices.Wrapper
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using CyriLia.Framework.Manager.BridgeServices.JsonConverter;
 using CyriLia.Framework.Manager.BridgeServices.Wrappers;
 using CyriLia.Framework.Model;
 
@@ -79,7 +78,7 @@ namespace CyriLia.Framework.Manager.BridgeServices.Wrapper
         /// Wraps each model in order. The result is already complete, so awaiting it does not wait
         /// on any work. A null list throws.
         /// </summary>
-        public static Task<List<WrapperLibraryAuthor>> Make(List<IAuthorModel> models)
+        public static Task<List<WrapperLibraryAuthor>> Make(IList<IAuthorModel> models)
         {
             List<WrapperLibraryAuthor> models2 = new List<WrapperLibraryAuthor>();
             foreach (IAuthorModel model in models)
