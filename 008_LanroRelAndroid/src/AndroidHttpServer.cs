@@ -3,7 +3,6 @@ using Android.Runtime;
 using Java.Lang;
 using Org.Nanohttpd.Protocols.Http;
 using Org.Nanohttpd.Protocols.Http.Request;
-using LanroRel.Core.Android;
 using CyriLia.Framework;
 using CyriLia.Framework.Interfaces;
 using LanroRel;
@@ -31,6 +30,14 @@ namespace LanroRel.Android
 
       public AndroidHttpServer(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
       {
+      }
+
+      protected override void Dispose(bool disposing)
+      {
+         // Disposing closes the port, so a closed reader or video leaves no server listening.
+         if (disposing)
+            Stop();
+         base.Dispose(disposing);
       }
 
       public override void Init()
@@ -117,6 +124,10 @@ namespace LanroRel.Android
             var cType = NanoHTTPD.GetMimeTypeForFile(session.Uri);
             var response = Response.NewChunkedResponse(Status.Ok, cType,stream);
             PopulateStream(stream,session.Uri);
+            // Waits until the content is resolved: without content the request is left to the base
+            // web server, which answers 404.
+            if (!stream.WaitForContent())
+                return null;
             return response;
         }
 
@@ -127,18 +138,23 @@ namespace LanroRel.Android
                 
                 using (var content = await ResolveContent(uri).ConfigureAwait(false))
                 {
+                    if (content == null)
+                    {
+                        stream.Missing = true;
+                        return;
+                    }
                     await content.CopyToAsync(stream).ConfigureAwait(false);
                 }
             }
             catch (System.Exception e)
             {
                 Console.WriteLine(e.Message);
+                stream.Missing = true;
             }
             finally
             {
                 // Set in finally so a waiting reader is released even when resolving or copying
-                // throws; after a failure it sees whatever was written before the error, possibly
-                // nothing.
+                // throws; after a failure the request is answered 404.
                 stream.Completed = true;
             }
         }
@@ -146,7 +162,23 @@ namespace LanroRel.Android
 
     public class AsyncStreamResult : System.IO.MemoryStream
     {
-        private bool completed = false;
+        private volatile bool completed = false;
+        private readonly ManualResetEventSlim done = new ManualResetEventSlim();
+
+        /// <summary>
+        /// Set when ResolveContent gave no content for the path, or failed.
+        /// </summary>
+        public bool Missing { get; set; }
+
+        /// <summary>
+        /// Blocks until Completed is set; true when there is content to send.
+        /// </summary>
+        public bool WaitForContent()
+        {
+            done.Wait();
+            return !Missing;
+        }
+
         public bool Completed
         {
             get { return completed; }
@@ -156,6 +188,8 @@ namespace LanroRel.Android
                 // CopyToAsync leaves the position at the end.
                 Seek(0, System.IO.SeekOrigin.Begin);
                 completed = value;
+                if (value)
+                    done.Set();
             }
         }
 
@@ -167,6 +201,7 @@ namespace LanroRel.Android
         {
             while (!Completed)
             {
+                done.Wait();
             }
 
             if (CanRead)

@@ -104,6 +104,8 @@ namespace Android.Runtime
         public static IntPtr CallObjectMethod(IntPtr jobject, IntPtr jmethod, JValue[] parms) => throw NoJava();
         public static void CallVoidMethod(IntPtr jobject, IntPtr jmethod) => throw NoJava();
         public static void CallVoidMethod(IntPtr jobject, IntPtr jmethod, JValue[] parms) => throw NoJava();
+        // The 009 binding's invokers (IAsyncRunnerInvoker, IHTTPSessionInvoker) pass their arguments as a stack-allocated JValue*.
+        public static unsafe void CallVoidMethod(IntPtr jobject, IntPtr jmethod, JValue* parms) => throw NoJava();
     }
 
     public struct JValue

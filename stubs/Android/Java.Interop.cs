@@ -17,14 +17,15 @@ namespace Java.Interop
         public bool IsValid => Handle != IntPtr.Zero;
     }
 
+    // Unmanaged (a plain 64-bit value), so the generated bindings (009) can stackalloc their arguments and pass a pointer.
     public struct JniArgumentValue
     {
-        private readonly object value;
-        public JniArgumentValue(IntPtr value) { this.value = value; }
-        public JniArgumentValue(bool value) { this.value = value; }
+        private readonly long value;
+        public JniArgumentValue(IntPtr value) { this.value = (long)value; }
+        public JniArgumentValue(bool value) { this.value = value ? 1 : 0; }
         public JniArgumentValue(int value) { this.value = value; }
         public JniArgumentValue(long value) { this.value = value; }
-        public override string ToString() => value?.ToString();
+        public override string ToString() => value.ToString();
     }
 
     public sealed class JniType
@@ -55,17 +56,16 @@ namespace Java.Interop
 
         internal static Exception NoJava(string member) => new NotSupportedException("There is no Java VM behind the Android stand-in (" + member + ").");
 
-        // Callers that pass their arguments as a stack-allocated JniArgumentValue* need unsafe code in this project;
-        // the stand-in takes the argument-less form (null).
-        public sealed class JniInstanceMethods
+        // Generated bindings (009) pass their arguments as a stack-allocated JniArgumentValue* (or null when there are none).
+        public sealed unsafe class JniInstanceMethods
         {
-            public JniObjectReference StartCreateInstance(string constructorSignature, Type declaringType, JniArgumentValue[] parameters) => new JniObjectReference(Java.Lang.Object.NewHandle());
-            public void FinishCreateInstance(string constructorSignature, IJavaPeerable self, JniArgumentValue[] parameters) { }
-            public void InvokeVirtualVoidMethod(string encodedMember, IJavaPeerable self, JniArgumentValue[] parameters) => throw NoJava(encodedMember);
-            public JniObjectReference InvokeVirtualObjectMethod(string encodedMember, IJavaPeerable self, JniArgumentValue[] parameters) => throw NoJava(encodedMember);
-            public bool InvokeVirtualBooleanMethod(string encodedMember, IJavaPeerable self, JniArgumentValue[] parameters) => throw NoJava(encodedMember);
-            public JniObjectReference InvokeAbstractObjectMethod(string encodedMember, IJavaPeerable self, JniArgumentValue[] parameters) => throw NoJava(encodedMember);
-            public int InvokeAbstractInt32Method(string encodedMember, IJavaPeerable self, JniArgumentValue[] parameters) => throw NoJava(encodedMember);
+            public JniObjectReference StartCreateInstance(string constructorSignature, Type declaringType, JniArgumentValue* parameters) => new JniObjectReference(Java.Lang.Object.NewHandle());
+            public void FinishCreateInstance(string constructorSignature, IJavaPeerable self, JniArgumentValue* parameters) { }
+            public void InvokeVirtualVoidMethod(string encodedMember, IJavaPeerable self, JniArgumentValue* parameters) => throw NoJava(encodedMember);
+            public JniObjectReference InvokeVirtualObjectMethod(string encodedMember, IJavaPeerable self, JniArgumentValue* parameters) => throw NoJava(encodedMember);
+            public bool InvokeVirtualBooleanMethod(string encodedMember, IJavaPeerable self, JniArgumentValue* parameters) => throw NoJava(encodedMember);
+            public JniObjectReference InvokeAbstractObjectMethod(string encodedMember, IJavaPeerable self, JniArgumentValue* parameters) => throw NoJava(encodedMember);
+            public int InvokeAbstractInt32Method(string encodedMember, IJavaPeerable self, JniArgumentValue* parameters) => throw NoJava(encodedMember);
         }
 
         public sealed class JniInstanceFields
@@ -74,9 +74,9 @@ namespace Java.Interop
             public void SetValue(string encodedMember, IJavaPeerable self, long value) => throw NoJava(encodedMember);
         }
 
-        public sealed class JniStaticMethods
+        public sealed unsafe class JniStaticMethods
         {
-            public JniObjectReference InvokeObjectMethod(string encodedMember, JniArgumentValue[] parameters) => throw NoJava(encodedMember);
+            public JniObjectReference InvokeObjectMethod(string encodedMember, JniArgumentValue* parameters) => throw NoJava(encodedMember);
         }
 
         public sealed class JniStaticFields
