@@ -35,5 +35,9 @@ namespace CyriLia.Framework.Manager.Epub
 
         Task<Stream> DownloadEpub(IEditionModel model);
         Task<bool> IsDownloaded(IEditionModel model);
+        /// <summary>
+        /// A file of the book by its key (its path in the book), or null when the book has none such.
+        /// </summary>
+        Task<Stream> Resource(IEditionModel model, string file);
 	}
 }

@@ -8,11 +8,9 @@ using Android.Util;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
-using PelroLor.Android;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using CyriLia.Framework.Interfaces.ReaderEpub;
 
 namespace CyriLia.Framework.Components.Reader
 {
@@ -244,9 +242,9 @@ namespace CyriLia.Framework.Components.Reader
             string v = null;
             if ((int)Build.VERSION.SdkInt >= 19)
             {
-                ValueCallback jsCallback = new ValueCallback();
+                var jsCallback = new global::Cordova.Droid.ExecuteScript();
                 EvaluateJavascript(script, jsCallback);
-                v = await jsCallback.Response.Task;
+                v = await jsCallback.TaskSource.Task;
             }
             else
             {

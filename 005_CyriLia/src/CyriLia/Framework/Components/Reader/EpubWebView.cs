@@ -1,6 +1,5 @@
 using Android.Runtime;
 using Android.Views;
-using PelroLor.Android;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -8,10 +7,9 @@ using CyriLia.Framework.Config;
 using CyriLia.Framework.Manager.Epub;
 using CyriLia.Framework.Manager.HighLight;
 using CyriLia.Framework.Notification;
-using CyriLia.Framework.Components.Epub;
 using CyriLia.Framework.Components.Highlight;
 using CyriLia.Framework.Components.Primitive;
-using CyriLia.Framework.Interfaces.ReaderEpub;
+using CalnoTor;
 
 namespace CyriLia.Framework.Components.Reader
 {
@@ -181,7 +179,7 @@ namespace CyriLia.Framework.Components.Reader
                 var pickHighlightColorScript = await this.ExecuteScript(settings.GetScriptForHighlightColor() ?? "");
                 var horizontal = nativeView.HorizontalScrollRange();
                 var percent = ((nativeView.ScrollX * 100) / (float)horizontal);
-                pickHighlightColorScript = pickHighlightColorScript.Replace('"', '"');
+                pickHighlightColorScript = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(pickHighlightColorScript);
                 var hightlight = await HighlightEpubService.Create(pickHighlightColorScript, percent);
                 NewHighlight?.Invoke(hightlight);
                 return;

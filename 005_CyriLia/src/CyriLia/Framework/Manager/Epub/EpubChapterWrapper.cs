@@ -25,9 +25,9 @@ namespace CyriLia.Framework.Manager.Epub
 
         public string Uri
         {
-            // Link items take the file name of their content file; other items take the file named
-            // in their link, which throws when Link is null.
-            get => NavigationItem.Type == EpubNavigationItemType.LINK ? NavigationItem?.HtmlContentFileRef?.FileName : NavigationItem.Link.ContentFileName;
+            // Link items take the key of their content file; other items take the file named in
+            // their link, or null when they have none (table-of-contents headers).
+            get => NavigationItem?.Type == EpubNavigationItemType.LINK ? NavigationItem?.HtmlContentFileRef?.Key : NavigationItem?.Link?.ContentFileUrl;
         }
 
         public int EditionFk => Edition?.Id ?? 0;

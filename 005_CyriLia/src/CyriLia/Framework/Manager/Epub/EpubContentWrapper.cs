@@ -7,7 +7,7 @@ namespace CyriLia.Framework.Manager.Epub
 {
     public class EpubContentWrapper : IEpubContent
     {
-        EpubTextContentFileRef file;
+        EpubLocalTextContentFileRef file;
 
         /// <summary>
         /// Public
@@ -15,7 +15,7 @@ namespace CyriLia.Framework.Manager.Epub
 
         public string Uri
         {
-            get => file.FileName;
+            get => file.Key;
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace CyriLia.Framework.Manager.Epub
         /// <summary>
         /// Constructor
         /// </summary>
-        public EpubContentWrapper(EpubTextContentFileRef file, IEditionModel model, int index)
+        public EpubContentWrapper(EpubLocalTextContentFileRef file, IEditionModel model, int index)
         {
             this.file = file;
             Edition = model;

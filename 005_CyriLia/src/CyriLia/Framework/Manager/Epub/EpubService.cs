@@ -15,7 +15,6 @@ using CyriLia.Framework.Repository;
 using CyriLia.Framework.Security;
 using CyriLia.Framework.Utilities;
 using CyriLia.Framework.Utilities.Enum;
-using PelroLor.Util;
 
 namespace CyriLia.Framework.Manager.Epub
 {
@@ -50,7 +49,7 @@ namespace CyriLia.Framework.Manager.Epub
         /// Reading order cached per edition id on first request and never refreshed, even when the
         /// book is opened again.
         /// </summary>
-        private Dictionary<int, List<EpubTextContentFileRef>> EpubContent { get; set; } = new Dictionary<int, List<EpubTextContentFileRef>>();
+        private Dictionary<int, List<EpubLocalTextContentFileRef>> EpubContent { get; set; } = new Dictionary<int, List<EpubLocalTextContentFileRef>>();
 
         /// <summary>
         /// One gate per edition id, so only one open or download runs for each edition at a time
@@ -184,14 +183,16 @@ namespace CyriLia.Framework.Manager.Epub
             return book;
         }
 
-        private async Task<List<EpubTextContentFileRef>> MapEpubContent(IEditionModel model)
+        private async Task<List<EpubLocalTextContentFileRef>> MapEpubContent(IEditionModel model)
         {
-            List<EpubTextContentFileRef> result = null;
+            List<EpubLocalTextContentFileRef> result = null;
             var book = await GetOrPrepare(model).ConfigureAwait(false);
 
             // The lock is held across GetReadingOrderAsync, so concurrent callers cannot both add
             // the same key.
             await Semaphore.WaitAsync();
+            try
+            {
             if (!EpubContent.ContainsKey(model.Id))
             {
                 // Throws when GetOrPrepare returned null, because the book is used without a
@@ -202,7 +203,11 @@ namespace CyriLia.Framework.Manager.Epub
             }
             else
                 result = EpubContent[model.Id];
+            }
+            finally
+            {
             Semaphore.Release();
+            }
 
             return result;
         }
@@ -297,8 +302,7 @@ namespace CyriLia.Framework.Manager.Epub
         }
 
         /// <summary>
-        /// Only the highlight color and font level are copied; the color style and font family are
-        /// not changed here.
+        /// Copies the highlight color, font level, color style and font family.
         /// </summary>
         public async Task<bool> UpdateSettings(IEpubSettingsModel settings)
         {
@@ -306,8 +310,11 @@ namespace CyriLia.Framework.Manager.Epub
             {
                 model.ActiveHighlightColor = settings.ActiveHighlightColor;
                 model.FontLevel = settings.FontLevel;
-                model.FontLevel = settings.FontLevel;
-                return await Repository.Update(model);
+                model.ColorStyle = settings.ColorStyle;
+                model.FontFamily = settings.FontFamily;
+                // Saved through the model, which also tells the open reader (an Updated message).
+                await model.Update();
+                return true;
             }
             return false;
         }
@@ -320,9 +327,9 @@ namespace CyriLia.Framework.Manager.Epub
         {
             var book = await GetOrPrepare(model).ConfigureAwait(false);
             Stream stream = null;
-            if (book.Content.AllFiles.ContainsKey(file))
+            if (book.Content.AllFiles.ContainsLocalFileRefWithKey(file))
             {
-                EpubContentFileRef epubContentFileRef = book.Content.AllFiles[file];
+                EpubLocalContentFileRef epubContentFileRef = book.Content.AllFiles.GetLocalFileRefByKey(file);
                 var bytes = await epubContentFileRef.ReadContentAsBytesAsync().ConfigureAwait(false);
                 stream = new MemoryStream(bytes);
             }
@@ -501,7 +508,9 @@ namespace CyriLia.Framework.Manager.Epub
             if (activeLevel == null)
                 activeLevel = await AuthService.EveryoneLevel().ConfigureAwait(false);
 
-            return null;
+            // One row per edition and level: PageIndex is the position in reading order, PageContentProgress the
+            // percent read of it (see RegisterChapterRead).
+            return await Repository.QueryFirst<EditionHistoryReading>(r => r.EditionFk == edition.Id && r.CredentialLevelFk == activeLevel.Id).ConfigureAwait(false);
         }
 
         public async Task RegisterChapterRead(IEditionModel edition, IEpubChapter chapter, float progressPercent)
@@ -512,6 +521,22 @@ namespace CyriLia.Framework.Manager.Epub
             var activeLevel = await AuthService.ActiveLevel().ConfigureAwait(false);
             if (activeLevel == null)
                 activeLevel = await AuthService.EveryoneLevel().ConfigureAwait(false);
+
+            // The chapter is stored as the reading-order position of its content, the one the reader reopens at.
+            var contents = await Contents(edition).ConfigureAwait(false);
+            var content = contents.Find(c => chapter.Uri?.Contains(c.Uri) ?? false);
+            if (content == null)
+                return;
+
+            var history = await Repository.QueryFirst<EditionHistoryReading>(r => r.EditionFk == edition.Id && r.CredentialLevelFk == activeLevel.Id).ConfigureAwait(false)
+                          ?? new EditionHistoryReading { EditionFk = edition.Id, CredentialLevelFk = activeLevel.Id };
+            history.PageIndex = content.Index;
+            history.PageContentProgress = progressPercent;
+            history.LastUpdate = DateTime.Now;
+            if (history.Id == 0)
+                await Repository.Insert(history).ConfigureAwait(false);
+            else
+                await Repository.Update(history).ConfigureAwait(false);
         }
 
         #endregion //LastReading

@@ -138,7 +138,7 @@ namespace CyriLia.Framework.Components.Reader.Epub
                 // SectionId is the one-based chapter number, because CurrentIndex is zero-based.
                 model.SectionId = CurrentIndex + 1;
                 model.PageLabel = pageLabel;
-                model.OrderIndex = pageLabel + 1;
+                model.OrderIndex = (int.Parse(pageLabel) + 1).ToString();
                 model.EditionFK = Edition.Id;
                 mList.Add(model);
             }
@@ -392,6 +392,8 @@ namespace CyriLia.Framework.Components.Reader.Epub
         {
             if (!ViewIsFocus)
                 return;
+            // The focused chapter and how far into it, where the reader reopens next time.
+            EpubService.RegisterChapterRead(Edition, Chapter, Percent);
         }
 
         async Task<string> InjectApisJS(string html)

@@ -15,7 +15,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using VersOne.Epub;
-using PelroLor.Util;
 
 namespace CyriLia.Framework.Components.Reader.Epub
 {
@@ -146,7 +145,7 @@ namespace CyriLia.Framework.Components.Reader.Epub
 				// Requests from the web view are resolved one at a time; the semaphore allows a
 				// single reader of the edition's resources.
 				await semaphoreResolveContent.WaitAsync();
-				var stream = await ((EpubService)EpubService).Resource(ReaderViewModel.Edition, arg);
+				var stream = await EpubService.Resource(ReaderViewModel.Edition, arg);
 				// When the edition has no resource at this path, content bundled in the assemblies
 				// is tried, so shared scripts or styles can be served by the same server.
 				result = stream ?? AssembliesUtility.Resource(arg);
