@@ -4,7 +4,6 @@ using Java.Lang;
 using Org.Nanohttpd.Protocols.Http;
 using Org.Nanohttpd.Protocols.Http.Request;
 using CyriLia.Framework;
-using CyriLia.Framework.Interfaces;
 using LanroRel;
 using System;
 using System.Collections.Generic;
