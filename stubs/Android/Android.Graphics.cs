@@ -279,6 +279,11 @@ namespace Android.Graphics
         {
             public bool InMutable { get; set; }
             public bool InPreferQualityOverSpeed { get; set; }
+            // Bounds-only decoding and down-sampling: the app's bitmap (IxvelioAndroidBitmap) decodes down to the size shown.
+            public bool InJustDecodeBounds { get; set; }
+            public int InSampleSize { get; set; }
+            public int OutWidth { get; set; }
+            public int OutHeight { get; set; }
         }
 
         public static Bitmap DecodeFile(string pathName)
@@ -293,16 +298,27 @@ namespace Android.Graphics
 
         public static Task<Bitmap> DecodeFileAsync(string pathName) => Task.Run(() => DecodeFile(pathName));
 
-        public static Task<Bitmap> DecodeStreamAsync(Stream stream, Rect outPadding, Options opts) => Task.Run(() => Decode(stream));
+        public static Task<Bitmap> DecodeStreamAsync(Stream stream, Rect outPadding, Options opts) => Task.Run(() => Decode(stream, opts));
 
-        private static Bitmap Decode(Stream stream)
+        // The app's bitmap (IxvelioAndroidBitmap) decodes on the calling thread.
+        public static Bitmap DecodeStream(Stream stream, Rect outPadding, Options opts) => Decode(stream, opts);
+
+        private static Bitmap Decode(Stream stream, Options opts = null)
         {
             if (stream == null) return null;
             var header = new byte[64 * 1024];
             var n = 0;
             int r;
             while (n < header.Length && (r = stream.Read(header, n, header.Length - n)) > 0) n += r;
-            return ImageSize.TryRead(header, n, out var w, out var h) ? Bitmap.Sized(Math.Max(1, w), Math.Max(1, h)) : null;
+            if (!ImageSize.TryRead(header, n, out var w, out var h)) return null;
+            if (opts != null)
+            {
+                opts.OutWidth = w;
+                opts.OutHeight = h;
+                if (opts.InJustDecodeBounds) return null;
+                if (opts.InSampleSize > 1) { w /= opts.InSampleSize; h /= opts.InSampleSize; }
+            }
+            return Bitmap.Sized(Math.Max(1, w), Math.Max(1, h));
         }
     }
 

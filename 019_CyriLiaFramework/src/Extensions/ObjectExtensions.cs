@@ -141,5 +141,27 @@ namespace CyriLia.Framework.Extensions
                 }
             }
         }
+
+        /// <summary>
+        /// The timed lock in the named form its callers write:
+        /// SafeLock(action, timeOut: ms, objName: name, objLock: mutex).
+        /// </summary>
+        public static void SafeLock(this object instance, Action action, int timeOut, string objName, object objLock)
+        {
+            instance.SafeLock(timeOut, objLock, objName, action);
+        }
+
+        public static TResult SafeLock<TResult>(this object instance, Func<TResult> action, int timeOut, string objName, object objLock)
+        {
+            return instance.SafeLock(timeOut, objLock, objName, action);
+        }
+
+        /// <summary>
+        /// Disposes the object when it is disposable; anything else is left as it is.
+        /// </summary>
+        public static void DisposeIfDisposable(this object instance)
+        {
+            (instance as IDisposable)?.Dispose();
+        }
     }
 }

@@ -1,12 +1,10 @@
 using Android.Views;
 using CyriLia.Framework.Components.Primitive;
-using CyriLia.Framework.Reader.Page;
 using System;
 using System.Threading;
 using MvvmCross;
 using MvvmCross.ViewModels;
 using CyriLia.Framework.Log;
-using MvvmCross.Platforms.Android.Presenters;
 using CyriLia.Framework.Manager.ViewManager;
 using Java.Lang;
 using View = Android.Views.View;

@@ -13,7 +13,6 @@ using MvvmCross.Plugin.Messenger;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using CyriLia.Framework.Components.Overlay;
 using CyriLia.Framework.Components.Reader;
 using CyriLia.Framework.Utilities.Enum;
 
@@ -141,7 +140,7 @@ namespace CyriLia.Framework.Components.Page
 
         private async void Load()
         {
-            if (ElementInfo is PDF info)
+            if (ElementInfo is Manager.RichPacks.SubElements.PDF info)
                 await Render(info);
             else if (ElementInfo is PdfAsset asset)
                 await Render(asset);
@@ -153,7 +152,7 @@ namespace CyriLia.Framework.Components.Page
             await LoadHighlights(PageRender?.Model);
         }
 
-        private async Task Render(PDF element)
+        private async Task Render(Manager.RichPacks.SubElements.PDF element)
         {
             pdf.Rect = CoreRect.Make(0, 0, element.Rect.Width, element.Rect.Height);
             // Anything after '#' in the URL is dropped before loading.
@@ -173,7 +172,7 @@ namespace CyriLia.Framework.Components.Page
                 // The progress indicator is removed only on a successful download; if loading
                 // fails the method returns with it still shown.
                 await ShowDownloadProgress(asset?.Token());
-                if (!await assetService.Load(asset))
+                if (!await assetService.Load(asset, true, true))
                     return;
                 await RemoveDownloadProgress();
             }

@@ -96,7 +96,7 @@ namespace CyriLia.Framework.Components.Page
             masterView.MaxZoom = (float)info.MaxZoom;
             masterView.MinZoom = (float)info.MinZoom;
             masterView.IsDoubleTapZoomEnabled = info.ZoomEnabled;
-            masterView.ScrollTo(CorePoint.MakePoint(info.Offset.X, info.Offset.Y));
+            masterView.ScrollTo(CorePoint.MakePoint(info.Offset.X, info.Offset.Y), false);
         }
 
         public override ICoreView View => masterView;

@@ -432,9 +432,9 @@ namespace CyriLia.Framework.Components.Page
                     InteractionView.View.AddGesture(OneTapGesture);
                 }
 
-                // The double tap is attached only when a ToogleAutoSlide action exists, although
-                // its handler reacts to CoreReset actions.
-                if (info.Description.Actions.Find(a => a.Type == ComponentActionType.ToogleAutoSlide) != null)
+                // The double tap is attached when a CoreReset action exists, the action its handler
+                // acts on.
+                if (info.Description.Actions.Find(a => a.Type == ComponentActionType.CoreReset) != null)
                 {
                     InteractionView.View.AddGesture(DoubleTapGesture);
                 }

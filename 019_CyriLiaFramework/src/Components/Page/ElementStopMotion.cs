@@ -208,7 +208,7 @@ namespace CyriLia.Framework.Components.Page
             // changes frames.
             ignoreScroll = true;
             lastScrollIndex = CalculeIndex(5000);
-            scrollView.ScrollTo(CorePoint.MakePoint(5000, 0));
+            scrollView.ScrollTo(CorePoint.MakePoint(5000, 0), false);
             ignoreScroll = false;
         }
 

@@ -314,7 +314,6 @@ namespace CyriLia.Framework.Components.Page
         {
             var nowDate = DateTime.UtcNow;
             var diff = nowDate - this.initializedInteraction;
-            var elapsedInterval = new DateTime(diff.Ticks);
             this.RegisterPlayEvent();
 
             var renderer = this.PageRender?.RootPage;
@@ -324,7 +323,7 @@ namespace CyriLia.Framework.Components.Page
                 var tapDic = new Dictionary<string, object>{
                     {"page", renderer.Model.PageSetId},
                     {"publication_id", renderer.Model.EditionFK},
-                    {"elapsed_time",elapsedInterval.ToUniversalTime().Millisecond}
+                    {"elapsed_time",(long)diff.TotalMilliseconds}
                 };
                 IxvelioMessageUserInteraction.Create(IxvelioMessageUserInteractionType.Audio, tapDic).Send();
             }

@@ -38,16 +38,13 @@ namespace CyriLia.Framework.Components.Page
         {
             var nowDate = DateTime.UtcNow;
             var diff = nowDate - this.initializedInteraction;
-            // The elapsed span is turned into a DateTime so that Millisecond can be read; only the
-            // part below one second is sent, so 2.345 s gives 345.
-            var elapsedInterval = new DateTime(diff.Ticks);
             if (this.PageRender != null)
             {
                 var renderer = this.PageRender.RootPage;
                 var tapDic = new Dictionary<string, object>{
                     {"page", renderer.Model.PageSetId},
                     {"publication_id", renderer.Model.EditionFK},
-                    {"elapsed_time",elapsedInterval.ToUniversalTime().Millisecond}
+                    {"elapsed_time",(long)diff.TotalMilliseconds}
                 };
                 IxvelioMessageUserInteraction.Create(IxvelioMessageUserInteractionType.Videos, tapDic).Send();
             }

@@ -129,7 +129,7 @@ namespace CyriLia.Framework.Components.Page
             this.progressContainer.Rect = containerRect;
 
             var pageRect = this.PageView.View.Rect;
-            var masterRect = this.PageView.View.ConvertRect(pageRect);
+            var masterRect = this.PageView.View.ConvertRect(pageRect, null);
             // The box is scaled by how far the page view is scaled against the master view, so it
             // keeps the same size on screen.
             float scale = (float)pageRect.Width / (float)masterRect.Width;

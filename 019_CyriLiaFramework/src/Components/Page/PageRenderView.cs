@@ -884,7 +884,7 @@ namespace CyriLia.Framework.Components.Page
                 return;
             }
 
-            pageView?.MasterContainer?.ApplyAnimation(animation, 0.3f, 0, CoreTransition.Block, completion: callback);
+            pageView?.MasterContainer?.ApplyAnimation(animation, 0.3f, 0, CoreTransition.Block, end: callback);
         }
 
         #endregion

@@ -60,7 +60,7 @@ namespace CyriLia.Framework.Components.Page
 	        {
 	            element = this.CreateElement<IElementWebView>();
 	        }
-	        else if (IsAssignable(typeof(Video), type))
+	        else if (IsAssignable(typeof(Manager.RichPacks.SubElements.Video), type))
 	        {
 	            element = this.CreateElement<IElementVideo>();
 	        }
@@ -80,7 +80,7 @@ namespace CyriLia.Framework.Components.Page
 	        {
 	            element = this.CreateElement<IElementFragment>();
 	        }
-	        else if (IsAssignable(typeof(PDF), type))
+	        else if (IsAssignable(typeof(Manager.RichPacks.SubElements.PDF), type))
 	        {
 	            element = this.CreateElement<IElementPDF>();
 	        }

@@ -5,11 +5,8 @@ using LanroRel;
 using CyriLia.Framework.Manager.RichPacks;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Utilities;
-using CyriLia.Framework.Components.Controllers;
 using CyriLia.Framework.Net;
 using CyriLia.Framework.Manager.Content;
-using MvvmCross.Platform;
-using CyriLia.Framework.Messages;
 using CyriLia.Framework;
 using CyriLia.Framework.IO;
 using CyriLia.Framework.Utilities.Enum;
@@ -66,11 +63,10 @@ namespace CyriLia.Framework.Components.Page
                     model = value;
                     return;
                 }
-                if (model != null)
+                if (value != null)
                 {
-                    // Orientation is taken from the outgoing model, before it is replaced, not
-                    // from the incoming one.
-                    Orientation = ConvertToInterfaceOrientation(model.Orientation);
+                    // Orientation is taken from the incoming model.
+                    Orientation = ConvertToInterfaceOrientation(value.Orientation);
                 }
                 model = value;
                 // Unloading content first may reload the preview when AutoUnloadThumb is set;

@@ -34,7 +34,7 @@ namespace CyriLia.Framework.Components.Primitive
                 this.popover = null;
             }
 
-            this.UnsubscribeAllEvents();
+            ClassUtilities.UnsubscribeAllEvents(this);
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ namespace CyriLia.Framework.Components.Primitive
     using global::Android.Views;
     using MvvmCross;
     using CyriLia.Framework.Components.Gestures;
-    using CyriLia.Framework.Interfaces.SOLID;
     using CyriLia.Framework.Views.Custom;
 
     /// <summary>
@@ -685,14 +684,15 @@ namespace CyriLia.Framework.Components.Primitive
                 var nextHorizontalIndex = this.CurrentHorizontalPageIndex;
                 var nextVertitalIndex = this.CurrentVertitalPageIndex;
 
-                if (nextHorizontalIndex <= horizontalIndex && velocityX < 0f)
+                // The pan velocity is positive toward the next page (the finger moving left or up).
+                if (nextHorizontalIndex <= horizontalIndex && velocityX > 0f)
                     nextHorizontalIndex = nextHorizontalIndex + 1;
-                else if (nextHorizontalIndex >= horizontalIndex && velocityX > 0f)
+                else if (nextHorizontalIndex >= horizontalIndex && velocityX < 0f)
                     nextHorizontalIndex = nextHorizontalIndex - 1;
 
-                if (nextVertitalIndex <= verticalIndex && velocityY < 0f)
+                if (nextVertitalIndex <= verticalIndex && velocityY > 0f)
                     nextVertitalIndex = nextVertitalIndex + 1;
-                else if (nextVertitalIndex >= verticalIndex && velocityY > 0f)
+                else if (nextVertitalIndex >= verticalIndex && velocityY < 0f)
                     nextVertitalIndex = nextVertitalIndex - 1;
 
                 this.ScrollTo(CorePoint.MakePoint(

@@ -6,7 +6,7 @@ using Android.Views;
 using Android.Views.Animations;
 using CyriLia.Framework.Components.Gestures;
 using CyriLia.Framework.Components.Primitive;
-using CyriLia.FrameWork.Extensions;
+using CyriLia.Framework.Extensions;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -7,9 +7,7 @@ namespace CyriLia.Framework.Components.Primitive
     using CyriLia.Framework;
     using CyriLia.Framework.Components;
     using CyriLia.Framework.Components.ServicesBridge.Plugins;
-    using CyriLia.Framework.Components.ServicesBridge.Services;
     using CyriLia.Framework.Components.ServicesBridge.Views;
-    using CyriLia.Framework.Interfaces.SOLID;
     using CyriLia.Framework.Notification;
     using CyriLia.Framework.Views.Custom;
     using System;

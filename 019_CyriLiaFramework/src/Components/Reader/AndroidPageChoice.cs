@@ -17,6 +17,7 @@ namespace CyriLia.Framework.Components.Reader
     using Framework.Model;
     using Framework.Views.Custom;
     using CyriLia.Framework.Utilities;
+    using Resource = CalnoTor.Resource;
 
     /// <summary>
     /// A pop-up that offers exactly two page thumbnails and resolves SelectionResult once, with the

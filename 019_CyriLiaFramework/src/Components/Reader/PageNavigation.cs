@@ -219,9 +219,8 @@ namespace CyriLia.Framework.Components.Reader
         //! focus on the current item
         private async Task FocusCurrentItem()
         {
-            // Returns when the index is past the page count; an index equal to Count still reaches
-            // GetItem.
-            if (this.NavigationAdapter.Count < this.CurrentIndex)
+            // Returns when the index is at or past the page count.
+            if (this.NavigationAdapter.Count <= this.CurrentIndex)
                 return;
             var fragment = this.NavigationAdapter.GetItem(this.CurrentIndex) as PageNavigationFragment;
             if (fragment == null || fragment.Controller == null)

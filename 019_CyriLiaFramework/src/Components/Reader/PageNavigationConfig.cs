@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using Android.Runtime;
 using Android.Support.V4.App;
 using MvvmCross;
-using IXVELIOCordova.Droid;
 
 namespace CyriLia.Framework.Components.Reader
 {

@@ -20,7 +20,6 @@ namespace CyriLia.Framework.Components.Reader
     using Framework.Utilities.Enum;
     using Framework.ViewModels;
     using MvvmCross;
-    using MvvmCross.Views;
 
     /// <summary>
     /// Slide-in side menu hosting a Cordova web page; opened or closed by a single tap on the

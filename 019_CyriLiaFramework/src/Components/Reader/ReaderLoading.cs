@@ -3,6 +3,7 @@ using CyriLia.Framework.Components.Primitive;
 using CyriLia.Framework.Config;
 using CyriLia.Framework.Utilities;
 using MvvmCross;
+using IXVELIOMenuStandard.SharedUtilities;
 
 namespace CyriLia.Framework.Components.Reader
 {

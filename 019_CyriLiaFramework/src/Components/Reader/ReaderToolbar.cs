@@ -1,10 +1,8 @@
 using System;
 using Java.Lang;
 using MvvmCross;
-using MvvmCross.Droid.Support.V4;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
-using MvvmCross.Views;
 using CyriLia.Framework.Components.Primitive;
 using CyriLia.Framework.Notification;
 
@@ -75,10 +73,9 @@ namespace CyriLia.Framework.Components.Reader
             {
                 if (msg.Type == IXVELIOMessageType.OnReaderAutoHideToolbars)
                 {
-                    // The announced state is the one before the toggle below, so a visible toolbar
-                    // publishes its show message and is then hidden.
-                    FireVisibilityChangeMessage();
+                    // The toolbar is toggled first, so the message announces its new state.
                     HandleHideRequest(false);
+                    FireVisibilityChangeMessage();
                 }
             });
 

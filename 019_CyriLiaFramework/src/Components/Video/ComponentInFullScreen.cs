@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Media;
 using Java.Util;
-using MvvmCross.Base;
 using Fragment = Android.App.Fragment;
 using Uri = Android.Net.Uri;
 using Android.Support.V4.App;

@@ -154,7 +154,7 @@ namespace CyriLia.Framework.Components.Video
     {
       var rect = Rect;
 
-      var convertRect = ConvertRect(rect);
+      var convertRect = ConvertRect(rect, null);
 
       var scale = (float)rect.Width / (float)convertRect.Width;
 

@@ -22,6 +22,7 @@ using CyriLia.Framework.Notification;
 using CyriLia.Framework.Repository;
 using CyriLia.Framework.Utilities;
 using CyriLia.Framework.Utilities.Enum;
+using IXVELIOMenuStandard.SharedUtilities;
 
 namespace CyriLia.Framework.Manager.ViewManager
 {

@@ -5,10 +5,10 @@ namespace CyriLia.Framework.Manager.ViewManager
 {
     public class ServiceContext : IServiceContext
     {
-        private Dictionary<ILearningPlayerPlugin, ILearnPlayerPluginCommon> DicContext;
+        private Dictionary<ILearningPlayerPlugin, ILearningPlayerPluginCommon> DicContext;
         public ServiceContext()
         {
-            this.DicContext = new Dictionary<ILearningPlayerPlugin, ILearnPlayerPluginCommon>();
+            this.DicContext = new Dictionary<ILearningPlayerPlugin, ILearningPlayerPluginCommon>();
         }
         public void AddContext(ILearningPlayerPlugin context)
         {

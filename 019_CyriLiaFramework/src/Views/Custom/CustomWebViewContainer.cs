@@ -5,7 +5,6 @@ using Android.Views;
 using Android.Webkit;
 using CyriLia.Framework.Components.ServicesBridge.Views;
 using CyriLia.Framework.Extensions;
-using CyriLia.Framework.Platform.Android.Views;
 using MvvmCross;
 
 namespace CyriLia.Framework.Views.Custom

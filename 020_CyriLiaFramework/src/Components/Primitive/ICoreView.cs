@@ -257,7 +257,7 @@ namespace CyriLia.Framework.Components.Primitive
         /// <param name="delay">Delay da animação</param>
         /// <param name="start">Inicio da animação</param>
         /// <param name="end">Ao termino da animação</param>
-        void ApplyAnimation(ICoreViewAnimation animation, float duration, float delay, Action start = null, Action end = null);
+        void ApplyAnimation(ICoreViewAnimation animation, float duration = 0.3f, float delay = 0, Action start = null, Action end = null);
 
         /// <summary>
         /// The same as the overload above, plus an explicit transition.
@@ -268,7 +268,7 @@ namespace CyriLia.Framework.Components.Primitive
         /// Applies several animations together with one duration and delay. The list must not be
         /// modified while they run.
         /// </summary>
-        void ApplyAnimations(List<ICoreViewAnimation> animations, float duration, float delay, Action start = null, Action end = null);
+        void ApplyAnimations(List<ICoreViewAnimation> animations, float duration = 0.3f, float delay = 0, Action start = null, Action end = null);
 
         void ApplyAnimations(List<ICoreViewAnimation> animations, float duration, float delay, CoreTransition transition, Action start = null, Action end = null);
 	}

@@ -13,9 +13,9 @@ using CyriLia.Framework.Manager.Session;
 using System.Threading.Tasks;
 using CyriLia.Framework.ViewModels;
 using System.Collections.Generic;
-using CyriLia.Framework.Manager.Global;
 using System;
 using System.Linq;
+using IXVELIOMenuStandard.SharedUtilities;
 
 namespace CyriLia.Framework.Components.Reader.ReaderDefault {
     [InstanceIoC(SpecificType = typeof(IIxvelioContentViewer))]
@@ -285,9 +285,9 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
             }
 
             if (message.Type == IxvelioMessageUserInteractionType.ShowNextPage) {
-                PageNavigation.UpdateCurrentIndex(PageNavigation.CurrentIndex + 1);
+                PageNavigation.UpdateCurrentIndex(PageNavigation.CurrentIndex + 1, true);
             } else if (message.Type == IxvelioMessageUserInteractionType.ShowPreviousPage) {
-                PageNavigation.UpdateCurrentIndex(PageNavigation.CurrentIndex - 1);
+                PageNavigation.UpdateCurrentIndex(PageNavigation.CurrentIndex - 1, true);
             } else if (message.Type == IxvelioMessageUserInteractionType.OpenTargetPageIndex) {
                 // Data is cast directly to int and used as a group index.
                 int pageId = (int) message.Data;
@@ -582,7 +582,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
             int lastSection = 0;
 
             pages.ForEach(page => {
-                if (lastSection != page.SectionId) {
+                if (lastList == null || lastSection != page.SectionId) {
                     if (lastList != null) {
                         list.Add(lastList);
                     }
@@ -624,7 +624,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
         public int ShowPage(int pageNumber, bool animated) {
 
             if (pageNumber >= 0) {
-                PageNavigation.CurrentIndex = pageNumber;
+                PageNavigation.UpdateCurrentIndex(pageNumber, animated);
             }
 
             return pageNumber;
@@ -642,7 +642,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
                 alert.Message = UiMessages.NotFoundPageResultMessage;
                 alert.Show();
             } else {
-                PageNavigation.UpdateCurrentIndex(pageIndex);
+                PageNavigation.UpdateCurrentIndex(pageIndex, true);
             }
         }
 
@@ -700,7 +700,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
             int pageIndex = ListPageIndex(pageId);
 
             if (pageIndex >= 0) {
-                PageNavigation.UpdateCurrentIndex(pageIndex);
+                PageNavigation.UpdateCurrentIndex(pageIndex, animated);
             }
 
             return pageIndex;

@@ -10,7 +10,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault
     using CyriLia.Framework.Components.Primitive;
     using CyriLia.Framework.Config;
     using Log;
-    using Model;
+    using CyriLia.Framework.Model;
 
     /// <summary>
     /// Lays out a group of pages stacked top to bottom inside one zoomable scroll view, reusing

@@ -6,7 +6,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault
     using CyriLia.Framework.Components.Page;
     using CyriLia.Framework.Components.Primitive;
     using Log;
-    using Model;
+    using CyriLia.Framework.Model;
 
     /// <summary>
     /// Single-page counterpart of the group view: one page view whose model is replaced instead of

@@ -22,7 +22,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using MvvmCross;
-using CyriLia.FrameWork.Extensions;
+using CyriLia.Framework.Extensions;
 using AlertButtonResult = CyriLia.Framework.Components.Primitive.AlertButtonResult;
 using OptionSelected = CyriLia.Framework.Components.Primitive.OptionSelected;
 using IReaderControls = CyriLia.Framework.Components.Reader.IReaderControls;
@@ -33,6 +33,7 @@ using IReaderControlsTop = CyriLia.Framework.Components.Reader.IReaderControlsTo
 using IReaderViewer = CyriLia.Framework.Components.Reader.IReaderViewer;
 using ReaderLoading = CyriLia.Framework.Components.Reader.ReaderLoading;
 using CyriLia.Framework.Manager.ViewManager.Interfaces;
+using IXVELIOMenuStandard.SharedUtilities;
 
 namespace CyriLia.Framework.Manager.ViewManager.Layers
 {
@@ -510,7 +511,7 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
             {
                 FloatValue = 0,
                 Type = CoreViewAnimationType.Alpha
-            }, 0.3F, animationEnd: () =>
+            }, 0.3F, end: () =>
             {
                 loading?.Dispose();
                 loading = null;

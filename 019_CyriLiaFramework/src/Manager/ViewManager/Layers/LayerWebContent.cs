@@ -18,7 +18,8 @@ using CyriLia.Framework.Utilities.Enum;
 using CyriLia.Framework.IO;
 using System.Linq;
 using MvvmCross;
-using CyriLia.FrameWork.Extensions;
+using CyriLia.Framework.Extensions;
+using IXVELIOMenuStandard.SharedUtilities;
 namespace CyriLia.Framework.Manager.ViewManager.Layers
 {
 	/// <summary>
