@@ -226,7 +226,7 @@ namespace CyriLia.Framework.Components.Primitive
 
         private void RemoveFromCache()
         {
-            if (IsCacheEnabled && Uri != null && Mvx.IoCProvider.CanResolve<IMemoryCache>())
+            if (Mvx.IoCProvider.CanResolve<IMemoryCache>())
                 Mvx.IoCProvider.Resolve<IMemoryCache>().RemoveBitmap(this);
         }
 

@@ -410,12 +410,16 @@ namespace CyriLia.Framework.Views.Custom
 
 		/// <summary>
 		/// Tells whether a drag by span (in pixels, the finger's movement) can move the content,
-		/// and, with apply, moves it.
+		/// and, with apply, moves it. A drag with no movement yet can move it when the content is
+		/// larger than this view in either direction.
 		/// </summary>
 		public bool VerifySpan(ICorePoint span, bool apply)
 		{
 			if (span == null || !ScrollEnabled)
 				return false;
+
+			if (span.X == 0 && span.Y == 0)
+				return MaxScrollX > 0 || MaxScrollY > 0;
 
 			int dx = -span.X;
 			int dy = -span.Y;
