@@ -18,8 +18,8 @@ namespace Android.Widget
         public bool IsFinished { get; private set; }
         public int CurrX { get; private set; }
         public int CurrY { get; private set; }
-        public int FinalX => startX + dx;
-        public int FinalY => startY + dy;
+        private int FinalX => startX + dx;
+        private int FinalY => startY + dy;
 
         /// <summary>Scrolls from (startX, startY) by (dx, dy) in duration milliseconds.</summary>
         public void StartScroll(int startX, int startY, int dx, int dy, int duration)
