@@ -134,6 +134,14 @@ namespace Xamarin.Auth
         }
 
         /// <summary>
+        /// The sign-in page, opened in the browser.
+        /// </summary>
+        public global::Android.Content.Intent GetUI(global::Android.Content.Context context)
+        {
+            return new global::Android.Content.Intent(global::Android.Content.Intent.ActionView, global::Android.Net.Uri.Parse(GetInitialUrlAsync().Result.AbsoluteUri));
+        }
+
+        /// <summary>
         /// Called with each URL the sign-in page loads. The redirect URL ends the sign-in: an
         /// "error" parameter fails it, anything else completes it with the parameters of its query
         /// and fragment as the account's properties.
