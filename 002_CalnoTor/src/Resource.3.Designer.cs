@@ -44,6 +44,13 @@ namespace CalnoTor
 			{
 			}
 		}
+		
+		// Resources the PDF, drawing and reader-menu parts look up that the generated lists lack.
+		public partial class Id
+		{
+			
+			public const int btiClose = 2131625984;
+		}
 	}
 }
 #pragma warning restore 1591

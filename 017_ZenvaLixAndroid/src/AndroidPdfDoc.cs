@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using CyriLia.Framework.Components.Pdf;
 using CyriLia.Framework.IO;
-using ZenvaLix.Core.Android;
 using CyriLia.Framework;
 using Android.Runtime;
 using System.Threading.Tasks;
@@ -65,7 +64,9 @@ namespace ZenvaLix.Android
 				CloseDocument();
 				streamPdfFile?.Dispose();
 				streamPdfFile = new PDFFileStream(newStream, autoCloseStream);
-				document.OpenStream(streamPdfFile, null);
+				// Radaee answers 0 when the stream holds a readable PDF, an error code otherwise.
+				if (document.OpenStream(streamPdfFile, null) != 0)
+					throw new IOException("The PDF stream could not be opened.");
 				// The value is unused. A failure while reading the page count lands in the catch,
 				// so the open is reported as failed.
 				var el = document.PageCount;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CyriLia.Framework.Components.Pdf;
-using CyriLia.Framework.Components.Pic;
 using CyriLia.Framework.Components.Primitive;
 using CyriLia.Framework;
 using Android.Runtime;
@@ -170,7 +169,7 @@ namespace ZenvaLix.Android
 				returnedWord = new AndroidPdfWord();
 				returnedWord.InitPosition = PA_START;
 				returnedWord.EndPosition = PA_END;
-				returnedWord.Text = NativePage.ObjsGetString(returnedWord.InitPosition, returnedWord.EndPosition);
+				returnedWord.Text = NativePage.ObjsGetString(returnedWord.InitPosition, returnedWord.EndPosition + 1);
 				// Top is taken from the first char's upper edge, flipped. Width runs from the
 				// first char's left edge to the last char's right edge. Height is the first char's
 				// height.

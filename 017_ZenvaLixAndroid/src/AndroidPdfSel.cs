@@ -1,6 +1,5 @@
 using Android.Graphics;
 using CyriLia.Framework.Components.Pdf;
-using CyriLia.Framework.Components.Pic;
 using CyriLia.Framework.Components.Primitive;
 using CyriLia.Framework;
 using Android.Runtime;

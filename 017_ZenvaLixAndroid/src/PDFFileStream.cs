@@ -5,8 +5,8 @@ using Com.Radaee.Pdf;
 namespace ZenvaLix.Android
 {
 	/// <summary>
-	/// Read-only bridge that lets the native engine pull bytes from a .NET Stream. Writes are
-	/// always refused.
+	/// Bridge that lets the native engine pull bytes from a .NET Stream, and write its saves back
+	/// when that stream is writeable.
 	/// </summary>
 	public class PDFFileStream : Java.Lang.Object, Document.IPDFStream, IDisposable
 	{
@@ -55,12 +55,15 @@ namespace ZenvaLix.Android
 
 		public int Write(byte[] buffer)
 		{
-			return 0;
+			if (!Writeable())
+				return 0;
+			stream.Write(buffer, 0, buffer.Length);
+			return buffer.Length;
 		}
 
 		public bool Writeable()
 		{
-			return false;
+			return stream != null && stream.CanWrite && stream.CanSeek;
 		}
 
 		protected override void Dispose(bool disposing)

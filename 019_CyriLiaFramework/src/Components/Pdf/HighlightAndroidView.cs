@@ -18,6 +18,7 @@ using CyriLia.Framework.Manager.HighLight;
 using CyriLia.Framework.Manager.Views;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Utilities;
+using IXVELIOMenuStandard.SharedUtilities;
 using Math = System.Math;
 
 namespace CyriLia.Framework.Components.Pdf {

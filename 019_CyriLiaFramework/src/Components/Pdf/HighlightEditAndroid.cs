@@ -20,6 +20,7 @@ namespace CyriLia.Framework.Components.Pdf {
 			base.OnCreate(savedInstanceState);
 			SetContentView(Resource.Layout.HighlightEditAndroid);
 			btiDelete = FindViewById<ImageButton>(Resource.Id.btiDelete);
+			btiClose = FindViewById<ImageButton>(Resource.Id.btiClose);
 			btnSave = FindViewById<Button>(Resource.Id.btnSave);
 			btnColors = new Button[] { 
 				FindViewById<Button>(Resource.Id.btnColor1),

@@ -6,7 +6,7 @@ using Android.Runtime;
 using CyriLia.Framework.Components.Primitive;
 using CyriLia.Framework.Model;
 
-namespace CyriLia.Framework.Components.PDF
+namespace CyriLia.Framework.Components.Pdf
 {
   /// <summary>
   /// Registered as the ICorePDF implementation; all PDF work is forwarded to a maker bound to this

@@ -3,8 +3,6 @@ using CyriLia.Framework.Components.Pdf;
 using CyriLia.Framework.Config;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Notification;
-using CyriLia.Framework.IxvelioModuleAttributeIoCAttribute;
-using CyriLia.Framework.IxvelioModuleAttributeIoCAttribute.IxvelioModuleAttributeIoCAttribute;
 using CyriLia.Framework.Utilities;
 using System.Collections.Concurrent;
 using System.Security.Cryptography;

@@ -3,13 +3,9 @@ using MvvmCross.IoC;
 using CyriLia.Framework.Authentication;
 using CyriLia.Framework.Components.Pdf;
 using CyriLia.Framework.Config;
-using CyriLia.Framework.IO.CustomStream;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Notification;
-using CyriLia.Framework.IxvelioModuleAttributeIoCAttribute;
-using CyriLia.Framework.IxvelioModuleAttributeIoCAttribute.IxvelioModuleAttributeIoCAttribute;
 using CyriLia.Framework.Utilities;
-using CyriLia.Framework.Utility.Auxiliar;
 using System.Threading;
 using Org.BouncyCastle.Utilities;
 
