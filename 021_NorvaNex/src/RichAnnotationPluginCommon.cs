@@ -5,7 +5,7 @@ using CyriLia.Framework.Manager.Annotation;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Net;
 using CyriLia.Framework.Utilities;
-using CyriLia.Framework.Utilities.Serialization.Json;
+using CyriLia.Framework;
 
 namespace NorvaNex
 {

@@ -7,6 +7,7 @@ using CyriLia.Framework;
 using CyriLia.Framework.Config;
 using CyriLia.Framework.Manager.Cache;
 using CyriLia.Framework.Manager.Instance;
+using CyriLia.Framework.Model;
 using CyriLia.Framework.Notification;
 using CyriLia.Framework.Repository;
 using CyriLia.Framework.Utilities;
@@ -99,8 +100,8 @@ namespace NorvaNex
                     var poly = layer.Polylines?.LastOrDefault();
                     if (poly != null)
                     {
-                        // Add throws if two layers' last strokes have the same timestamp.
-                        dict.Add(poly.Timestamp, layer);
+                        // Two layers whose last strokes share a timestamp keep the later listed.
+                        dict[poly.Timestamp] = layer;
                         timestamp = Math.Max(timestamp, poly.Timestamp);
                     }
                 }

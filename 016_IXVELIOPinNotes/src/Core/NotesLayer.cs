@@ -340,8 +340,8 @@ namespace IXVELIOPinNotes.Core
         }
 
         /// <summary>
-        /// Searches only assemblies whose name contains "IXVELIOPinNotes", and takes the first manifest
-        /// name containing resouceName. Returns null when none match or lookup throws.
+        /// Searches only this module's own assembly, and takes the first manifest name containing
+        /// resouceName. Returns null when none match or lookup throws.
         /// </summary>
         public static System.IO.Stream Resource(string resouceName)
         {
@@ -349,7 +349,7 @@ namespace IXVELIOPinNotes.Core
             try
             {
                 foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(ass =>
-                    ass.FullName.Contains("IXVELIOPinNotes")))
+                    ass == typeof(NotesLayer).Assembly))
                 {
                     var assemblyName = assembly.GetManifestResourceNames().ToList()
                         .Find(s => s.Contains(resouceName));

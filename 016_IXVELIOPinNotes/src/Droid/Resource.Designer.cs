@@ -36,13 +36,13 @@ namespace IXVELIOPinNotes.Droid
 		{
 			
 			// aapt resource value: 0x7f040000
-			public static int annotationContent = 2130968576;
+			public static int annotationContent = 2131624229;
 			
 			// aapt resource value: 0x7f040001
-			public static int buttonDelete = 2130968577;
+			public static int buttonDelete = 2131624230;
 			
 			// aapt resource value: 0x7f040002
-			public static int buttonSave = 2130968578;
+			public static int buttonSave = 2131624231;
 			
 			static Id()
 			{
@@ -61,7 +61,7 @@ namespace IXVELIOPinNotes.Droid
 			public static int IIxvelioApplication = 2130837504;
 			
 			// aapt resource value: 0x7f020001
-			public static int NoteLayout = 2130837505;
+			public static int NoteLayout = 2130968647;
 			
 			static Layout()
 			{

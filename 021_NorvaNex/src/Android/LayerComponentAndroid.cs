@@ -1,10 +1,7 @@
 using System;
-using CyriLia.Framework.Components.Canvas;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Modules;
 using NorvaNex.Android.Views;
-using NorvaNex.Canvas;
-using NorvaNex.Common;
 using NorvaNex.Wrapper;
 using SkiaSharp;
 using SkiaSharp.Views.Android;
@@ -13,7 +10,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Views;
 using CyriLia.Framework;
-using CyriLia.Framework.Components.Canvas.Render;
 
 namespace NorvaNex.Android
 {
@@ -21,7 +17,7 @@ namespace NorvaNex.Android
     /// Registers this type as the ILayerComponent implementation for the IoC container.
     /// </summary>
     [CyriLia.Framework.IxvelioModuleAttributeIoCAttribute(SpecificType = typeof(ILayerComponent))]
-    public class LayerComponentAndroid : NorvaNex.Canvas.LayerComponent
+    public class LayerComponentAndroid : NorvaNex.LayerComponent
     {
         SKCanvasView Canvas { get; set; }
         public CustomContainer Container { get; set; }

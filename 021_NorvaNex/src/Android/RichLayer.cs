@@ -1,28 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using CyriLia.Framework.Components.Canvas;
 using CyriLia.Framework.Components.ServicesBridge.Models;
 using CyriLia.Framework.Manager.Annotation;
 using CyriLia.Framework.Manager.Instance;
 using CyriLia.Framework.Model;
-using CyriLia.Framework.Notifier;
-using CyriLia.Framework.Net.Rest;
-using CyriLia.Framework.Plugin.DevelopToolBar;
 using CyriLia.Framework.Repository;
 using NorvaNex.Android.Views;
 using SkiaSharp;
 using SkiaSharp.Views.Android;
 using System.Linq;
-using NorvaNex.App.Views;
 using Android.Webkit;
 using Android.Widget;
 using CyriLia.Framework.Components.ServicesBridge.Plugins;
-using NorvaNex.App.Modal;
 using NorvaNex.Bootstrap;
 using CyriLia.Framework.Components.Reader;
 using CyriLia.Framework.Manager;
-using CyriLia.Framework.Controller.Surface;
 
 namespace NorvaNex.Android
 {
@@ -50,7 +43,7 @@ namespace NorvaNex.Android
             ILayerComponent component;
 
             // Version_1 uses the legacy component; all other versions use the current one.
-            if (RichAnnotationService.ActiveVersion == Legacy.Version.Version_1)
+            if (RichAnnotationService.ActiveVersion == NorvaNex.Version.Version_1)
             {
                 component = new LayerComponentAndroidLegacy();
             }
@@ -64,7 +57,7 @@ namespace NorvaNex.Android
 
         protected override async Task ShowOptions(bool status)
         {
-            if(RichAnnotationService.ActiveVersion == Legacy.Version.Version_1)
+            if(RichAnnotationService.ActiveVersion == NorvaNex.Version.Version_1)
             {
                 if (!status)
                 {
@@ -76,7 +69,7 @@ namespace NorvaNex.Android
 
                 // Only the first annotation is edited, and it may be null.
                 var annotation = annotations.Values.FirstOrDefault();
-                await Legacy.RichLayerLegacy.LegacyEditAnnotation(this, editPage, plugin, annotation);
+                await NorvaNex.RichLayerLegacy.LegacyEditAnnotation(this, editPage, plugin, annotation);
                 return;
             }
             

@@ -10,9 +10,8 @@ using CyriLia.Framework.Config;
 using CyriLia.Framework.IO;
 using CyriLia.Framework.Manager.Storage;
 using CyriLia.Framework.Net;
-using CyriLia.Framework.Repository.SqLite;
 using CyriLia.Framework.Utilities;
-using CyriLia.Framework.Utilities.Serialization.Json;
+using Newtonsoft.Json.Linq;
 
 namespace NorvaNex.Legacy
 {
@@ -39,8 +38,8 @@ namespace NorvaNex.Legacy
         private SemaphoreSlim semaphore;
 
         /// <summary>
-        /// Never completed in the code shown here. UpdateRemoteTemplate waits on it, so no update
-        /// runs until something sets the URL.
+        /// Completed by UpdateConfig with the template URL. UpdateRemoteTemplate waits on it, so no
+        /// update runs until the configuration names the template.
         /// </summary>
         private TaskCompletionSource<string> contentUrl;
 
@@ -65,6 +64,40 @@ namespace NorvaNex.Legacy
             semaphore = new SemaphoreSlim(1);
 
             contentUrl = new TaskCompletionSource<string>();
+        }
+
+        /// <summary>
+        /// Takes the template URL from the module list: the "NorvaNex" entry's config value
+        /// RichAnnotationTemplateUrl. The first URL starts the update schedule; a later, different
+        /// one replaces it for the next update.
+        /// </summary>
+        public async Task UpdateConfig()
+        {
+            var modules = await configManager.LoadConfig().ConfigureAwait(false);
+            string url = null;
+            foreach (var module in modules ?? new List<dynamic>())
+            {
+                if (module is JObject entry && (string)entry["name"] == "NorvaNex")
+                {
+                    url = (string)(entry["config"] as JObject)?["RichAnnotationTemplateUrl"];
+                }
+            }
+
+            if (string.IsNullOrWhiteSpace(url))
+            {
+                return;
+            }
+
+            if (contentUrl.TrySetResult(url))
+            {
+                ScheduleUpdate();
+            }
+            else if (contentUrl.Task.Result != url)
+            {
+                var next = new TaskCompletionSource<string>();
+                next.SetResult(url);
+                contentUrl = next;
+            }
         }
 
         /// <summary>

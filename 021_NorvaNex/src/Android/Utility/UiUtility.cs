@@ -12,7 +12,7 @@ using System.Xml;
 
 namespace NorvaNex.Android.Utility
 {
-    public class UiUtility
+    public static class UiUtility
     {
         public static float ScreenDensity { get { return Application.Context.Resources.DisplayMetrics.Density; } }
         /// <summary>
@@ -28,7 +28,7 @@ namespace NorvaNex.Android.Utility
         /// Replaces the {activeColor} placeholder only when a colour is given. Sets the bitmap only
         /// on an ImageView; any other view is only invalidated.
         /// </summary>
-        public static void LoadSvgIcon(Stream stream, global::Android.Views.View component,string color = null)
+        public static void LoadSvgIcon(this Stream stream, global::Android.Views.View component,string color = null)
         {
             using (StreamReader reader = new StreamReader(stream))
             {
