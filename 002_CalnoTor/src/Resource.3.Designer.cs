@@ -51,6 +51,28 @@ namespace CalnoTor
 			
 			public const int btiClose = 2131625984;
 		}
+		
+		public partial class Attribute
+		{
+			
+			public const int verticalRecyclerViewStyle = 2130774016;
+		}
+		
+		public partial class Dimension
+		{
+			
+			public const int note_width = 2131493888;
+			
+			public const int page_width = 2131493889;
+			
+			public const int search_width = 2131493890;
+		}
+		
+		public partial class Style
+		{
+			
+			public const int ReaderAppTheme_NoActionBar = 2131691520;
+		}
 	}
 }
 #pragma warning restore 1591

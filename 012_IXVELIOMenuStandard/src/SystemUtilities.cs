@@ -34,7 +34,7 @@ namespace IXVELIOMenuStandard
         public static void SendMessageCloseReader()
         {
             var msgManager = MenuService.InstanceService.Resolve<IRDPMessageInteraction>();
-            msgManager.Type = IXVELIOMessageType.Close;
+            msgManager.Type = IXVELIOMessageType.CloseReader;
             msgManager.Send();
         }
 
@@ -65,7 +65,7 @@ namespace IXVELIOMenuStandard
                 //get this assemblies
                 theAssembly = theAssembly.Where((ass) =>
                 {
-                    return ass.FullName.Contains("IXVELIOMenuStandard");
+                    return ass == typeof(SystemUtilities).Assembly;
                 });
 
                 foreach (var ass in theAssembly)

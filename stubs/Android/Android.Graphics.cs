@@ -141,6 +141,9 @@ namespace Android.Graphics
 
         public Color Color { get; set; } = Color.Black;
         public float StrokeWidth { get; set; }
+        public float TextSize { get; set; } = 12; // the reader menu's icon-font drawable (012 IconDrawable)
+        public Typeface Typeface { get; private set; } // the reader menu's icon-font drawable (012 IconDrawable)
+        public Typeface SetTypeface(Typeface typeface) { Typeface = typeface; return typeface; } // the reader menu's icon-font drawable (012 IconDrawable)
 
         public void SetStyle(Style style) => this.style = style;
 
@@ -168,6 +171,7 @@ namespace Android.Graphics
         public void DrawColor(Color color) { }
         public void DrawRect(RectF rect, Paint paint) { }
         public void DrawRect(float left, float top, float right, float bottom, Paint paint) { }
+        public void DrawText(string text, float x, float y, Paint paint) { } // the reader menu's icon-font drawable (012 IconDrawable)
     }
 
     /// <summary>A bitmap's size and config; its pixels are not kept.</summary>
@@ -382,6 +386,7 @@ namespace Android.Graphics.Drawables
     public class Drawable : Java.Lang.Object
     {
         internal int ResourceId { get; set; }
+        public Rect Bounds { get; set; } = new Rect(); // the reader menu's icon-font drawable (012 IconDrawable)
         public virtual void Draw(Canvas canvas) { }
         public void InvalidateSelf() { }
     }

@@ -6,15 +6,10 @@ using Android.Util;
 using Android.Widget;
 using Newtonsoft.Json.Linq;
 using IXVELIOMenuStandard.Droid.Base;
-using IXVELIOMenuStandard.Droid.Resources.Style;
 using IXVELIOMenuStandard.Service;
-using CyriLia.Framework.Manager.Identification;
-using CyriLia.Framework.Manager.Interface;
 using CyriLia.Framework.Model;
-using CyriLia.Framework.Network;
 using CyriLia.Framework.Services;
 using System;
-using Utilities = IXVELIOMenuStandard.Droid.Core.Utilities;
 
 namespace IXVELIOMenuStandard.Droid
 {

@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Util;
 using Android.Widget;
 using IXVELIOMenuStandard.Droid.Base;
-using IXVELIOMenuStandard.Droid.Resources.Style;
 using IXVELIOMenuStandard.Service;
 using CyriLia.Framework.Manager;
 using CyriLia.Framework.Manager.Annotation;

@@ -318,8 +318,8 @@ namespace IXVELIOMenuStandard.SharedUtilities
 
             alert.Show((view, button) =>
             {
-                bool cancel = (button == AlertButtonResult.Negative);
-                task.SetResult(cancel);
+                bool confirmed = (button == AlertButtonResult.Positive);
+                task.SetResult(confirmed);
             });
 
             return task.Task;

@@ -37,6 +37,7 @@ namespace IXVELIOMenuStandard.Droid.Fragments
 
         private void ContainerOnLayoutChange(object sender, View.LayoutChangeEventArgs layoutChangeEventArgs)
         {
+            UpdateGridLayout();
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)

@@ -11,10 +11,8 @@ using CyriLia.Framework.Components.Reader;
 using CyriLia.Framework.Config;
 using CyriLia.Framework.Model;
 using CyriLia.Framework.Utilities.Enum;
-using CyriLia.Framework.Ans;
 using CyriLia.Framework.Manager.Annotation;
 using CyriLia.Framework.Manager.Epub;
-using CyriLia.Framework.Notification.Messages;
 using CyriLia.Framework.Utilities;
 using CyriLia.Framework.ViewModels;
 using Android.Graphics.Drawables;
@@ -126,7 +124,7 @@ namespace IXVELIOMenuStandard.Droid.Integration
             // Must balance the += in Initialize. Otherwise the static SystemUtilities event keeps
             // this instance reachable and keeps driving its Layout after dispose.
             SystemUtilities.HandleMenuVisibleStatus -= HandleMenuVisibleStatus;
-            ViewModelUpdated -= ViewModelUpdated;
+            ViewModelUpdated -= ReaderViewModelUpdated;
             UnsubscribeMessages();
         }
         #endregion
@@ -482,7 +480,7 @@ namespace IXVELIOMenuStandard.Droid.Integration
             {
                 // The query is read when the fragment asks for data, not when the user submits. A
                 // query edited in between is the one that gets searched.
-                return Integration.DataUtilities.SearchContent(SearchContentView.Query);
+                return DataUtilities.SearchContent(SearchContentView.Query);
             };
             this.ChangeContent(fragment, "Busca");
         }
@@ -687,7 +685,7 @@ namespace IXVELIOMenuStandard.Droid.Integration
                 // rather than from an activity.
                 i.SetFlags(Android.Content.ActivityFlags.NewTask);
                 i.PutExtra(Android.Content.Intent.ExtraSubject, SharedUtilities.UiMessages.ShareEditionMailSubject + " " + edition.Title + ".");
-                i.PutExtra(Android.Content.Intent.ExtraText, string.Format("Achei interessante a edição \"{0}\" do aplicativo {1}.", edition.Title, SystemUtilities.ApplicationName()));
+                i.PutExtra(Android.Content.Intent.ExtraText, string.Format("Achei interessante a edição \"{0}\" do aplicativo {1}.", edition.Title, await SystemUtilities.ApplicationName()));
 
                 // Create intent to show chooser
                 var chooser = Android.Content.Intent.CreateChooser(i, "Compartilhar");

@@ -2,7 +2,6 @@ using CyriLia.Framework;
 using CyriLia.Framework.Components.Reader;
 using CyriLia.Framework.ViewModels;
 using System.Threading.Tasks;
-using IDisposabeModule = CyriLia.Framework.Components.IDisposabeModule;
 
 namespace IXVELIOMenuStandard.Droid.Integration
 {
