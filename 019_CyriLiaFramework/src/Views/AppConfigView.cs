@@ -13,7 +13,6 @@ using Android.Views;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross;
 using CyriLia.Framework.Manager.BridgeServices;
-using Resource = CalnoTor.Resource;
 
 namespace CyriLia.Framework.Views
 {

@@ -10,7 +10,6 @@ using Android.Preferences;
 using MvvmCross;
 using CyriLia.Framework.Config;
 using Android.Graphics;
-using Resource = CalnoTor.Resource;
 using Android.Content;
 
 namespace CyriLia.Framework.Views

@@ -6,7 +6,6 @@ using Android.Runtime;
 using Android.Widget;
 using MvvmCross.Droid.Support.V4;
 using CyriLia.Framework.Utilities;
-using Resource = CalnoTor.Resource;
 using Android.Content;
 
 namespace CyriLia.Framework.Views

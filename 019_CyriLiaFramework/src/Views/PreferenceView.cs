@@ -1,6 +1,5 @@
 using Android.App;
 using Android.OS;
-using Resource = CalnoTor.Resource;
 
 namespace CyriLia.Framework.Views
 {

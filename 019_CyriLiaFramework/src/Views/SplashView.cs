@@ -6,7 +6,6 @@ using Android.OS;
 using Android.Widget;
 using Plugin.InAppBilling;
 using MvvmCross.Droid.Support.V7.AppCompat;
-using Resource = CalnoTor.Resource;
 
 namespace CyriLia.Framework.Views
 {

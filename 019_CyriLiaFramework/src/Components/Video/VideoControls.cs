@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyriLia.Framework.Components.Gestures;
 using CyriLia.Framework.Components.Primitive;
-using Resource = CalnoTor.Resource;
 
 namespace CyriLia.Framework.Components.Video
 {
