@@ -4,6 +4,8 @@
 // it reads web-view calls from standard input, one a line: <plugin> <action> <JSON array of arguments>,
 // hands each to the Cordova web view on top exactly as cordova.exec would, and prints every plugin
 // result. At the end of the input it waits until the app has been quiet for a few seconds, then stops.
+// With --server <address> it first does what a user does in the preferences: it sets the manual
+// command that points the app at another server.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,6 +34,10 @@ namespace CalnoTor.Example
             var applicationType = typeof(CalnoTor.MainApplication).Assembly.GetTypes()
                 .First(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
             var application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+            var server = Array.IndexOf(args, "--server");
+            if (server >= 0 && server + 1 < args.Length)
+                Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(application).Edit()
+                    .PutString(CyriLia.Framework.Utilities.DeviceInfoCommon.ManualCommandKey, "IXVELIOLibraryDomain|" + args[server + 1]).Commit();
             application.OnCreate();
 
             ActivityStack.Changed += (sender, e) => Print($"[host] on top: {ActivityStack.Top?.GetType().Name ?? "nothing"}");

@@ -3,18 +3,26 @@ using Android.App;
 using Android.Content.PM;
 using Android.Runtime;
 using CyriLia.Framework;
+using CyriLia.Framework.Config;
 using CyriLia.Framework.Views;
 
 namespace CalnoTor
 {
     /// <summary>
-    /// The app's Application: the framework's, under the app's name.
+    /// The app's Application: the framework's, under the app's name. Its server's address is the
+    /// IXVELIOLibraryDomain setting, which the manual command of the preferences can change.
     /// </summary>
     [Application(Label = "CalnoTor")]
     public class MainApplication : IxvelioApplication
     {
         public MainApplication(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
+        }
+
+        public override void OnCreate()
+        {
+            base.OnCreate();
+            AppSettings.Set(ConfigType.IXVELIOLibraryDomain, "http://127.0.0.1:5080");
         }
     }
 

@@ -22,7 +22,7 @@ namespace CyriLia.Framework.IO
             // Probes how Path.Combine treats a second part starting with the separator. If it
             // drops the root or keeps a doubled separator, stripped paths keep a leading separator
             // and AdjustPath is true.
-            var root = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+            var root = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal, System.Environment.SpecialFolderOption.DoNotVerify);
             var subPath = $"{PortablePath.DirectorySeparatorChar}subPath";
             var documentsPath = System.IO.Path.Combine(root, subPath);
             AdjustPath = !documentsPath.Contains(root) || documentsPath.Contains($"{PortablePath.DirectorySeparatorChar}{subPath}");
