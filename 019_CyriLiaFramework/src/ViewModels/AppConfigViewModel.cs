@@ -551,7 +551,7 @@ namespace CyriLia.Framework.ViewModels
         }
 
         /// <summary>
-        /// Scales stored download limits by the benchmark capacity as a percentage, rounding half
+        /// Scales the stored download limits by the benchmark capacity as a percentage, rounding half
         /// up and never below 1. Example: capacity 50 with limit 5 gives 2.5+0.5 = 3; capacity 10
         /// with limit 3 gives 0.8 → 0 → 1.
         /// </summary>
@@ -571,10 +571,10 @@ namespace CyriLia.Framework.ViewModels
             var rich = Math.Max(1, tempRich);
 
 
-            // The scaled values overwrite the stored limits, so each start scales the previous
-            // start's result again.
-            await this.ConfigManager.SaveConfig(ConfigType.MAX_DOWNLOADS, download.ToString());
-            await this.ConfigManager.SaveConfig(ConfigType.MAX_RICH_DOWNLOADS, rich.ToString());
+            // The scaled values are kept for this run only, so the stored limits stay as configured
+            // and each start scales them afresh.
+            AppSettings.Set(ConfigType.MAX_DOWNLOADS, download);
+            AppSettings.Set(ConfigType.MAX_RICH_DOWNLOADS, rich);
         }
 
         Task RegisterDefaultPlugins()
