@@ -118,7 +118,7 @@ namespace CyriLia.Framework.Utilities
         /// </summary>
         protected async Task<string> ShelfUri()
         {
-            var service = await Mvx.IoCProvider.Resolve<IUrlService>().ServiceInfo(ServiceType.ShelfTemplate).ConfigureAwait(false);
+            var service = await Mvx.IoCProvider.Resolve<IUrlService>().ServiceInfo(ServiceType.Newsstand).ConfigureAwait(false);
             return service == null ? null : await service.Url().ConfigureAwait(false);
         }
     }

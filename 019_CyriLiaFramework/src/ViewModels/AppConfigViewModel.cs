@@ -204,6 +204,7 @@ namespace CyriLia.Framework.ViewModels
 
             await UpdateDownloadLimit();
             await RegisterDefaultPlugins();
+            await DeviceInfo.UpdateNativeAppSettings();
 
             await LoadCorrectView();
             modelLoaded = true;
@@ -307,7 +308,9 @@ namespace CyriLia.Framework.ViewModels
                 ServiceType type;
                 if (Enum.TryParse(cmdDescription[0], out type))
                 {
-                    await UrlService.Update(type, cmdDescription[1], DownloadMethod.USE_CACHE, null, null);
+                    // The service keeps the method it was stored with; only its address moves.
+                    var stored = await UrlService.ServiceInfo(type);
+                    await UrlService.Update(type, cmdDescription[1], stored?.HttpMethod ?? DownloadMethod.GET, null, null);
                 }
                 else
                 {

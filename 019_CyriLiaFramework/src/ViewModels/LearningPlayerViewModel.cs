@@ -55,6 +55,7 @@ namespace CyriLia.Framework.ViewModels
 
 		public override async Task Initialize()
 		{
+			Offer = Argument?.Offer;
 			// The player is created once per instance; later Initialize calls reuse it.
 			if (this.Player == null)
 			{

@@ -98,6 +98,11 @@ namespace CyriLia.Framework.Utilities
 
         Task<string> ManualCommand { get; }
 
+        /// <summary>
+        /// Stores what the info screens show (service and shelf addresses, device id, versions).
+        /// </summary>
+        Task UpdateNativeAppSettings();
+
         bool UseInternalDisk { get; set; }
 
         int MaxRenderSize { get; }

@@ -181,7 +181,7 @@ namespace CyriLia.Framework.Manager.Learning
             {
                 var navigation = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
 
-                var args = new LearningPlayerViewArguments();
+                var args = new LearningPlayerViewArguments { Offer = model };
 
                 await navigation.Navigate<LearningPlayerViewModel, LearningPlayerViewArguments>(
                     args).ConfigureAwait(false);

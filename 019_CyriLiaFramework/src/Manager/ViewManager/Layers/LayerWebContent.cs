@@ -114,9 +114,9 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
 		}
 		public Task<bool> Render(IActivityModel model)
 		{
-			// Only Collection and Link activities can be shown here; a null model is also
+			// Only web content (a zip) and Link activities can be shown here; a null model is also
 			// refused with false.
-			if(model?.Type != ActivityType.Collection && model?.Type != ActivityType.Link)
+			if(model?.Type != ActivityType.HtmlContent && model?.Type != ActivityType.Link)
 				return Task.FromResult(false);
 
 			ActivityModel = model;
@@ -198,16 +198,16 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
 				case ActivityType.Link:
 					var link = await ActivityIxvelioLink.Create(model.JsonProperties);
 					uri = link?.Url;
-					// A Link activity that points to a .zip is treated as a packaged collection:
+					// A Link activity that points to a .zip is treated as packaged web content:
 					// the model's type is changed for good and resolved again.
 					if (link?.Url.EndsWith(".zip", StringComparison.InvariantCulture) == true)
 					{
-						model.Type = ActivityType.Collection;
+						model.Type = ActivityType.HtmlContent;
 						return await ActivityUri(model);
 					}
 					break;
 
-				case ActivityType.Collection:
+				case ActivityType.HtmlContent:
 					var localPath = await LearningService.ActivityLocalPath(model);
 					uri = await FileUtilities.FinderInPath(FileSystem, "index.html", localPath);
 					// Package not on disk and no connection: an alert is shown and a null URI is
