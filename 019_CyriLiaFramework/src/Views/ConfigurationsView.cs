@@ -26,6 +26,8 @@ namespace CyriLia.Framework.Views
             base.OnCreate(savedInstanceState);
 
             this.SetContentView(Resource.Layout.Configurations);
+            // The addresses may have changed since the start stored them.
+            await Mvx.IoCProvider.Resolve<IDeviceInfo>().UpdateNativeAppSettings();
             ISharedPreferences pref = PreferenceManager.GetDefaultSharedPreferences(this);
             FindViewById<TextView>(Resource.Id.framework).Text = pref.GetString(DeviceInfoCommon.FrameworkVersionKey, "");
             FindViewById<TextView>(Resource.Id.compilation).Text = pref.GetString(DeviceInfoCommon.CompilationHashsKey, "");
