@@ -76,6 +76,21 @@ namespace StandInServer
                 return HttpMethods.IsHead(context.Request.Method) ? Results.Ok() : Results.Text(Offer(offer, user, context.Request).ToJsonString(), "application/json");
             });
 
+            // ApplicationHost: the platform's own address; it tells the signed-in user where they
+            // stand: the offers they may see, and what they answered and went through.
+            app.MapGet("/learning", (HttpContext context) =>
+            {
+                var user = Accounts.UserFrom(context.Request);
+                if (user == null)
+                    return Results.Unauthorized();
+                var offers = Offers(offersFile).Where(o => Visible(o, user)).Select(o => (int)o["id"]).ToArray();
+                var given = answers.GetOrAdd(user.Id, _ => new List<Dictionary<string, string>>());
+                var done = completed.GetOrAdd(user.Id, _ => new List<int>());
+                lock (given)
+                    lock (done)
+                        return Results.Json(new { user = user.Login, offers, answers = given.Count, completed = done.ToArray() });
+            });
+
             // The platform's pages (a reading, the web player's content manager).
             app.MapGet("/learning/{page}.html", (string page) =>
             {

@@ -170,7 +170,14 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
         private async void OffersUpdated(List<IOfferModel> offers)
         {
-            ResponseWithStatusAsString(CDVResponseStatus.OK, offerHandlerCallback, await OfferList(offers, false), true);
+            try
+            {
+                ResponseWithStatusAsString(CDVResponseStatus.OK, offerHandlerCallback, await OfferList(offers, false), true);
+            }
+            catch (Exception e)
+            {
+                IxvelioSystemMessage.Create(SystemMessageType.Error, e).Send();
+            }
         }
 
         /// <summary>
@@ -199,8 +206,15 @@ namespace CyriLia.Framework.Manager.BridgeServices
         /// </summary>
         public async void LocalOffers(ICDVCommand command)
         {
-            var offers = await contentService.LocalOffers();
-            ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, await OfferList(offers, true));
+            try
+            {
+                var offers = await contentService.LocalOffers();
+                ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, await OfferList(offers, true));
+            }
+            catch (Exception e)
+            {
+                Fail(command, e);
+            }
         }
 
         /// <summary>
@@ -291,8 +305,15 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
         public async void DownloadedOffers(ICDVCommand command)
         {
-            var offers = await learningService.DownloadedOffers();
-            ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, await OfferList(offers, true));
+            try
+            {
+                var offers = await learningService.DownloadedOffers();
+                ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, await OfferList(offers, true));
+            }
+            catch (Exception e)
+            {
+                Fail(command, e);
+            }
         }
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace CyriLia.Framework.Manager.BridgeServices.Wrapper
             Last = true;
             NumberOfElements = offers.Count;
             TotalPages        = 1;
-            TotalPages        = offers.Count;
+            TotalElements     = offers.Count;
         }
 
         /// <summary>

@@ -122,7 +122,7 @@ namespace CyriLia.Framework.Manager.Learning.Wrapper
 
             SubContexts.Clear();
             Activities.Clear();
-            ContextType = new WrapperContextType(c);
+            ContextType = c != null ? new WrapperContextType(c) : null;
             foreach (var k in ctxs)
             {
                 var w = new WrapperContext();
