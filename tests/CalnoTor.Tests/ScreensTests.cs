@@ -1,14 +1,19 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Widget;
 using CyriLia.Framework.Components.Modal;
-using CyriLia.Framework.Components.Primitive;
-using CyriLia.Framework.Net;
 using CyriLia.Framework.Manager.Views;
+using CyriLia.Framework.Net;
 using CyriLia.Framework.Utilities;
+using CyriLia.Framework.ViewModels;
 using CyriLia.Framework.Views;
 using MvvmCross;
+using Org.Apache.Cordova;
+using Org.Apache.Cordova.Engine;
 using Xunit;
 
 namespace CalnoTor.Tests
@@ -23,10 +28,46 @@ namespace CalnoTor.Tests
         private readonly AppHost app = AppHost.Instance;
 
         /// <summary>
+        /// The results a page's kept callbacks receive later on (AppHost.Exec waits only for the
+        /// first).
+        /// </summary>
+        private static readonly ConcurrentDictionary<string, string> later = new ConcurrentDictionary<string, string>();
+
+        static ScreensTests()
+        {
+            CordovaWebViewImpl.PluginResultSent += (webView, callbackId, result) => { if (callbackId != null) later[callbackId] = result.Message; };
+        }
+
+        /// <summary>
+        /// Waits until the remote service list is in place (the app reaches its shelf before it is).
+        /// </summary>
+        private static void ServicesLoaded()
+        {
+            var urls = Mvx.IoCProvider.Resolve<IUrlService>();
+            Assert.True(AppHost.WaitFor(() => urls.ServiceInfo(ServiceType.GetOffers).Result != null, TimeSpan.FromSeconds(20)));
+        }
+
+        private static bool Loads(Activity activity, string url) =>
+            AppHost.WaitFor(() => AppHost.WebViews(activity.Window.DecorView).SelectMany(w => w.Requests).Contains("url:" + url), TimeSpan.FromSeconds(10));
+
+        /// <summary>
+        /// Closes the screens opened above the shelf.
+        /// </summary>
+        private static void BackToShelf()
+        {
+            AppHost.OnMain(() =>
+            {
+                foreach (var activity in ActivityStack.Activities.SkipWhile(a => !(a is ShelfView)).Skip(1).Reverse())
+                    activity.Finish();
+            });
+            Assert.True(AppHost.WaitFor(() => ActivityStack.Top is ShelfView, TimeSpan.FromSeconds(10)));
+        }
+
+        /// <summary>
         /// Starts an activity the way the system does for an intent the app declares, and finishes
         /// it again.
         /// </summary>
-        private static T Open<T>(Action<T> check) where T : Activity
+        private static void Open<T>(Action<T> check) where T : Activity
         {
             T activity = null;
             AppHost.OnMain(() => activity = (T)ActivityStack.Launch(typeof(T)));
@@ -38,15 +79,13 @@ namespace CalnoTor.Tests
             {
                 AppHost.OnMain(() => activity.Finish());
             }
-            return activity;
         }
 
         [Fact]
         public void InfoScreensShowTheDeviceIdAndVersions()
         {
+            ServicesLoaded();
             var device = Mvx.IoCProvider.Resolve<IDeviceInfo>();
-            var urls = Mvx.IoCProvider.Resolve<IUrlService>();
-            Assert.True(AppHost.WaitFor(() => urls.ServiceInfo(ServiceType.Newsstand).Result != null, TimeSpan.FromSeconds(20)));
             Open<DeviceInfoView>(view => Assert.Equal(device.Udid, view.FindViewById<TextView>(CalnoTor.Resource.Id.udid).Text));
             Open<ConfigurationsView>(view =>
             {
@@ -79,5 +118,91 @@ namespace CalnoTor.Tests
 
         private static bool Contains(Android.Views.View root, Android.Views.View view) =>
             root == view || root is Android.Views.ViewGroup group && Enumerable.Range(0, group.ChildCount).Any(i => Contains(group.GetChildAt(i), view));
+
+        [Fact]
+        public void TheWebPlayerShowsTheContentItsPageAsksFor()
+        {
+            ServicesLoaded();
+            var player = app.ServerUrl + "/learning/player.html";
+            var reading = app.ServerUrl + "/learning/reading.html";
+            Assert.Equal(PluginResult.Status.Ok, app.Exec("LearningPlugin", "OpenWebPlayer", $"[\"{player}\"]").ResultStatus);
+            Assert.True(AppHost.WaitFor(() => ActivityStack.Top is WebPlayerView, TimeSpan.FromSeconds(10)));
+            try
+            {
+                Assert.True(Loads(ActivityStack.Top, player));
+
+                // What the content manager page does: it answers the player's request for index 0.
+                app.Exec("LearningPlayer", "ContentInfoRequestHandler", "[]", 0);
+                Assert.Equal(PluginResult.Status.Ok, app.Exec("LearningPlayer", "Setup", "[\"{\\\"margin_top\\\":48,\\\"total_index\\\":1,\\\"current_index\\\":0,\\\"content_manager\\\":true}\"]").ResultStatus);
+                Assert.True(AppHost.WaitFor(() => later.Values.Contains("{\"content_index\":0}"), TimeSpan.FromSeconds(10)));
+                var content = $"{{\\\"content_index\\\":0,\\\"web_activity\\\":{{\\\"url\\\":\\\"{reading}\\\"}}}}";
+                Assert.Equal(PluginResult.Status.Ok, app.Exec("LearningPlayer", "ContentInfo", $"[\"0\",\"{content}\"]").ResultStatus);
+
+                Assert.True(Loads(ActivityStack.Top, reading));
+            }
+            finally
+            {
+                BackToShelf();
+            }
+        }
+
+        [Fact]
+        public void AnExternalPageOpensInTheLinkScreenAndClosesFromIt()
+        {
+            ServicesLoaded();
+            var reading = app.ServerUrl + "/learning/reading.html";
+            Assert.Equal(PluginResult.Status.Ok, app.Exec("ShelfPlugin", "OpenUrl", $"[\"{reading}\",false]").ResultStatus);
+            Assert.True(AppHost.WaitFor(() => ActivityStack.Top is ExternalLinkView, TimeSpan.FromSeconds(10)));
+            try
+            {
+                Assert.True(Loads(ActivityStack.Top, reading));
+                app.Exec("ModalPlugin", "Close", "[]", 0);
+                Assert.True(AppHost.WaitFor(() => ActivityStack.Top is ShelfView, TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                BackToShelf();
+            }
+        }
+
+        /// <summary>
+        /// The preference a user types, applied by the start's step that reads it.
+        /// </summary>
+        private static async Task ApplyManualCommand(string command)
+        {
+            var preferences = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Application.Context);
+            var before = preferences.GetString(DeviceInfoCommon.ManualCommandKey, "");
+            preferences.Edit().PutString(DeviceInfoCommon.ManualCommandKey, command).Commit();
+            try
+            {
+                var start = ActivityStack.Activities.OfType<AppConfigView>().First().ViewModel;
+                await (Task)typeof(AppConfigViewModel).GetMethod("VerifyUserConfig", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(start, null);
+            }
+            finally
+            {
+                preferences.Edit().PutString(DeviceInfoCommon.ManualCommandKey, before).Commit();
+            }
+        }
+
+        [Fact]
+        public async Task TheManualCommandMovesAServiceUrl()
+        {
+            ServicesLoaded();
+            var urls = Mvx.IoCProvider.Resolve<IUrlService>();
+            var host = app.ServerUrl + "/learning";
+            var moved = app.ServerUrl + "/learning/reading.html";
+            await ApplyManualCommand("ApplicationHost|" + moved);
+            try
+            {
+                Assert.Equal(moved, app.Exec("LearningPlugin", "ApplicationHost", "[]").Message);
+                var page = app.Exec("LearningPlugin", "Request", "[\"ApplicationHost\"]");
+                Assert.Equal(PluginResult.Status.Ok, page.ResultStatus);
+                Assert.Contains("Leitura complementar", page.Message);
+            }
+            finally
+            {
+                await urls.Update(ServiceType.ApplicationHost, host, DownloadMethod.GET);
+            }
+        }
     }
 }
