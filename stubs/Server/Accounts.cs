@@ -23,17 +23,50 @@ namespace StandInServer
         /// The access levels the user holds (the editions' levels decide what the user may read).
         /// </summary>
         public List<string> Levels { get; set; } = new List<string>();
+
+        /// <summary>
+        /// The id of the user's institution (data/accounts/institutions.json), if any.
+        /// </summary>
+        public int? Institution { get; set; }
+
+        /// <summary>
+        /// The download credits the user has left.
+        /// </summary>
+        public int Credits { get; set; }
+    }
+
+    public class Institution
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Locale { get; set; }
+        public string Subdomain { get; set; }
+        public bool B2c { get; set; }
     }
 
     public static class Accounts
     {
         private static List<Account> users;
+        private static List<Institution> institutions;
+        private static readonly JsonSerializerOptions options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
         private static readonly ConcurrentDictionary<string, Account> tokens = new ConcurrentDictionary<string, Account>();
 
         public static IReadOnlyList<Account> Users(DataFolder data)
         {
-            return users ??= JsonSerializer.Deserialize<List<Account>>(File.ReadAllText(data.File(Path.Combine("accounts", "users.json"))),
-                new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+            return users ??= JsonSerializer.Deserialize<List<Account>>(File.ReadAllText(data.File(Path.Combine("accounts", "users.json"))), options);
+        }
+
+        public static IReadOnlyList<Institution> Institutions(DataFolder data)
+        {
+            return institutions ??= JsonSerializer.Deserialize<List<Institution>>(File.ReadAllText(data.File(Path.Combine("accounts", "institutions.json"))), options);
+        }
+
+        /// <summary>
+        /// The user with this login (case aside) and password; null for a wrong one.
+        /// </summary>
+        public static Account SignIn(DataFolder data, string login, string password)
+        {
+            return Users(data).FirstOrDefault(u => string.Equals(u.Login, login?.Trim(), StringComparison.OrdinalIgnoreCase) && u.Password == password);
         }
 
         /// <summary>

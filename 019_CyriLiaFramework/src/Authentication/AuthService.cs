@@ -898,7 +898,7 @@ namespace CyriLia.Framework.Authentication
             args.Type = DownloadType.InMemory;
             args.Callback = async (IDownloadResult result) =>
             {
-                int credits = GetUserCreditsCallback(result);
+                int credits = result.ResponseSuccess ? GetUserCreditsCallback(result) : activeUser.CreditsToDownload;
 
                 activeUser.CreditsToDownload = credits;
                 await activeUser.Update();
