@@ -91,7 +91,7 @@ namespace Library.Api
         /// Parameter instances come from the service container, so its registration for
         /// IDownloadParameter must exist before this is called.
         /// </summary>
-        public IDownloadParameter AddParameter(string name, object value, ParameterType type) {
+        public IDownloadParameter AddParameter(string name, object value, ParameterType type = ParameterType.GetOrPost) {
             IDownloadParameter parameter = LibraryApiService.InstanceService.Resolve<IDownloadParameter>();
             parameter.Name = name;
             parameter.Value = value;
@@ -100,8 +100,12 @@ namespace Library.Api
             return parameter;
         }
 
+        /// <summary>
+        /// The download manager hands the query of a path back this way, so it must be kept.
+        /// </summary>
         public IDownloadParameter AddParameter(IDownloadParameter parameter) {
-            return null;
+            Parameters.Add(parameter);
+            return parameter;
         }
 
         /// <summary>

@@ -222,8 +222,11 @@ namespace StandInServer
             var publication = Reachable(request).FirstOrDefault(p => (int)p["id"] == (int)group["publication_id"]);
             if (publication == null)
                 return null;
+            // The publication goes before its id: the app's group wrapper sets the id into it.
             var answer = group.DeepClone().AsObject();
+            answer.Remove("publication_id");
             answer["publication"] = Output(request, publication);
+            answer["publication_id"] = (int)group["publication_id"];
             return answer;
         }
 

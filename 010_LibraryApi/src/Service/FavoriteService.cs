@@ -132,7 +132,9 @@ namespace Library.Api.Service
             // Throws FormatException if the route segment is not an integer, so no removal is
             // attempted.
             var id = Int32.Parse(favoriteId);
-            await favoriteServices.RemoveFavoritePage(id).ConfigureAwait(false);
+            // The route names the favourite by its id (the listing's "id"); RemoveFavoritePage(int)
+            // would take it for a page-set id.
+            await favoriteServices.RemoveFavoritePage(await favoriteServices.FavoritesPage(id).ConfigureAwait(false)).ConfigureAwait(false);
             return "";
         }
     }
