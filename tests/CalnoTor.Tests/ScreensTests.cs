@@ -1,17 +1,26 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Widget;
+using CyriLia.Framework.Authentication;
 using CyriLia.Framework.Components.Modal;
+using CyriLia.Framework.Manager.Learning;
+using CyriLia.Framework.Manager.Learning.ActivitiesType;
 using CyriLia.Framework.Manager.Views;
+using CyriLia.Framework.Model;
 using CyriLia.Framework.Net;
 using CyriLia.Framework.Utilities;
 using CyriLia.Framework.ViewModels;
 using CyriLia.Framework.Views;
+using IXVELIOMenuStandard.SharedUtilities;
 using MvvmCross;
+using Newtonsoft.Json.Linq;
 using Org.Apache.Cordova;
 using Org.Apache.Cordova.Engine;
 using Xunit;
@@ -49,6 +58,25 @@ namespace CalnoTor.Tests
 
         private static bool Loads(Activity activity, string url) =>
             AppHost.WaitFor(() => AppHost.WebViews(activity.Window.DecorView).SelectMany(w => w.Requests).Contains("url:" + url), TimeSpan.FromSeconds(10));
+
+        private void SignIn(string login, string password) =>
+            Assert.Equal(PluginResult.Status.Ok, app.Exec("PaywallPlugin", "Authenticate", new JArray(login, password).ToString()).ResultStatus);
+
+        private void SignOut() => Assert.Equal(PluginResult.Status.Ok, app.Exec("PaywallPlugin", "Logout", "[]").ResultStatus);
+
+        private PluginResult SendAnswer(object answer) =>
+            app.Exec("LearningPlugin", "SendAnswer", new JArray(JObject.FromObject(answer).ToString()).ToString());
+
+        /// <summary>
+        /// The answers the server keeps for the signed-in user, as it lists them.
+        /// </summary>
+        private async Task<List<Dictionary<string, string>>> AnswersOnServer()
+        {
+            var level = await Mvx.IoCProvider.Resolve<IAuthService>().ActiveLevel();
+            using var client = new HttpClient();
+            client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "Token token=" + level.Token);
+            return JArray.Parse(await client.GetStringAsync(app.ServerUrl + "/learning/answers")).ToObject<List<Dictionary<string, string>>>();
+        }
 
         /// <summary>
         /// Closes the screens opened above the shelf.
@@ -202,6 +230,92 @@ namespace CalnoTor.Tests
             finally
             {
                 await urls.Update(ServiceType.ApplicationHost, host, DownloadMethod.GET);
+            }
+        }
+
+        [Fact]
+        public async Task AnOfferIsListedRegisteredDownloadedPlayedAndAnswered()
+        {
+            ServicesLoaded();
+            SignIn("ana@example.org", "ana-secret");
+            try
+            {
+                var offers = JObject.Parse(app.Exec("LearningPlugin", "RemoteOffers", "[]").Message);
+                Assert.Equal(new[] { 301, 302 }, offers["content"].Select(o => (int)o["id"]));
+
+                Assert.Equal(PluginResult.Status.Ok, app.Exec("LearningPlugin", "RegisterOffer", "[\"301\"]").ResultStatus);
+                AlertDialog prompt = null;
+                Assert.True(AppHost.WaitFor(() => (prompt = Dialog.Showing.OfType<AlertDialog>().LastOrDefault(d => d.Title == UiMessages.TitleDownloadAllActivities)) != null, TimeSpan.FromSeconds(10)));
+                AppHost.OnMain(() => prompt.Press(DialogButtonType.Positive));
+                var activity = await Mvx.IoCProvider.Resolve<ILearningContentService>().Activity(601, false);
+                var page = Path.Combine(await Mvx.IoCProvider.Resolve<ILearningService>().ActivityLocalPath(activity), "index.html");
+                Assert.True(AppHost.WaitFor(() => File.Exists(page), TimeSpan.FromSeconds(10)));
+
+                Assert.Equal(PluginResult.Status.Ok, app.Exec("LearningPlugin", "OpenPlayer", "[\"301\"]").ResultStatus);
+                Assert.True(AppHost.WaitFor(() => ActivityStack.Top is LearningPlayerView, TimeSpan.FromSeconds(10)));
+                Assert.True(Loads(ActivityStack.Top, "file://" + page));
+                Assert.Equal(601, Mvx.IoCProvider.Resolve<ILearningService>().ActiveActivity().ServerId);
+
+                Assert.Equal(PluginResult.Status.Ok, SendAnswer(new { activityId = 601, question = 1, answer = "B" }).ResultStatus);
+                Assert.True(AppHost.WaitFor(() => AnswersOnServer().Result.Any(a => a["activityId"] == "601" && a["answer"] == "B"), TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                BackToShelf();
+                SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task OffersAreParsedFromTheServersAnswer()
+        {
+            ServicesLoaded();
+            SignIn("ana@example.org", "ana-secret");
+            try
+            {
+                var answer = JObject.Parse(app.Exec("LearningPlugin", "RemoteOffers", new JArray("{\"search\":\"leitura\"}").ToString()).Message);
+                Assert.Equal(1, (int)answer["totalElements"]);
+                Assert.Equal("Leitura e interpretação", (string)answer["content"].Single()["offerName"]);
+
+                var content = Mvx.IoCProvider.Resolve<ILearningContentService>();
+                var offer = await content.Offer(301, false);
+                Assert.Contains(await content.LocalOffers(), o => o.ServerId == 301);
+                var activities = new List<IActivityModel>();
+                await content.ExtractModels(new List<IOfferModel> { offer }, null, null, activities);
+                Assert.Equal(new[] { 601, 602 }, activities.Select(a => a.ServerId));
+                Assert.All(activities, a => Assert.Equal(301, a.OfferServerId));
+                Assert.Equal(new[] { ActivityType.HtmlContent, ActivityType.Link }, activities.Select(a => a.Type));
+                var zip = await ActivityIxvelioWebContent.Create(activities[0].JsonProperties);
+                Assert.Equal(app.ServerUrl + "/learning/activities/601/content.zip", zip.ZipContent);
+                Assert.Equal(app.ServerUrl + "/learning/reading.html", (await ActivityIxvelioLink.Create(activities[1].JsonProperties)).Url);
+            }
+            finally
+            {
+                SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task AnAnswerGivenOfflineIsQueuedAndSentOnceOnline()
+        {
+            ServicesLoaded();
+            SignIn("ana@example.org", "ana-secret");
+            try
+            {
+                Android.Net.ConnectivityManager.Connected = false;
+                Assert.Equal(PluginResult.Status.Ok, SendAnswer(new { activityId = 603, answer = "offline" }).ResultStatus);
+                await Task.Delay(1000);
+                Assert.DoesNotContain(await AnswersOnServer(), a => a["answer"] == "offline");
+
+                Android.Net.ConnectivityManager.Connected = true;
+                Assert.Equal(PluginResult.Status.Ok, SendAnswer(new { activityId = 603, answer = "online" }).ResultStatus);
+                Assert.True(AppHost.WaitFor(() => AnswersOnServer().Result.Count(a => a["activityId"] == "603") == 2, TimeSpan.FromSeconds(10)));
+                Assert.Equal(new[] { "offline", "online" }, (await AnswersOnServer()).Where(a => a["activityId"] == "603").Select(a => a["answer"]));
+            }
+            finally
+            {
+                Android.Net.ConnectivityManager.Connected = true;
+                SignOut();
             }
         }
     }
