@@ -6,6 +6,9 @@
 // result. At the end of the input it waits until the app has been quiet for a few seconds, then stops.
 // With --server <address> it first does what a user does in the preferences: it sets the manual
 // command that points the app at another server.
+// --command <Name|Value> sets any other manual command the same way. A line "am start <name>" starts
+// one of the app's activities the way the system does for an intent (Android's "am start"): <name>
+// is an action an activity declares in its [IntentFilter], or the activity's class name.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,6 +41,10 @@ namespace CalnoTor.Example
             if (server >= 0 && server + 1 < args.Length)
                 Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(application).Edit()
                     .PutString(CyriLia.Framework.Utilities.DeviceInfoCommon.ManualCommandKey, "IXVELIOLibraryDomain|" + args[server + 1]).Commit();
+            var command = Array.IndexOf(args, "--command");
+            if (command >= 0 && command + 1 < args.Length)
+                Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(application).Edit()
+                    .PutString(CyriLia.Framework.Utilities.DeviceInfoCommon.ManualCommandKey, args[command + 1]).Commit();
             application.OnCreate();
 
             ActivityStack.Changed += (sender, e) => Print($"[host] on top: {ActivityStack.Top?.GetType().Name ?? "nothing"}");
@@ -64,6 +71,8 @@ namespace CalnoTor.Example
         {
             foreach (var dialog in Dialog.Showing.OfType<AlertDialog>().Where(d => seen.Add(d)))
                 Print($"[host] dialog: {dialog.Title} | {dialog.Message}");
+            foreach (var intent in ActivityStack.ExternalIntents.Where(i => seen.Add(i)))
+                Print($"[host] intent for another app: {intent.Action} {intent.Data}");
             foreach (var webView in WebViews(ActivityStack.Top?.Window?.DecorView))
                 foreach (var request in webView.Requests.Where(r => r.StartsWith("url:") && seen.Add((webView, r))))
                     Print($"[host] web view loads {request.Substring(4)}");
@@ -97,13 +106,45 @@ namespace CalnoTor.Example
                 var done = new ManualResetEventSlim();
                 new Handler(Looper.MainLooper).Post(() =>
                 {
-                    Exec(parts[0], parts[1], arguments);
+                    if (parts[0] == "am" && parts[1] == "start")
+                        Start(arguments);
+                    else
+                        Exec(parts[0], parts[1], arguments);
                     done.Set();
                 });
                 done.Wait();
             }
             inputEnded = true;
             lastActivity = DateTime.Now;
+        }
+
+        /// <summary>
+        /// What the system does for an intent naming one of the app's activities, by an action of its
+        /// [IntentFilter] or by its class name.
+        /// </summary>
+        private static void Start(string name)
+        {
+            var type = typeof(CalnoTor.MainApplication).Assembly.GetTypes().Where(t => typeof(Activity).IsAssignableFrom(t))
+                .FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(name)) || t.Name == name || t.FullName == name);
+            if (type == null)
+            {
+                Print($"[host] no activity for {name}");
+                return;
+            }
+            Print($"[host] am start {name}");
+            var activity = ActivityStack.Launch(type, new Android.Content.Intent(name));
+            new Handler(Looper.MainLooper).PostDelayed(() =>
+                Print($"[host] {type.Name} shows: " + string.Join(" | ", Texts(activity.Window?.DecorView).Where(t => t != ""))), 1000);
+        }
+
+        private static IEnumerable<string> Texts(View view)
+        {
+            if (view is Android.Widget.TextView text)
+                yield return text.Text;
+            if (view is ViewGroup group)
+                for (var i = 0; i < group.ChildCount; i++)
+                    foreach (var child in Texts(group.GetChildAt(i)))
+                        yield return child;
         }
 
         /// <summary>
