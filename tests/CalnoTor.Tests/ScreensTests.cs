@@ -288,6 +288,12 @@ namespace CalnoTor.Tests
                 var zip = await ActivityIxvelioWebContent.Create(activities[0].JsonProperties);
                 Assert.Equal(app.ServerUrl + "/learning/activities/601/content.zip", zip.ZipContent);
                 Assert.Equal(app.ServerUrl + "/learning/reading.html", (await ActivityIxvelioLink.Create(activities[1].JsonProperties)).Url);
+
+                // One offer brought up to date replaces its stored tree with the server's.
+                Assert.Equal(PluginResult.Status.Ok, app.Exec("LearningPlugin", "ResolveOffer", "[\"301\"]").ResultStatus);
+                activities.Clear();
+                await content.ExtractModels(new List<IOfferModel> { await content.Offer(301, false) }, null, null, activities);
+                Assert.Equal(new[] { 601, 602 }, activities.Select(a => a.ServerId));
             }
             finally
             {

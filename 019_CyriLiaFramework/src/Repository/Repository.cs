@@ -334,7 +334,7 @@ namespace CyriLia.Framework.Repository
                 return false;
 
             if (recursive)
-                connection.InsertOrReplaceWithChildren(instance, true);
+                connection.InsertWithChildren(instance, true);
             else
                 connection.Insert(instance);
 
