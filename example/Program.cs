@@ -132,7 +132,8 @@ namespace CalnoTor.Example
                 return;
             }
             Print($"[host] am start {name}");
-            var activity = ActivityStack.Launch(type, new Android.Content.Intent(name));
+            var byAction = type.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(name));
+            var activity = ActivityStack.Launch(type, byAction ? new Android.Content.Intent(name) : null);
             new Handler(Looper.MainLooper).PostDelayed(() =>
                 Print($"[host] {type.Name} shows: " + string.Join(" | ", Texts(activity.Window?.DecorView).Where(t => t != ""))), 1000);
         }
