@@ -231,6 +231,7 @@ namespace CyriLia.Framework
                     LoadingOverlay.AnimateOutAndRemoveFromSuperview();
                     LoadingOverlay = null;
                     break;
+                case SystemMessageType.ShowForChoice:
                 case SystemMessageType.ShowComponent:
                     // check if container activity is available
                     if (IxvelioApplication.CurrentActivity != this)

@@ -69,14 +69,14 @@ namespace IXVELIOMenuStandard.Droid.Fragments
             // This runs while the container width is still 0, so the grid starts with one column.
             UpdateGridLayout();
 
-            // For any content type other than Pdf or Epub, this list stays empty and Update still
+            // For any content type other than Pdf, Ixvelio or Epub, this list stays empty and Update still
             // runs with no items.
             var data = new List<IHighlightBaseModel>();
 
             IEditionModel edition = await DataUtilities.ActiveEdition();
             // PDF and EPUB highlights come from separate loaders, and both are merged as
             // IHighlightBaseModel.
-            if (edition.ContentType == CyriLia.Framework.Utilities.Enum.ContentType.Pdf)
+            if (edition.ContentType == CyriLia.Framework.Utilities.Enum.ContentType.Pdf || edition.ContentType == CyriLia.Framework.Utilities.Enum.ContentType.Ixvelio)
             {
                 List<IHighlightPdfModel> pdf = await DataUtilities.EditionHighlights(edition);
                 data.AddRange(pdf);

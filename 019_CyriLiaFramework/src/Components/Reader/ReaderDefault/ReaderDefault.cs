@@ -267,7 +267,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
                 return;
 
             // Data[0] is the PageSetId. The optional data[1] sets animation and defaults to false.
-            if (message.Type == IXVELIOMessageType.ReaderFindAndShowPageId) {
+            if (message.Type == IXVELIOMessageType.ReaderFindAndShowPageId || message.Type == IXVELIOMessageType.PageSetNavigation) {
                 int pageId = Convert.ToInt32(data[0]);
                 bool animated = false;
                 if (data.Length > 1)
@@ -432,6 +432,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
             if (groupView != CurrentGroupView)
                 return;
 
+            IxvelioMessageInteraction.Create(IXVELIOMessageType.VisiblePages, model).Send();
             await UpdateSupportedOrientation(model);
             await EditionService.RegisterPageRead(model);
         }
