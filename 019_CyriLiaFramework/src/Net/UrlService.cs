@@ -184,10 +184,10 @@ namespace CyriLia.Framework.Net
             {
                 // The first pattern also allows dots, so keys like ":a.b" are replaced whole
                 // before the simpler pattern runs.
-                var pattern = @"(\:[a-z.A-Z]+\d*)+";
+                var pattern = @"(\:[a-z._A-Z]+\d*)+";
                 url = await ApplyRegex(pattern, url);
 
-                pattern = @"(\:[a-zA-Z]+\d*)+";
+                pattern = @"(\:[a-z_A-Z]+\d*)+";
                 url = await ApplyRegex(pattern, url);
 
                 return url;

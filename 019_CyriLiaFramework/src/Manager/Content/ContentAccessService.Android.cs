@@ -416,12 +416,13 @@ namespace CyriLia.Framework.Manager.Content
                 return null;
             }
 
-            // With no level given and no one signed in, the lookup uses credential id 0.
+            // With no level given and no one signed in, the lookup uses the Everyone level, under
+            // which AuthorizeAccess stores a guest's records.
             var credentialId = 0;
             var contentId = editionId?.ToString();
             if (credentialLevelId == null)
             {
-                var activeLevel = await authService.ActiveLevel().ConfigureAwait(false);
+                var activeLevel = await authService.ActiveLevel().ConfigureAwait(false) ?? await authService.EveryoneLevel().ConfigureAwait(false);
                 if (activeLevel != null)
                 {
                     credentialId = activeLevel.Id;

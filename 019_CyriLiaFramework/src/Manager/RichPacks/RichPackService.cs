@@ -234,7 +234,7 @@ namespace CyriLia.Framework.Manager.RichPacks
                 // 0 doubles as "not read yet", so a configured value of 0 makes this reread the
                 // setting on every call and the queue limit always reached.
                 if (_downloadQueueMaxSize == 0)
-                    _downloadQueueMaxSize = AppSettings.Get<int>(ConfigType.DownloadQueueMaxime);
+                    _downloadQueueMaxSize = AppSettings.Get<int>(ConfigType.MAX_RICH_DOWNLOADS);
 
                 return _downloadQueueMaxSize;
             }

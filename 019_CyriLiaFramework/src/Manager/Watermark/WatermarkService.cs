@@ -119,7 +119,7 @@ namespace CyriLia.Framework.Manager.Watermark
             var watermark = await ActiveWatermark(model);
             if (watermark == null) return false;
 
-            if (model is WatermarkModel legacy && legacy.Passphrase != legacy.ComputePassphrase()) return false;
+            if (watermark is WatermarkModel legacy && legacy.Passphrase != legacy.ComputePassphrase()) return false;
             if (string.IsNullOrEmpty(watermark.WatermarkPortrait) && string.IsNullOrEmpty(watermark.WatermarkLandscape)) return true;
 
             var path = await ImageLocalPath(watermark, InterfaceOrientation.Portrait);
