@@ -1,14 +1,16 @@
-// Stand-in back end: the editions. The catalogue (data/editions/editions.json) and its category tree
-// (data/editions/categories.json) are listed per area, filtered, searched and paged as asked:
-//   public - the editions anyone may read (public access);
-//   user   - the signed-in user's editions: those whose level the user holds;
-//   store  - the user's editions that are sold in the store.
-// The app records every edition of the user and store lists as one the user may read, so those two
-// lists never hold an edition the user has no level for. Each edition keeps its files in its own folder
-// data/editions/<folder>: structure.xml (the edition structure the app parses; its type says rich pack,
-// EPUB or PDF), cover.png, and files/ (served under the structure's baseUri: a folder files/<name> goes
-// out zipped as <name>.zip, any other file as it is). An edition with a level is served only to a user
-// holding that level, or against a download token the server issued for it to such a user.
+// Stand-in back end: the editions the shelf lists, downloads and opens. The catalogue is the server's
+// one list of publications (data/libraryapi/publications.json, with its categories), listed per area,
+// filtered, searched and paged as asked:
+//   public - the catalogue open to all (no access level);
+//   user   - what the signed-in user may read (public access, or one of the user's levels);
+//   store  - the sold editions (a product id) the signed-in user may read.
+// The app records every edition of the user and store lists as one the user may read, so those lists
+// never hold an edition the user has no level for. The content of a publication is kept in
+// data/editions/<id>: structure.xml (the edition structure the app parses; its editionType says rich
+// pack or EPUB) and files/ (served under the structure's baseUri: a folder files/<name> goes out
+// zipped as <name>.zip, any other file as it is). A publication without that folder is listed but has
+// no structure. Content of an edition the user may not read is refused, unless the request brings a
+// download token the server issued for it to a user who may.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -27,27 +29,21 @@ namespace StandInServer
     public class EditionEntry
     {
         public int Id { get; set; }
-
-        /// <summary>
-        /// The id of the edition's structure (the root id of structure.xml).
-        /// </summary>
-        public int StructureId { get; set; }
-
-        public string Folder { get; set; }
         public string Title { get; set; }
         public string Author { get; set; }
         public string Isbn { get; set; }
         public bool PublicAccess { get; set; }
 
         /// <summary>
-        /// The access level a user must hold to read the edition; null for a public one.
+        /// The access levels that may read the edition (any one of them); none for an open one.
         /// </summary>
-        public string Level { get; set; }
+        public List<string> Levels { get; set; } = new List<string>();
 
-        public bool Store { get; set; }
         public string ProductId { get; set; }
         public List<int> Categories { get; set; } = new List<int>();
         public int Position { get; set; }
+        public int NumberOfPages { get; set; }
+        public int PublicationYear { get; set; }
         public string PublishedAt { get; set; }
         public string UpdatedAt { get; set; }
     }
@@ -67,27 +63,27 @@ namespace StandInServer
             app.MapMethods("/editions/{area}", methods, async (HttpContext context, string area) =>
                 await Listing(context, data, area, (e, values) => true));
 
-            // in=metadata matches title, author and ISBN; in=content also the page titles of the
-            // structure.
+            // in=metadata matches title, author, ISBN and category names; in=content also the page
+            // titles of the structure.
             app.MapMethods("/editions/{area}/search", methods, async (HttpContext context, string area) =>
                 await Listing(context, data, area, (e, values) =>
                 {
                     var words = (Value(values, "q") ?? Value(values, "query") ?? Value(values, "term") ?? "").ToLowerInvariant()
                         .Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    var text = $"{e.Title} {e.Author} {e.Isbn}";
+                    var text = string.Join(" ", new[] { e.Title, e.Author, e.Isbn }
+                        .Concat(Categories(data).Where(c => e.Categories.Contains((int)c["id"])).Select(c => (string)c["name"])));
                     if (Value(values, "in") == "content")
-                        text += " " + string.Join(" ", Structure(data, e).Descendants("pageSet").Select(s => (string)s.Attribute("title")));
+                        text += " " + string.Join(" ", Structure(data, e)?.Descendants("pageSet").Select(s => (string)s.Attribute("title")) ?? new string[0]);
                     text = text.ToLowerInvariant();
                     return words.Length > 0 && words.All(text.Contains);
                 }));
 
-            app.MapMethods("/editions/{area}/oldest", methods, async (HttpContext context, string area) =>
+            app.MapMethods("/editions/{area}/oldest", methods, (HttpContext context, string area) =>
             {
                 var (visible, refusal) = Visible(context, data, area);
                 if (refusal != null)
                     return refusal;
                 var oldest = visible.OrderBy(e => e.PublishedAt, StringComparer.Ordinal).FirstOrDefault();
-                await Task.CompletedTask;
                 return oldest == null ? Results.NotFound() : Json(Wrapper(context, data, oldest));
             });
 
@@ -110,7 +106,21 @@ namespace StandInServer
                 if (refusal != null)
                     return refusal;
                 var used = visible.SelectMany(e => e.Categories).ToHashSet();
-                return Json(CategoryTree(Categories(data), used));
+                var list = new JsonArray();
+                var position = 0;
+                foreach (var category in Categories(data))
+                {
+                    position++;
+                    if (used.Contains((int)category["id"]))
+                        list.Add(new JsonObject
+                        {
+                            ["id"] = (int)category["id"],
+                            ["name"] = (string)category["name"],
+                            ["position"] = position,
+                            ["parent_id"] = 0,
+                        });
+                }
+                return Json(list);
             });
 
             // A download token for one edition, to a user who may read it: {token, expireAt}.
@@ -137,20 +147,16 @@ namespace StandInServer
                     return Results.NotFound();
                 if (!Allowed(context.Request, edition, Value(values, "token")))
                     return Results.StatusCode(403);
-                var document = new XDocument(Structure(data, edition));
+                var structure = Structure(data, edition);
+                if (structure == null)
+                    return Results.NotFound();
+                var document = new XDocument(structure);
                 var files = $"{Root(context)}/editions/{edition.Id}/files";
                 document.Root.SetAttributeValue("baseUri", files);
                 foreach (var attribute in document.Descendants().Attributes().Where(a => a.Name == "thumb" || a.Name == "epubFile"))
                     if (!attribute.Value.Contains("://"))
                         attribute.Value = files + "/" + attribute.Value;
                 return Results.Text(document.ToString(), "application/xml");
-            });
-
-            app.MapGet("/editions/{id:int}/cover.png", (int id) =>
-            {
-                var edition = Catalogue(data).FirstOrDefault(e => e.Id == id);
-                var file = edition == null ? null : Path.Combine(Folder(data, edition), "cover.png");
-                return file != null && File.Exists(file) ? Results.File(file, "image/png") : Results.NotFound();
             });
 
             app.MapGet("/editions/{id:int}/files/{*path}", (HttpContext context, int id, string path) =>
@@ -184,8 +190,8 @@ namespace StandInServer
 
         /// <summary>
         /// The editions of an area the request's user sees, filtered (category_id or category,
-        /// author, and the given match), ordered (order=title or recent, else by position) and paged
-        /// (page from 1, per_page), as the app's edition list: a JSON array.
+        /// author, and the given match), ordered (order=title or recent, else as in the catalogue)
+        /// and paged (page from 1, per_page), as the app's edition list: a JSON array.
         /// </summary>
         private static async Task<IResult> Listing(HttpContext context, DataFolder data, string area, Func<EditionEntry, Dictionary<string, string>, bool> match)
         {
@@ -194,14 +200,14 @@ namespace StandInServer
                 return refusal;
             var values = await Values(context.Request);
 
-            var category = Int(Value(values, "category_id") ?? Value(values, "category"), 0);
-            if ((Value(values, "category_id") ?? Value(values, "category")) != null && category == 0)
+            var asked = Value(values, "category_id") ?? Value(values, "category");
+            var category = Int(asked, 0);
+            if (asked != null && category == 0)
                 return Results.BadRequest();
-            var withParent = ParentsOf(Categories(data));
             var author = Value(values, "author")?.ToLowerInvariant();
 
             var found = visible
-                .Where(e => category == 0 || e.Categories.Any(c => c == category || withParent.TryGetValue(c, out var parent) && parent == category))
+                .Where(e => category == 0 || e.Categories.Contains(category))
                 .Where(e => author == null || (e.Author ?? "").ToLowerInvariant().Contains(author))
                 .Where(e => match(e, values));
             found = Value(values, "order") switch
@@ -232,21 +238,22 @@ namespace StandInServer
                 return (null, Results.Unauthorized());
             var visible = Catalogue(data).Where(e => area switch
             {
-                "public" => e.PublicAccess,
-                "user" => e.Level != null && MayRead(user, e),
-                _ => e.Store && MayRead(user, e),
+                "public" => e.Levels.Count == 0,
+                "user" => MayRead(user, e),
+                _ => e.ProductId != null && MayRead(user, e),
             });
             return (visible.ToList(), null);
         }
 
         private static bool MayRead(Account user, EditionEntry edition)
         {
-            return edition.PublicAccess || edition.Level != null && user?.Levels?.Contains(edition.Level) == true;
+            return edition.PublicAccess || user != null && edition.Levels.Intersect(user.Levels).Any();
         }
 
         /// <summary>
-        /// Whether the request may have the edition's content: the edition is public, the signed-in
-        /// user may read it, or the request brings an unexpired download token issued for it.
+        /// Whether the request may have the edition's content: the signed-in user (or anyone, for a
+        /// public edition) may read it, or the request brings an unexpired download token issued for
+        /// it.
         /// </summary>
         private static bool Allowed(HttpRequest request, EditionEntry edition, string token)
         {
@@ -256,23 +263,23 @@ namespace StandInServer
         }
 
         /// <summary>
-        /// An edition as the app's list parser (WrapperEdition) reads it.
+        /// An edition as the app's list parser (WrapperEdition) reads it; the structure id comes from
+        /// its structure when it has one.
         /// </summary>
         private static JsonObject Wrapper(HttpContext context, DataFolder data, EditionEntry edition)
         {
-            var root = Root(context);
             return new JsonObject
             {
                 ["id"] = edition.Id,
                 ["position"] = edition.Position,
-                ["sunflower_id"] = edition.StructureId,
+                ["sunflower_id"] = Int((string)Structure(data, edition)?.Attribute("id"), 0),
                 ["title"] = edition.Title,
                 ["author"] = edition.Author,
                 ["isbn"] = edition.Isbn,
-                ["number_of_pages"] = Structure(data, edition).Descendants("pageSet").Count(),
-                ["thumb_url"] = $"{root}/editions/{edition.Id}/cover.png",
+                ["number_of_pages"] = edition.NumberOfPages,
+                ["thumb_url"] = $"{Root(context)}/library/thumbs/{edition.Id}.svg",
                 ["published_at"] = edition.PublishedAt,
-                ["publication_year"] = Int(edition.PublishedAt?.Split('-')[0], 0),
+                ["publication_year"] = edition.PublicationYear,
                 ["updated_at"] = edition.UpdatedAt,
                 ["public_access"] = edition.PublicAccess,
                 ["android_product_id"] = edition.ProductId,
@@ -280,52 +287,32 @@ namespace StandInServer
             };
         }
 
-        /// <summary>
-        /// The categories in use (directly or through a subcategory) as the app's category parser
-        /// reads them.
-        /// </summary>
-        private static JsonArray CategoryTree(JsonArray nodes, HashSet<int> used, int parent = 0)
-        {
-            var result = new JsonArray();
-            foreach (var node in nodes)
-            {
-                var id = (int)node["id"];
-                var children = CategoryTree(node["subcategories"]?.AsArray() ?? new JsonArray(), used, id);
-                if (!used.Contains(id) && children.Count == 0)
-                    continue;
-                result.Add(new JsonObject
-                {
-                    ["id"] = id,
-                    ["name"] = (string)node["name"],
-                    ["slug"] = (string)node["slug"],
-                    ["position"] = (int)node["position"],
-                    ["parent_id"] = parent,
-                    ["subcategories"] = children,
-                });
-            }
-            return result;
-        }
-
-        private static Dictionary<int, int> ParentsOf(JsonArray nodes, int parent = 0, Dictionary<int, int> map = null)
-        {
-            map ??= new Dictionary<int, int>();
-            foreach (var node in nodes)
-            {
-                map[(int)node["id"]] = parent;
-                ParentsOf(node["subcategories"]?.AsArray() ?? new JsonArray(), (int)node["id"], map);
-            }
-            return map;
-        }
-
         private static List<EditionEntry> Catalogue(DataFolder data)
         {
-            return catalogue ??= JsonSerializer.Deserialize<List<EditionEntry>>(File.ReadAllText(data.File(Path.Combine("editions", "editions.json"))),
-                new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+            if (catalogue != null)
+                return catalogue;
+            var position = 0;
+            return catalogue = JsonNode.Parse(File.ReadAllText(data.File(Path.Combine("libraryapi", "publications.json")))).AsArray().Select(p => new EditionEntry
+            {
+                Id = (int)p["id"],
+                Title = (string)p["title"],
+                Author = (string)p["author"],
+                Isbn = (string)p["isbn"],
+                PublicAccess = (bool?)p["public_access"] ?? false,
+                Levels = p["levels"]?.AsArray().Select(l => (string)l).ToList() ?? new List<string>(),
+                ProductId = (string)p["android_product_id"],
+                Categories = p["category_ids"]?.AsArray().Select(c => (int)c).ToList() ?? new List<int>(),
+                Position = ++position,
+                NumberOfPages = (int?)p["number_of_pages"] ?? 0,
+                PublicationYear = (int?)p["publication_year"] ?? 0,
+                PublishedAt = (string)p["published_at"],
+                UpdatedAt = (string)p["updated_at"],
+            }).ToList();
         }
 
         private static JsonArray Categories(DataFolder data)
         {
-            return categories ??= JsonNode.Parse(File.ReadAllText(data.File(Path.Combine("editions", "categories.json")))).AsArray();
+            return categories ??= JsonNode.Parse(File.ReadAllText(data.File(Path.Combine("libraryapi", "categories.json")))).AsArray();
         }
 
         private static EditionEntry Find(DataFolder data, string id)
@@ -334,11 +321,15 @@ namespace StandInServer
             return Catalogue(data).FirstOrDefault(e => e.Id == number);
         }
 
-        private static string Folder(DataFolder data, EditionEntry edition) => data.File(Path.Combine("editions", edition.Folder));
+        private static string Folder(DataFolder data, EditionEntry edition) => data.File(Path.Combine("editions", edition.Id.ToString()));
 
+        /// <summary>
+        /// The root of the edition's structure.xml; null when the edition has no content here.
+        /// </summary>
         private static XElement Structure(DataFolder data, EditionEntry edition)
         {
-            return XDocument.Load(Path.Combine(Folder(data, edition), "structure.xml")).Root;
+            var file = Path.Combine(Folder(data, edition), "structure.xml");
+            return File.Exists(file) ? XDocument.Load(file).Root : null;
         }
 
         private static byte[] Zip(string folder)

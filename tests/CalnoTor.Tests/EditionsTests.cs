@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using CyriLia.Framework.Authentication;
 using CyriLia.Framework.Manager.Content;
 using CyriLia.Framework.Manager.Edition;
 using CyriLia.Framework.Manager.RichPacks;
@@ -20,7 +21,7 @@ namespace CalnoTor.Tests
 {
     /// <summary>
     /// Editions (issue 8): the shelf lists, downloads and deletes editions, against the stand-in
-    /// server's public edition 101 (three page sets in two sections) and edition 102 (readers only).
+    /// server's public edition 101 (three page sets in two sections) and edition 102 (level readers).
     /// Each test starts and ends with edition 101 off the disk.
     /// </summary>
     [Collection("app")]
@@ -41,16 +42,17 @@ namespace CalnoTor.Tests
         public async Task ShelfListsSearchesDownloadsAndDeletesAnEditionAndRefusesOneTheUserMayNotRead()
         {
             var listed = JObject.Parse(app.Exec("ShelfPlugin", "GetPublicEditions", "[{\"page\":1}]").Message)["editions"];
-            Assert.Equal(new[] { 101 }, listed.Select(e => (int)e["id"]));
-            var found = JArray.Parse(app.Exec("ShelfPlugin", "SearchInPublicEditions", "[{\"q\":\"barco\"}]").Message);
+            Assert.Contains(101, listed.Select(e => (int)e["id"]));
+            Assert.DoesNotContain(102, listed.Select(e => (int)e["id"]));
+            var novels = JObject.Parse(app.Exec("ShelfPlugin", "GetPublicEditionsByCategory", "[\"Novels\",1]").Message)["editions"];
+            Assert.Equal(new[] { 101 }, novels.Select(e => (int)e["id"]));
+            var found = JArray.Parse(app.Exec("ShelfPlugin", "SearchInPublicEditions", "[{\"q\":\"washerwomen\"}]").Message);
             Assert.Equal(new[] { 101 }, found.Select(e => (int)e["id"]));
-            var poetry = JObject.Parse(app.Exec("ShelfPlugin", "GetPublicEditionsByCategory", "[\"Poesia\",1]").Message)["editions"];
-            Assert.Equal(new[] { 101 }, poetry.Select(e => (int)e["id"]));
             Off(101);
 
             Assert.Equal(PluginResult.Status.Ok, app.Exec("ShelfPlugin", "DownloadEdition", "[\"101\"]").ResultStatus);
             Assert.True(AppHost.WaitFor(() => SectionProgress().All(s => (int)s["downloaded_progress"] == 100), TimeSpan.FromSeconds(30)));
-            Assert.Equal(new[] { "Abertura", "A viagem" }, SectionProgress().Select(s => (string)s["name"]));
+            Assert.Equal(new[] { "Opening", "The courtyard" }, SectionProgress().Select(s => (string)s["name"]));
             var edition = JObject.Parse(app.Exec("ShelfPlugin", "GetLocalEdition", "[\"101\"]").Message)["editionList"];
             Assert.Equal(100, (int)edition["progress"]);
             var pages = await (await Editions.GetEdition(101)).Pages();
@@ -94,7 +96,7 @@ namespace CalnoTor.Tests
             Assert.Equal(ContentMode.ScaleToFill, boat.ContentMode);
             var link = Assert.IsType<Tap>(Assert.Single(boat.Taps));
             Assert.Equal(TapEventType.Link, link.Type);
-            Assert.Equal("https://example.org/a-lua-e-o-mar", link.Uri);
+            Assert.Equal("https://example.org/the-tenement", link.Uri);
             var frame = Assert.IsType<View>(Assert.Single(packs[2].PageList[0].Subs));
             Assert.Equal(ContentMode.Center, Assert.IsType<Image>(Assert.Single(frame.Childs)).ContentMode);
             Off(101);
@@ -110,7 +112,7 @@ namespace CalnoTor.Tests
             int Fetched(string pack) => app.Requests.Count(r => r.StartsWith($"GET /editions/101/files/{pack}.zip?token="));
             var before = names.ToDictionary(n => n, Fetched);
 
-            await Packs.Download(edition, new[] { "Abertura" }.ToList());
+            await Packs.Download(edition, new[] { "Opening" }.ToList());
             Assert.True(AppHost.WaitFor(() => edition.TotalDownloadedPages().Result == 1, TimeSpan.FromSeconds(30)));
             try
             {
@@ -136,25 +138,33 @@ namespace CalnoTor.Tests
         public async Task PrivateEditionIsRefusedToAUserWithNoLevelForIt()
         {
             var access = Mvx.IoCProvider.Resolve<IContentAccessService>();
-            var edition = await Editions.GetOrCreateEdition(102);
-
-            Assert.Null(await Editions.LoadEdition(edition));
-            Assert.Empty(await edition.Pages());
-            Assert.False(await access.CanUse(edition));
-            Assert.False((await access.DownloadAccess(edition)).IsValid());
-
-            // A stored access record only counts with the passphrase computed from its fields.
-            var everyone = await Mvx.IoCProvider.Resolve<CyriLia.Framework.Authentication.IAuthService>().EveryoneLevel();
-            var forged = new ContentAccessModel { ContentId = "102", CredentialLevelFk = everyone.Id, ContentDonwloadAccessToken = "forged", ContentDonwloadAccessExpireAt = DateTime.Now.AddHours(1), Passphrase = "forged" };
-            await forged.Insert();
+            var auth = Mvx.IoCProvider.Resolve<IAuthService>();
+            Assert.Equal(PluginResult.Status.Ok, app.Exec("PaywallPlugin", "Authenticate", "[\"bruno@example.org\",\"bruno-secret\"]").ResultStatus);
             try
             {
+                var own = JObject.Parse(app.Exec("ShelfPlugin", "GetEditionsWithFilters", "[1]").Message)["editions"];
+                Assert.DoesNotContain(102, own.Select(e => (int)e["id"]));
+                Assert.Equal(PluginResult.Status.Error, app.Exec("EditionPlugin", "DownloadEditionsById", "[[102]]").ResultStatus);
+                var edition = await Editions.GetEdition(102);
+                Assert.DoesNotContain(await edition.Pages(), p => p.RichPack != null);
+                // Being listed in a private list is kept per device (any signed-in user may use such
+                // an edition): here as if no user had listed it on this device.
+                edition.VisibleInPrivate = false;
+                await edition.Update();
                 Assert.False(await access.CanUse(edition));
+                Assert.False((await access.DownloadAccess(edition)).IsValid());
+
+                // A stored access record counts only with the passphrase computed from its fields.
+                var forged = new ContentAccessModel { ContentId = "102", CredentialLevelFk = (await auth.ActiveLevel()).Id, ContentDonwloadAccessToken = "forged", ContentDonwloadAccessExpireAt = DateTime.Now.AddHours(1), Passphrase = "forged" };
+                await forged.Insert();
+                Assert.False(await access.CanUse(edition));
+                await forged.Delete();
             }
             finally
             {
-                await forged.Delete();
+                Assert.Equal(PluginResult.Status.Ok, app.Exec("PaywallPlugin", "Logout", "[]").ResultStatus);
             }
+            Assert.DoesNotContain(app.Requests, r => r.StartsWith("GET /editions/102/files/"));
         }
 
         private JArray SectionProgress() => JArray.Parse(app.Exec("ShelfPlugin", "EditionSectionProgress", "[\"101\"]").Message);
