@@ -159,12 +159,14 @@ namespace StandInServer
                 return Results.Text(document.ToString(), "application/xml");
             });
 
-            app.MapGet("/editions/{id:int}/files/{*path}", (HttpContext context, int id, string path) =>
+            // The edition's files; the app fetches the search database (the structure's search
+            // attribute) with a POST.
+            app.MapMethods("/editions/{id:int}/files/{*path}", methods, async (HttpContext context, int id, string path) =>
             {
                 var edition = Catalogue(data).FirstOrDefault(e => e.Id == id);
                 if (edition == null)
                     return Results.NotFound();
-                if (!Allowed(context.Request, edition, context.Request.Query["token"]))
+                if (!Allowed(context.Request, edition, Value(await Values(context.Request), "token")))
                     return Results.StatusCode(403);
                 var root = Path.GetFullPath(Path.Combine(Folder(data, edition), "files"));
                 var target = Path.GetFullPath(Path.Combine(root, path ?? ""));
