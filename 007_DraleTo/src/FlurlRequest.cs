@@ -165,6 +165,14 @@ namespace DraleTo
 
 					case DownloadMethod.POST:
 						response = await request.PostUrlEncodedAsync(bodyData);
+						// An answer asked for on disk (the edition's search database) is saved there, as a GET download is.
+						if (!string.IsNullOrEmpty(LocalFolderPath) && !string.IsNullOrEmpty(LocalFileName))
+						{
+							var folder = await FileSystem.Current.LocalStorage.CreateFolderAsync(LocalFolderPath, CreationCollisionOption.OpenIfExists);
+							var file = await folder.CreateFileAsync(LocalFileName, CreationCollisionOption.ReplaceExisting);
+							using (var fileStream = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
+								await (await response.Content.ReadAsStreamAsync()).CopyToAsync(fileStream);
+						}
 						break;
 
 					case DownloadMethod.POSTJSON:

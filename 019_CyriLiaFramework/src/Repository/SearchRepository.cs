@@ -121,7 +121,8 @@ namespace CyriLia.Framework.Repository
 
             // Checking sqlite_master lets the index be built only once per database file.
             var query = "SELECT name FROM sqlite_master WHERE type='table' AND name='pageSearch'";
-            var result = await this.Db.QueryAsync<object>(query).ConfigureAwait(false);
+            // sqlite-net maps no rows to object any more: a row shape of this file is used.
+            var result = await this.Db.QueryAsync<PageContentSearch>(query).ConfigureAwait(false);
             return result != null && result.Count > 0;
         }
 
