@@ -70,7 +70,7 @@ namespace CyriLia.Framework.Components.Primitive
         /// </summary>
         public void Load(string uri, string preferredCacheFile = null)
         {
-            this.Name = new Uri(uri, UriKind.RelativeOrAbsolute).AbsoluteUri;
+            this.Name = new Uri(uri, UriKind.Absolute).AbsoluteUri;
             var bitmap = Mvx.IoCProvider.Resolve<ICoreBitmap>();
             bitmap.Load(uri, preferredCacheFile);
             this.Load(bitmap);
