@@ -87,7 +87,9 @@ namespace CyriLia.Framework.Components.Reader
         private bool CheckLinkEpub(string url)
         {
             if (!url.StartsWith("http", StringComparison.InvariantCulture)) return false;
-            var index = url.IndexOf("/", 10, StringComparison.InvariantCulture);
+            var index = url.IndexOf("/", Math.Min(10, url.Length), StringComparison.InvariantCulture);
+            // A link with no path after its host ("https://example.org") is not a place in the book.
+            if (index < 0) return false;
             var cfi = url.Substring(index, url.Length - index);
             var data = new string[]{cfi,"true"};
             var messageInteraction = InstanceService.Resolve<IRDPMessageInteraction>();

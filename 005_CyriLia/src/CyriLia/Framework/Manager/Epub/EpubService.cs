@@ -469,7 +469,7 @@ namespace CyriLia.Framework.Manager.Epub
         /// Path where the epub file is downloaded.
         /// Returns "undefined.epub" when the edition has no content url.
         /// The file is saved in the edition folder.
-        /// If the file name contains .s or the edition version is 2 or later, the .s suffix is appended to the file name.
+        /// If the file name ends in .s or the edition version is 2 or later, the .s suffix is appended to the file name.
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
@@ -482,13 +482,14 @@ namespace CyriLia.Framework.Manager.Epub
             // full url, so each distinct url gets its own file.
             string fileName = System.IO.Path.GetFileName(model.DirectContentUrl);
 
-            // Check if file name contains .s
-            bool fileEndsInS = fileName.Contains(".s");
+            // Check if file name ends in .s
+            bool fileEndsInS = fileName.EndsWith(".s", StringComparison.Ordinal);
 
             string name = $"{SHA1.Hash(model.DirectContentUrl)}.epub";
-            // A missing version counts as 1.0; a string that is not a valid version makes the
-            // Version constructor throw.
-            var version = new Version(model.Version ?? "1.0");
+            // A missing version counts as 1.0, a bare major ("2") as that major; a string that is not a valid
+            // version counts as 1.0.
+            if (!Version.TryParse(model.Version?.Contains('.') == false ? model.Version + ".0" : model.Version, out var version))
+                version = new Version(1, 0);
             if (fileEndsInS || version.Major >= 2)
                 name += ".s";
 

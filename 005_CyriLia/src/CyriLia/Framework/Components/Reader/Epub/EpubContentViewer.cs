@@ -167,7 +167,8 @@ namespace CyriLia.Framework.Components.Reader.Epub
 		async void InteractionMessage_NewMessage(object o)
 		{
 			var message = o as IRDPMessageInteraction;
-			if (message == null || message.Type != IXVELIOMessageType.ShowPage)
+			// A link tapped in a chapter (AttemptLinkEpub) carries the same [path, noAnimated] as ShowPage.
+			if (message == null || message.Type != IXVELIOMessageType.ShowPage && message.Type != IXVELIOMessageType.AttemptLinkEpub)
 				return;
 
 			var components = message.Data as string[];
