@@ -282,6 +282,14 @@ namespace Android.Support.V4.View
             if (adapter == null || adapter.Count == 0) return;
             var v = adapter.ViewFor(this, current);
             if (v != null && v.Parent == null) AddView(v);
+            // Needed by the EPUB reader (019 PageNavigation): the page shown fills a pager already laid out.
+            if (v != null && Width > 0) v.Layout(0, 0, Width, Height);
+        }
+
+        // Needed by the EPUB reader (019 PageNavigation): the page shown fills the pager.
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            for (var i = 0; i < ChildCount; i++) GetChildAt(i).Layout(0, 0, Width, Height);
         }
 
         public interface IPageTransformer : IJavaObject
@@ -362,6 +370,17 @@ namespace Android.Support.V4.Widget
         public DrawerLayout(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
         protected DrawerLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
+        // Needed by the EPUB reader (012 MenuFull): the content fills the layout; a drawer waits off screen, at its left.
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            LayoutChildren(false, false);
+            for (var i = 1; i < ChildCount; i++)
+            {
+                var drawer = GetChildAt(i);
+                drawer.Layout(-drawer.Width, drawer.Top, 0, drawer.Bottom);
+            }
+        }
+
         public void AddDrawerListener(IDrawerListener listener) => listeners.Add(listener);
 
         private Android.Views.View Drawer() => Enumerable.Range(0, ChildCount).Select(GetChildAt).Skip(1).FirstOrDefault() ?? this;
@@ -407,7 +426,13 @@ namespace Android.Support.V7.App
 
         public ActionBar SupportActionBar { get; private set; }
 
-        public void SetSupportActionBar(Android.Support.V7.Widget.Toolbar toolbar) => SupportActionBar = toolbar == null ? null : new ActionBar();
+        public void SetSupportActionBar(Android.Support.V7.Widget.Toolbar toolbar)
+        {
+            SupportActionBar = toolbar == null ? null : new ActionBar();
+            // Needed by the EPUB reader's settings item (019 ReaderView hands the menu to 012 CustomReaderContainer): as on
+            // Android, the action bar's options menu (the toolbar's) is created once the activity has been set up.
+            if (toolbar != null) new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => OnCreateOptionsMenu(toolbar.Menu));
+        }
     }
 
     public class ActionBarDrawerToggle : Java.Lang.Object, Android.Support.V4.Widget.DrawerLayout.IDrawerListener

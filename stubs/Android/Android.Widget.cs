@@ -44,6 +44,9 @@ namespace Android.Widget
         public FrameLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected FrameLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
+        // Needed by the EPUB reader (012 CustomReaderContainer's masterContainer holds the reader).
+        protected override void OnLayout(bool changed, int left, int top, int right, int bottom) => LayoutChildren(false, false);
+
         internal override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
         internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
 
@@ -68,6 +71,10 @@ namespace Android.Widget
         public Orientation Orientation { get; set; }
         public GravityFlags Gravity { get; private set; }
         public void SetGravity(GravityFlags gravity) => Gravity = gravity;
+
+        // Needed by the EPUB reader (012 MenuFull: the toolbar over the reader's masterContainer).
+        protected override void OnLayout(bool changed, int left, int top, int right, int bottom) =>
+            LayoutChildren(Orientation == Orientation.Vertical, Orientation == Orientation.Horizontal);
 
         internal override void ApplyAttributes(IAttributeSet attrs)
         {
@@ -108,6 +115,9 @@ namespace Android.Widget
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public RelativeLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected RelativeLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        // Needed by the EPUB reader (019 PageNavigationFragment holds a chapter page in one); the rules are not applied.
+        protected override void OnLayout(bool changed, int l, int t, int r, int b) => LayoutChildren(false, false);
 
         public GravityFlags Gravity { get; private set; }
         public void SetGravity(GravityFlags gravity) => Gravity = gravity;
@@ -491,7 +501,8 @@ namespace Android.Widget
 
         public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable background) { }
         public void ShowAsDropDown(View anchor) => ShowAsDropDown(anchor, 0, 0);
-        public void ShowAsDropDown(View anchor, int xoff, int yoff) { Anchor = anchor; IsShowing = true; }
+        public void ShowAsDropDown(View anchor, int xoff, int yoff) { Anchor = anchor; IsShowing = true; LastShown = this; }
+        public static PopupWindow LastShown { get; private set; } // what a user sees, as AlertDialog keeps it (012 the EPUB settings popup)
         public void ShowAsDropDown(View anchor, int xoff, int yoff, [GeneratedEnum] GravityFlags gravity) => ShowAsDropDown(anchor, xoff, yoff);
         public void Update(int x, int y, int width, int height) { Width = width; Height = height; }
         public void Update(View anchor, int width, int height) { Anchor = anchor; Width = width; Height = height; }

@@ -230,7 +230,22 @@ namespace CyriLia.Framework.Components.Reader
             var focusTask = this.FocusView?.Invoke(page);
             if (focusTask != null)
                 await focusTask;
+            // The page that had the focus disappears and the focused one appears (a pooled view may come back at
+            // another index).
+            var previous = this.focused;
+            var previousIndex = this.focusedIndex;
+            if (previous == page && previousIndex == this.CurrentIndex)
+                return;
+            this.focused = page;
+            this.focusedIndex = this.CurrentIndex;
+            if (previous != null && this.ViewDidDisappear != null)
+                await this.ViewDidDisappear(previous, previousIndex);
+            if (this.ViewDidAppear != null)
+                await this.ViewDidAppear(page, this.focusedIndex);
         }
+
+        private ICoreViewController focused;
+        private int focusedIndex;
 
         //! close the component
         public void Unload()
