@@ -95,6 +95,61 @@ namespace CalnoTor.Tests
 
         private static void Click(Android.Views.View root, int id) => AppHost.OnMain(() => root.FindViewById(id).PerformClick());
 
+        [Fact]
+        public async Task EpubEditionOpensPagesThroughAndKeepsItsPlaceAndSettings()
+        {
+            await ResetSettings();
+            Assert.True(AppHost.WaitFor(() => Mvx.IoCProvider.Resolve<CyriLia.Framework.Net.IUrlService>().ServiceInfo(CyriLia.Framework.Net.ServiceType.Edition).Result != null, TimeSpan.FromSeconds(20)));
+
+            // The shelf lists the EPUB edition, downloads it and opens it.
+            Assert.Contains("Travel Notebooks", app.Exec("ShelfPlugin", "GetPublicEditions", "[]").Message);
+            Assert.Equal(Org.Apache.Cordova.PluginResult.Status.Ok, app.Exec("EditionPlugin", "DownloadEditionsById", "[[106]]").ResultStatus);
+            app.Exec("ShelfPlugin", "OpenEdition", "[\"106\"]", 0);
+            var page = ChapterShowing("on a tram in Lisbon");
+
+            // The chapter's files come from the reader's local server.
+            var chapterUrl = new Uri(page.Url);
+            Assert.Equal("/Text/chapter1.xhtml", chapterUrl.AbsolutePath);
+            var served = await new HttpClient().GetAsync($"http://127.0.0.1:{chapterUrl.Port}/Text/chapter1.xhtml");
+            Assert.Contains("<p>The first notebook starts on a tram in Lisbon.</p>", await served.Content.ReadAsStringAsync());
+            Assert.Equal("application/xhtml+xml", served.Content.Headers.ContentType.MediaType);
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, (await new HttpClient().GetAsync($"http://127.0.0.1:{chapterUrl.Port}/Text/chapter9.xhtml")).StatusCode);
+
+            // Next chapter by the link in the text, previous by a swipe back.
+            AppHost.OnMain(() => page.LoadUrl($"http://localhost:{chapterUrl.Port}/Text/chapter2.xhtml"));
+            ChapterShowing("the rain wrote half");
+            AppHost.OnMain(() => Views(ActivityStack.Top.Window.DecorView).OfType<Android.Support.V4.View.ViewPager>().First().SetCurrentItem(0, true));
+            page = ChapterShowing("on a tram in Lisbon");
+
+            // Settings from the reader's toolbar: a larger font, sepia, Verdana; the page takes them at once.
+            var toolbar = (Android.Support.V7.Widget.Toolbar)ActivityStack.Top.FindViewById(Resource.Id.toolbar);
+            Assert.True(AppHost.WaitFor(() => toolbar.Menu.Size() > 0, TimeSpan.FromSeconds(10)));
+            AppHost.OnMain(() => ((Android.Views.MenuItem)toolbar.Menu.GetItem(0)).Click());
+            Assert.True(AppHost.WaitFor(() => Android.Widget.PopupWindow.LastShown?.IsShowing == true, TimeSpan.FromSeconds(10)));
+            var popup = Android.Widget.PopupWindow.LastShown.ContentView;
+            Click(popup, Resource.Id.increaseFontButton);
+            Click(popup, Resource.Id.sepiaBackgroundButton);
+            Click(popup, Resource.Id.verdanaFontButton);
+            Assert.True(AppHost.WaitFor(() => new[] { "js:setFontSize('textSizeOne')", "js:setColorStyle('sepia')", "js:setFontName('verdana')" }.All(page.Requests.Contains), TimeSpan.FromSeconds(10)));
+
+            // The last chapter read is chapter two; closing the reader closes its server.
+            AppHost.OnMain(() => Views(ActivityStack.Top.Window.DecorView).OfType<Android.Support.V4.View.ViewPager>().First().SetCurrentItem(1, true));
+            ChapterShowing("the rain wrote half");
+            AppHost.OnMain(() => { Android.Widget.PopupWindow.LastShown.Dismiss(); ActivityStack.Back(); });
+            Assert.True(AppHost.WaitFor(() => ActivityStack.Top is ShelfView, TimeSpan.FromSeconds(10)));
+            using (var client = new System.Net.Sockets.TcpClient())
+                await Assert.ThrowsAnyAsync<System.Net.Sockets.SocketException>(() => client.ConnectAsync(System.Net.IPAddress.Loopback, chapterUrl.Port));
+
+            // Reopened, the reader is back at chapter two, with the settings chosen.
+            await Task.Delay(3500); // the shelf takes no second opening within three seconds of the first
+            app.Exec("ShelfPlugin", "OpenEdition", "[\"106\"]", 0);
+            page = ChapterShowing("the rain wrote half");
+            Assert.True(AppHost.WaitFor(() => new[] { "js:setFontSize('textSizeOne')", "js:setColorStyle('sepia')", "js:setFontName('verdana')" }.All(page.Requests.Contains), TimeSpan.FromSeconds(10)));
+            AppHost.OnMain(ActivityStack.Back);
+            Assert.True(AppHost.WaitFor(() => ActivityStack.Top is ShelfView, TimeSpan.FromSeconds(10)));
+            await ResetSettings();
+        }
+
         private static EpubService NewEpubService() => Mvx.IoCProvider.IoCConstruct<EpubService>();
 
         [Fact]
