@@ -1,6 +1,8 @@
 // Stand-in for the Plugin.InAppBilling store billing library (not served here). The stand-in store
-// is unpaid: it holds no purchase, refuses every purchase request as not paid, restores nothing and
-// knows no product. Only a test's own call to SetPurchaseForTest puts a purchase in it; nothing
+// is unpaid: it holds no purchase, refuses every purchase request as not paid and restores nothing.
+// It answers product queries from its small catalogue below (the products the store editions of the
+// stand-in server carry, with the store's title and price). Only a test's own call to
+// SetPurchaseForTest puts a purchase in it; nothing
 // else (no start, setting, environment variable or date) does. Purchases it hands out still pass
 // the app's verifier, and the signature check is a real RSA check against the key it is given.
 using System;
@@ -20,6 +22,15 @@ namespace Plugin.InAppBilling
 
     public partial class InAppBillingImplementation : IInAppBilling
     {
+        /// <summary>
+        /// The store's catalogue, keyed by product id.
+        /// </summary>
+        private static readonly Dictionary<string, InAppBillingProduct> catalogue = new[]
+        {
+            new InAppBillingProduct { ProductId = "calnotor.edition.rio", Name = "Guia do Rio", Description = "Edição completa do guia", LocalizedPrice = "R$ 19,90", CurrencyCode = "BRL" },
+            new InAppBillingProduct { ProductId = "calnotor.edition.mar", Name = "Revista do Mar", Description = "Edição de verão", LocalizedPrice = "R$ 9,90", CurrencyCode = "BRL" },
+        }.ToDictionary(p => p.ProductId);
+
         private readonly List<(ItemType Type, InAppBillingPurchase Purchase, string SignedData, string Signature)> purchases =
             new List<(ItemType, InAppBillingPurchase, string, string)>();
 
@@ -47,7 +58,7 @@ namespace Plugin.InAppBilling
 
         public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds)
         {
-            return Task.FromResult(Enumerable.Empty<InAppBillingProduct>());
+            return Task.FromResult<IEnumerable<InAppBillingProduct>>(productIds.Where(catalogue.ContainsKey).Select(id => catalogue[id]).ToList());
         }
 
         public async Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType, IInAppBillingVerifyPurchase verifyPurchase = null)

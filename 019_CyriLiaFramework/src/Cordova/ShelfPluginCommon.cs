@@ -249,7 +249,7 @@ namespace CyriLia.Framework.Cordova
 			{
 				return;
 			}
-			var type = msg.Data.GetType().Name;
+			var type = msg.Data?.GetType().Name ?? string.Empty;
 			switch (msg.Type)
 			{
 				case SystemMessageType.ViewAppear:

@@ -96,7 +96,7 @@ namespace CyriLia.Framework.Manager.Purchase
 
         public async Task<Boolean> IsPurchased(IPurchaseProductModel product)
         {
-            var tickets = await this.AllData().ConfigureAwait(false);
+            var tickets = await this.Tickets(true).ConfigureAwait(false);
             return tickets.Find(t => t.ProductId == product.ProductId) != null;
         }
 
@@ -114,6 +114,7 @@ namespace CyriLia.Framework.Manager.Purchase
                 var update = new List<PurchaseProductModel>(sel);
                 var result = new List<IPurchaseProductModel>();
                 var insert = products.FindAll(m => update.Find(mu => mu.ProductId == m.ProductId) == null);
+                await this.UpdateProductInfo(insert.Concat(update).ToList()).ConfigureAwait(false);
 
                 await Repository.InTransaction(delegate (int trans)
                 {
@@ -164,7 +165,7 @@ namespace CyriLia.Framework.Manager.Purchase
                 var actived = new List<IPurchaseTicketModel>();
                 foreach (var model in tickets)
                 {
-                    if (model.IsValid())
+                    if (model.IsValid() && model.Passphrase == model.ComputePassphrase())
                     {
                         if (model.Type != PaymentType.Subscription
                             || (!(model.Expiration < DateTime.Now)
@@ -254,6 +255,7 @@ namespace CyriLia.Framework.Manager.Purchase
                 {
                     update.ForEach(delegate (PurchaseTicketModel m)
                     {
+                        if (m.Passphrase != m.ComputePassphrase()) return;
                         m.Passphrase = m.ComputePassphrase();
                         m.Update(trans);
                         result.Add(m);
@@ -270,6 +272,7 @@ namespace CyriLia.Framework.Manager.Purchase
                         result.Add(m);
                     });
                 });
+                await this.PurgeCache().ConfigureAwait(false);
 
                 Context.Post(delegate (object s)
                 {
