@@ -36,14 +36,26 @@ namespace Plugin.InAppBilling
 
         /// <summary>
         /// For tests only: the store now holds this purchase, with the signed data and signature
-        /// the store would give it.
+        /// the store would give it. Disposing the result takes the purchase out again.
         /// </summary>
-        public void SetPurchaseForTest(ItemType itemType, InAppBillingPurchase purchase, string signedData, string signature)
+        public IDisposable SetPurchaseForTest(ItemType itemType, InAppBillingPurchase purchase, string signedData, string signature)
         {
+            var held = (itemType, purchase, signedData, signature);
             lock (purchases)
             {
-                purchases.Add((itemType, purchase, signedData, signature));
+                purchases.Add(held);
             }
+
+            return new Removal(() => { lock (purchases) purchases.Remove(held); });
+        }
+
+        private sealed class Removal : IDisposable
+        {
+            private readonly Action remove;
+
+            public Removal(Action remove) { this.remove = remove; }
+
+            public void Dispose() => remove();
         }
 
         public Task<bool> ConnectAsync(ItemType itemType = ItemType.InAppPurchase)

@@ -75,7 +75,7 @@ namespace CyriLia.Framework.Manager.Purchase
 
             try
             {
-                var type = product.Type == PaymentType.Purchase ? ItemType.InAppPurchase : ItemType.Subscription;
+                var type = product.Type == PaymentType.Subscription ? ItemType.Subscription : ItemType.InAppPurchase;
                 var ticket = await Purchase(product.ProductId, type).ConfigureAwait(false);
                 if (ticket != null)
                 {
