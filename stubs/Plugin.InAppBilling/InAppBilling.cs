@@ -27,8 +27,7 @@ namespace Plugin.InAppBilling
         /// </summary>
         private static readonly Dictionary<string, InAppBillingProduct> catalogue = new[]
         {
-            new InAppBillingProduct { ProductId = "calnotor.edition.rio", Name = "Guia do Rio", Description = "Edição completa do guia", LocalizedPrice = "R$ 19,90", CurrencyCode = "BRL" },
-            new InAppBillingProduct { ProductId = "calnotor.edition.mar", Name = "Revista do Mar", Description = "Edição de verão", LocalizedPrice = "R$ 9,90", CurrencyCode = "BRL" },
+            new InAppBillingProduct { ProductId = "calnotor.edition.102", Name = "Cartas do Farol", Description = "Edição digital", LocalizedPrice = "R$ 19,90", CurrencyCode = "BRL" },
         }.ToDictionary(p => p.ProductId);
 
         private readonly List<(ItemType Type, InAppBillingPurchase Purchase, string SignedData, string Signature)> purchases =

@@ -31,17 +31,17 @@ namespace CalnoTor.Tests
         [Fact]
         public void StoreProductsAreListedWithPricesAndAnUnpaidPurchaseLeavesTheEditionLocked()
         {
-            var product = app.Exec("LibraryApiPlugin", "Process", $"[{{\"origin\":\"{app.ServerUrl}\",\"pathname\":\"/store/product/calnotor.edition.mar\",\"method\":\"POST\"}}]");
-            Assert.Contains("\"price\":\"R$ 9,90\"", product.Message);
+            var product = app.Exec("LibraryApiPlugin", "Process", $"[{{\"origin\":\"{app.ServerUrl}\",\"pathname\":\"/store/product/calnotor.edition.102\",\"method\":\"POST\"}}]");
+            Assert.Contains("\"price\":\"R$ 19,90\"", product.Message);
             var listed = app.Exec("PurchasePlugin", "ProductsListener", "[]");
             Assert.True(listed.KeepCallback);
-            Assert.Contains("\"product_id\":\"calnotor.edition.mar\",\"title\":\"Revista do Mar\",\"description\":\"Edição de verão\",\"price\":\"R$ 9,90\",\"purchased\":false", listed.Message);
+            Assert.Contains("\"product_id\":\"calnotor.edition.102\",\"title\":\"Cartas do Farol\",\"description\":\"Edição digital\",\"price\":\"R$ 19,90\",\"purchased\":false", listed.Message);
 
-            Assert.Equal(PluginResult.Status.JsonException, app.Exec("PurchasePlugin", "PurchaseProduct", "[\"calnotor.edition.mar\"]").ResultStatus);
-            Assert.False(CanUse("calnotor.edition.mar"));
+            Assert.Equal(PluginResult.Status.JsonException, app.Exec("PurchasePlugin", "PurchaseProduct", "[\"calnotor.edition.102\"]").ResultStatus);
+            Assert.False(CanUse("calnotor.edition.102"));
 
             Assert.Equal(UiMessages.RestorePurchasesSuccessNoContent, Restore());
-            Assert.False(CanUse("calnotor.edition.mar"));
+            Assert.False(CanUse("calnotor.edition.102"));
         }
 
         [Fact]
