@@ -19,6 +19,8 @@ namespace StandInServer
             var data = new DataFolder(Path.Combine(AppContext.BaseDirectory, "data"));
 
             app.MapConfiguration(data);
+            app.MapLibraryApi(data);
+            app.MapSignIn(data);
 
             return app;
         }
