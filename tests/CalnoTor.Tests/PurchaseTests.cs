@@ -5,12 +5,14 @@ using System.Text;
 using System.Threading.Tasks;
 using Android.App;
 using CyriLia.Framework.Config;
-using CyriLia.Framework.Manager.Content;
 using CyriLia.Framework.Manager.Purchase;
 using CyriLia.Framework.Model;
+using CyriLia.Framework.Net;
 using CyriLia.Framework.Repository;
 using IXVELIOMenuStandard.SharedUtilities;
 using MvvmCross;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Org.Apache.Cordova;
 using Plugin.InAppBilling;
 using Plugin.InAppBilling.Abstractions;
@@ -19,44 +21,54 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// Purchases (issue 19): the store's products with their prices, purchase and restore through the
-    /// purchase plugin, and the tickets that grant access.
+    /// Purchases (issue 19): the store edition's product with its price, purchase and restore through
+    /// the purchase plugin, and the tickets that open the edition. The store edition is the server's
+    /// "Chemistry Basics" (product pub.chemistry_basics), as the shelf page finds it in the store.
     /// </summary>
     [Collection("app")]
     public class PurchaseTests
     {
+        private const string Product = "pub.chemistry_basics";
         private readonly AppHost app = AppHost.Instance;
         private readonly IRepository repository = Mvx.IoCProvider.Resolve<IRepository>();
 
-        [Fact]
-        public void StoreProductsAreListedWithPricesAndAnUnpaidPurchaseLeavesTheEditionLocked()
+        public PurchaseTests()
         {
-            var product = app.Exec("LibraryApiPlugin", "Process", $"[{{\"origin\":\"{app.ServerUrl}\",\"pathname\":\"/store/product/calnotor.edition.102\",\"method\":\"POST\"}}]");
-            Assert.Contains("\"price\":\"R$ 19,90\"", product.Message);
+            var urls = Mvx.IoCProvider.Resolve<IUrlService>();
+            Assert.True(AppHost.WaitFor(() => urls.ServiceInfo(ServiceType.MAIN_BASENAME).Result != null, TimeSpan.FromSeconds(20)));
+        }
+
+        [Fact]
+        public void StoreProductIsListedWithItsPriceAndAnUnpaidPurchaseLeavesTheEditionLocked()
+        {
+            Assert.Equal(Product, (string)StoreEdition()["product_id"]);
+            var product = JObject.Parse(Process(new { pathname = "/store/product/" + Product, method = "POST" }).Message);
+            Assert.Equal("R$ 29,90", (string)product["price"]);
             var listed = app.Exec("PurchasePlugin", "ProductsListener", "[]");
             Assert.True(listed.KeepCallback);
-            Assert.Contains("\"product_id\":\"calnotor.edition.102\",\"title\":\"Cartas do Farol\",\"description\":\"Edição digital\",\"price\":\"R$ 19,90\",\"purchased\":false", listed.Message);
+            var entry = JArray.Parse(listed.Message).Single(p => (string)p["product_id"] == Product);
+            Assert.Equal(("Chemistry Basics", "R$ 29,90", false), ((string)entry["title"], (string)entry["price"], (bool)entry["purchased"]));
 
-            Assert.Equal(PluginResult.Status.JsonException, app.Exec("PurchasePlugin", "PurchaseProduct", "[\"calnotor.edition.102\"]").ResultStatus);
-            Assert.False(CanUse("calnotor.edition.102"));
+            Assert.Equal(PluginResult.Status.JsonException, app.Exec("PurchasePlugin", "PurchaseProduct", $"[\"{Product}\"]").ResultStatus);
+            Assert.False((bool)StoreEdition()["access_authorized"]);
 
             Assert.Equal(UiMessages.RestorePurchasesSuccessNoContent, Restore());
-            Assert.False(CanUse("calnotor.edition.102"));
+            Assert.False((bool)StoreEdition()["access_authorized"]);
         }
 
         [Fact]
         public async Task TestSetPurchaseBecomesATicketWhosePassphraseChecksAndAChangedTicketIsRefused()
         {
             using (var store = new SignedStore())
-            using (store.Set("test.ticket", "order-ticket"))
+            using (store.Set(Product, "order-ticket"))
             {
-                Assert.Equal(PluginResult.Status.Ok, app.Exec("PurchasePlugin", "PurchaseProduct", "[\"test.ticket\"]").ResultStatus);
-                var ticket = await repository.QueryFirst<PurchaseTicketModel>(t => t.ProductId == "test.ticket");
+                Assert.Equal(PluginResult.Status.Ok, app.Exec("PurchasePlugin", "PurchaseProduct", $"[\"{Product}\"]").ResultStatus);
+                var ticket = await repository.QueryFirst<PurchaseTicketModel>(t => t.ProviderId == "order-ticket");
                 try
                 {
-                    Assert.Equal("order-ticket", ticket.ProviderId);
+                    Assert.Equal(Product, ticket.ProductId);
                     Assert.Equal(ticket.ComputePassphrase(), ticket.Passphrase);
-                    Assert.True(CanUse("test.ticket"));
+                    Assert.True((bool)StoreEdition()["access_authorized"]);
 
                     // Changed behind the app's back into a code ticket, which would open every edition.
                     ticket.Type = PaymentType.Code;
@@ -64,8 +76,7 @@ namespace CalnoTor.Tests
                     Assert.Equal(UiMessages.RestorePurchasesSuccess, Restore());
                     var stored = await repository.Get<PurchaseTicketModel>(ticket.Id);
                     Assert.NotEqual(stored.ComputePassphrase(), stored.Passphrase);
-                    Assert.False(CanUse("test.ticket"));
-                    Assert.False(CanUse("test.other"));
+                    Assert.False((bool)StoreEdition()["access_authorized"]);
                 }
                 finally
                 {
@@ -78,11 +89,11 @@ namespace CalnoTor.Tests
         public async Task PurchaseWhoseSignatureDoesNotCheckLeavesNoTicket()
         {
             using (var store = new SignedStore())
-            using (store.Set("test.forged", "order-forged", forged: true))
+            using (store.Set(Product, "order-forged", forged: true))
             {
-                Assert.Equal(PluginResult.Status.JsonException, app.Exec("PurchasePlugin", "PurchaseProduct", "[\"test.forged\"]").ResultStatus);
-                Assert.Null(await repository.QueryFirst<PurchaseTicketModel>(t => t.ProductId == "test.forged"));
-                Assert.False(CanUse("test.forged"));
+                Assert.Equal(PluginResult.Status.JsonException, app.Exec("PurchasePlugin", "PurchaseProduct", $"[\"{Product}\"]").ResultStatus);
+                Assert.Null(await repository.QueryFirst<PurchaseTicketModel>(t => t.ProviderId == "order-forged"));
+                Assert.False((bool)StoreEdition()["access_authorized"]);
             }
         }
 
@@ -91,7 +102,7 @@ namespace CalnoTor.Tests
         {
             var ticket = new PurchaseTicketModel
             {
-                ProductId = "test.subscription",
+                ProductId = Product,
                 ProviderId = "order-subscription",
                 Type = PaymentType.Subscription,
                 Validation = DateTime.Now.AddDays(-40),
@@ -104,13 +115,23 @@ namespace CalnoTor.Tests
                 // The purchase service reads its tickets afresh after a restore.
                 Restore();
                 Assert.Contains(await Mvx.IoCProvider.Resolve<IPurchaseService>().Tickets(), t => t.ProviderId == "order-subscription");
-                Assert.False(CanUse("test.subscription"));
+                Assert.False((bool)StoreEdition()["access_authorized"]);
             }
             finally
             {
                 await repository.Delete(ticket);
             }
         }
+
+        private PluginResult Process(object command) =>
+            app.Exec("LibraryApiPlugin", "Process", new JArray(JObject.FromObject(command)).ToString(Formatting.None));
+
+        /// <summary>
+        /// The store edition as the page finds it in the store, with the app's access answer.
+        /// </summary>
+        private JToken StoreEdition() =>
+            JObject.Parse(Process(new { pathname = "/store/publications/search.json", method = "GET", parameters = new[] { new { name = "q", value = "chemistry" } } }).Message)["publications"]
+                .Single(p => (string)p["product_id"] == Product);
 
         /// <summary>
         /// Restores through the page, closes the dialog that answers and returns its message.
@@ -122,11 +143,6 @@ namespace CalnoTor.Tests
             Assert.True(AppHost.WaitFor(() => (dialog = Dialog.Showing.OfType<AlertDialog>().LastOrDefault(d => d.Title == UiMessages.RestorePurchasesTitle)) != null, TimeSpan.FromSeconds(10)));
             AppHost.OnMain(() => dialog.Press(DialogButtonType.Positive));
             return dialog.Message;
-        }
-
-        private static bool CanUse(string productId)
-        {
-            return Task.Run(() => Mvx.IoCProvider.Resolve<IContentAccessService>().CanUse(new EditionModel { ProductId = productId })).Result;
         }
 
         /// <summary>
