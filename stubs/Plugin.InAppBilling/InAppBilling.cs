@@ -28,7 +28,6 @@ namespace Plugin.InAppBilling
         private static readonly Dictionary<string, InAppBillingProduct> catalogue = new[]
         {
             new InAppBillingProduct { ProductId = "pub.chemistry_basics", Name = "Chemistry Basics", Description = "Clara Nunes", LocalizedPrice = "R$ 29,90", CurrencyCode = "BRL" },
-            new InAppBillingProduct { ProductId = "calnotor.edition.102", Name = "Cartas do Farol", Description = "Bruno Reis", LocalizedPrice = "R$ 19,90", CurrencyCode = "BRL" },
         }.ToDictionary(p => p.ProductId);
 
         private readonly List<(ItemType Type, InAppBillingPurchase Purchase, string SignedData, string Signature)> purchases =
