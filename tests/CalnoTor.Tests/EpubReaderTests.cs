@@ -3,7 +3,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using Android.App;
 using CyriLia.Framework;
@@ -57,16 +56,15 @@ namespace CalnoTor.Tests
         }
 
         /// <summary>
-        /// An EPUB edition kept in the app's database, with its book already where EpubService keeps it.
+        /// An EPUB edition whose book is already where EpubService keeps it.
         /// </summary>
-        private static async Task<EditionModel> LocalEdition(int id)
+        private static Task<EditionModel> LocalEdition(int id)
         {
-            var edition = new EditionModel { Id = id, Title = "Livro " + id, ContentType = ContentType.Epub, PublicAccess = true, Active = true, DirectContentUrl = AppHost.Instance.ServerUrl + "/editions/" + id + ".epub" };
-            await Mvx.IoCProvider.Resolve<IRepository>().Insert(edition);
+            var edition = new EditionModel { Id = id, Title = "Livro " + id, ContentType = ContentType.Epub, DirectContentUrl = AppHost.Instance.ServerUrl + "/editions/" + id + ".epub" };
             var path = ((EpubService)Mvx.IoCProvider.Resolve<IEpubService>()).EpubLocalPath(edition);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllBytes(path, SmallEpub("Livro " + id));
-            return edition;
+            return Task.FromResult(edition);
         }
 
         /// <summary>
