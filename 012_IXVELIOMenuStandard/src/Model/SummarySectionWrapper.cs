@@ -32,9 +32,9 @@ namespace IXVELIOMenuStandard.Model
             if (edition.ContentType == ContentType.Ixvelio)
             {
                 var pageList = await edition.Pages();
-                // Sections are always grouped by landscape orientation, so the entries stay the
-                // same whatever the current device orientation.
-                var sections = await edition.Sections(PublicationOrientation.Landscape, pageList);
+                // Sections are grouped by landscape orientation (portrait for an edition only in
+                // portrait), so the entries stay the same whatever the current device orientation.
+                var sections = await edition.Sections(edition.Orientation == PublicationOrientation.Portrait ? PublicationOrientation.Portrait : PublicationOrientation.Landscape, pageList);
                 // Takes the first page of each section; an empty section would give null here and
                 // fail when its Bookmark is read below.
                 var firstPageArray = sections.Select(arg => arg.FirstOrDefault()).ToList();

@@ -284,6 +284,11 @@ namespace CyriLia.Framework.ViewModels
             {
                 Close(false);
             }
+            // The menu's back-to-shelf and close-reader requests close the reader as the user does.
+            else if (message?.Type == IXVELIOMessageType.BackToShelf || message?.Type == IXVELIOMessageType.CloseReader)
+            {
+                Close();
+            }
         }
 
         public void UnloadReader()

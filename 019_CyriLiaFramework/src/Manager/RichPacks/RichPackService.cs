@@ -186,6 +186,8 @@ namespace CyriLia.Framework.Manager.RichPacks
         public async Task ResetDownloadStatus(int editionId = -1)
         {
             List<PageModel> pageModels;
+            // The pages a reader asked for first stop being extracted at once when they come again.
+            lastPriority?.RemoveAll(model => editionId == -1 || model.EditionFK == editionId);
 
             // -1 means every edition; any other value limits the reset to that edition's pages.
             if (editionId == -1)
