@@ -135,6 +135,67 @@ namespace CalnoTor.Tests
         }
 
         /// <summary>
+        /// In the reader of the stand-in server's EPUB edition 106 ("Lisbon", "Porto", "Home"), the
+        /// drawer's summary lists the chapters and a tap shows that chapter. The reader is left at the
+        /// chapter it opened at.
+        /// </summary>
+        [Fact]
+        public async Task EpubReaderSummaryListsTheChaptersAndATapShowsOne()
+        {
+            WaitForEditionService();
+            Assert.Equal(PluginResult.Status.Ok, app.Exec("EditionPlugin", "DownloadEditionsById", "[[106]]").ResultStatus);
+            var wait = lastOpened.AddSeconds(3.5) - DateTime.Now;
+            if (wait > TimeSpan.Zero)
+                await Task.Delay(wait);
+            app.Exec("ShelfPlugin", "OpenEdition", "[\"106\"]", 0);
+            lastOpened = DateTime.Now;
+            var texts = new[] { "on a tram in Lisbon", "the rain wrote half", "the last page stayed empty" };
+            var opened = -1;
+            Assert.True(AppHost.WaitFor(() => (opened = Array.FindIndex(texts, t => ChapterShowing(t))) >= 0, TimeSpan.FromSeconds(20)), "no chapter shown");
+            var reader = (ReaderView)ActivityStack.Top;
+            Assert.True(AppHost.WaitFor(() => DrawerTitles(reader).Contains(UiMessages.MenuItemBackToShelf), TimeSpan.FromSeconds(10)));
+            try
+            {
+                AppHost.OnMain(() => reader.OnOptionsItemSelected(new Menu().Add(0, Android.Resource.Id.Home, 0, "")));
+                Pick(reader, UiMessages.MenuItemSummaryTitle);
+                var chapters = Rows<SummaryListItem>(3);
+                Assert.Equal(new[] { "Lisbon", "Porto", "Home" }, chapters.Select(c => Text(c, Resource.Id.summary_text)));
+                var other = opened == 2 ? 0 : 2;
+                AppHost.OnMain(() => chapters[other].PerformClick());
+                Assert.True(AppHost.WaitFor(() => ChapterShowing(texts[other]), TimeSpan.FromSeconds(10)));
+                Assert.Empty(OnScreen<SummaryListItem>());
+
+                AppHost.OnMain(() => reader.OnOptionsItemSelected(new Menu().Add(0, Android.Resource.Id.Home, 0, "")));
+                Pick(reader, UiMessages.MenuItemSummaryTitle);
+                chapters = Rows<SummaryListItem>(3);
+                AppHost.OnMain(() => chapters[opened].PerformClick());
+                Assert.True(AppHost.WaitFor(() => ChapterShowing(texts[opened]), TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                AppHost.OnMain(ActivityStack.Back);
+                Assert.True(AppHost.WaitFor(() => ActivityStack.Top is ShelfView, TimeSpan.FromSeconds(10)));
+                wait = lastOpened.AddSeconds(3.5) - DateTime.Now;
+                if (wait > TimeSpan.Zero)
+                    await Task.Delay(wait);
+            }
+        }
+
+        /// <summary>
+        /// Whether the EPUB reader's pager shows the chapter page holding the text.
+        /// </summary>
+        private static bool ChapterShowing(string text)
+        {
+            var shown = false;
+            AppHost.OnMain(() =>
+            {
+                var pager = ActivityStack.Top is ReaderView reader ? Views(reader.Window.DecorView).OfType<ViewPager>().FirstOrDefault() : null;
+                shown = pager != null && AppHost.WebViews(pager).Any(w => w.Requests.LastOrDefault(r => r.StartsWith("data:"))?.Contains(text) == true);
+            });
+            return shown;
+        }
+
+        /// <summary>
         /// A hit's text is the match with up to 65 characters on each side (cut at the ends of the
         /// page's text), around the first match of its page, and carries the page it was found on.
         /// </summary>
