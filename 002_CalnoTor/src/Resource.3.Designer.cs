@@ -50,6 +50,8 @@ namespace CalnoTor
 		{
 			
 			public const int btiClose = 2131625984;
+			
+			public const int copy = 2131625985;
 		}
 		
 		public partial class Attribute

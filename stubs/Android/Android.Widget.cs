@@ -511,8 +511,10 @@ namespace Android.Widget
         public IMenu Menu { get; } = new Android.Views.Menu();
         public bool IsShowing { get; private set; }
         public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
-        public void Inflate(int menuRes) { }
-        public void Show() => IsShowing = true;
+        public void Inflate(int menuRes) { foreach (var item in MenuFile.Items(menuRes)) Menu.Add(0, item.Id, 0, item.Title); } // the items of the menu file (019 PDF selection options)
+        public void Show() { IsShowing = true; lock (shown) shown.Add(this); } // kept for the host, as toasts are (019 PDF selection options)
+        private static readonly List<PopupMenu> shown = new List<PopupMenu>(); // every popup menu shown, oldest first (019 PDF selection options)
+        public static IReadOnlyList<PopupMenu> Shown { get { lock (shown) return shown.ToList(); } } // (019 PDF selection options)
         public void Dismiss() => IsShowing = false;
 
         /// <summary>The user picks an item: MenuItemClick runs and the menu closes.</summary>

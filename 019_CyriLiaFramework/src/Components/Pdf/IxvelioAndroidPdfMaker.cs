@@ -54,8 +54,8 @@ namespace CyriLia.Framework.Components.Pdf
             var popupMenu = new Android.Widget.PopupMenu(Android.App.Application.Context.ApplicationContext, view);
             popupMenu.Inflate(CyriLia.Framework.Resource.Layout.PdfOptions);
 
-            // "Note" first creates the highlight, then opens it for editing. Any other item is
-            // ignored here.
+            // "Note" first creates the highlight, then opens it for editing; "Copy" copies the
+            // selected text.
             popupMenu.MenuItemClick += async (sender, e) =>
             {
                 var id = e.Item.ItemId;
@@ -73,6 +73,9 @@ namespace CyriLia.Framework.Components.Pdf
                     Edit(model);
                     return;
                 }
+
+                if (id == Resource.Id.copy)
+                    CopyText();
 
             };
 

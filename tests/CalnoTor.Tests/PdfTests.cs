@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using CyriLia.Framework.Components.Pdf;
+using MvvmCross;
+using UglyToad.PdfPig.Content;
+using UglyToad.PdfPig.Core;
+using UglyToad.PdfPig.Fonts.Standard14Fonts;
+using UglyToad.PdfPig.Writer;
+using Xunit;
+
+namespace CalnoTor.Tests
+{
+    /// <summary>
+    /// PDF (issue 12): documents opened, read, selected and highlighted through the framework's PDF
+    /// service and view on the Radaee stand-in, and the social mark with the engine's licence refused.
+    /// </summary>
+    [Collection("app")]
+    public class PdfTests
+    {
+        private readonly AppHost app = AppHost.Instance;
+
+        /// <summary>A small PDF: two pages of A5 and A4, "Hello world" on the first.</summary>
+        private string MakePdf(string name)
+        {
+            var builder = new PdfDocumentBuilder();
+            var font = builder.AddStandard14Font(Standard14Font.Helvetica);
+            builder.AddPage(PageSize.A5).AddText("Hello world", 12, new PdfPoint(50, 500), font);
+            builder.AddPage(PageSize.A4);
+            var path = Path.Combine(app.DataRoot, name);
+            File.WriteAllBytes(path, builder.Build());
+            return path;
+        }
+
+        [Fact]
+        public async Task PagesOpenWithTheirCountSizesAndWords()
+        {
+            var service = Mvx.IoCProvider.Resolve<ICorePdfService>();
+            Assert.True(await service.Load(MakePdf("read.pdf")));
+
+            var a5 = await service.PageSize(0);
+            var a4 = await service.PageSize(1);
+            Assert.Equal((420, 595), (a5.Width, a5.Height));
+            Assert.Equal((595, 842), (a4.Width, a4.Height));
+            var words = await service.Words(0, await service.ObjectsCount(0), 0);
+            Assert.Equal(new[] { "Hello", "world" }, words.Select(w => w.Text));
+            Assert.Equal((50, 85), (words[0].Rect.X, words[0].Rect.Y));
+            service.Dispose();
+        }
+    
+        /// <summary>A PDF view as the page element makes it, the size of the page (one view point a PDF unit), with a document loaded.</summary>
+        private static ICorePDF OpenView(string path)
+        {
+            ICorePDF view = null;
+            Task load = null;
+            AppHost.OnMain(() =>
+            {
+                view = Mvx.IoCProvider.Resolve<ICorePDF>();
+                view.Rect = CyriLia.Framework.Components.Primitive.CoreRect.Make(0, 0, 420, 595);
+                load = view.Load(path);
+            });
+            Assert.True(load.Wait(TimeSpan.FromSeconds(20)));
+            return view;
+        }
+
+        /// <summary>The user touches a word: the selection options come up; the user picks one of them.</summary>
+        private static void SelectAndPick(ICorePDF view, int x, int y, int item)
+        {
+            var shown = Android.Widget.PopupMenu.Shown.Count;
+            AppHost.OnMain(() => view.InitSelection(CyriLia.Framework.Components.Primitive.CorePoint.MakePoint(x, y)));
+            Assert.True(AppHost.WaitFor(() => Android.Widget.PopupMenu.Shown.Count > shown, TimeSpan.FromSeconds(20)), "no selection options");
+            var menu = Android.Widget.PopupMenu.Shown.Last();
+            AppHost.OnMain(() => menu.Click(menu.Menu.FindItem(item)));
+        }
+
+        private static Android.Content.ClipboardManager Clipboard() =>
+            (Android.Content.ClipboardManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.ClipboardService);
+
+        [Fact]
+        public async Task SelectedTextIsCopiedAndAHighlightComesBackOnReopen()
+        {
+            var path = MakePdf("highlight.pdf");
+            var highlights = Mvx.IoCProvider.Resolve<CyriLia.Framework.Manager.HighLight.IHighlightService>();
+            var view = OpenView(path);
+
+            SelectAndPick(view, 95, 90, CalnoTor.Resource.Id.copy);
+            Assert.True(AppHost.WaitFor(() => Clipboard().PrimaryClip?.Text == "world", TimeSpan.FromSeconds(10)));
+
+            var before = (await highlights.Models()).Count;
+            SelectAndPick(view, 60, 90, CalnoTor.Resource.Id.highlight);
+            Assert.True(AppHost.WaitFor(() => highlights.Models().Result.Count > before, TimeSpan.FromSeconds(10)));
+            var saved = (await highlights.Models()).Last();
+            Assert.Equal("Hello", saved.ReferenceContent);
+            AppHost.OnMain(() => view.Dispose());
+
+            view = OpenView(path);
+            Task<bool> shown = null;
+            AppHost.OnMain(() => shown = view.Load(highlights.Model(saved.Id).Result));
+            Assert.True(await shown);
+            AppHost.OnMain(() => view.Dispose());
+        }
+    }
+}
