@@ -23,6 +23,8 @@ namespace CalnoTor
         {
             base.OnCreate();
             AppSettings.Set(ConfigType.IXVELIOLibraryDomain, "http://127.0.0.1:5080");
+            // Downloaded PDFs are stamped with their reader (019 SocialMarks; nothing else turns it on).
+            CyriLia.Framework.Security.SocialMarks.PdfSocialMark.Enabled = true;
         }
     }
 

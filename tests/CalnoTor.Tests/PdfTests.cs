@@ -100,5 +100,65 @@ namespace CalnoTor.Tests
             Assert.True(await shown);
             AppHost.OnMain(() => view.Dispose());
         }
-    }
+    
+        /// <summary>
+        /// The PDF as an edition's secure download comes: the secure header and the content encrypted
+        /// with the edition's key (the app's own header and cipher make it, as the server does).
+        /// </summary>
+        private static string MakeSecureDownload(string pdf, int editionId)
+        {
+            var crypto = Mvx.IoCProvider.Resolve<CyriLia.Framework.Security.ICryptoService>();
+            var content = File.ReadAllBytes(pdf);
+            var header = new CyriLia.Framework.Security.SecureFileHeader();
+            header.CreateHeader(fileSize: content.Length, keyIndex: 3);
+            var path = pdf + ".s";
+            using (var file = File.Create(path))
+            {
+                header.HeaderStream.Seek(0, SeekOrigin.Begin);
+                header.HeaderStream.CopyTo(file);
+                var key = crypto.AesKeyFromString(CyriLia.Framework.Security.MD5.Hash(editionId + CyriLia.Framework.Security.SecureKeys.CorrectKey(3)));
+                crypto.EncryptAes(key, new MemoryStream(content), file);
+            }
+            return path;
+        }
+
+        [Fact]
+        public async Task TheLicenceIsRefusedAndADownloadedPdfIsMarkedWithoutTheStampsItGates()
+        {
+            var config = Mvx.IoCProvider.Resolve<CyriLia.Framework.Config.IConfigManager>();
+            var crypto = Mvx.IoCProvider.Resolve<CyriLia.Framework.Security.ICryptoService>();
+            // The module list is changed only after the modules have read the one the start brought.
+            Assert.True(AppHost.WaitFor(() => !string.IsNullOrEmpty(config.GetValue<string>(CyriLia.Framework.Config.ConfigType._ServiceList).Result), TimeSpan.FromSeconds(20)));
+            await Task.Delay(1000);
+            var modules = await config.GetPluginConfigContent();
+            var withLicence = Newtonsoft.Json.Linq.JArray.Parse(string.IsNullOrEmpty(modules) ? "[]" : modules);
+            withLicence.Add(Newtonsoft.Json.Linq.JObject.Parse("{\"name\":\"ZenvaLix\",\"company\":\"CalnoTor\",\"email\":\"ana@example.org\",\"key\":\"\"}"));
+            var log = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(TextWriter.Synchronized(log));
+            try
+            {
+                await config.SaveConfig(CyriLia.Framework.Config.ConfigType.Onsignal_Module_Config, withLicence.ToString());
+                CyriLia.Framework.Notification.IxvelioSystemMessage.Send(CyriLia.Framework.Notification.SystemMessageType.CONFIG, config);
+                Assert.True(AppHost.WaitFor(() => log.ToString().Contains("Radaee PRO Inicializado: False - CalnoTor"), TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                Console.SetOut(console);
+                await config.SaveConfig(CyriLia.Framework.Config.ConfigType.Onsignal_Module_Config, modules);
+            }
+
+            var path = MakeSecureDownload(MakePdf("marked.pdf"), 77);
+            await crypto.ReencryptSunflowerContent(path, 77);
+
+            var marked = new MemoryStream();
+            (await crypto.Open(path)).CopyTo(marked);
+            using var document = UglyToad.PdfPig.PdfDocument.Open(marked.ToArray());
+            var info = document.Information.DocumentInformationDictionary;
+            Assert.True(info.TryGet(UglyToad.PdfPig.Tokens.NameToken.Create("Version"), out UglyToad.PdfPig.Tokens.StringToken version));
+            Assert.Equal("0.1", version.Data);
+            Assert.Equal("Hello world", string.Concat(document.GetPage(1).Letters.Select(l => l.Value)));
+            Assert.Equal(2, document.NumberOfPages);
+        }
+}
 }
