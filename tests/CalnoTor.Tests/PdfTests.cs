@@ -78,7 +78,7 @@ namespace CalnoTor.Tests
             (Android.Content.ClipboardManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.ClipboardService);
 
         [Fact]
-        public async Task SelectedTextIsCopiedAndAHighlightComesBackOnReopen()
+        public async Task SelectedTextIsCopiedAndANoteHighlightComesBackOnReopen()
         {
             var path = MakePdf("highlight.pdf");
             var highlights = Mvx.IoCProvider.Resolve<CyriLia.Framework.Manager.HighLight.IHighlightService>();
@@ -87,18 +87,31 @@ namespace CalnoTor.Tests
             SelectAndPick(view, 95, 90, CalnoTor.Resource.Id.copy);
             Assert.True(AppHost.WaitFor(() => Clipboard().PrimaryClip?.Text == "world", TimeSpan.FromSeconds(10)));
 
+            // A note: the selection becomes a highlight and its editor opens over the reader.
             var before = (await highlights.Models()).Count;
-            SelectAndPick(view, 60, 90, CalnoTor.Resource.Id.highlight);
-            Assert.True(AppHost.WaitFor(() => highlights.Models().Result.Count > before, TimeSpan.FromSeconds(10)));
+            var reader = Android.App.ActivityStack.Top;
+            SelectAndPick(view, 60, 90, CalnoTor.Resource.Id.note);
+            Assert.True(AppHost.WaitFor(() => Android.App.ActivityStack.Top != reader, TimeSpan.FromSeconds(10)), "no note editor");
+            var editor = Android.App.ActivityStack.Top.Window.DecorView;
+            Assert.Equal("Hello", editor.FindViewById<Android.Widget.TextView>(CalnoTor.Resource.Id.SelectedText).Text);
+            AppHost.OnMain(() =>
+            {
+                editor.FindViewById<Android.Widget.EditText>(CalnoTor.Resource.Id.ContentText).Text = "a greeting";
+                editor.FindViewById<Android.Widget.Button>(CalnoTor.Resource.Id.btnSave).PerformClick();
+            });
+            Assert.True(AppHost.WaitFor(() => Android.App.ActivityStack.Top == reader, TimeSpan.FromSeconds(10)), "the note editor stays");
+            Assert.True(AppHost.WaitFor(() => highlights.Models().Result.Count > before && !highlights.Models().Result.Last().EditMode, TimeSpan.FromSeconds(10)));
             var saved = (await highlights.Models()).Last();
-            Assert.Equal("Hello", saved.ReferenceContent);
+            Assert.Equal(("Hello", "a greeting"), (saved.ReferenceContent, saved.UserContent));
             AppHost.OnMain(() => view.Dispose());
 
             view = OpenView(path);
+            var stored = await highlights.Model(saved.Id);
             Task<bool> shown = null;
-            AppHost.OnMain(() => shown = view.Load(highlights.Model(saved.Id).Result));
+            AppHost.OnMain(() => shown = view.Load(stored));
             Assert.True(await shown);
             AppHost.OnMain(() => view.Dispose());
+            await stored.Delete();
         }
     
         /// <summary>
