@@ -164,14 +164,15 @@ namespace CalnoTor.Tests
             var path = MakeSecureDownload(MakePdf("marked.pdf"), 77);
             await crypto.ReencryptSunflowerContent(path, 77);
 
-            var marked = new MemoryStream();
-            (await crypto.Open(path)).CopyTo(marked);
-            using var document = UglyToad.PdfPig.PdfDocument.Open(marked.ToArray());
-            var info = document.Information.DocumentInformationDictionary;
-            Assert.True(info.TryGet(UglyToad.PdfPig.Tokens.NameToken.Create("Version"), out UglyToad.PdfPig.Tokens.StringToken version));
-            Assert.Equal("0.1", version.Data);
-            Assert.Equal("Hello world", string.Concat(document.GetPage(1).Letters.Select(l => l.Value)));
-            Assert.Equal(2, document.NumberOfPages);
+            // The app opens the marked download as it reads any secure file: the mark is there, the
+            // hidden text the licence gates is not.
+            var document = Mvx.IoCProvider.Resolve<ICorePdfDoc>();
+            var files = Mvx.IoCProvider.Resolve<CyriLia.Framework.IO.IRDPFileSystem>();
+            Assert.True(document.OpenDocument(await files.File.OpenRead(path)));
+            Assert.Equal("0.1", await document.GetMetadata("Version"));
+            using (var page = document.GetPage(0))
+                Assert.Equal(new[] { "Hello", "world" }, (await page.Words(0, await page.ObjectsCount())).Select(w => w.Text));
+            document.Dispose();
         }
 }
 }
