@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using CyriLia.Framework.Components.Pdf;
+using CyriLia.Framework.Components.Primitive;
+using CyriLia.Framework.Manager.RichPacks.SubElements;
 using MvvmCross;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Core;
@@ -49,16 +51,19 @@ namespace CalnoTor.Tests
             service.Dispose();
         }
     
-        /// <summary>A PDF view as the page element makes it, the size of the page (one view point a PDF unit), with a document loaded.</summary>
-        private static ICorePDF OpenView(string path)
+        /// <summary>
+        /// The PDF view as the page's PDF element makes it: the element's size, its URL up to '#'
+        /// (ElementPDF.Render), a document loaded.
+        /// </summary>
+        private static ICorePDF OpenView(PDF element)
         {
             ICorePDF view = null;
             Task load = null;
             AppHost.OnMain(() =>
             {
                 view = Mvx.IoCProvider.Resolve<ICorePDF>();
-                view.Rect = CyriLia.Framework.Components.Primitive.CoreRect.Make(0, 0, 420, 595);
-                load = view.Load(path);
+                view.Rect = CoreRect.Make(0, 0, element.Rect.Width, element.Rect.Height);
+                load = view.Load(element.Url.Split('#')[0]);
             });
             Assert.True(load.Wait(TimeSpan.FromSeconds(20)));
             return view;
@@ -68,7 +73,7 @@ namespace CalnoTor.Tests
         private static void SelectAndPick(ICorePDF view, int x, int y, int item)
         {
             var shown = Android.Widget.PopupMenu.Shown.Count;
-            AppHost.OnMain(() => view.InitSelection(CyriLia.Framework.Components.Primitive.CorePoint.MakePoint(x, y)));
+            AppHost.OnMain(() => view.InitSelection(CorePoint.MakePoint(x, y)));
             Assert.True(AppHost.WaitFor(() => Android.Widget.PopupMenu.Shown.Count > shown, TimeSpan.FromSeconds(20)), "no selection options");
             var menu = Android.Widget.PopupMenu.Shown.Last();
             AppHost.OnMain(() => menu.Click(menu.Menu.FindItem(item)));
@@ -78,42 +83,52 @@ namespace CalnoTor.Tests
             (Android.Content.ClipboardManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.ClipboardService);
 
         [Fact]
-        public async Task SelectedTextIsCopiedAndANoteHighlightComesBackOnReopen()
+        public async Task ThePdfPageOfADownloadedEditionIsSelectedCopiedAndNotedAndItsNoteComesBack()
         {
-            var path = MakePdf("highlight.pdf");
+            // Edition 106 of the stand-in server: one page, a PDF element over the whole page.
+            var urls = Mvx.IoCProvider.Resolve<CyriLia.Framework.Net.IUrlService>();
+            Assert.True(AppHost.WaitFor(() => urls.ServiceInfo(CyriLia.Framework.Net.ServiceType.Edition).Result != null, TimeSpan.FromSeconds(30)));
+            var editions = Mvx.IoCProvider.Resolve<CyriLia.Framework.Manager.Edition.IEditionService>();
+            Assert.Equal(Org.Apache.Cordova.PluginResult.Status.Ok, app.Exec("ShelfPlugin", "DownloadEdition", "[\"106\"]").ResultStatus);
+            Assert.True(AppHost.WaitFor(() => editions.GetEdition(106).Result?.TotalDownloadedPages().Result == 1, TimeSpan.FromSeconds(30)));
+            var page = (await (await editions.GetEdition(106)).Pages()).Single();
+            var pack = await Mvx.IoCProvider.Resolve<CyriLia.Framework.Manager.RichPacks.IRichPackService>().LoadRichPack(page);
+            var element = Assert.IsType<PDF>(Assert.Single(pack.PageList.Single(p => p.Id == "portrait").Subs));
             var highlights = Mvx.IoCProvider.Resolve<CyriLia.Framework.Manager.HighLight.IHighlightService>();
-            var view = OpenView(path);
+            var view = OpenView(element);
+            Assert.Equal((768, 1024), ((await view.Size()).Width, (await view.Size()).Height));
 
-            SelectAndPick(view, 95, 90, CalnoTor.Resource.Id.copy);
-            Assert.True(AppHost.WaitFor(() => Clipboard().PrimaryClip?.Text == "world", TimeSpan.FromSeconds(10)));
+            SelectAndPick(view, 140, 158, CalnoTor.Resource.Id.copy);
+            Assert.True(AppHost.WaitFor(() => Clipboard().PrimaryClip?.Text == "harbour", TimeSpan.FromSeconds(10)));
 
             // A note: the selection becomes a highlight and its editor opens over the reader.
             var before = (await highlights.Models()).Count;
             var reader = Android.App.ActivityStack.Top;
-            SelectAndPick(view, 60, 90, CalnoTor.Resource.Id.note);
+            SelectAndPick(view, 90, 158, CalnoTor.Resource.Id.note);
             Assert.True(AppHost.WaitFor(() => Android.App.ActivityStack.Top != reader, TimeSpan.FromSeconds(10)), "no note editor");
             var editor = Android.App.ActivityStack.Top.Window.DecorView;
-            Assert.Equal("Hello", editor.FindViewById<Android.Widget.TextView>(CalnoTor.Resource.Id.SelectedText).Text);
+            Assert.Equal("Lisbon", editor.FindViewById<Android.Widget.TextView>(CalnoTor.Resource.Id.SelectedText).Text);
             AppHost.OnMain(() =>
             {
-                editor.FindViewById<Android.Widget.EditText>(CalnoTor.Resource.Id.ContentText).Text = "a greeting";
+                editor.FindViewById<Android.Widget.EditText>(CalnoTor.Resource.Id.ContentText).Text = "where the ferries leave";
                 editor.FindViewById<Android.Widget.Button>(CalnoTor.Resource.Id.btnSave).PerformClick();
             });
             Assert.True(AppHost.WaitFor(() => Android.App.ActivityStack.Top == reader, TimeSpan.FromSeconds(10)), "the note editor stays");
             Assert.True(AppHost.WaitFor(() => highlights.Models().Result.Count > before && !highlights.Models().Result.Last().EditMode, TimeSpan.FromSeconds(10)));
             var saved = (await highlights.Models()).Last();
-            Assert.Equal(("Hello", "a greeting"), (saved.ReferenceContent, saved.UserContent));
+            Assert.Equal(("Lisbon", "where the ferries leave"), (saved.ReferenceContent, saved.UserContent));
             AppHost.OnMain(() => view.Dispose());
 
-            view = OpenView(path);
+            view = OpenView(element);
             var stored = await highlights.Model(saved.Id);
             Task<bool> shown = null;
             AppHost.OnMain(() => shown = view.Load(stored));
             Assert.True(await shown);
             AppHost.OnMain(() => view.Dispose());
             await stored.Delete();
+            Assert.Equal(Org.Apache.Cordova.PluginResult.Status.Ok, app.Exec("ShelfPlugin", "DeleteEdition", "[\"106\"]").ResultStatus);
         }
-    
+
         /// <summary>
         /// The PDF as an edition's secure download comes: the secure header and the content encrypted
         /// with the edition's key (the app's own header and cipher make it, as the server does).
