@@ -20,6 +20,9 @@ namespace NorvaNex
             SessionTime = json["sessionTime"];
             if (json.ContainsKey("trackException"))
                 TrackException = Convert.ToBoolean(json["trackException"]);
+            // The namespace's address; "endpoint" may give another (placeholders such as
+            // :IXVELIOLibraryDomain are filled in from the settings when posting).
+            Endpoint = json.ContainsKey("endpoint") ? json["endpoint"] : $"https://{Namespace}.servicebus.windows.net";
             // The tracker version is fixed here and not read from configuration.
             TrackerVersion = "1.2.1";
         }
@@ -38,6 +41,7 @@ namespace NorvaNex
         public string SASName { get; set; }
         public string SASKey { get; set; }
         public bool TrackException { get; set; }
+        public string Endpoint { get; set; }
 
         private string sessionTime;
         /// <summary>

@@ -142,13 +142,13 @@ namespace NorvaNex
 			await _interactionSemaphore.WaitAsync();
 			switch(interaction.Type)
 			{
-				case IXVELIOMessageType.PageToLoad:
+				case IXVELIOMessageType.PageCompleted:
 					await TrackPageLoadStart(model);
 					break;
-				case IXVELIOMessageType.PageLoadComplete:
+				case IXVELIOMessageType.PageLoaded:
 					await TrackPageLoadCompleted(model);
 					break;
-				case IXVELIOMessageType.PageUnloadComplete:
+				case IXVELIOMessageType.MediasReleased:
 					await TrackPageUnloadComplete(model);
 					break;
 			}
@@ -224,28 +224,28 @@ namespace NorvaNex
 		}
 
 		/// <summary>
-		/// Serialises user messages so a RequestLogin time is stored before the matching LoginSucessful
-		/// or LoginFailed reads it.
+		/// Serialises user messages so a CredentialPrefLogin time is stored before the matching
+		/// CredentialLoginSuccess or CredentialLoginFail reads it.
 		/// </summary>
 		private async Task RegisterNewInteraction(IIxvelioMessageUserInteraction interaction)
 		{
             if (interaction == null) { return; }
 			await _userInteractionSemaphore.WaitAsync();
 			switch (interaction.Type) {
-				case IxvelioMessageUserInteractionType.RequestLogin:
+				case IxvelioMessageUserInteractionType.CredentialPrefLogin:
 					// Data must be a TimeSpan here; any other type throws an invalid cast inside
 					// the async void caller.
 					requestLogin = (TimeSpan)interaction.Data;
 					break;
-				case IxvelioMessageUserInteractionType.LoginSucessful:
-				case IxvelioMessageUserInteractionType.LoginFailed:
-					await TrackLogin(interaction.Type == IxvelioMessageUserInteractionType.LoginSucessful).ConfigureAwait(false);
+				case IxvelioMessageUserInteractionType.CredentialLoginSuccess:
+				case IxvelioMessageUserInteractionType.CredentialLoginFail:
+					await TrackLogin(interaction.Type == IxvelioMessageUserInteractionType.CredentialLoginSuccess).ConfigureAwait(false);
 					break;
-				case IxvelioMessageUserInteractionType.CreateAnnotation:
-				case IxvelioMessageUserInteractionType.DeleteAnnotation:
+				case IxvelioMessageUserInteractionType.AnnotationGenerated:
+				case IxvelioMessageUserInteractionType.AnnotationRemoved:
 					if (interaction.Data is IAnnotationModel model)
 					{
-						await TrackPin(interaction.Type == IxvelioMessageUserInteractionType.CreateAnnotation, model).ConfigureAwait(false);
+						await TrackPin(interaction.Type == IxvelioMessageUserInteractionType.AnnotationGenerated, model).ConfigureAwait(false);
 					}
 					break;
 				case IxvelioMessageUserInteractionType.CloseReader:

@@ -88,12 +88,13 @@ namespace NorvaNex
             if (EventHubConf == null || !NetworkReachabilty.HasInternet() || hubLog == null)
                 return null;
 
-            var TargetUri = $"https://{EventHubConf.Namespace}.servicebus.windows.net/{EventHubConf.HubPath}/messages?timeout=60&api-version=2014-01";
+            var endpoint = await EventHubInteractions.InstanceService.Resolve<IUrlService>().ProcessDynamicUrl(EventHubConf.Endpoint);
+            var TargetUri = $"{endpoint}/{EventHubConf.HubPath}/messages?timeout=60&api-version=2014-01";
 
             var args = EventHubInteractions.InstanceService.Resolve<IDownloadArgs>();
             // A fresh SAS token is built for every post.
             var sas_url = SasUtil.SasToken(EventHubConf.Namespace, EventHubConf.SASName, EventHubConf.SASKey);
-            args.Method = DownloadMethod.POST;
+            args.Method = DownloadMethod.POSTJSON;
             args.Type = DownloadType.InMemory;
             args.Url = TargetUri;
             args.AddParameter("Authorization", sas_url, ParameterType.Header);

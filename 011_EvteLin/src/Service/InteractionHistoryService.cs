@@ -73,13 +73,13 @@ namespace EvteLin.Service
             if (!(message?.Data is IPageModel page)) return;
             switch (message.Type)
             {
-                case IXVELIOMessageType.PAGE_LOAD_STARTED:
+                case IXVELIOMessageType.PageCompleted:
                     await TrackPageLoadStart(page);
                     break;
-                case IXVELIOMessageType.PAGE_LOAD_END:
+                case IXVELIOMessageType.PageLoaded:
                     await TrackPageLoadCompleted(page);
                     break;
-                case IXVELIOMessageType.PAGE_UNLOAD:
+                case IXVELIOMessageType.MediasReleased:
                     await TrackPageUnloadComplete(page);
                     break;
             }
@@ -102,7 +102,7 @@ namespace EvteLin.Service
 
             switch (interaction.Type)
             {
-                case IxvelioMessageUserInteractionType.USER_LOGOUT:
+                case IxvelioMessageUserInteractionType.NotifyLogout:
                 case IxvelioMessageUserInteractionType.USER_CHANGED:
                     await CloseReader();
                     break;
@@ -112,7 +112,7 @@ namespace EvteLin.Service
                 case IxvelioMessageUserInteractionType.AppInForeground:
                     await AppInForeground();
                     break;
-                case IxvelioMessageUserInteractionType.REGISTER_DOWNLOAD:
+                case IxvelioMessageUserInteractionType.RichPackDownloaded:
                     var result = interaction.Data as List<object>;
                     // Data must be a list holding the download result at index 0 and the page at
                     // index 1; shorter lists are ignored.
