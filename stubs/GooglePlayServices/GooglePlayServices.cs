@@ -2,9 +2,6 @@
 // Android.Gms.Iid, Android.Gms.Gcm; not served here): a plain push-token service that accepts the
 // calls, hands out a token per sender and keeps the tokens issued and the topics subscribed, so a
 // test can read them. Nothing leaves the machine.
-// The extras arguments (Android.OS.Bundle on the phone) are typed Java.Lang.Object, and
-// InstanceIDListenerService (an Android.App.Service on the phone) derives from Context, until the
-// Android host stand-in has those types.
 using System;
 using System.Collections.Generic;
 
@@ -53,7 +50,7 @@ namespace Android.Gms.Iid
         /// <summary>
         /// The same sender and scope always get the same token from one app instance.
         /// </summary>
-        public string GetToken(string authorizedEntity, string scope, Java.Lang.Object extras)
+        public string GetToken(string authorizedEntity, string scope, Android.OS.Bundle extras)
         {
             var token = $"{Id}:{scope}:{authorizedEntity}";
             lock (IssuedTokens)
@@ -65,7 +62,7 @@ namespace Android.Gms.Iid
     /// <summary>
     /// Base of the service told when the app's token must be renewed.
     /// </summary>
-    public abstract class InstanceIDListenerService : Android.Content.Context
+    public abstract class InstanceIDListenerService : Android.App.Service
     {
         public virtual void OnTokenRefresh()
         {
@@ -94,7 +91,7 @@ namespace Android.Gms.Gcm
             return instance;
         }
 
-        public void Subscribe(string registrationToken, string topic, Java.Lang.Object extras)
+        public void Subscribe(string registrationToken, string topic, Android.OS.Bundle extras)
         {
             lock (Subscriptions)
                 Subscriptions.Add(new KeyValuePair<string, string>(registrationToken, topic));

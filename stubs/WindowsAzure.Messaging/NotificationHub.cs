@@ -13,6 +13,11 @@ namespace WindowsAzure.Messaging
         /// </summary>
         public static List<NotificationHub> Hubs { get; } = new List<NotificationHub>();
 
+        /// <summary>
+        /// Every Register call on any hub, in order: the hub, the device token and its tags.
+        /// </summary>
+        public static List<System.Tuple<NotificationHub, string, string[]>> Registered { get; } = new List<System.Tuple<NotificationHub, string, string[]>>();
+
         public NotificationHub(string notificationHubPath, string connectionString, Android.Content.Context context)
         {
             NotificationHubPath = notificationHubPath;
@@ -42,6 +47,8 @@ namespace WindowsAzure.Messaging
         {
             lock (Registrations)
                 Registrations.Add(new KeyValuePair<string, string[]>(pnsHandle, tags?.ToArray() ?? new string[0]));
+            lock (Registered)
+                Registered.Add(System.Tuple.Create(this, pnsHandle, tags?.ToArray() ?? new string[0]));
         }
 
         protected override void Dispose(bool disposing)
