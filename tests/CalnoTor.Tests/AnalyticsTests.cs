@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Threading.Tasks;
+using Android.App;
+using CyriLia.Framework.Authentication;
+using CyriLia.Framework.Config;
+using CyriLia.Framework.Manager.Push;
+using CyriLia.Framework.Model;
+using CyriLia.Framework.Notification;
+using CyriLia.Framework.Repository;
+using CyriLia.Framework.Utilities;
+using CyriLia.Framework.Views;
+using DrabeRa.Android;
+using MvvmCross;
+using Newtonsoft.Json.Linq;
+using NorvaNex;
+using NorvaNex.Models;
+using NorvaNex.Utils;
+using StandInServer;
+using Xunit;
+using Hub = WindowsAzure.Messaging.NotificationHub;
+
+namespace CalnoTor.Tests
+{
+    /// <summary>
+    /// Analytics and interaction history (issue 17); push, crash reporting and download
+    /// notifications (issue 18).
+    /// </summary>
+    [Collection("app")]
+    public class AnalyticsTests
+    {
+        private readonly AppHost app = AppHost.Instance;
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(40);
+
+        private static IRepository Repository => Mvx.IoCProvider.Resolve<IRepository>();
+
+        /// <summary>
+        /// The analytics settings from the server's module config, once the app has read them.
+        /// </summary>
+        private static EventHubConf Conf()
+        {
+            Assert.True(AppHost.WaitFor(() => EventHubService.EventHubConf != null, Wait), "the analytics config was not read");
+            return EventHubService.EventHubConf;
+        }
+
+        private static async Task<EventModel> StoredEvent(string marker)
+        {
+            EventModel found = null;
+            Assert.True(AppHost.WaitFor(() => (found = Repository.GetAll<EventModel>().Result.LastOrDefault(e => e.Envelope.Contains(marker))) != null, TimeSpan.FromSeconds(10)), "no event " + marker);
+            return await Repository.Get<EventModel>(found.Id);
+        }
+
+        [Fact]
+        public async Task PageViewLastsFromTheEndOfItsLoadUntilItIsLeft()
+        {
+            Conf();
+            var marker = Guid.NewGuid().ToString("N");
+            var page = new PageModel { EditionFK = 9170, PageSetId = 1, PageLabel = marker };
+            IxvelioMessageInteraction.Send(IXVELIOMessageType.PageCompleted, page);
+            await Task.Delay(400);
+            IxvelioMessageInteraction.Send(IXVELIOMessageType.PageLoaded, page);
+            await Task.Delay(700);
+            IxvelioMessageInteraction.Send(IXVELIOMessageType.MediasReleased, page);
+
+            var envelope = JObject.Parse((await StoredEvent(marker)).Envelope);
+            var data = envelope["data"];
+            Assert.Equal("page_view", (string)envelope["event"]);
+            Assert.InRange((long)data["duration"], 650, 1000);
+            Assert.InRange(EpochTimeUtil.GetNowEpochUtc() - (long)data["performed_at"], 1000, 3000);
+
+            // A page left before it finished loading was not viewed.
+            var unseen = Guid.NewGuid().ToString("N");
+            var other = new PageModel { EditionFK = 9170, PageSetId = 2, PageLabel = unseen };
+            IxvelioMessageInteraction.Send(IXVELIOMessageType.PageCompleted, other);
+            IxvelioMessageInteraction.Send(IXVELIOMessageType.MediasReleased, other);
+            await Task.Delay(1000);
+            Assert.DoesNotContain((await Repository.GetAll<EventModel>()), e => e.Envelope.Contains(unseen));
+        }
+
+        [Fact]
+        public async Task SasTokenIsAcceptedWithTheModuleKeyAndRefusedWithAnother()
+        {
+            var conf = Conf();
+            async Task<HttpStatusCode> Post(string key)
+            {
+                using var client = new HttpClient();
+                var request = new HttpRequestMessage(HttpMethod.Post, $"{app.ServerUrl}/{conf.HubPath}/messages")
+                {
+                    Content = new StringContent("{\"event\":\"sas_check\"}")
+                };
+                request.Headers.TryAddWithoutValidation("Authorization", SasUtil.SasToken(conf.Namespace, conf.SASName, key));
+                return (await client.SendAsync(request)).StatusCode;
+            }
+
+            Assert.Equal(HttpStatusCode.Created, await Post(conf.SASKey));
+            Assert.Equal(HttpStatusCode.Unauthorized, await Post(Convert.ToBase64String(Guid.NewGuid().ToByteArray())));
+        }
+
+        [Fact]
+        public async Task UploaderMarksAnEventSentOnlyWhenTheHubTookIt()
+        {
+            var conf = Conf();
+            var uploader = Mvx.IoCProvider.Resolve<EventHubService>();
+            var marker = Guid.NewGuid().ToString("N");
+            var refused = new EventHubConf(new Dictionary<string, string>
+            {
+                ["namespace"] = conf.Namespace, ["hubPath"] = conf.HubPath, ["sasName"] = conf.SASName,
+                ["sasKey"] = "not-the-key", ["sessionTime"] = conf.SessionTime, ["endpoint"] = conf.Endpoint
+            });
+            try
+            {
+                EventHubService.EventHubConf = refused;
+                await Repository.Insert(new EventModel { Envelope = new JObject { ["event"] = "upload_check", ["marker"] = marker }.ToString() });
+                Assert.True(await uploader.Execute());
+                var kept = await StoredEvent(marker);
+                Assert.False(kept.Sended);
+                Assert.Null(kept.SendedAt);
+            }
+            finally
+            {
+                EventHubService.EventHubConf = conf;
+            }
+
+            Assert.True(await uploader.Execute());
+            var sent = await StoredEvent(marker);
+            Assert.True(sent.Sended);
+            Assert.InRange(EpochTimeUtil.GetNowEpochUtc() - sent.SendedAt.Value, 0, 60000);
+            lock (EventHubs.Events)
+                Assert.Single(EventHubs.Events, e => (string)e.Value["marker"] == marker);
+        }
+
+        /// <summary>
+        /// Hands the real module config over only once it is released.
+        /// </summary>
+        public class ConfigGate : DispatchProxy
+        {
+            public IConfigManager Target;
+            public bool Released;
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (method.Name == nameof(IConfigManager.LoadConfig) && !Released)
+                    return Task.FromResult<List<dynamic>>(null);
+                return method.Invoke(Target, args);
+            }
+        }
+
+        private static List<Tuple<Hub, string, string[]>> Registrations(string token)
+        {
+            lock (Hub.Registered)
+                return Hub.Registered.Where(r => r.Item2 == token).ToList();
+        }
+
+        [Fact]
+        public async Task RegistrationWaitsForTheHubConfigurationThenHappensOnce()
+        {
+            var gate = DispatchProxy.Create<IConfigManager, ConfigGate>();
+            ((ConfigGate)(object)gate).Target = Mvx.IoCProvider.Resolve<IConfigManager>();
+            var push = new NotificationHubAndroid(Mvx.IoCProvider.Resolve<IAuthService>(), Mvx.IoCProvider.Resolve<IRDPSystemMessage>(),
+                gate, Mvx.IoCProvider.Resolve<IDeviceInfo>());
+            var token = "waiting-" + Guid.NewGuid().ToString("N");
+            push.Token = token;
+            await Task.Delay(1500);
+            Assert.Empty(Registrations(token));
+
+            // As the remote configuration announces a new service list.
+            var list = await Mvx.IoCProvider.Resolve<IConfigManager>().GetValue<string>(ConfigType._ServiceList);
+            ((ConfigGate)(object)gate).Released = true;
+            IxvelioSystemMessage.Send(SystemMessageType.ConfigurationsUpdated, list);
+            Assert.True(AppHost.WaitFor(() => Registrations(token).Count > 0, TimeSpan.FromSeconds(10)));
+            // A second configuration replaces the hub and registers nothing again.
+            IxvelioSystemMessage.Send(SystemMessageType.ConfigurationsUpdated, list);
+            await Task.Delay(1500);
+            var registration = Assert.Single(Registrations(token));
+            Assert.Equal("calnotor-push", registration.Item1.NotificationHubPath);
+            Assert.Contains("userId:undefined", registration.Item3);
+        }
+
+        [Fact]
+        public void TagsNameTheUserOrUndefinedWithoutOne()
+        {
+            var push = (DrabeRa.NotificationHub)Mvx.IoCProvider.Resolve<ICorePush>();
+            var signedIn = "signed-in-" + Guid.NewGuid().ToString("N");
+            var signedOut = "signed-out-" + Guid.NewGuid().ToString("N");
+            push.Register(signedIn, new CredentialLevelModel { UserId = "1" });
+            push.Register(signedOut, (ICredentialLevelModel)null);
+            Assert.True(AppHost.WaitFor(() => Registrations(signedIn).Count > 0 && Registrations(signedOut).Count > 0, Wait));
+
+            var tags = Registrations(signedIn).Single().Item3;
+            Assert.Contains("userId:1", tags);
+            Assert.Contains("appName:CalnoTor", tags);
+            Assert.Contains(tags, t => t.StartsWith("deviceUdid:") && t.Length > "deviceUdid:".Length);
+            Assert.DoesNotContain(tags, t => t.StartsWith("deviceModel:") && (t.Contains(' ') || t.Contains(',')));
+            Assert.Contains("userId:undefined", Registrations(signedOut).Single().Item3);
+        }
+
+        [Fact]
+        public void ErrorMessageIsReportedWithItsProperties()
+        {
+            Assert.True(AppHost.WaitFor(() => Microsoft.AppCenter.AppCenter.Configured, Wait));
+            Assert.Equal("Error", app.Exec("EditionPlugin", "InsertEditions", "[\"not json\"]").ResultStatus.ToString());
+
+            KeyValuePair<Exception, IDictionary<string, string>> report = default;
+            Assert.True(AppHost.WaitFor(() => (report = Microsoft.AppCenter.Crashes.Crashes.TrackedErrors.ToList().LastOrDefault(e => e.Key is Newtonsoft.Json.JsonException)).Key != null, TimeSpan.FromSeconds(10)));
+            Assert.Equal(Mvx.IoCProvider.Resolve<IDeviceInfo>().Udid, report.Value["DeviceUdid"]);
+            Assert.Equal("undefined", report.Value["UserId"]);
+            Assert.Equal(report.Key.Message, report.Value["Message"]);
+            Assert.StartsWith("v1.0.0.3/3", report.Value["User-Agent"]);
+            Assert.Contains(Microsoft.AppCenter.Analytics.Analytics.TrackedEvents.ToList(), e => e.Key == "Exception" && e.Value["Message"] == report.Key.Message);
+        }
+
+        [Fact]
+        public void NotificationIntentWithExtrasReachesTheRunningApp()
+        {
+            var title = "News " + Guid.NewGuid().ToString("N");
+            var intent = new Android.Content.Intent();
+            intent.PutExtra("title", title);
+            intent.PutExtra("message", "A new edition is out");
+            AppHost.OnMain(() => ActivityStack.Launch(typeof(MessagesActivity), intent));
+
+            AlertDialog alert = null;
+            Assert.True(AppHost.WaitFor(() => (alert = Dialog.Showing.OfType<AlertDialog>().FirstOrDefault(d => d.Title == title)) != null, TimeSpan.FromSeconds(10)));
+            Assert.Equal("A new edition is out", alert.Message);
+            Assert.IsType<ShelfView>(ActivityStack.Top);
+            AppHost.OnMain(() => alert.Press(DialogButtonType.Positive));
+        }
+    }
+}
