@@ -54,6 +54,54 @@ namespace CalnoTor.Tests
             return await Repository.Get<EventModel>(found.Id);
         }
 
+        private Org.Apache.Cordova.PluginResult Library(object command) =>
+            app.Exec("LibraryApiPlugin", "Process", new JArray(JObject.FromObject(command)).ToString(Newtonsoft.Json.Formatting.None));
+
+        private void SignIn(string login, string password) =>
+            Assert.Equal("Ok", Library(new { pathname = "/users/sign_in.json", method = "POST", parameters = new[] { new { name = "user", value = new JObject { ["login"] = login, ["password"] = password }.ToString() } } }).ResultStatus.ToString());
+
+        private void SignOut() => Assert.Equal("Ok", Library(new { pathname = "/app/logout", method = "POST" }).ResultStatus.ToString());
+
+        /// <summary>
+        /// The job: the shelf's token from GCM is registered; a reader signs in and out; the sign-in is
+        /// stored as an event that the uploader, within its minute, posts to the hub with a valid
+        /// signature and then marks sent; the token is registered again with her tags, and again
+        /// without them.
+        /// </summary>
+        [Fact]
+        public async Task SignInIsTrackedAndUploadedAndPushFollowsTheUser()
+        {
+            Conf();
+            var shelf = Assert.IsType<ShelfView>(ActivityStack.Top);
+            var registration = Type.GetType("CyriLia.Framework.Manager.Push.RegistrationIntentService, " + typeof(ShelfView).Assembly.FullName);
+            AppHost.OnMain(() => shelf.StartService(new Android.Content.Intent(shelf, registration)));
+            var push = Mvx.IoCProvider.Resolve<ICorePush>();
+            Assert.True(AppHost.WaitFor(() => push.Token != null, Wait));
+            var token = (string)push.Token;
+            var before = Repository.GetAll<EventModel>().Result.Select(e => e.Id).DefaultIfEmpty().Max();
+
+            SignIn("ana@example.org", "ana-secret");
+            try
+            {
+                Assert.True(AppHost.WaitFor(() => Registrations(token).Any(r => r.Item3.Contains("userId:1")), Wait));
+                EventModel signIn = null;
+                Assert.True(AppHost.WaitFor(() => (signIn = Repository.GetAll<EventModel>().Result.FirstOrDefault(e => e.Id > before && e.Envelope.Contains("\"sign_in\""))) != null, TimeSpan.FromSeconds(10)));
+                var envelope = JObject.Parse(signIn.Envelope);
+                Assert.True((bool)envelope["data"]["success"]);
+                Assert.Equal("1", (string)envelope["user"]["id"]);
+
+                // Within the upload interval the hub has it, and the row is marked sent.
+                Assert.True(AppHost.WaitFor(() => Repository.Get<EventModel>(signIn.Id).Result.Sended, TimeSpan.FromSeconds(75)), "not uploaded");
+                lock (EventHubs.Events)
+                    Assert.Single(EventHubs.Events, e => (string)e.Value["event_id"] == (string)envelope["event_id"]);
+            }
+            finally
+            {
+                SignOut();
+            }
+            Assert.True(AppHost.WaitFor(() => Registrations(token).Last().Item3.Contains("userId:undefined"), Wait));
+        }
+
         [Fact]
         public async Task PageViewLastsFromTheEndOfItsLoadUntilItIsLeft()
         {
