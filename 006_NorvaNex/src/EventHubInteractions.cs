@@ -143,12 +143,15 @@ namespace NorvaNex
 			switch(interaction.Type)
 			{
 				case IXVELIOMessageType.PageCompleted:
+				case IXVELIOMessageType.FirstPageAppend:
 					await TrackPageLoadStart(model);
 					break;
 				case IXVELIOMessageType.PageLoaded:
+				case IXVELIOMessageType.PageChange:
 					await TrackPageLoadCompleted(model);
 					break;
 				case IXVELIOMessageType.MediasReleased:
+				case IXVELIOMessageType.PageRemove:
 					await TrackPageUnloadComplete(model);
 					break;
 			}

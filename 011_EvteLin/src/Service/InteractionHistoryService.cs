@@ -74,12 +74,15 @@ namespace EvteLin.Service
             switch (message.Type)
             {
                 case IXVELIOMessageType.PageCompleted:
+                case IXVELIOMessageType.FirstPageAppend:
                     await TrackPageLoadStart(page);
                     break;
                 case IXVELIOMessageType.PageLoaded:
+                case IXVELIOMessageType.PageChange:
                     await TrackPageLoadCompleted(page);
                     break;
                 case IXVELIOMessageType.MediasReleased:
+                case IXVELIOMessageType.PageRemove:
                     await TrackPageUnloadComplete(page);
                     break;
             }
