@@ -20,6 +20,7 @@ namespace StandInServer
 
             app.MapConfiguration(data);
             app.MapLibraryApi(data);
+            app.MapSignIn(data);
             app.MapEventHubs(data);
 
             return app;
