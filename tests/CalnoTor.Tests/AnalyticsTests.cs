@@ -54,13 +54,10 @@ namespace CalnoTor.Tests
             return await Repository.Get<EventModel>(found.Id);
         }
 
-        private Org.Apache.Cordova.PluginResult Library(object command) =>
-            app.Exec("LibraryApiPlugin", "Process", new JArray(JObject.FromObject(command)).ToString(Newtonsoft.Json.Formatting.None));
-
         private void SignIn(string login, string password) =>
-            Assert.Equal("Ok", Library(new { pathname = "/users/sign_in.json", method = "POST", parameters = new[] { new { name = "user", value = new JObject { ["login"] = login, ["password"] = password }.ToString() } } }).ResultStatus.ToString());
+            Assert.Equal("Ok", app.Exec("PaywallPlugin", "Authenticate", new JArray(login, password).ToString()).ResultStatus.ToString());
 
-        private void SignOut() => Assert.Equal("Ok", Library(new { pathname = "/app/logout", method = "POST" }).ResultStatus.ToString());
+        private void SignOut() => Assert.Equal("Ok", app.Exec("PaywallPlugin", "Logout", "[]").ResultStatus.ToString());
 
         /// <summary>
         /// The job: the shelf's token from GCM is registered; a reader signs in and out; the sign-in is
