@@ -81,6 +81,10 @@ namespace CalnoTor.Tests
             try
             {
                 Assert.True(AppHost.WaitFor(() => Registrations(token).Any(r => r.Item3.Contains("userId:1")), Wait));
+                var tags = Registrations(token).Last().Item3;
+                Assert.Contains("appName:CalnoTor", tags);
+                Assert.Contains("deviceUdid:" + Mvx.IoCProvider.Resolve<IDeviceInfo>().Udid, tags);
+                Assert.DoesNotContain(tags, t => t.StartsWith("deviceModel:") && (t.Contains(' ') || t.Contains(',')));
                 EventModel signIn = null;
                 Assert.True(AppHost.WaitFor(() => (signIn = Repository.GetAll<EventModel>().Result.FirstOrDefault(e => e.Id > before && e.Envelope.Contains("\"sign_in\""))) != null, TimeSpan.FromSeconds(10)));
                 var envelope = JObject.Parse(signIn.Envelope);
@@ -223,24 +227,6 @@ namespace CalnoTor.Tests
             var registration = Assert.Single(Registrations(token));
             Assert.Equal("calnotor-push", registration.Item1.NotificationHubPath);
             Assert.Contains("userId:undefined", registration.Item3);
-        }
-
-        [Fact]
-        public void TagsNameTheUserOrUndefinedWithoutOne()
-        {
-            var push = (DrabeRa.NotificationHub)Mvx.IoCProvider.Resolve<ICorePush>();
-            var signedIn = "signed-in-" + Guid.NewGuid().ToString("N");
-            var signedOut = "signed-out-" + Guid.NewGuid().ToString("N");
-            push.Register(signedIn, new CredentialLevelModel { UserId = "1" });
-            push.Register(signedOut, (ICredentialLevelModel)null);
-            Assert.True(AppHost.WaitFor(() => Registrations(signedIn).Count > 0 && Registrations(signedOut).Count > 0, Wait));
-
-            var tags = Registrations(signedIn).Single().Item3;
-            Assert.Contains("userId:1", tags);
-            Assert.Contains("appName:CalnoTor", tags);
-            Assert.Contains(tags, t => t.StartsWith("deviceUdid:") && t.Length > "deviceUdid:".Length);
-            Assert.DoesNotContain(tags, t => t.StartsWith("deviceModel:") && (t.Contains(' ') || t.Contains(',')));
-            Assert.Contains("userId:undefined", Registrations(signedOut).Single().Item3);
         }
 
         [Fact]
