@@ -21,6 +21,8 @@ namespace StandInServer
             app.MapConfiguration(data);
             app.MapLibraryApi(data);
             app.MapSignIn(data);
+            app.MapLearning(data);
+            app.MapEditions(data);
             app.MapEventHubs(data);
 
             return app;
