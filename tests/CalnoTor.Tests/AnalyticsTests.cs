@@ -244,6 +244,55 @@ namespace CalnoTor.Tests
             Assert.Contains(Microsoft.AppCenter.Analytics.Analytics.TrackedEvents.ToList(), e => e.Key == "Exception" && e.Value["Message"] == report.Key.Message);
         }
 
+        /// <summary>
+        /// The stand-in server's public edition 101 (page sets 11, 12, 13): its first section is
+        /// fetched, then the rest is asked for while the queue waits, and the notification's cancel
+        /// button is pressed.
+        /// </summary>
+        [Fact]
+        public async Task EditionDownloadShowsAProgressNotificationWhoseCancelButtonCancelsIt()
+        {
+            var editions = Mvx.IoCProvider.Resolve<CyriLia.Framework.Manager.Edition.IEditionService>();
+            var packs = (CyriLia.Framework.Manager.RichPacks.RichPackService)Mvx.IoCProvider.Resolve<CyriLia.Framework.Manager.RichPacks.IRichPackService>();
+            var urls = Mvx.IoCProvider.Resolve<CyriLia.Framework.Net.IUrlService>();
+            Assert.True(AppHost.WaitFor(() => urls.ServiceInfo(CyriLia.Framework.Net.ServiceType.Edition).Result != null, Wait));
+            await editions.RemoveFromDisk(101);
+            Android.App.Notification Shown()
+            {
+                Assert.Equal("Ok", app.Exec("ShelfPlugin", "DownloadEditionSections", "[\"101\",\"[\\\"Opening\\\"]\"]").ResultStatus.ToString());
+                Android.App.Notification posted = null;
+                Assert.True(AppHost.WaitFor(() => NotificationManager.Posted.TryGetValue(101, out posted), TimeSpan.FromSeconds(30)), "no notification");
+                return posted;
+            }
+
+            // An edition deleted from the shelf loses its notification; downloading it again shows a new one.
+            Shown();
+            Assert.Equal("Ok", app.Exec("ShelfPlugin", "DeleteEdition", "[\"101\"]").ResultStatus.ToString());
+            Assert.True(AppHost.WaitFor(() => !NotificationManager.Posted.ContainsKey(101), TimeSpan.FromSeconds(10)), "the notification stayed");
+            var shown = Shown();
+            Assert.Equal(33, shown.Progress);
+            Assert.Equal(100, shown.ProgressMax);
+            var cancel = Assert.Single(shown.Actions);
+            Assert.Equal("Cancelar", cancel.Title);
+
+            try
+            {
+                packs.PauseDownloads();
+                Assert.Equal("Ok", app.Exec("ShelfPlugin", "DownloadEdition", "[\"101\"]").ResultStatus.ToString());
+                AppHost.OnMain(() => cancel.ActionIntent.Send());
+                Assert.True(AppHost.WaitFor(() => !NotificationManager.Posted.ContainsKey(101), TimeSpan.FromSeconds(10)), "the notification stayed");
+                Assert.True(AppHost.WaitFor(() => editions.GetEdition(101).Result.Pages().Result.Where(p => p.PageSetId != 11)
+                    .All(p => p.DownloadStatus == CyriLia.Framework.Utilities.Enum.EditionDownloadStatus.Canceled), TimeSpan.FromSeconds(10)), "the download went on");
+            }
+            finally
+            {
+                packs.ResumeDownloads();
+            }
+            await Task.Delay(1000);
+            Assert.Equal(1, await ((EditionModel)await editions.GetEdition(101)).TotalDownloadedPages());
+            await editions.RemoveFromDisk(101);
+        }
+
         [Fact]
         public void NotificationIntentWithExtrasReachesTheRunningApp()
         {

@@ -73,9 +73,35 @@ namespace CyriLia.Framework.Services
 
             // Stored in a field, so it is overwritten by every message.
             edition = notification.Data as IEditionModel;
+            var type = notification.Type;
+
+            // The rich-pack queue tells of each page set it has fetched: the edition's download
+            // starts with the first one and its progress follows its pages.
+            if (notification.Data is IPageModel page && type == IxvelioMessageDownloadProgressType.FinishDowloadPage)
+            {
+                try
+                {
+                    edition = await page.Edition();
+                    await (edition?.UpdateDownloadProgress() ?? System.Threading.Tasks.Task.CompletedTask);
+                    type = edition != null && notificationDictionary.ContainsKey(edition.Id) ? IxvelioMessageDownloadProgressType.EditionProgressUpdated : IxvelioMessageDownloadProgressType.StartEditionDownload;
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+            }
 
             if (edition == null)
                 return;
+
+            // An edition taken off the disk drops its notification, so a new download starts afresh.
+            if (type == IxvelioMessageDownloadProgressType.Remove && notificationDictionary.TryGetValue(edition.Id, out var removed))
+            {
+                removed.CancelNotification();
+                removed.Dispose();
+                notificationDictionary.Remove(edition.Id);
+                return;
+            }
 
             // Exceptions are swallowed, because async void would otherwise crash the process.
             try
@@ -83,10 +109,10 @@ namespace CyriLia.Framework.Services
 
                 // StartEditionDownload creates a provider only for an Id not yet tracked;
                 // EditionProgressUpdated affects only tracked Ids. A duplicate start is ignored.
-                if ((notification.Type == IxvelioMessageDownloadProgressType.StartEditionDownload && !notificationDictionary.ContainsKey(edition.Id)) ||
+                if ((type == IxvelioMessageDownloadProgressType.StartEditionDownload && !notificationDictionary.ContainsKey(edition.Id)) ||
                     notificationDictionary.ContainsKey(edition.Id))
                 {
-                    if (notification.Type == IxvelioMessageDownloadProgressType.StartEditionDownload)
+                    if (type == IxvelioMessageDownloadProgressType.StartEditionDownload)
                     {
                         NotificationProvider notificationProvider = new NotificationProvider(edition);
 
@@ -94,7 +120,7 @@ namespace CyriLia.Framework.Services
 
                         notificationDictionary.Add(edition.Id, notificationProvider);
                     }
-                    else if (notification.Type == IxvelioMessageDownloadProgressType.EditionProgressUpdated)
+                    else if (type == IxvelioMessageDownloadProgressType.EditionProgressUpdated)
                     {
                         if (notificationDictionary?.ContainsKey(edition.Id) == true)
                         {

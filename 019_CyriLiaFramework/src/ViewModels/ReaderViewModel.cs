@@ -271,7 +271,7 @@ namespace CyriLia.Framework.ViewModels
             var message = newMessage as IxvelioMessageUserInteraction;
             var msg = newMessage as IxvelioMessageUserInteraction;
             var edition = (newMessage is IxvelioMessageUserInteraction ? msg.Data : null) as IEditionModel;
-            if (message == null || message.Type != IxvelioMessageUserInteractionType.CancelDownload)
+            if (message == null || message.Type != IxvelioMessageUserInteractionType.CancelEditionDownload)
                 return;
             if (edition != null && edition.Id == Edition.Id)
                 Close(this);

@@ -156,10 +156,10 @@ namespace CyriLia.Framework.Manager.RichPacks
 
         private async void NewUserInteraction(object o)
         {
-            if (o is IIxvelioMessageUserInteraction message && message.Data is IEditionModel editionModel && message.Type == IxvelioMessageUserInteractionType.EditionDownloadRequest)
+            if (o is IIxvelioMessageUserInteraction message && message.Data is IEditionModel editionModel && message.Type == IxvelioMessageUserInteractionType.CancelEditionDownload)
             {
-                // A new edition download request first marks that edition's unfinished pages
-                // Canceled so they are re-evaluated from scratch.
+                // Cancelling an edition's download (its notification's button) marks that edition's
+                // unfinished pages Canceled, so the queue no longer takes them.
                 await ResetDownloadStatus(editionModel.Id);
             }
             else if (o is IIxvelioMessageUserInteraction m
