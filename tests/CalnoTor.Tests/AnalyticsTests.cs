@@ -103,31 +103,52 @@ namespace CalnoTor.Tests
             Assert.True(AppHost.WaitFor(() => Registrations(token).Last().Item3.Contains("userId:undefined"), Wait));
         }
 
+        /// <summary>
+        /// A page of the paged reader tells when it starts and ends loading and when it is left; a
+        /// signed-in reader's view becomes a page_view event and, with library tracking on, a row.
+        /// </summary>
         [Fact]
         public async Task PageViewLastsFromTheEndOfItsLoadUntilItIsLeft()
         {
             Conf();
+            Assert.True(AppHost.WaitFor(() => EvteLin.EvteLin.LibraryTrackEnabled, Wait));
             var marker = Guid.NewGuid().ToString("N");
-            var page = new PageModel { EditionFK = 9170, PageSetId = 1, PageLabel = marker };
-            IxvelioMessageInteraction.Send(IXVELIOMessageType.PageCompleted, page);
-            await Task.Delay(400);
-            IxvelioMessageInteraction.Send(IXVELIOMessageType.PageLoaded, page);
-            await Task.Delay(700);
-            IxvelioMessageInteraction.Send(IXVELIOMessageType.MediasReleased, page);
-
-            var envelope = JObject.Parse((await StoredEvent(marker)).Envelope);
-            var data = envelope["data"];
-            Assert.Equal("page_view", (string)envelope["event"]);
-            Assert.InRange((long)data["duration"], 650, 1000);
-            Assert.InRange(EpochTimeUtil.GetNowEpochUtc() - (long)data["performed_at"], 1000, 3000);
-
-            // A page left before it finished loading was not viewed.
             var unseen = Guid.NewGuid().ToString("N");
+            var page = new PageModel { EditionFK = 9170, PageSetId = 1, PageLabel = marker };
             var other = new PageModel { EditionFK = 9170, PageSetId = 2, PageLabel = unseen };
-            IxvelioMessageInteraction.Send(IXVELIOMessageType.PageCompleted, other);
-            IxvelioMessageInteraction.Send(IXVELIOMessageType.MediasReleased, other);
-            await Task.Delay(1000);
-            Assert.DoesNotContain((await Repository.GetAll<EventModel>()), e => e.Envelope.Contains(unseen));
+            SignIn("ana@example.org", "ana-secret");
+            try
+            {
+                IxvelioMessageInteraction.Send(IXVELIOMessageType.PageCompleted, page);
+                await Task.Delay(400);
+                IxvelioMessageInteraction.Send(IXVELIOMessageType.PageLoaded, page);
+                await Task.Delay(700);
+                IxvelioMessageInteraction.Send(IXVELIOMessageType.MediasReleased, page);
+                // A page left before it finished loading was not viewed.
+                IxvelioMessageInteraction.Send(IXVELIOMessageType.PageCompleted, other);
+                IxvelioMessageInteraction.Send(IXVELIOMessageType.MediasReleased, other);
+
+                var envelope = JObject.Parse((await StoredEvent(marker)).Envelope);
+                var data = envelope["data"];
+                Assert.Equal("page_view", (string)envelope["event"]);
+                Assert.InRange((long)data["duration"], 650, 1000);
+                Assert.InRange(EpochTimeUtil.GetNowEpochUtc() - (long)data["performed_at"], 1000, 3000);
+
+                EvteLin.Models.UserInteraction row = null;
+                Assert.True(AppHost.WaitFor(() => (row = Repository.GetAll<EvteLin.Models.UserInteraction>().Result.FirstOrDefault(r => r.PageLabel == marker)) != null, TimeSpan.FromSeconds(10)));
+                Assert.Equal("1", row.UserId);
+                Assert.Equal(9170, row.EditionId);
+                Assert.Equal(EvteLin.Models.InteractionType.PageView, row.Type);
+                Assert.InRange((row.Finished - row.Started).TotalMilliseconds, 650, 1000);
+
+                await Task.Delay(1000);
+                Assert.DoesNotContain(await Repository.GetAll<EventModel>(), e => e.Envelope.Contains(unseen));
+                Assert.DoesNotContain(await Repository.GetAll<EvteLin.Models.UserInteraction>(), r => r.PageLabel == unseen);
+            }
+            finally
+            {
+                SignOut();
+            }
         }
 
         [Fact]
