@@ -103,6 +103,68 @@ namespace CalnoTor.Tests
             Assert.True(AppHost.WaitFor(() => Registrations(token).Last().Item3.Contains("userId:undefined"), Wait));
         }
 
+        private static Android.Webkit.WebView Chapter(string text)
+        {
+            Android.Webkit.WebView shown = null;
+            Assert.True(AppHost.WaitFor(() => (shown = ActivityStack.Top is ReaderView reader
+                ? AppHost.WebViews(reader.Window.DecorView).FirstOrDefault(w => w.Requests.LastOrDefault(r => r.StartsWith("data:"))?.Contains(text) == true)
+                : null) != null, TimeSpan.FromSeconds(20)), "the reader does not show " + text);
+            return shown;
+        }
+
+        /// <summary>
+        /// The job on the stand-in server's EPUB edition 106: a signed-in reader opens it, turns two
+        /// pages of its first chapter (the chapter page tells which of its pages are on screen) and
+        /// closes it. Each page left is a page_view event, uploaded within the interval, and an
+        /// interaction row.
+        /// </summary>
+        [Fact]
+        public async Task ReadingAnEditionIsTrackedAndUploaded()
+        {
+            Conf();
+            Assert.True(AppHost.WaitFor(() => EvteLin.EvteLin.LibraryTrackEnabled, Wait));
+            var urls = Mvx.IoCProvider.Resolve<CyriLia.Framework.Net.IUrlService>();
+            Assert.True(AppHost.WaitFor(() => urls.ServiceInfo(CyriLia.Framework.Net.ServiceType.Edition).Result != null, Wait));
+            var before = Repository.GetAll<EventModel>().Result.Select(e => e.Id).DefaultIfEmpty().Max();
+            var rowsBefore = Repository.GetAll<EvteLin.Models.UserInteraction>().Result.Select(r => r.Id).DefaultIfEmpty().Max();
+
+            SignIn("ana@example.org", "ana-secret");
+            try
+            {
+                Assert.Equal("Ok", app.Exec("EditionPlugin", "DownloadEditionsById", "[[106]]").ResultStatus.ToString());
+                await Task.Delay(3500); // the shelf takes no second opening within three seconds of another
+                app.Exec("ShelfPlugin", "OpenEdition", "[\"106\"]", 0);
+                var chapter = Chapter("on a tram in Lisbon");
+                foreach (var pages in new[] { "0", "1", "2" })
+                {
+                    AppHost.OnMain(() => chapter.LoadUrl("activepages://" + pages));
+                    await Task.Delay(600);
+                }
+                AppHost.OnMain(ActivityStack.Back);
+                Assert.True(AppHost.WaitFor(() => ActivityStack.Top is ShelfView, TimeSpan.FromSeconds(10)));
+
+                List<EventModel> views = null;
+                Assert.True(AppHost.WaitFor(() => (views = Repository.GetAll<EventModel>().Result.Where(e => e.Id > before && e.Envelope.Contains("\"page_view\"")).ToList()).Count == 3, TimeSpan.FromSeconds(10)));
+                var pagesViewed = views.Select(e => JObject.Parse(e.Envelope)["data"]).ToList();
+                Assert.Equal(new[] { "0", "1", "2" }, pagesViewed.Select(d => (string)d["page"]["label"]));
+                Assert.All(pagesViewed, d => Assert.Equal("Lisbon", (string)d["page"]["section"]));
+                Assert.All(pagesViewed.Take(2), d => Assert.InRange((long)d["duration"], 500, 1500));
+
+                var rows = Repository.GetAll<EvteLin.Models.UserInteraction>().Result.Where(r => r.Id > rowsBefore).ToList();
+                Assert.Equal(new[] { "0", "1", "2" }, rows.Select(r => r.PageLabel));
+                Assert.All(rows, r => { Assert.Equal(106, r.EditionId); Assert.Equal("1", r.UserId); });
+
+                Assert.True(AppHost.WaitFor(() => views.All(e => Repository.Get<EventModel>(e.Id).Result.Sended), TimeSpan.FromSeconds(75)), "not uploaded");
+                lock (EventHubs.Events)
+                    Assert.All(views, v => Assert.Contains(EventHubs.Events, e => (string)e.Value["event_id"] == (string)JObject.Parse(v.Envelope)["event_id"]));
+            }
+            finally
+            {
+                SignOut();
+                await Mvx.IoCProvider.Resolve<CyriLia.Framework.Manager.Edition.IEditionService>().RemoveFromDisk(106);
+            }
+        }
+
         /// <summary>
         /// A page of the paged reader tells when it starts and ends loading and when it is left; a
         /// signed-in reader's view becomes a page_view event and, with library tracking on, a row.
