@@ -85,38 +85,38 @@ namespace CalnoTor.Tests
         [Fact]
         public async Task ThePdfPageOfADownloadedEditionIsSelectedCopiedAndNotedAndItsNoteComesBack()
         {
-            // Edition 106 of the stand-in server: one page, a PDF element over the whole page.
+            // Edition 104 of the stand-in server: one page, a PDF element over the whole page.
             var urls = Mvx.IoCProvider.Resolve<CyriLia.Framework.Net.IUrlService>();
             Assert.True(AppHost.WaitFor(() => urls.ServiceInfo(CyriLia.Framework.Net.ServiceType.Edition).Result != null, TimeSpan.FromSeconds(30)));
             var editions = Mvx.IoCProvider.Resolve<CyriLia.Framework.Manager.Edition.IEditionService>();
-            Assert.Equal(Org.Apache.Cordova.PluginResult.Status.Ok, app.Exec("ShelfPlugin", "DownloadEdition", "[\"106\"]").ResultStatus);
-            Assert.True(AppHost.WaitFor(() => editions.GetEdition(106).Result?.TotalDownloadedPages().Result == 1, TimeSpan.FromSeconds(30)));
-            var page = (await (await editions.GetEdition(106)).Pages()).Single();
+            Assert.Equal(Org.Apache.Cordova.PluginResult.Status.Ok, app.Exec("ShelfPlugin", "DownloadEdition", "[\"104\"]").ResultStatus);
+            Assert.True(AppHost.WaitFor(() => editions.GetEdition(104).Result?.TotalDownloadedPages().Result == 1, TimeSpan.FromSeconds(30)));
+            var page = (await (await editions.GetEdition(104)).Pages()).Single();
             var pack = await Mvx.IoCProvider.Resolve<CyriLia.Framework.Manager.RichPacks.IRichPackService>().LoadRichPack(page);
             var element = Assert.IsType<PDF>(Assert.Single(pack.PageList.Single(p => p.Id == "portrait").Subs));
             var highlights = Mvx.IoCProvider.Resolve<CyriLia.Framework.Manager.HighLight.IHighlightService>();
             var view = OpenView(element);
             Assert.Equal((768, 1024), ((await view.Size()).Width, (await view.Size()).Height));
 
-            SelectAndPick(view, 140, 158, CalnoTor.Resource.Id.copy);
-            Assert.True(AppHost.WaitFor(() => Clipboard().PrimaryClip?.Text == "harbour", TimeSpan.FromSeconds(10)));
+            SelectAndPick(view, 125, 158, CalnoTor.Resource.Id.copy);
+            Assert.True(AppHost.WaitFor(() => Clipboard().PrimaryClip?.Text == "rises", TimeSpan.FromSeconds(10)));
 
             // A note: the selection becomes a highlight and its editor opens over the reader.
             var before = (await highlights.Models()).Count;
             var reader = Android.App.ActivityStack.Top;
-            SelectAndPick(view, 90, 158, CalnoTor.Resource.Id.note);
+            SelectAndPick(view, 88, 158, CalnoTor.Resource.Id.note);
             Assert.True(AppHost.WaitFor(() => Android.App.ActivityStack.Top != reader, TimeSpan.FromSeconds(10)), "no note editor");
             var editor = Android.App.ActivityStack.Top.Window.DecorView;
-            Assert.Equal("Lisbon", editor.FindViewById<Android.Widget.TextView>(CalnoTor.Resource.Id.SelectedText).Text);
+            Assert.Equal("Orion", editor.FindViewById<Android.Widget.TextView>(CalnoTor.Resource.Id.SelectedText).Text);
             AppHost.OnMain(() =>
             {
-                editor.FindViewById<Android.Widget.EditText>(CalnoTor.Resource.Id.ContentText).Text = "where the ferries leave";
+                editor.FindViewById<Android.Widget.EditText>(CalnoTor.Resource.Id.ContentText).Text = "the hunter";
                 editor.FindViewById<Android.Widget.Button>(CalnoTor.Resource.Id.btnSave).PerformClick();
             });
             Assert.True(AppHost.WaitFor(() => Android.App.ActivityStack.Top == reader, TimeSpan.FromSeconds(10)), "the note editor stays");
             Assert.True(AppHost.WaitFor(() => highlights.Models().Result.Count > before && !highlights.Models().Result.Last().EditMode, TimeSpan.FromSeconds(10)));
             var saved = (await highlights.Models()).Last();
-            Assert.Equal(("Lisbon", "where the ferries leave"), (saved.ReferenceContent, saved.UserContent));
+            Assert.Equal(("Orion", "the hunter"), (saved.ReferenceContent, saved.UserContent));
             AppHost.OnMain(() => view.Dispose());
 
             view = OpenView(element);
@@ -126,7 +126,7 @@ namespace CalnoTor.Tests
             Assert.True(await shown);
             AppHost.OnMain(() => view.Dispose());
             await stored.Delete();
-            Assert.Equal(Org.Apache.Cordova.PluginResult.Status.Ok, app.Exec("ShelfPlugin", "DeleteEdition", "[\"106\"]").ResultStatus);
+            Assert.Equal(Org.Apache.Cordova.PluginResult.Status.Ok, app.Exec("ShelfPlugin", "DeleteEdition", "[\"104\"]").ResultStatus);
         }
 
         /// <summary>
