@@ -155,25 +155,20 @@ namespace CalnoTor.Tests
         {
             var config = Mvx.IoCProvider.Resolve<CyriLia.Framework.Config.IConfigManager>();
             var crypto = Mvx.IoCProvider.Resolve<CyriLia.Framework.Security.ICryptoService>();
-            // The module list is changed only after the modules have read the one the start brought.
-            Assert.True(AppHost.WaitFor(() => !string.IsNullOrEmpty(config.GetValue<string>(CyriLia.Framework.Config.ConfigType._ServiceList).Result), TimeSpan.FromSeconds(20)));
-            await Task.Delay(1000);
-            var modules = await config.GetPluginConfigContent();
-            var withLicence = Newtonsoft.Json.Linq.JArray.Parse(string.IsNullOrEmpty(modules) ? "[]" : modules);
-            withLicence.Add(Newtonsoft.Json.Linq.JObject.Parse("{\"name\":\"ZenvaLix\",\"company\":\"CalnoTor\",\"email\":\"ana@example.org\",\"key\":\"\"}"));
+            // The licence comes in the server's module list (no key); a config message has it
+            // activated again.
+            Assert.True(AppHost.WaitFor(() => (config.GetPluginConfigContent().Result ?? "").Contains("ZenvaLix"), TimeSpan.FromSeconds(20)));
             var log = new StringWriter();
             var console = Console.Out;
             Console.SetOut(TextWriter.Synchronized(log));
             try
             {
-                await config.SaveConfig(CyriLia.Framework.Config.ConfigType.Onsignal_Module_Config, withLicence.ToString());
                 CyriLia.Framework.Notification.IxvelioSystemMessage.Send(CyriLia.Framework.Notification.SystemMessageType.CONFIG, config);
                 Assert.True(AppHost.WaitFor(() => log.ToString().Contains("Radaee PRO Inicializado: False - CalnoTor"), TimeSpan.FromSeconds(10)));
             }
             finally
             {
                 Console.SetOut(console);
-                await config.SaveConfig(CyriLia.Framework.Config.ConfigType.Onsignal_Module_Config, modules);
             }
 
             var path = MakeSecureDownload(MakePdf("marked.pdf"), 77);
