@@ -50,7 +50,7 @@ namespace CalnoTor.Tests
             Assert.Equal((50, 85), (words[0].Rect.X, words[0].Rect.Y));
             service.Dispose();
         }
-    
+
         /// <summary>
         /// The PDF view as the page's PDF element makes it: the element's size, its URL up to '#'
         /// (ElementPDF.Render), a document loaded.
