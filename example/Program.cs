@@ -9,6 +9,10 @@
 // --command <Name|Value> sets any other manual command the same way. A line "am start <name>" starts
 // one of the app's activities the way the system does for an intent (Android's "am start"): <name>
 // is an action an activity declares in its [IntentFilter], or the activity's class name.
+// What a user does on the native screen on top: "tap <text>" taps the dialog button, the drawer or
+// toolbar entry, or the view showing that text (the view itself or the nearest one around it that
+// takes taps; "#name" names the view by its id; quotes keep spaces at the ends); "type <text>" types into the search field and submits; "press home" and "press back"
+// press the action bar's home button and the back button. A second later it prints what the screen shows.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -108,6 +112,8 @@ namespace CalnoTor.Example
                 {
                     if (parts[0] == "am" && parts[1] == "start")
                         Start(arguments);
+                    else if (parts[0] == "tap" || parts[0] == "type" || parts[0] == "press")
+                        Touch(parts[0], line.Trim().Substring(parts[0].Length).Trim().Trim('"'));
                     else
                         Exec(parts[0], parts[1], arguments);
                     done.Set();
@@ -145,6 +151,109 @@ namespace CalnoTor.Example
             if (view is ViewGroup group)
                 for (var i = 0; i < group.ChildCount; i++)
                     foreach (var child in Texts(group.GetChildAt(i)))
+                        yield return child;
+        }
+
+        /// <summary>
+        /// A user's tap, typing or key press on the screen on top (see the top of this file).
+        /// </summary>
+        private static void Touch(string verb, string text)
+        {
+            var activity = ActivityStack.Top;
+            var root = activity?.Window?.DecorView;
+            var done = false;
+            if (verb == "press" && activity != null)
+            {
+                if (text == "back")
+                    activity.OnBackPressed();
+                else
+                    activity.OnOptionsItemSelected(new Menu().Add(0, Android.Resource.Id.Home, 0, ""));
+                done = true;
+            }
+            else if (verb == "type")
+            {
+                var search = Menus(root).Select(m => m.ActionView).OfType<Android.Support.V7.Widget.SearchView>().FirstOrDefault();
+                var item = Menus(root).FirstOrDefault(m => m.ActionView == search);
+                item?.ExpandActionView();
+                search?.SetQuery(text, true);
+                done = search != null;
+            }
+            else
+            {
+                var dialog = Dialog.Showing.OfType<AlertDialog>().LastOrDefault(d => Buttons.Any(b => d.ButtonText(b) == text));
+                var item = Menus(root).FirstOrDefault(m => m.TitleFormatted == text) ?? Menus(root).FirstOrDefault(m => m.TitleFormatted?.Trim() == text);
+                if (dialog != null)
+                    dialog.Press(Buttons.First(b => dialog.ButtonText(b) == text));
+                else if (item != null && Views(root).OfType<Android.Support.Design.Widget.NavigationView>().FirstOrDefault(n => Items(n.Menu).Contains(item)) is var navigation && navigation != null)
+                    navigation.Select(item);
+                else if (item != null)
+                    _ = item.ActionView != null ? item.ExpandActionView() : item.Click();
+                else
+                {
+                    var popup = Android.Widget.PopupWindow.LastShown?.IsShowing == true ? Android.Widget.PopupWindow.LastShown.ContentView : null;
+                    var id = text.StartsWith("#") ? IdOf(text.Substring(1)) : 0;
+                    foreach (var view in Views(popup).Concat(Views(root)).Where(v => text.StartsWith("#") ? v.Id == id : (v as Android.Widget.TextView)?.Text == text))
+                    {
+                        for (var v = view; v != null && !done; v = v.Parent as View)
+                            done = v.PerformClick();
+                        if (done)
+                            break;
+                    }
+                }
+                done |= dialog != null || item != null;
+            }
+            Print(done ? $"[host] {verb} {text}" : $"[host] nothing to {verb}: {text}");
+            new Handler(Looper.MainLooper).PostDelayed(Shows, 1000);
+        }
+
+        private static int IdOf(string name) =>
+            (int?)typeof(CalnoTor.Resource.Id).GetField(name)?.GetValue(null) ?? int.MinValue;
+
+        private static readonly DialogButtonType[] Buttons = { DialogButtonType.Positive, DialogButtonType.Negative, DialogButtonType.Neutral };
+
+        /// <summary>
+        /// What the screen on top shows: its texts, the drawer's entries when it is open, the
+        /// toolbar's entries, the page a pager is at and a popup shown over it.
+        /// </summary>
+        private static void Shows()
+        {
+            var activity = ActivityStack.Top;
+            var root = activity?.Window?.DecorView;
+            Print($"[host] {activity?.GetType().Name} shows: " + string.Join(" | ", Texts(root).Where(t => !string.IsNullOrEmpty(t))));
+            foreach (var drawer in Views(root).OfType<Android.Support.V4.Widget.DrawerLayout>().Where(d => d.IsDrawerOpen(Android.Support.V4.View.GravityCompat.Start)))
+                Print("[host] drawer: " + string.Join(" | ", Views(drawer).OfType<Android.Support.Design.Widget.NavigationView>().SelectMany(n => Items(n.Menu)).Select(i => i.TitleFormatted).Where(t => t != "")));
+            var toolbar = Views(root).OfType<Android.Support.V7.Widget.Toolbar>().SelectMany(t => Items(t.Menu)).Select(i => i.TitleFormatted).ToList();
+            if (toolbar.Count > 0)
+                Print("[host] toolbar: " + string.Join(" | ", toolbar));
+            foreach (var pager in Views(root).OfType<Android.Support.V4.View.ViewPager>())
+            {
+                Print($"[host] pager at page {pager.CurrentItem + 1}");
+                foreach (var webView in WebViews(pager))
+                {
+                    var page = webView.Requests.LastOrDefault(r => r.StartsWith("data:"));
+                    if (page != null)
+                        Print("[host] its web page reads: " + System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(page, "(?s)^.*?<body[^>]*>|<script.*?</script>|<[^>]+>", " "), @"\s+", " ").Trim());
+                    foreach (var script in webView.Requests.Where(r => r.StartsWith("js:") && seen.Add((webView, r))))
+                        Print("[host] its web page runs " + script.Substring(3));
+                }
+            }
+            if (Android.Widget.PopupWindow.LastShown?.IsShowing == true)
+                Print("[host] popup shows: " + string.Join(" | ", Texts(Android.Widget.PopupWindow.LastShown.ContentView).Where(t => !string.IsNullOrEmpty(t))));
+        }
+
+        private static IEnumerable<IMenuItem> Items(IMenu menu) => Enumerable.Range(0, menu.Size()).Select(menu.GetItem);
+
+        private static IEnumerable<MenuItem> Menus(View root) =>
+            Views(root).SelectMany(v => v is Android.Support.Design.Widget.NavigationView n ? Items(n.Menu) : v is Android.Support.V7.Widget.Toolbar t ? Items(t.Menu) : Enumerable.Empty<IMenuItem>()).OfType<MenuItem>();
+
+        private static IEnumerable<View> Views(View view)
+        {
+            if (view == null)
+                yield break;
+            yield return view;
+            if (view is ViewGroup group)
+                for (var i = 0; i < group.ChildCount; i++)
+                    foreach (var child in Views(group.GetChildAt(i)))
                         yield return child;
         }
 
