@@ -120,8 +120,9 @@ namespace IXVELIOPinNotes.Core
             layerActive = true;
             LayerManager.OnLongPressGesture += CreateNewPin;
             
-            // .Result blocks the calling thread until the page's annotations load.
-            var annotations = AnnotationService.Annotations(PageModel).Result;
+            // .Result blocks the calling thread until the page's annotations load. The query runs
+            // off the caller's context, which is the UI thread its continuations would wait for.
+            var annotations = Task.Run(() => AnnotationService.Annotations(PageModel)).Result;
             foreach (var annotation in annotations)
             {
                 RenderPinView(annotation);
