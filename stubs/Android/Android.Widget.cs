@@ -130,21 +130,6 @@ namespace Android.Widget
             (Parent as View)?.RequestLayout();
         }
 
-        // Needed by 021 LayerComponentAndroid, whose drawing canvas fills its container: children are placed at their
-        // left and top margins; match_parent fills the layout less the margins, wrap_content keeps the child's size.
-        protected override void OnLayout(bool changed, int left, int top, int right, int bottom)
-        {
-            for (var i = 0; i < ChildCount; i++)
-            {
-                var child = GetChildAt(i);
-                if (child.Visibility == ViewStates.Gone) continue;
-                var p = child.LayoutParameters as MarginLayoutParams ?? new MarginLayoutParams(child.LayoutParameters ?? new ViewGroup.LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent));
-                int width = p.Width == LayoutParams.MatchParent ? Math.Max(0, Width - p.LeftMargin - p.RightMargin) : p.Width == LayoutParams.WrapContent ? child.Width : p.Width;
-                int height = p.Height == LayoutParams.MatchParent ? Math.Max(0, Height - p.TopMargin - p.BottomMargin) : p.Height == LayoutParams.WrapContent ? child.Height : p.Height;
-                child.Layout(p.LeftMargin, p.TopMargin, p.LeftMargin + width, p.TopMargin + height);
-            }
-        }
-
         internal override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
         internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
 
