@@ -318,7 +318,10 @@ namespace IXVELIOPinNotes.Core
             var model = await ModelUpdated(annotationModel);
             if (model == null) { return; }
 
-            await model.Delete();
+            // Marked deleted rather than removed, so the sync can send the deletion to the server.
+            model.Deleted = true;
+            model.RegisterUpdate();
+            await model.Update();
             await model.SyncNow().ConfigureAwait(false);
         }
 
