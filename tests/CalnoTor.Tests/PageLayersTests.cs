@@ -148,6 +148,17 @@ namespace CalnoTor.Tests
             }
         }
 
+        [Fact]
+        public async Task TheWebEditorTemplateNamedByTheModuleConfigIsDownloadedAndUnpacked()
+        {
+            var path = RichAnnotationService.Instance.Legacy.ContentLocalPath();
+
+            Assert.True(path.Wait(TimeSpan.FromSeconds(30)), "the drawing editor's template did not come");
+            Assert.EndsWith("index.html", await path);
+            Assert.Contains("<title>Rich annotation</title>", System.IO.File.ReadAllText(await path));
+            Assert.Contains(app.Requests, r => r == "GET /templates/richannotation.zip");
+        }
+
         // ---- pin notes (issue 15) ----
 
         [Fact]

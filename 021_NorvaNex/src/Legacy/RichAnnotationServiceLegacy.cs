@@ -68,8 +68,9 @@ namespace NorvaNex.Legacy
 
         /// <summary>
         /// Takes the template URL from the module list: the "NorvaNex" entry's config value
-        /// RichAnnotationTemplateUrl. The first URL starts the update schedule; a later, different
-        /// one replaces it for the next update.
+        /// RichAnnotationTemplateUrl, its placeholders (such as :IXVELIOLibraryDomain) filled in from
+        /// the settings. The first URL starts the update schedule; a later, different one replaces
+        /// it for the next update.
         /// </summary>
         public async Task UpdateConfig()
         {
@@ -87,6 +88,7 @@ namespace NorvaNex.Legacy
             {
                 return;
             }
+            url = await RichAnnotationService.InstanceService.Resolve<IUrlService>().ProcessDynamicUrl(url).ConfigureAwait(false);
 
             if (contentUrl.TrySetResult(url))
             {
