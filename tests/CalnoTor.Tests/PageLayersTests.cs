@@ -216,6 +216,9 @@ namespace CalnoTor.Tests
                 var note = await StoredNote(model);
 
                 var editor = page.OpenEditor();
+                // The buttons take the colour the server's config gives.
+                var save = editor.FindViewById<Button>(CalnoTor.Resource.Id.buttonSave);
+                Assert.True(AppHost.WaitFor(() => (save.Background as Android.Graphics.Drawables.ColorDrawable)?.Color == Android.Graphics.Color.ParseColor("#1a73e8"), TimeSpan.FromSeconds(10)), "the editor's buttons lack the configured colour");
                 AppHost.OnMain(() =>
                 {
                     editor.FindViewById<EditText>(CalnoTor.Resource.Id.annotationContent).Text = "Ver a tabela da página 3";
@@ -236,6 +239,27 @@ namespace CalnoTor.Tests
                 Assert.True(deleted.LastUpdate > deleted.LastSync, "the deletion is not waiting for its sync");
                 Assert.True(AppHost.WaitFor(() => !(ActivityStack.Top is CyriLia.Framework.Views.ModalView), TimeSpan.FromSeconds(10)), "the editor did not close");
             }
+        }
+
+        [Fact]
+        public async Task WithPinNotesSwitchedOffInTheConfigAPageShowsNoPins()
+        {
+            var model = await Page(14);
+            var note = await annotations.CreateAnnotation(null, null, model, "");
+            var config = Mvx.IoCProvider.Resolve<CyriLia.Framework.Config.IConfigManager>();
+            await config.SaveConfig(CyriLia.Framework.Config.ConfigType.EnablePinNotes, "false");
+            try
+            {
+                using (var page = ShownPage.Open(model))
+                    Assert.Empty(page.Pins());
+            }
+            finally
+            {
+                await config.SaveConfig(CyriLia.Framework.Config.ConfigType.EnablePinNotes, "true");
+            }
+
+            using (var page = ShownPage.Open(model))
+                Assert.Single(page.Pins());
         }
 
         // ---- helpers ----

@@ -35,6 +35,7 @@ namespace IXVELIOPinNotes.Core
         private IPageModel PageModel => LayerManager.Page.Model;
         public LayerPriority Priority { get; set; } = LayerPriority.Second;
         private bool pinNoteEnabled = true;
+        private Task setup;
         private IAnnotationService AnnotationService { get; set; }
         private IAuthService AuthService { get; set; }
         private IReaderViewer ReaderViewer { get; set; }
@@ -62,15 +63,14 @@ namespace IXVELIOPinNotes.Core
             DeviceInfo = NoteService.InstanceService.Resolve<IDeviceInfo>();
             ConfigManager = NoteService.InstanceService.Resolve<IConfigManager>();
             
-            // Setup is async void and is not awaited, so Load can run before the config arrives
-            // and sees pinNoteEnabled at its default of true.
-            Setup();
+            // Load waits for Setup, so the config decides before any pin is drawn.
+            setup = Setup();
         }
 
-        private async void Setup()
+        private async Task Setup()
         {
             // When the config lookup returns nothing, pin notes stay enabled.
-            if (await ConfigManager.GetConfig(ConfigType.EnablePinNotes) is IConfigModel pinConfig)
+            if (await ConfigManager.GetConfig(ConfigType.EnablePinNotes).ConfigureAwait(false) is IConfigModel pinConfig)
             {
                 pinNoteEnabled = pinConfig.ValueAsBool;
             }
@@ -113,6 +113,7 @@ namespace IXVELIOPinNotes.Core
         {
             // When notes are disabled, Load returns before subscribing anything, and Unload still
             // detaches and unsubscribes.
+            setup.Wait();
             if (!pinNoteEnabled) { return Task.CompletedTask; }
                 
             // Set before rendering, because RenderPinView attaches views only while the layer is
