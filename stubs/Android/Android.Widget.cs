@@ -122,6 +122,14 @@ namespace Android.Widget
         public GravityFlags Gravity { get; private set; }
         public void SetGravity(GravityFlags gravity) => Gravity = gravity;
 
+        // Needed by 021 LayerComponentAndroid, whose container is placed in the page by its parameters: a change of
+        // them asks the parent to lay it out again, as Android's requestLayout does.
+        public override void RequestLayout()
+        {
+            base.RequestLayout();
+            (Parent as View)?.RequestLayout();
+        }
+
         internal override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
         internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p as LayoutParams ?? new LayoutParams(p);
 
