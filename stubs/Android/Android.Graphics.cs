@@ -298,6 +298,7 @@ namespace Android.Graphics
             }
             catch (IOException) { return null; }
             catch (UnauthorizedAccessException) { return null; }
+            catch (ArgumentException) { return null; } // no path, as Android answers it (012 PageListItem with a page that has no thumb)
         }
 
         public static Task<Bitmap> DecodeFileAsync(string pathName) => Task.Run(() => DecodeFile(pathName));
