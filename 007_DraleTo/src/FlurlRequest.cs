@@ -351,6 +351,11 @@ namespace DraleTo
 
 							break;
 
+						// The reading-history sync sends its fields in the query string.
+						case ParameterType.QueryString:
+							request.SetQueryParam(downloadParameter.Name, downloadParameter.Value);
+							break;
+
 						case ParameterType.Cookie:
 							request.WithCookie(downloadParameter.Name, downloadParameter.Value);
 							break;

@@ -19,6 +19,7 @@ namespace StandInServer
             var data = new DataFolder(Path.Combine(AppContext.BaseDirectory, "data"));
 
             app.MapConfiguration(data);
+            app.MapSync(data);
 
             return app;
         }

@@ -59,10 +59,25 @@ namespace CyriLia.Framework.Manager.Rating
 
         public async Task Initialize()
         {
-            // Without a configured user-rating service the periodic sync is never registered;
-            // rating locally still works.
+            // Not awaited: the service list may still be on its way at start.
+            RegisterTask(0);
+        }
+
+        /// <summary>
+        /// Looks for the user-rating service every five seconds for half a minute, as the other
+        /// sync tasks do. Without a configured user-rating service the periodic sync is never
+        /// registered; rating locally still works.
+        /// </summary>
+        private async void RegisterTask(int attempts)
+        {
             if (await GetService().ConfigureAwait(false) == null)
+            {
+                if (attempts > 5)
+                    return;
+                await Task.Delay(TimeSpan.FromSeconds(5)).ConfigureAwait(false);
+                RegisterTask(attempts + 1);
                 return;
+            }
 
             await taskService.Register(this);
         }
@@ -183,6 +198,8 @@ namespace CyriLia.Framework.Manager.Rating
                     else
                     {
                         r.LastSync = r.LastUpdate = DateTime.Now;
+                        // Filed under the user, so the next run finds it by ServerId.
+                        r.CredentialLevelFk = activeLevel.Id;
                         r.Insert(t);
                     }
                 }
