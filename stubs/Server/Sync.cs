@@ -75,14 +75,14 @@ namespace StandInServer
 
             // Reading history: one record a publication.
             app.MapMethods("/users/history_readings.json", new[] { "GET", "HEAD" }, (HttpContext context) => ListOf(context, "history"));
-            app.MapPost("/users/history_readings.json", (HttpContext context) => Change(context, "history", async (list, user) =>
+            app.MapPost("/users/history_readings.json", Handler(context => Change(context, "history", async (list, user) =>
             {
                 var fields = await Fields(context.Request);
                 var publication = Int(fields, "history_reading[publication_id]");
                 var record = list.Values.FirstOrDefault(r => (int)r["publication_id"] == publication) ?? NewRecord(list);
                 SetHistory(record, fields, publication);
                 return Results.Text(record.ToJsonString(), "application/json");
-            }));
+            })));
             app.MapPut("/users/history_readings/{id:int}.json", (HttpContext context, int id) => Change(context, "history", async (list, user) =>
             {
                 if (!list.TryGetValue(id, out var record))
@@ -96,7 +96,7 @@ namespace StandInServer
 
             // Custom lists and their publications.
             app.MapMethods("/users/custom_lists.json", new[] { "GET", "HEAD" }, (HttpContext context) => ListOf(context, "custom_lists"));
-            app.MapPost("/users/custom_lists.json", (HttpContext context) => Change(context, "custom_lists", async (list, user) =>
+            app.MapPost("/users/custom_lists.json", Handler(context => Change(context, "custom_lists", async (list, user) =>
             {
                 var fields = await Fields(context.Request);
                 var record = NewRecord(list);
@@ -109,7 +109,7 @@ namespace StandInServer
                         ids.Add((int)id);
                 record["publication_ids"] = ids;
                 return Results.Text(CustomList(record).ToJsonString(), "application/json");
-            }));
+            })));
             app.MapPut("/users/custom_lists/{id:int}.json", (HttpContext context, int id) => Change(context, "custom_lists", async (list, user) =>
             {
                 if (!list.TryGetValue(id, out var record))
@@ -154,7 +154,7 @@ namespace StandInServer
 
             // Interests: the categories the user chose (PUT category_ids), answered as categories.
             app.MapGet("/users/interests.json", (HttpContext context) => ListOf(context, "interests"));
-            app.MapPut("/users/interests.json", (HttpContext context) => Change(context, "interests", async (list, user) =>
+            app.MapPut("/users/interests.json", Handler(context => Change(context, "interests", async (list, user) =>
             {
                 var fields = await Fields(context.Request);
                 list.Clear();
@@ -163,7 +163,7 @@ namespace StandInServer
                 foreach (var id in ids)
                     list[position] = new JsonObject { ["id"] = id, ["position"] = position++ };
                 return Results.Text(new JsonArray(list.Values.Select(r => r.DeepClone()).ToArray()).ToJsonString(), "application/json");
-            }));
+            })));
 
             // Institutions: the list every user may sign in with (no sign-in needed).
             app.MapGet("/institutions.json", () =>
@@ -195,6 +195,12 @@ namespace StandInServer
             app.MapDelete(root + "/{id:int}", (HttpContext context, int id) => Change(context, name, (list, user) =>
                 Task.FromResult(list.Remove(id) ? Results.Ok() : Results.NotFound())));
         }
+
+        /// <summary>
+        /// A handler that takes only the context is taken for a RequestDelegate, whose result is
+        /// never written; typed as a Func it is answered with its result.
+        /// </summary>
+        private static Delegate Handler(Func<HttpContext, Task<IResult>> handler) => handler;
 
         private static UserData Data(Account user) => users.GetOrAdd(user.Id, _ => new UserData());
 
