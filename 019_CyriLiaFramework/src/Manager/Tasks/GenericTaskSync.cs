@@ -23,8 +23,9 @@ namespace CyriLia.Framework.Manager.Tasks
     /// run sends the local deletions, creations and updates picked by the Expression filters through
     /// the request builders, then reads the server list and applies it locally. The wrapper maps a
     /// server record to and from the model. Conflicts: a record with local changes not yet sent
+    /// (picked by the filters, or changed after its last sync, such as one still being edited)
     /// keeps them; any other record takes the server's values, and one the server no longer lists
-    /// is removed.
+    /// is removed, as is one whose update the server answers with 404.
     /// </summary>
     public class GenericTaskSync<T, TWrapper> : IGenericTaskSync<T, TWrapper> where T : ISyncModel where TWrapper : IWrapperModel<T>
     {
@@ -240,6 +241,15 @@ namespace CyriLia.Framework.Manager.Tasks
             {
                 await AddAuthorization(args, await model.CredentialLevel().ConfigureAwait(false)).ConfigureAwait(false);
                 var result = await DownloadManager.Execute(args).ConfigureAwait(false);
+                // An update of a record the server no longer has (deleted on another device): the
+                // deletion wins, and the record goes here too.
+                if (model.ServerId != 0 && result?.Response?.StatusCode == HttpStatusCode.NotFound)
+                {
+                    if (model.Id > 0)
+                        await model.Delete().ConfigureAwait(false);
+                    return true;
+                }
+
                 if (result == null || !result.ResponseSuccess)
                     return false;
 
@@ -330,7 +340,7 @@ namespace CyriLia.Framework.Manager.Tasks
                     continue;
                 }
 
-                if (pending.Contains(found) || found.Deleted)
+                if (pending.Contains(found) || found.Deleted || found.LastUpdate > found.LastSync)
                     continue;
 
                 var update = NewWrapper();
@@ -343,7 +353,7 @@ namespace CyriLia.Framework.Manager.Tasks
 
             foreach (var model in local)
             {
-                if (model.ServerId == 0 || remoteIds.Contains(model.ServerId) || pending.Contains(model) || model.Deleted)
+                if (model.ServerId == 0 || remoteIds.Contains(model.ServerId) || pending.Contains(model) || model.Deleted || model.LastUpdate > model.LastSync)
                     continue;
 
                 await model.Delete().ConfigureAwait(false);

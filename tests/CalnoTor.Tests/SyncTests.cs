@@ -1,0 +1,310 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using CyriLia.Framework.Authentication;
+using CyriLia.Framework.Components.Primitive;
+using CyriLia.Framework.Config;
+using CyriLia.Framework.iOS.Linked.Model;
+using CyriLia.Framework.Manager.Edition;
+using CyriLia.Framework.Manager.HighLight;
+using CyriLia.Framework.Manager.Rating;
+using CyriLia.Framework.Manager.Tasks;
+using CyriLia.Framework.Manager.Tasks.SyncTasks;
+using CyriLia.Framework.Model;
+using CyriLia.Framework.Net;
+using CyriLia.Framework.Repository;
+using CyriLia.Framework.Utilities.Enum;
+using IxriTia.Wrapper;
+using MvvmCross;
+using StandInServer;
+using Xunit;
+
+namespace CalnoTor.Tests
+{
+    /// <summary>
+    /// Annotations and sync (issue 13): the user's marks and lists kept and synced with the server.
+    /// </summary>
+    [Collection("app")]
+    public class SyncTests
+    {
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
+        private readonly AppHost app = AppHost.Instance;
+        private readonly ITaskService tasks = Mvx.IoCProvider.Resolve<ITaskService>();
+        private readonly IRepository repository = Mvx.IoCProvider.Resolve<IRepository>();
+        private readonly IHighlightService pdfHighlights = Mvx.IoCProvider.Resolve<IHighlightService>();
+
+        [Fact]
+        public async Task SignedInUsersMarksListsHistoryAndRatingTravelWithTheServer()
+        {
+            var ana = await SignIn();
+            var (edition, page) = await Edition(9201);
+            await Edition(9202);
+
+            // A favourite page from the shelf page, a PDF and an EPUB highlight as the readers make them.
+            Assert.Contains("\"page\":501", app.Exec("ShelfPlugin", "AddFavorite", "[\"501\",\"9201\"]").Message);
+            var pdf = await pdfHighlights.Create(HighlightPosition.Make(CorePoint.Zero(), 4), HighlightPosition.Make(CorePoint.Zero(), 20));
+            pdf.ReferenceContent = "a marked sentence";
+            await pdfHighlights.LinkTo(pdf, page);
+            var epub = await Mvx.IoCProvider.Resolve<IHighlightEpubService>().Create("{\"id\":\"hl-9201\",\"text\":\"epub words\",\"start\":\"p1\",\"end\":\"p2\"}", 10f);
+            epub.ChapterIndex = 3;
+            epub.EditionFk = edition.Id;
+            await epub.Update();
+            await SyncAll();
+            Assert.Contains(Server(ana, "favorites", edition), r => (int)r["page_id"] == 501);
+            var serverPdf = Assert.Single(Server(ana, "highlights/pdf", edition));
+            Assert.Equal("a marked sentence", (string)serverPdf["content_reference"]);
+            var serverEpub = Assert.Single(Server(ana, "highlights/epub", edition));
+            Assert.Equal(3, (int)serverEpub["chapter_index"]);
+
+            // A second device changes the PDF highlight, adds a favourite page and deletes the EPUB one.
+            using (var device = SecondDevice(ana))
+            {
+                await device.PutAsync("/user/v1.1/highlights/pdf/" + serverPdf["id"], Json("{\"content_user\":\"note from the tablet\"}"));
+                await device.PostAsync("/user/v1.1/favorites/content/" + edition.Uid, new FormUrlEncodedContent(new Dictionary<string, string> { ["page_id"] = "502", ["page_orientation"] = "portrait" }));
+                await device.DeleteAsync("/user/v1.1/highlights/epub/" + serverEpub["id"]);
+            }
+            await SyncAll();
+            Assert.Equal("note from the tablet", (await pdfHighlights.Model(pdf.Id)).UserContent);
+            Assert.Contains("\"page\":502", app.Exec("ShelfPlugin", "GetFavorites", "[\"{\\\"editionIds\\\":[9201]}\"]").Message);
+            Assert.DoesNotContain(await repository.GetAll<HighlightEpubModel>(), h => h.HtmlId == "hl-9201");
+
+            // A favourite removed here is removed there.
+            app.Exec("ShelfPlugin", "RemoveFavorite", "[\"501\"]");
+            await SyncAll();
+            Assert.DoesNotContain(Server(ana, "favorites", edition), r => (int)r["page_id"] == 501);
+
+            // A custom list is made, synced, filled and synced again.
+            var made = JsonNode.Parse(app.Exec("CustomListPlugin", "CreateUserPersonalizedList", "[\"Para ler\"]").Message);
+            await Run(Mvx.IoCProvider.Resolve<UserPersonalizedListSyncTask>());
+            app.Exec("CustomListPlugin", "UpdateUserPersonalizedList", $"[\"{made["id"]}\",\"[9201,9202]\"]");
+            await Run(Mvx.IoCProvider.Resolve<UserPersonalizedListSyncTask>());
+            var list = Assert.Single(Sync.Records(ana, "custom_lists"), l => (string)l["name"] == "Para ler");
+            Assert.Equal(new[] { 9201, 9202 }, list["publication_ids"].AsArray().Select(i => (int)i));
+
+            // Reading history and a rating reach the server; a rating from the tablet comes down once.
+            await Mvx.IoCProvider.Resolve<IEditionService>().RegisterPageRead(page);
+            await Run(Mvx.IoCProvider.Resolve<HistoryReadingSyncTask>());
+            Assert.Contains(Sync.Records(ana, "history"), h => (int)h["publication_id"] == 9201 && (int)h["page_index"] == 1);
+            app.Exec("EditionPlugin", "SaveRating", $"[\"{edition.Isbn}\",\"4\"]");
+            using (var device = SecondDevice(ana))
+                await device.PostAsync("/users/publications/9780000009202/ratings.json", new FormUrlEncodedContent(new Dictionary<string, string> { ["rating[rvalue]"] = "5" }));
+            var ratings = (ITask)Mvx.IoCProvider.Resolve<IRatingService>();
+            await Run(ratings);
+            await Run(ratings);
+            Assert.Contains(Sync.Records(ana, "ratings"), r => (string)r["isbn"] == edition.Isbn && (int)r["rvalue"] == 4);
+            var fromTablet = (int)Sync.Records(ana, "ratings").Single(r => (string)r["isbn"] == "9780000009202")["id"];
+            Assert.Single(await repository.GetAll<RatingModel>(), r => r.ServerId == fromTablet);
+
+            await SignOut();
+        }
+
+        [Fact]
+        public async Task TwoWaySyncKeepsUnsentLocalChangesTakesTheServersAndFollowsItsDeletions()
+        {
+            var ana = await SignIn();
+            var (edition, page) = await Edition(9301);
+            var marks = new List<IHighlightPdfModel>();
+            foreach (var text in new[] { "changed there", "changed both", "deleted there", "being edited", "changed here deleted there" })
+            {
+                var mark = await pdfHighlights.Create(HighlightPosition.Make(CorePoint.Zero(), 1), HighlightPosition.Make(CorePoint.Zero(), 2));
+                mark.ReferenceContent = text;
+                marks.Add(await pdfHighlights.LinkTo(mark, page));
+            }
+            var engine = await tasks.ResolveSyncInstance<IHighlightPdfModel, ApiHighlightsPdfWrapper>();
+            await Run(engine);
+            var ids = marks.Select(m => repository.Get<HighlightPdfModel>(m.Id).Result.ServerId).ToList();
+            Assert.DoesNotContain(0, ids);
+
+            using (var device = SecondDevice(ana))
+            {
+                foreach (var i in new[] { 0, 1, 3 })
+                    await device.PutAsync("/user/v1.1/highlights/pdf/" + ids[i], Json("{\"content_user\":\"tablet\"}"));
+                foreach (var i in new[] { 2, 4 })
+                    await device.DeleteAsync("/user/v1.1/highlights/pdf/" + ids[i]);
+            }
+            foreach (var i in new[] { 1, 4 })
+            {
+                var mark = await pdfHighlights.Model(marks[i].Id);
+                mark.UserContent = "phone";
+                await pdfHighlights.RegisterUpdate(mark);
+            }
+            var edited = await pdfHighlights.Model(marks[3].Id);
+            edited.EditMode = true;
+            edited.UserContent = "phone, still editing";
+            await pdfHighlights.RegisterUpdate(edited);
+            await Run(engine);
+
+            var local = (await pdfHighlights.Models(edition)).ToDictionary(m => m.ReferenceContent, m => m.UserContent);
+            var remote = Server(ana, "highlights/pdf", edition).ToDictionary(r => (string)r["content_reference"], r => (string)r["content_user"]);
+            Assert.Equal("tablet", local["changed there"]);
+            Assert.Equal("phone", local["changed both"]);
+            Assert.Equal("phone", remote["changed both"]);
+            Assert.Equal("phone, still editing", local["being edited"]);
+            Assert.Equal("tablet", remote["being edited"]);
+            Assert.False(local.ContainsKey("deleted there"));
+            Assert.False(local.ContainsKey("changed here deleted there"));
+            Assert.Equal(3, remote.Count);
+
+            await SignOut();
+        }
+
+        [Fact]
+        public async Task SyncTaskWaitsWhileOfflineOrSignedOut()
+        {
+            var history = Mvx.IoCProvider.Resolve<HistoryReadingSyncTask>();
+            int Reads() => app.Requests.Count(r => r.EndsWith("/users/history_readings.json"));
+            await SignIn();
+            Android.Net.ConnectivityManager.Connected = false;
+            try
+            {
+                var before = Reads();
+                Assert.False(await tasks.ForceIdleTaskExecution(history));
+                Assert.Equal(before, Reads());
+            }
+            finally
+            {
+                Android.Net.ConnectivityManager.Connected = true;
+            }
+
+            await SignOut();
+            var signedOut = Reads();
+            Assert.False(await tasks.ForceIdleTaskExecution(history));
+            Assert.Equal(signedOut, Reads());
+
+            await SignIn();
+            await Run(history);
+            Assert.True(Reads() > signedOut);
+            await SignOut();
+        }
+
+        [Fact]
+        public async Task OutboxSendsAgainWhatFailedOnceTheServerAnswers()
+        {
+            var outbox = Mvx.IoCProvider.Resolve<IPublishService>();
+            var port = FreePort();
+            var url = $"http://127.0.0.1:{port}/answers";
+
+            outbox.Send(Answer(url, "first"));
+            Assert.True(AppHost.WaitFor(() => Queued(url).Any(m => m.FailCount == 1), Timeout), "the first send did not fail");
+
+            using var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            var received = new List<string>();
+            var serving = Task.Run(async () =>
+            {
+                while (received.Count < 2)
+                {
+                    var context = await listener.GetContextAsync();
+                    using (var reader = new System.IO.StreamReader(context.Request.InputStream))
+                        lock (received)
+                            received.Add(reader.ReadToEnd());
+                    context.Response.StatusCode = 200;
+                    context.Response.Close();
+                }
+            });
+
+            outbox.Send(Answer(url, "second"));
+            Assert.True(serving.Wait(Timeout), "the outbox did not send both");
+            Assert.Contains(received, body => body.Contains("answer=first"));
+            Assert.Contains(received, body => body.Contains("answer=second"));
+            Assert.True(AppHost.WaitFor(() => Queued(url).All(m => m.LastSync != null), Timeout));
+        }
+
+        // ---- helpers ----
+
+        /// <summary>
+        /// Signs ana in and waits for the configuration that switches the syncs on.
+        /// </summary>
+        private async Task<Account> SignIn()
+        {
+            var ana = Accounts.Users(new DataFolder(System.IO.Path.Combine(AppContext.BaseDirectory, "data"))).First(u => u.Login == "ana@example.org");
+            var auth = Mvx.IoCProvider.Resolve<IAuthService>();
+            var response = new JsonObject { ["id"] = ana.Id, ["name"] = ana.Name, ["email"] = ana.Email, ["subscriber"] = false, ["authentication_token"] = Accounts.NewToken(ana) };
+            Assert.NotNull(await auth.Authenticate(ana.Login, ana.Password, response.ToJsonString()));
+            var config = Mvx.IoCProvider.Resolve<IConfigManager>();
+            Assert.True(AppHost.WaitFor(() => config.GetValue<bool>(ConfigType.SyncFavorite, false).Result, Timeout));
+            return ana;
+        }
+
+        private static Task SignOut() => Mvx.IoCProvider.Resolve<IAuthService>().Logout();
+
+        /// <summary>
+        /// An edition with two portrait pages as the editions download leaves them, and the same
+        /// edition in the server's catalogue.
+        /// </summary>
+        private async Task<(EditionModel, PageModel)> Edition(int id)
+        {
+            var json = new JsonObject { ["id"] = id, ["title"] = "Book " + id, ["isbn"] = "97800000" + id };
+            var catalogue = Sync.Editions;
+            Sync.Editions = () => catalogue().Where(e => (int)e["id"] != id).Append((JsonObject)json.DeepClone());
+            var edition = new EditionModel { Id = id, Uid = "uid-" + id, Isbn = "97800000" + id, Title = "Book " + id, ContentType = ContentType.Ixvelio, ThumbUri = $"{app.ServerUrl}/thumbs/{id}.jpg", RawServerData = json.ToJsonString() };
+            if (await repository.QueryFirst<EditionModel>(e => e.Id == id) == null)
+                await edition.Insert();
+            foreach (var order in new[] { 1, 2 })
+                if (await repository.QueryFirst<PageModel>(p => p.EditionFK == id && p.Order == order) == null)
+                    await new PageModel { EditionFK = id, PageSetId = 500 + order, Orientation = PublicationOrientation.Portrait, Order = order }.Insert();
+            return (edition, await repository.QueryFirst<PageModel>(p => p.EditionFK == id && p.Order == 1));
+        }
+
+        private static List<JsonObject> Server(Account user, string list, EditionModel edition)
+        {
+            return Sync.Records(user, list).Where(r => (string)r["content_uid"] == edition.Uid).ToList();
+        }
+
+        private HttpClient SecondDevice(Account user)
+        {
+            var client = new HttpClient { BaseAddress = new Uri(app.ServerUrl) };
+            client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "Token token=" + Accounts.NewToken(user));
+            return client;
+        }
+
+        private static StringContent Json(string json) => new StringContent(json, Encoding.UTF8, "application/json");
+
+        /// <summary>
+        /// Runs the task now; a run of the scheduler still going is waited for.
+        /// </summary>
+        private async Task Run(ITask task)
+        {
+            var end = DateTime.Now + Timeout;
+            while (!await tasks.ForceIdleTaskExecution(task))
+            {
+                Assert.True(DateTime.Now < end, task.Name + " did not run");
+                await Task.Delay(200);
+            }
+        }
+
+        private async Task SyncAll()
+        {
+            await Run(await tasks.ResolveSyncInstance<IFavoritePageModel, ApiFavoritesPageWrapper>());
+            await Run(await tasks.ResolveSyncInstance<IHighlightPdfModel, ApiHighlightsPdfWrapper>());
+            await Run(await tasks.ResolveSyncInstance<IHighlightEpubModel, ApiHighlightsEpubWrapper>());
+        }
+
+        private static IDownloadArgs Answer(string url, string answer)
+        {
+            var args = Mvx.IoCProvider.Resolve<IDownloadArgs>();
+            args.Url = url;
+            args.Method = DownloadMethod.POST;
+            args.AddParameter("answer", answer);
+            return args;
+        }
+
+        private List<PublishModel> Queued(string url) => repository.Execute<PublishModel>(m => m.Url == url).Result;
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+    }
+}
