@@ -62,22 +62,22 @@ namespace CalnoTor.Tests
             var serverEpub = Assert.Single(Server(ana, "highlights/epub", edition));
             Assert.Equal(3, (int)serverEpub["chapter_index"]);
 
-            // A second device changes the PDF highlight, adds a favourite page and deletes the EPUB one.
+            // A second device changes the PDF highlight, adds an EPUB one and deletes the favourite page.
             using (var device = SecondDevice(ana))
             {
                 await device.PutAsync("/user/v1.1/highlights/pdf/" + serverPdf["id"], Json("{\"content_user\":\"note from the tablet\"}"));
-                await device.PostAsync("/user/v1.1/favorites/content/" + edition.Uid, new FormUrlEncodedContent(new Dictionary<string, string> { ["page_id"] = "502", ["page_orientation"] = "portrait" }));
-                await device.DeleteAsync("/user/v1.1/highlights/epub/" + serverEpub["id"]);
+                await device.PostAsync("/user/v1.1/highlights/epub/content/" + edition.Uid, new FormUrlEncodedContent(new Dictionary<string, string> { ["chapter_index"] = "4", ["content_reference"] = "tablet words" }));
+                await device.DeleteAsync("/user/v1.1/favorites/" + Server(ana, "favorites", edition).Single()["id"]);
             }
             await SyncAll();
             Assert.Equal("note from the tablet", (await pdfHighlights.Model(pdf.Id)).UserContent);
-            Assert.Contains("\"page\":502", app.Exec("ShelfPlugin", "GetFavorites", "[\"{\\\"editionIds\\\":[9201]}\"]").Message);
-            Assert.DoesNotContain(await repository.GetAll<HighlightEpubModel>(), h => h.HtmlId == "hl-9201");
+            Assert.Contains(await Mvx.IoCProvider.Resolve<IHighlightEpubService>().Models(edition, 4), h => h.ReferenceContent == "tablet words");
+            Assert.DoesNotContain("\"page\":501", app.Exec("ShelfPlugin", "GetFavorites", "[\"{\\\"editionIds\\\":[9201]}\"]").Message);
 
-            // A favourite removed here is removed there.
-            app.Exec("ShelfPlugin", "RemoveFavorite", "[\"501\"]");
+            // A highlight removed here is removed there.
+            app.Exec("ShelfPlugin", "RemoveHighlight", $"[\"{pdf.Id}\"]");
             await SyncAll();
-            Assert.DoesNotContain(Server(ana, "favorites", edition), r => (int)r["page_id"] == 501);
+            Assert.Empty(Server(ana, "highlights/pdf", edition));
 
             // A custom list is made, synced, filled and synced again.
             var made = JsonNode.Parse(app.Exec("CustomListPlugin", "CreateUserPersonalizedList", "[\"Para ler\"]").Message);

@@ -49,11 +49,12 @@ namespace CyriLia.Framework.Manager.Highlight
 		{
 			var credentialLevelIds = new List<int> ();
 			(await authService.ActiveLevels ().ConfigureAwait (false)).ForEach (obj => credentialLevelIds.Add (obj.Id));
-			// Both the edition id and its content uid must match, and pageIndex is compared with
+			// The edition id or its content uid must match (a highlight made here has the id until
+			// its first sync, one from the server only the uid), and pageIndex is compared with
 			// ChapterIndex.
 			var result = await repository.Execute<HighlightEpubModel> (
-				             hl => hl.ChapterIndex == pageIndex && hl.Deleted == false && hl.EditionFk == model.Id 
-				             && hl.ContentUid == model.Uid && credentialLevelIds.Contains (hl.CredentialLevelFk))
+				             hl => hl.ChapterIndex == pageIndex && hl.Deleted == false && (hl.EditionFk == model.Id 
+				             || hl.ContentUid == model.Uid) && credentialLevelIds.Contains (hl.CredentialLevelFk))
 			                              .ConfigureAwait (false);
 			return new List<IHighlightEpubModel>(result);
 		}
@@ -63,7 +64,7 @@ namespace CyriLia.Framework.Manager.Highlight
 			var credentialLevelIds = new List<int> ();
 			(await authService.ActiveLevels ().ConfigureAwait (false)).ForEach (obj => credentialLevelIds.Add (obj.Id));
 			var result = await repository.Execute<HighlightEpubModel> (
-				hl => hl.Deleted == false && hl.EditionFk == model.Id && hl.ContentUid == model.Uid 
+				hl => hl.Deleted == false && (hl.EditionFk == model.Id || hl.ContentUid == model.Uid) 
 				          && credentialLevelIds.Contains (hl.CredentialLevelFk) ).ConfigureAwait (false);
 			return new List<IHighlightEpubModel>(result);
 		}
