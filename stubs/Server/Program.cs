@@ -20,6 +20,7 @@ namespace StandInServer
 
             app.MapConfiguration(data);
             app.MapSync(data);
+            app.MapLibraryApi(data);
 
             return app;
         }
