@@ -1,7 +1,7 @@
 // Stand-in back end: the signed-in user's own data, kept in step with the app's sync tasks. The user
 // API (favourite pages, PDF and EPUB highlights, rich notes: list, create under an edition, change,
 // delete), the library routes (reading history, custom lists with their publications, ratings,
-// interests) and the institutions list. Everything a user sends is kept in memory per user (the user a
+// interests, pins and favourite pages by ISBN) and the institutions list. Everything a user sends is kept in memory per user (the user a
 // request comes from is Accounts.UserFrom); lists answer the user's full list with an ETag that changes
 // with every change, so a HEAD tells whether anything changed since the tag the client holds.
 using System;
@@ -165,6 +165,11 @@ namespace StandInServer
                 return Results.Text(new JsonArray(list.Values.Select(r => r.DeepClone()).ToArray()).ToJsonString(), "application/json");
             })));
 
+            // The library's pins (pin notes, and the drawings of the legacy version) and favourite
+            // pages, under a publication's ISBN; their records carry the publication.
+            MapLibraryList(app, "pins", "pin");
+            MapLibraryList(app, "favorites", "favorite");
+
             // Institutions: the list every user may sign in with (no sign-in needed).
             app.MapGet("/institutions.json", () =>
                 Results.Text(File.ReadAllText(data.File(Path.Combine("sync", "institutions.json"))), "application/json"));
@@ -201,6 +206,46 @@ namespace StandInServer
         /// never written; typed as a Func it is answered with its result.
         /// </summary>
         private static Delegate Handler(Func<HttpContext, Task<IResult>> handler) => handler;
+
+        /// <summary>
+        /// One list of the library under /users: GET /users/{name}.json; POST, PUT and DELETE under
+        /// /users/publications/{isbn}/{name}. Fields come as "{field}[…]" (in the query, the form or
+        /// the JSON body). Kept apart from the user API's lists as "library_{name}".
+        /// </summary>
+        private static void MapLibraryList(WebApplication app, string name, string field)
+        {
+            var list = "library_" + name;
+            app.MapMethods($"/users/{name}.json", new[] { "GET", "HEAD" }, (HttpContext context) => ListOf(context, list));
+            app.MapPost($"/users/publications/{{isbn}}/{name}.json", (HttpContext context, string isbn) => Change(context, list, async (records, user) =>
+            {
+                var record = NewRecord(records);
+                SetLibraryFields(record, await Fields(context.Request), field, isbn);
+                return Results.Text(Answer(list, record).ToJsonString(), "application/json");
+            }));
+            app.MapPut($"/users/publications/{{isbn}}/{name}/{{id:int}}.json", (HttpContext context, string isbn, int id) => Change(context, list, async (records, user) =>
+            {
+                if (!records.TryGetValue(id, out var record))
+                    return Results.NotFound();
+                SetLibraryFields(record, await Fields(context.Request), field, isbn);
+                return Results.Text(Answer(list, record).ToJsonString(), "application/json");
+            }));
+            app.MapDelete($"/users/publications/{{isbn}}/{name}/{{id:int}}.json", (HttpContext context, string isbn, int id) => Change(context, list, (records, user) =>
+                Task.FromResult(records.Remove(id) ? Results.Ok() : Results.NotFound())));
+        }
+
+        private static void SetLibraryFields(JsonObject record, Dictionary<string, JsonNode> fields, string field, string isbn)
+        {
+            foreach (var sent in fields.Where(f => f.Key.StartsWith(field + "[")))
+            {
+                var name = sent.Key.Substring(field.Length + 1).TrimEnd(']');
+                record[name] = name == "page" ? Number(sent.Value)
+                    : name == "x" || name == "y" ? double.TryParse(sent.Value?.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var at) ? at : 0
+                    : sent.Value?.DeepClone();
+            }
+            record["isbn"] = isbn;
+            record["publication_id"] = (int?)Editions().FirstOrDefault(e => e["isbn"]?.ToString() == isbn)?["id"] ?? 0;
+            record["updated_at"] = DateTimeOffset.Now.ToString("o");
+        }
 
         private static UserData Data(Account user) => users.GetOrAdd(user.Id, _ => new UserData());
 
@@ -281,7 +326,7 @@ namespace StandInServer
         private static JsonObject Answer(string name, JsonObject record)
         {
             var copy = (JsonObject)record.DeepClone();
-            if (name == "history")
+            if (name == "history" || name.StartsWith("library_"))
                 copy["publication"] = Publication((int)record["publication_id"]);
             return copy;
         }
