@@ -21,6 +21,7 @@ namespace StandInServer
             app.MapConfiguration(data);
             app.MapSync(data);
             app.MapLibraryApi(data);
+            app.MapSignIn(data);
 
             return app;
         }
