@@ -1,9 +1,10 @@
 // Stand-in back end: the signed-in user's own data, kept in step with the app's sync tasks. The user
 // API (favourite pages, PDF and EPUB highlights, rich notes: list, create under an edition, change,
-// delete), the library routes (reading history, custom lists with their publications, ratings,
-// interests, pins and favourite pages by ISBN) and the institutions list. Everything a user sends is kept in memory per user (the user a
-// request comes from is Accounts.UserFrom); lists answer the user's full list with an ETag that changes
-// with every change, so a HEAD tells whether anything changed since the tag the client holds.
+// delete) and the library routes (reading history, custom lists with their publications, ratings,
+// interests, pins and favourite pages by ISBN). Everything a user sends is kept in memory per user
+// (the user a request comes from is Accounts.UserFrom); lists answer the user's full list with an
+// ETag that changes with every change, so a HEAD tells whether anything changed since the tag the
+// client holds.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -169,10 +170,6 @@ namespace StandInServer
             // pages, under a publication's ISBN; their records carry the publication.
             MapLibraryList(app, "pins", "pin");
             MapLibraryList(app, "favorites", "favorite");
-
-            // Institutions: the list every user may sign in with (no sign-in needed).
-            app.MapGet("/institutions.json", () =>
-                Results.Text(File.ReadAllText(data.File(Path.Combine("sync", "institutions.json"))), "application/json"));
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
-using CyriLia.Framework.Authentication;
 using CyriLia.Framework.Components.Primitive;
 using CyriLia.Framework.Config;
 using CyriLia.Framework.iOS.Linked.Model;
@@ -22,6 +21,7 @@ using CyriLia.Framework.Repository;
 using CyriLia.Framework.Utilities.Enum;
 using IxriTia.Wrapper;
 using MvvmCross;
+using Org.Apache.Cordova;
 using StandInServer;
 using Xunit;
 
@@ -42,7 +42,7 @@ namespace CalnoTor.Tests
         [Fact]
         public async Task SignedInUsersMarksListsHistoryAndRatingTravelWithTheServer()
         {
-            var ana = await SignIn();
+            var ana = SignIn();
             var (edition, page) = await Edition(9201);
             await Edition(9202);
 
@@ -63,7 +63,7 @@ namespace CalnoTor.Tests
             Assert.Equal(3, (int)serverEpub["chapter_index"]);
 
             // A second device changes the PDF highlight, adds an EPUB one and deletes the favourite page.
-            using (var device = SecondDevice(ana))
+            using (var device = await SecondDevice())
             {
                 await device.PutAsync("/user/v1.1/highlights/pdf/" + serverPdf["id"], Json("{\"content_user\":\"note from the tablet\"}"));
                 await device.PostAsync("/user/v1.1/highlights/epub/content/" + edition.Uid, new FormUrlEncodedContent(new Dictionary<string, string> { ["chapter_index"] = "4", ["content_reference"] = "tablet words" }));
@@ -92,7 +92,7 @@ namespace CalnoTor.Tests
             await Run(Mvx.IoCProvider.Resolve<HistoryReadingSyncTask>());
             Assert.Contains(Sync.Records(ana, "history"), h => (int)h["publication_id"] == 9201 && (int)h["page_index"] == 1);
             app.Exec("EditionPlugin", "SaveRating", $"[\"{edition.Isbn}\",\"4\"]");
-            using (var device = SecondDevice(ana))
+            using (var device = await SecondDevice())
                 await device.PostAsync("/users/publications/9780000009202/ratings.json", new FormUrlEncodedContent(new Dictionary<string, string> { ["rating[rvalue]"] = "5" }));
             var ratings = (ITask)Mvx.IoCProvider.Resolve<IRatingService>();
             await Run(ratings);
@@ -101,13 +101,13 @@ namespace CalnoTor.Tests
             var fromTablet = (int)Sync.Records(ana, "ratings").Single(r => (string)r["isbn"] == "9780000009202")["id"];
             Assert.Single(await repository.GetAll<RatingModel>(), r => r.ServerId == fromTablet);
 
-            await SignOut();
+            SignOut();
         }
 
         [Fact]
         public async Task TwoWaySyncKeepsUnsentLocalChangesTakesTheServersAndFollowsItsDeletions()
         {
-            var ana = await SignIn();
+            var ana = SignIn();
             var (edition, page) = await Edition(9301);
             var marks = new List<IHighlightPdfModel>();
             foreach (var text in new[] { "changed there", "changed both", "deleted there", "being edited", "changed here deleted there" })
@@ -121,7 +121,7 @@ namespace CalnoTor.Tests
             var ids = marks.Select(m => repository.Get<HighlightPdfModel>(m.Id).Result.ServerId).ToList();
             Assert.DoesNotContain(0, ids);
 
-            using (var device = SecondDevice(ana))
+            using (var device = await SecondDevice())
             {
                 foreach (var i in new[] { 0, 1, 3 })
                     await device.PutAsync("/user/v1.1/highlights/pdf/" + ids[i], Json("{\"content_user\":\"tablet\"}"));
@@ -151,7 +151,7 @@ namespace CalnoTor.Tests
             Assert.False(local.ContainsKey("changed here deleted there"));
             Assert.Equal(3, remote.Count);
 
-            await SignOut();
+            SignOut();
         }
 
         [Fact]
@@ -159,7 +159,7 @@ namespace CalnoTor.Tests
         {
             var history = Mvx.IoCProvider.Resolve<HistoryReadingSyncTask>();
             int Reads() => app.Requests.Count(r => r.EndsWith("/users/history_readings.json"));
-            await SignIn();
+            SignIn();
             Android.Net.ConnectivityManager.Connected = false;
             try
             {
@@ -172,15 +172,15 @@ namespace CalnoTor.Tests
                 Android.Net.ConnectivityManager.Connected = true;
             }
 
-            await SignOut();
+            SignOut();
             var signedOut = Reads();
             Assert.False(await tasks.ForceIdleTaskExecution(history));
             Assert.Equal(signedOut, Reads());
 
-            await SignIn();
+            SignIn();
             await Run(history);
             Assert.True(Reads() > signedOut);
-            await SignOut();
+            SignOut();
         }
 
         [Fact]
@@ -220,20 +220,17 @@ namespace CalnoTor.Tests
         // ---- helpers ----
 
         /// <summary>
-        /// Signs ana in and waits for the configuration that switches the syncs on.
+        /// Once the configuration that switches the syncs on has come, signs ana in from the shelf page.
         /// </summary>
-        private async Task<Account> SignIn()
+        private Account SignIn()
         {
-            var ana = Accounts.Users(new DataFolder(System.IO.Path.Combine(AppContext.BaseDirectory, "data"))).First(u => u.Login == "ana@example.org");
-            var auth = Mvx.IoCProvider.Resolve<IAuthService>();
-            var response = new JsonObject { ["id"] = ana.Id, ["name"] = ana.Name, ["email"] = ana.Email, ["subscriber"] = false, ["authentication_token"] = Accounts.NewToken(ana) };
-            Assert.NotNull(await auth.Authenticate(ana.Login, ana.Password, response.ToJsonString()));
             var config = Mvx.IoCProvider.Resolve<IConfigManager>();
             Assert.True(AppHost.WaitFor(() => config.GetValue<bool>(ConfigType.SyncFavorite, false).Result, Timeout));
-            return ana;
+            Assert.Equal(PluginResult.Status.Ok, app.Exec("PaywallPlugin", "Authenticate", "[\"ana@example.org\",\"ana-secret\"]").ResultStatus);
+            return Accounts.Users(new DataFolder(System.IO.Path.Combine(AppContext.BaseDirectory, "data"))).First(u => u.Login == "ana@example.org");
         }
 
-        private static Task SignOut() => Mvx.IoCProvider.Resolve<IAuthService>().Logout();
+        private void SignOut() => Assert.Equal(PluginResult.Status.Ok, app.Exec("PaywallPlugin", "Logout", "[]").ResultStatus);
 
         /// <summary>
         /// An edition with two portrait pages as the editions download leaves them, and the same
@@ -258,10 +255,15 @@ namespace CalnoTor.Tests
             return Sync.Records(user, list).Where(r => (string)r["content_uid"] == edition.Uid).ToList();
         }
 
-        private HttpClient SecondDevice(Account user)
+        /// <summary>
+        /// Another device of the same user, signed in on its own.
+        /// </summary>
+        private async Task<HttpClient> SecondDevice()
         {
             var client = new HttpClient { BaseAddress = new Uri(app.ServerUrl) };
-            client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "Token token=" + Accounts.NewToken(user));
+            var signIn = await client.PostAsync("/users/sign_in.json", new FormUrlEncodedContent(new Dictionary<string, string> { ["user[login]"] = "ana@example.org", ["user[password]"] = "ana-secret" }));
+            var token = (string)JsonNode.Parse(await signIn.Content.ReadAsStringAsync())["authentication_token"];
+            client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "Token token=" + token);
             return client;
         }
 
