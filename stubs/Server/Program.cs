@@ -22,6 +22,7 @@ namespace StandInServer
             app.MapSync(data);
             app.MapLibraryApi(data);
             app.MapSignIn(data);
+            app.MapLearning(data);
 
             return app;
         }
