@@ -33,11 +33,12 @@ namespace StandInServer
         private static int lastId;
 
         /// <summary>
-        /// The editions the server serves (edition JSON, with "id" and "isbn"): the publications of
-        /// reading history and custom lists, and the publication a rated ISBN belongs to. The
-        /// editions area of the server hands its catalogue in here.
+        /// The editions the server serves, as the app reads them for the request's user (edition
+        /// JSON, with "id" and "isbn"): the publications of reading history, custom lists and the
+        /// library's pins and favourites, and the publication a rated ISBN belongs to. The editions
+        /// area of the server hands its catalogue in here.
         /// </summary>
-        public static Func<IEnumerable<JsonObject>> Editions { get; set; } = () => Enumerable.Empty<JsonObject>();
+        public static Func<HttpContext, IEnumerable<JsonObject>> Editions { get; set; } = context => Enumerable.Empty<JsonObject>();
 
         /// <summary>
         /// One user's lists: list name → records by id, and a version a list, raised on every change.
@@ -109,7 +110,7 @@ namespace StandInServer
                     foreach (var id in JsonNode.Parse(sent).AsArray())
                         ids.Add((int)id);
                 record["publication_ids"] = ids;
-                return Results.Text(CustomList(record).ToJsonString(), "application/json");
+                return Results.Text(CustomList(context, record).ToJsonString(), "application/json");
             })));
             app.MapPut("/users/custom_lists/{id:int}.json", (HttpContext context, int id) => Change(context, "custom_lists", async (list, user) =>
             {
@@ -125,7 +126,7 @@ namespace StandInServer
                     if (!ids.Any(i => (int)i == publication))
                         ids.Add(publication);
                 }
-                return Results.Text(CustomList(record).ToJsonString(), "application/json");
+                return Results.Text(CustomList(context, record).ToJsonString(), "application/json");
             }));
             app.MapDelete("/users/custom_lists/{id:int}.json", (HttpContext context, int id) => Change(context, "custom_lists", (list, user) =>
                 Task.FromResult(list.Remove(id) ? Results.Ok() : Results.NotFound())));
@@ -138,7 +139,7 @@ namespace StandInServer
                 if (found == null)
                     return Task.FromResult(Results.NotFound());
                 ids.Remove(found);
-                return Task.FromResult(Results.Text(CustomList(record).ToJsonString(), "application/json"));
+                return Task.FromResult(Results.Text(CustomList(context, record).ToJsonString(), "application/json"));
             }));
 
             // Ratings: one a publication (by ISBN); a new value replaces the old one.
@@ -148,7 +149,7 @@ namespace StandInServer
                 var fields = await Fields(context.Request);
                 var record = list.Values.FirstOrDefault(r => (string)r["isbn"] == isbn) ?? NewRecord(list);
                 record["isbn"] = isbn;
-                record["publication_id"] = (int?)Editions().FirstOrDefault(e => e["isbn"]?.ToString() == isbn)?["id"] ?? 0;
+                record["publication_id"] = (int?)Editions(context).FirstOrDefault(e => e["isbn"]?.ToString() == isbn)?["id"] ?? 0;
                 record["rvalue"] = Int(fields, "rating[rvalue]");
                 return Results.Text(record.ToJsonString(), "application/json");
             }));
@@ -216,21 +217,21 @@ namespace StandInServer
             app.MapPost($"/users/publications/{{isbn}}/{name}.json", (HttpContext context, string isbn) => Change(context, list, async (records, user) =>
             {
                 var record = NewRecord(records);
-                SetLibraryFields(record, await Fields(context.Request), field, isbn);
-                return Results.Text(Answer(list, record).ToJsonString(), "application/json");
+                SetLibraryFields(context, record, await Fields(context.Request), field, isbn);
+                return Results.Text(Answer(context, list, record).ToJsonString(), "application/json");
             }));
             app.MapPut($"/users/publications/{{isbn}}/{name}/{{id:int}}.json", (HttpContext context, string isbn, int id) => Change(context, list, async (records, user) =>
             {
                 if (!records.TryGetValue(id, out var record))
                     return Results.NotFound();
-                SetLibraryFields(record, await Fields(context.Request), field, isbn);
-                return Results.Text(Answer(list, record).ToJsonString(), "application/json");
+                SetLibraryFields(context, record, await Fields(context.Request), field, isbn);
+                return Results.Text(Answer(context, list, record).ToJsonString(), "application/json");
             }));
             app.MapDelete($"/users/publications/{{isbn}}/{name}/{{id:int}}.json", (HttpContext context, string isbn, int id) => Change(context, list, (records, user) =>
                 Task.FromResult(records.Remove(id) ? Results.Ok() : Results.NotFound())));
         }
 
-        private static void SetLibraryFields(JsonObject record, Dictionary<string, JsonNode> fields, string field, string isbn)
+        private static void SetLibraryFields(HttpContext context, JsonObject record, Dictionary<string, JsonNode> fields, string field, string isbn)
         {
             foreach (var sent in fields.Where(f => f.Key.StartsWith(field + "[")))
             {
@@ -240,7 +241,7 @@ namespace StandInServer
                     : sent.Value?.DeepClone();
             }
             record["isbn"] = isbn;
-            record["publication_id"] = (int?)Editions().FirstOrDefault(e => e["isbn"]?.ToString() == isbn)?["id"] ?? 0;
+            record["publication_id"] = (int?)Editions(context).FirstOrDefault(e => e["isbn"]?.ToString() == isbn)?["id"] ?? 0;
             record["updated_at"] = DateTimeOffset.Now.ToString("o");
         }
 
@@ -261,7 +262,7 @@ namespace StandInServer
                 context.Response.Headers.ETag = $"\"{name}-{data.Version(name)}\"";
                 if (HttpMethods.IsHead(context.Request.Method))
                     return Results.Ok();
-                var records = data.List(name).Values.Select(r => name == "custom_lists" ? CustomList(r) : Answer(name, r));
+                var records = data.List(name).Values.Select(r => name == "custom_lists" ? CustomList(context, r) : Answer(context, name, r));
                 return Results.Text(new JsonArray(records.ToArray()).ToJsonString(), "application/json");
             }
         }
@@ -320,22 +321,22 @@ namespace StandInServer
         /// <summary>
         /// A record as the app reads it: reading history carries its publication.
         /// </summary>
-        private static JsonObject Answer(string name, JsonObject record)
+        private static JsonObject Answer(HttpContext context, string name, JsonObject record)
         {
             var copy = (JsonObject)record.DeepClone();
             if (name == "history" || name.StartsWith("library_"))
-                copy["publication"] = Publication((int)record["publication_id"]);
+                copy["publication"] = Publication(context, (int)record["publication_id"]);
             return copy;
         }
 
-        private static JsonObject CustomList(JsonObject record)
+        private static JsonObject CustomList(HttpContext context, JsonObject record)
         {
             return new JsonObject
             {
                 ["id"] = (int)record["id"],
                 ["name"] = (string)record["name"],
                 ["user_id"] = (int)record["user_id"],
-                ["publications"] = new JsonArray(record["publication_ids"].AsArray().Select(i => (JsonNode)Publication((int)i)).ToArray())
+                ["publications"] = new JsonArray(record["publication_ids"].AsArray().Select(i => (JsonNode)Publication(context, (int)i)).ToArray())
             };
         }
 
@@ -399,9 +400,9 @@ namespace StandInServer
         /// <summary>
         /// The edition's JSON from the catalogue, or only its id when the catalogue has not got it.
         /// </summary>
-        private static JsonObject Publication(int id)
+        private static JsonObject Publication(HttpContext context, int id)
         {
-            var edition = Editions().FirstOrDefault(e => (int?)e["id"] == id);
+            var edition = Editions(context).FirstOrDefault(e => (int?)e["id"] == id);
             return edition != null ? (JsonObject)edition.DeepClone() : new JsonObject { ["id"] = id };
         }
     }

@@ -240,7 +240,7 @@ namespace CalnoTor.Tests
         {
             var json = new JsonObject { ["id"] = id, ["title"] = "Book " + id, ["isbn"] = "97800000" + id };
             var catalogue = Sync.Editions;
-            Sync.Editions = () => catalogue().Where(e => (int)e["id"] != id).Append((JsonObject)json.DeepClone());
+            Sync.Editions = context => catalogue(context).Where(e => (int)e["id"] != id).Append((JsonObject)json.DeepClone());
             var edition = new EditionModel { Id = id, Uid = "uid-" + id, Isbn = "97800000" + id, Title = "Book " + id, ContentType = ContentType.Ixvelio, ThumbUri = $"{app.ServerUrl}/thumbs/{id}.jpg", RawServerData = json.ToJsonString() };
             if (await repository.QueryFirst<EditionModel>(e => e.Id == id) == null)
                 await edition.Insert();
