@@ -23,6 +23,7 @@ namespace StandInServer
             app.MapLibraryApi(data);
             app.MapSignIn(data);
             app.MapLearning(data);
+            app.MapEditions(data);
 
             return app;
         }
