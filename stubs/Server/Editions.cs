@@ -289,6 +289,13 @@ namespace StandInServer
             };
         }
 
+        /// <summary>
+        /// Every edition of the catalogue as the app reads it (the publications of the sync area's
+        /// records).
+        /// </summary>
+        public static IEnumerable<JsonObject> AsTheAppReadsThem(HttpContext context, DataFolder data) =>
+            Catalogue(data).Select(edition => Wrapper(context, data, edition));
+
         private static List<EditionEntry> Catalogue(DataFolder data)
         {
             if (catalogue != null)

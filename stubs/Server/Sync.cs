@@ -35,10 +35,10 @@ namespace StandInServer
         /// <summary>
         /// The editions the server serves, as the app reads them for the request's user (edition
         /// JSON, with "id" and "isbn"): the publications of reading history, custom lists and the
-        /// library's pins and favourites, and the publication a rated ISBN belongs to. The editions
-        /// area of the server hands its catalogue in here.
+        /// library's pins and favourites, and the publication a rated ISBN belongs to: the editions
+        /// area's catalogue.
         /// </summary>
-        public static Func<HttpContext, IEnumerable<JsonObject>> Editions { get; set; } = context => Enumerable.Empty<JsonObject>();
+        public static Func<HttpContext, IEnumerable<JsonObject>> Editions { get; set; }
 
         /// <summary>
         /// One user's lists: list name → records by id, and a version a list, raised on every change.
@@ -72,6 +72,8 @@ namespace StandInServer
 
         public static void MapSync(this WebApplication app, DataFolder data)
         {
+            Editions = context => StandInServer.Editions.AsTheAppReadsThem(context, data);
+
             foreach (var name in ApiLists)
                 MapApiList(app, name);
 

@@ -43,62 +43,61 @@ namespace CalnoTor.Tests
         public async Task SignedInUsersMarksListsHistoryAndRatingTravelWithTheServer()
         {
             var ana = SignIn();
-            var (edition, page) = await Edition(9201);
-            await Edition(9202);
+            var edition = Downloaded(101);
+            var page = FirstPage(edition);
+            var ebook = Downloaded(106);
 
             // A favourite page from the shelf page, a PDF and an EPUB highlight as the readers make them.
-            Assert.Contains("\"page\":501", app.Exec("ShelfPlugin", "AddFavorite", "[\"501\",\"9201\"]").Message);
+            Assert.Contains($"\"page\":{page.PageSetId}", app.Exec("ShelfPlugin", "AddFavorite", $"[\"{page.PageSetId}\",\"101\"]").Message);
             var pdf = await pdfHighlights.Create(HighlightPosition.Make(CorePoint.Zero(), 4), HighlightPosition.Make(CorePoint.Zero(), 20));
             pdf.ReferenceContent = "a marked sentence";
             await pdfHighlights.LinkTo(pdf, page);
-            var epub = await Mvx.IoCProvider.Resolve<IHighlightEpubService>().Create("{\"id\":\"hl-9201\",\"text\":\"epub words\",\"start\":\"p1\",\"end\":\"p2\"}", 10f);
-            epub.ChapterIndex = 3;
-            epub.EditionFk = edition.Id;
+            var epub = await Mvx.IoCProvider.Resolve<IHighlightEpubService>().Create("{\"id\":\"hl-106\",\"text\":\"epub words\",\"start\":\"p1\",\"end\":\"p2\"}", 10f);
+            epub.ChapterIndex = 1;
+            epub.EditionFk = ebook.Id;
             await epub.Update();
             await SyncAll();
-            Assert.Contains(Server(ana, "favorites", edition), r => (int)r["page_id"] == 501);
-            var serverPdf = Assert.Single(Server(ana, "highlights/pdf", edition));
-            Assert.Equal("a marked sentence", (string)serverPdf["content_reference"]);
-            var serverEpub = Assert.Single(Server(ana, "highlights/epub", edition));
-            Assert.Equal(3, (int)serverEpub["chapter_index"]);
+            var serverFavourite = Assert.Single(Server(ana, "favorites", edition), r => (int)r["page_id"] == page.PageSetId);
+            var serverPdf = Assert.Single(Server(ana, "highlights/pdf", edition), r => (string)r["content_reference"] == "a marked sentence");
+            Assert.Equal(1, (int)Assert.Single(Server(ana, "highlights/epub", ebook), r => (string)r["content_reference"] == "epub words")["chapter_index"]);
 
             // A second device changes the PDF highlight, adds an EPUB one and deletes the favourite page.
             using (var device = await SecondDevice())
             {
                 await device.PutAsync("/user/v1.1/highlights/pdf/" + serverPdf["id"], Json("{\"content_user\":\"note from the tablet\"}"));
-                await device.PostAsync("/user/v1.1/highlights/epub/content/" + edition.Uid, new FormUrlEncodedContent(new Dictionary<string, string> { ["chapter_index"] = "4", ["content_reference"] = "tablet words" }));
-                await device.DeleteAsync("/user/v1.1/favorites/" + Server(ana, "favorites", edition).Single()["id"]);
+                await device.PostAsync("/user/v1.1/highlights/epub/content/" + ebook.Uid, new FormUrlEncodedContent(new Dictionary<string, string> { ["chapter_index"] = "2", ["content_reference"] = "tablet words" }));
+                await device.DeleteAsync("/user/v1.1/favorites/" + serverFavourite["id"]);
             }
             await SyncAll();
             Assert.Equal("note from the tablet", (await pdfHighlights.Model(pdf.Id)).UserContent);
-            Assert.Contains(await Mvx.IoCProvider.Resolve<IHighlightEpubService>().Models(edition, 4), h => h.ReferenceContent == "tablet words");
-            Assert.DoesNotContain("\"page\":501", app.Exec("ShelfPlugin", "GetFavorites", "[\"{\\\"editionIds\\\":[9201]}\"]").Message);
+            Assert.Contains(await Mvx.IoCProvider.Resolve<IHighlightEpubService>().Models(ebook, 2), h => h.ReferenceContent == "tablet words");
+            Assert.DoesNotContain($"\"page\":{page.PageSetId}", app.Exec("ShelfPlugin", "GetFavorites", "[\"{\\\"editionIds\\\":[101]}\"]").Message);
 
             // A highlight removed here is removed there.
             app.Exec("ShelfPlugin", "RemoveHighlight", $"[\"{pdf.Id}\"]");
             await SyncAll();
-            Assert.Empty(Server(ana, "highlights/pdf", edition));
+            Assert.DoesNotContain(Server(ana, "highlights/pdf", edition), r => (int)r["id"] == (int)serverPdf["id"]);
 
             // A custom list is made, synced, filled and synced again.
             var made = JsonNode.Parse(app.Exec("CustomListPlugin", "CreateUserPersonalizedList", "[\"Para ler\"]").Message);
             await Run(Mvx.IoCProvider.Resolve<UserPersonalizedListSyncTask>());
-            app.Exec("CustomListPlugin", "UpdateUserPersonalizedList", $"[\"{made["id"]}\",\"[9201,9202]\"]");
+            app.Exec("CustomListPlugin", "UpdateUserPersonalizedList", $"[\"{made["id"]}\",\"[101,106]\"]");
             await Run(Mvx.IoCProvider.Resolve<UserPersonalizedListSyncTask>());
             var list = Assert.Single(Sync.Records(ana, "custom_lists"), l => (string)l["name"] == "Para ler");
-            Assert.Equal(new[] { 9201, 9202 }, list["publication_ids"].AsArray().Select(i => (int)i));
+            Assert.Equal(new[] { 101, 106 }, list["publication_ids"].AsArray().Select(i => (int)i));
 
             // Reading history and a rating reach the server; a rating from the tablet comes down once.
             await Mvx.IoCProvider.Resolve<IEditionService>().RegisterPageRead(page);
             await Run(Mvx.IoCProvider.Resolve<HistoryReadingSyncTask>());
-            Assert.Contains(Sync.Records(ana, "history"), h => (int)h["publication_id"] == 9201 && (int)h["page_index"] == 1);
+            Assert.Contains(Sync.Records(ana, "history"), h => (int)h["publication_id"] == 101 && (int)h["page_index"] == page.Order);
             app.Exec("EditionPlugin", "SaveRating", $"[\"{edition.Isbn}\",\"4\"]");
             using (var device = await SecondDevice())
-                await device.PostAsync("/users/publications/9780000009202/ratings.json", new FormUrlEncodedContent(new Dictionary<string, string> { ["rating[rvalue]"] = "5" }));
+                await device.PostAsync($"/users/publications/{ebook.Isbn}/ratings.json", new FormUrlEncodedContent(new Dictionary<string, string> { ["rating[rvalue]"] = "5" }));
             var ratings = (ITask)Mvx.IoCProvider.Resolve<IRatingService>();
             await Run(ratings);
             await Run(ratings);
             Assert.Contains(Sync.Records(ana, "ratings"), r => (string)r["isbn"] == edition.Isbn && (int)r["rvalue"] == 4);
-            var fromTablet = (int)Sync.Records(ana, "ratings").Single(r => (string)r["isbn"] == "9780000009202")["id"];
+            var fromTablet = (int)Sync.Records(ana, "ratings").Single(r => (string)r["isbn"] == ebook.Isbn)["id"];
             Assert.Single(await repository.GetAll<RatingModel>(), r => r.ServerId == fromTablet);
 
             SignOut();
@@ -108,7 +107,8 @@ namespace CalnoTor.Tests
         public async Task TwoWaySyncKeepsUnsentLocalChangesTakesTheServersAndFollowsItsDeletions()
         {
             var ana = SignIn();
-            var (edition, page) = await Edition(9301);
+            var edition = Downloaded(101);
+            var page = FirstPage(edition);
             var marks = new List<IHighlightPdfModel>();
             foreach (var text in new[] { "changed there", "changed both", "deleted there", "being edited", "changed here deleted there" })
             {
@@ -140,8 +140,9 @@ namespace CalnoTor.Tests
             await pdfHighlights.RegisterUpdate(edited);
             await Run(engine);
 
-            var local = (await pdfHighlights.Models(edition)).ToDictionary(m => m.ReferenceContent, m => m.UserContent);
-            var remote = Server(ana, "highlights/pdf", edition).ToDictionary(r => (string)r["content_reference"], r => (string)r["content_user"]);
+            var texts = marks.Select(m => m.ReferenceContent).ToList();
+            var local = (await pdfHighlights.Models(edition)).Where(m => texts.Contains(m.ReferenceContent)).ToDictionary(m => m.ReferenceContent, m => m.UserContent);
+            var remote = Server(ana, "highlights/pdf", edition).Where(r => texts.Contains((string)r["content_reference"])).ToDictionary(r => (string)r["content_reference"], r => (string)r["content_user"]);
             Assert.Equal("tablet", local["changed there"]);
             Assert.Equal("phone", local["changed both"]);
             Assert.Equal("phone", remote["changed both"]);
@@ -220,12 +221,15 @@ namespace CalnoTor.Tests
         // ---- helpers ----
 
         /// <summary>
-        /// Once the configuration that switches the syncs on has come, signs ana in from the shelf page.
+        /// Once the service list and the configuration that switches the syncs on have come, signs ana in
+        /// from the shelf page.
         /// </summary>
         private Account SignIn()
         {
             var config = Mvx.IoCProvider.Resolve<IConfigManager>();
-            Assert.True(AppHost.WaitFor(() => config.GetValue<bool>(ConfigType.SyncFavorite, false).Result, Timeout));
+            var urls = Mvx.IoCProvider.Resolve<IUrlService>();
+            Assert.True(AppHost.WaitFor(() => config.GetValue<bool>(ConfigType.SyncFavorite, false).Result
+                && urls.ServiceInfo(ServiceType.Auth).Result != null && urls.ServiceInfo(ServiceType.Edition).Result != null, Timeout));
             Assert.Equal(PluginResult.Status.Ok, app.Exec("PaywallPlugin", "Authenticate", "[\"ana@example.org\",\"ana-secret\"]").ResultStatus);
             return Accounts.Users(new DataFolder(System.IO.Path.Combine(AppContext.BaseDirectory, "data"))).First(u => u.Login == "ana@example.org");
         }
@@ -233,24 +237,28 @@ namespace CalnoTor.Tests
         private void SignOut() => Assert.Equal(PluginResult.Status.Ok, app.Exec("PaywallPlugin", "Logout", "[]").ResultStatus);
 
         /// <summary>
-        /// An edition with two portrait pages as the editions download leaves them, and the same
-        /// edition in the server's catalogue.
+        /// An edition of the server's catalogue, listed and downloaded from the shelf page, with its
+        /// structure (and so its uid) loaded.
         /// </summary>
-        private async Task<(EditionModel, PageModel)> Edition(int id)
+        private IEditionModel Downloaded(int id)
         {
-            var json = new JsonObject { ["id"] = id, ["title"] = "Book " + id, ["isbn"] = "97800000" + id };
-            var catalogue = Sync.Editions;
-            Sync.Editions = context => catalogue(context).Where(e => (int)e["id"] != id).Append((JsonObject)json.DeepClone());
-            var edition = new EditionModel { Id = id, Uid = "uid-" + id, Isbn = "97800000" + id, Title = "Book " + id, ContentType = ContentType.Ixvelio, ThumbUri = $"{app.ServerUrl}/thumbs/{id}.jpg", RawServerData = json.ToJsonString() };
-            if (await repository.QueryFirst<EditionModel>(e => e.Id == id) == null)
-                await edition.Insert();
-            foreach (var order in new[] { 1, 2 })
-                if (await repository.QueryFirst<PageModel>(p => p.EditionFK == id && p.Order == order) == null)
-                    await new PageModel { EditionFK = id, PageSetId = 500 + order, Orientation = PublicationOrientation.Portrait, Order = order }.Insert();
-            return (edition, await repository.QueryFirst<PageModel>(p => p.EditionFK == id && p.Order == 1));
+            var editions = Mvx.IoCProvider.Resolve<IEditionService>();
+            Assert.Equal(PluginResult.Status.Ok, app.Exec("ShelfPlugin", "GetPublicEditions", "[{\"page\":1}]").ResultStatus);
+            Assert.Equal(PluginResult.Status.Ok, app.Exec("EditionPlugin", "DownloadEditionsById", $"[[{id}]]").ResultStatus);
+            Assert.True(AppHost.WaitFor(() => editions.GetEdition(id).Result?.Uid != null, Timeout), "no structure");
+            return editions.GetEdition(id).Result;
         }
 
-        private static List<JsonObject> Server(Account user, string list, EditionModel edition)
+        /// <summary>
+        /// The first portrait page of an edition.
+        /// </summary>
+        private static IPageModel FirstPage(IEditionModel edition)
+        {
+            Assert.True(AppHost.WaitFor(() => edition.Pages().Result.Count > 0, Timeout), "no pages");
+            return edition.Pages().Result.OrderBy(p => p.Order).First(p => p.Orientation == PublicationOrientation.Portrait);
+        }
+
+        private static List<JsonObject> Server(Account user, string list, IEditionModel edition)
         {
             return Sync.Records(user, list).Where(r => (string)r["content_uid"] == edition.Uid).ToList();
         }

@@ -80,7 +80,8 @@ namespace CyriLia.Framework.Manager.BridgeServices.Wrapper
             else
                 Thumb = $"http://{document.ThumbUri.Split("/")[2]}/api/pageSet/{Model.PageSetId}.jpg";
 
-            PublicationJson = JsonConvert.DeserializeObject<dynamic>(document.RawServerData);
+            // An edition listed without its raw server data still gives the publication's id.
+            PublicationJson = JsonConvert.DeserializeObject<dynamic>(document.RawServerData ?? $"{{\"id\":{document.Id}}}");
         }
 
         #endregion
