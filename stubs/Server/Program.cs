@@ -24,6 +24,7 @@ namespace StandInServer
             app.MapSignIn(data);
             app.MapLearning(data);
             app.MapEditions(data);
+            app.MapEventHubs(data);
 
             return app;
         }
