@@ -303,11 +303,13 @@ namespace CalnoTor.Tests
         }
 
         /// <summary>
-        /// Downloads the edition from the shelf, opens it and waits for the reader and its menu.
+        /// Downloads the edition from the shelf (afresh, so that the user now signed in may read it),
+        /// opens it and waits for the reader and its menu.
         /// </summary>
         private async Task<ReaderView> OpenEdition(int id)
         {
             WaitForEditionService();
+            await Resolve<IEditionService>().RemoveFromDisk(id);
             Assert.Equal(PluginResult.Status.Ok, app.Exec("ShelfPlugin", "DownloadEdition", $"[\"{id}\"]").ResultStatus);
             Assert.True(AppHost.WaitFor(() =>
             {
@@ -323,7 +325,12 @@ namespace CalnoTor.Tests
             lastOpened = DateTime.Now;
             Assert.True(AppHost.WaitFor(() => ActivityStack.Top is ReaderView, TimeSpan.FromSeconds(20)));
             var reader = (ReaderView)ActivityStack.Top;
-            Assert.True(AppHost.WaitFor(() => DrawerTitles(reader).Contains(UiMessages.MenuItemBackToShelf) && ActivePageSets().Length > 0, TimeSpan.FromSeconds(20)));
+            if (!AppHost.WaitFor(() => DrawerTitles(reader).Contains(UiMessages.MenuItemBackToShelf) && ActivePageSets().Length > 0, TimeSpan.FromSeconds(20)))
+            {
+                var shown = $"drawer: {string.Join(",", DrawerTitles(reader))}; pages: {string.Join(",", ActivePageSets())}; dialogs: {string.Join(",", Dialog.Showing.OfType<AlertDialog>().Select(d => d.Message))}";
+                await CloseReader(id);
+                Assert.Fail("the reader shows no page with its menu: " + shown);
+            }
             return reader;
         }
 

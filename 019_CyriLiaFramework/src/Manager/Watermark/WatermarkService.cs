@@ -64,10 +64,10 @@ namespace CyriLia.Framework.Manager.Watermark
             {
                 model.EditionFK = editionModel.Id;
                 model.CredentialLevelFK = level.Id;
-                // The passphrase is computed after the keys are assigned and before the row is
-                // written.
-                if (model is WatermarkModel inserted) inserted.Passphrase = inserted.ComputePassphrase();
+                // The passphrase is computed once the keys are assigned and the insert has given
+                // the row its Id, which is part of it.
                 await model.Insert().ConfigureAwait(false);
+                if (model is WatermarkModel inserted) { inserted.Passphrase = inserted.ComputePassphrase(); await inserted.Update().ConfigureAwait(false); }
             }
             else
             {
