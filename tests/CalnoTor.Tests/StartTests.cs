@@ -33,6 +33,31 @@ namespace CalnoTor.Tests
             Assert.Contains(ActivityStack.Activities, a => a is AppConfigView);
         }
 
+        /// <summary>
+        /// The start itself, as a fresh install with no server to reach: the shipped service list and
+        /// template still take the app to its shelf.
+        /// </summary>
+        [Fact]
+        public void WithoutServerTheStartReachesTheShelfFromWhatItShips()
+        {
+            var example = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..",
+                "example", "bin", "Debug", "net10.0", "CalnoTor.Example.dll"));
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet", $"\"{example}\" --server http://127.0.0.1:9")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            };
+            start.Environment["XDG_DATA_HOME"] = Path.Combine(app.DataRoot, "offline-install");
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(60000));
+                Assert.Contains("[host] on top: ShelfView", output);
+                Assert.Contains("templates/embed/shelftemplate/index.html", output);
+            }
+        }
+
         [Fact]
         public async Task RemoteConfigurationIsStoredAndItsUrlsResolve()
         {
