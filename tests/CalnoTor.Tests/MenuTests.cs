@@ -178,6 +178,7 @@ namespace CalnoTor.Tests
                 wait = lastOpened.AddSeconds(3.5) - DateTime.Now;
                 if (wait > TimeSpan.Zero)
                     await Task.Delay(wait);
+                await Resolve<IEditionService>().RemoveFromDisk(106);
             }
         }
 
