@@ -13,6 +13,8 @@
 // toolbar entry, or the view showing that text (the view itself or the nearest one around it that
 // takes taps; "#name" names the view by its id; quotes keep spaces at the ends); "type <text>" types into the search field and submits; "press home" and "press back"
 // press the action bar's home button and the back button. A second later it prints what the screen shows.
+// "touch <x> <y>" and "swipe <x1> <y1> <x2> <y2>" put a finger on the window on top at those pixels (a 1080x1920 screen)
+// and lift it there, or drag it to the second point and lift it; the page a pager shows is printed with its named views.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -112,6 +114,8 @@ namespace CalnoTor.Example
                 {
                     if (parts[0] == "am" && parts[1] == "start")
                         Start(arguments);
+                    else if (parts[0] == "touch" || parts[0] == "swipe")
+                        Finger(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(float.Parse).ToArray());
                     else if (parts[0] == "tap" || parts[0] == "type" || parts[0] == "press")
                         Touch(parts[0], line.Trim().Substring(parts[0].Length).Trim().Trim('"'));
                     else
@@ -206,6 +210,46 @@ namespace CalnoTor.Example
             new Handler(Looper.MainLooper).PostDelayed(Shows, 1000);
         }
 
+        /// <summary>
+        /// A finger down on the window on top at (x, y), moved in five steps to (x2, y2) when given, and lifted.
+        /// </summary>
+        private static void Finger(float[] p)
+        {
+            var window = ActivityStack.Top?.Window?.DecorView;
+            if (window == null || p.Length != 2 && p.Length != 4)
+                return;
+            var (x2, y2) = p.Length == 4 ? (p[2], p[3]) : (p[0], p[1]);
+            var down = System.Environment.TickCount64;
+            Print($"[host] {(p.Length == 4 ? "swipe" : "touch")} {string.Join(" ", p)}");
+            window.DispatchTouchEvent(MotionEvent.Obtain(down, down, MotionEventActions.Down, p[0], p[1], MetaKeyStates.None));
+            for (var i = 1; p.Length == 4 && i <= 5; i++)
+                window.DispatchTouchEvent(MotionEvent.Obtain(down, down + i * 20, MotionEventActions.Move, p[0] + (x2 - p[0]) * i / 5, p[1] + (y2 - p[1]) * i / 5, MetaKeyStates.None));
+            window.DispatchTouchEvent(MotionEvent.Obtain(down, down + 120, MotionEventActions.Up, x2, y2, MetaKeyStates.None));
+            new Handler(Looper.MainLooper).PostDelayed(Shows, 1000);
+        }
+
+        /// <summary>
+        /// The names (content descriptions) of the views shown under a view, with their place and size in the window.
+        /// </summary>
+        private static IEnumerable<string> Named(View view, float x, float y, float scaleX, float scaleY)
+        {
+            if (view.Visibility != ViewStates.Visible || view.Alpha <= 0)
+                yield break;
+            var left = x + (view.Left + view.TranslationX + view.PivotX * (1 - view.ScaleX)) * scaleX;
+            var top = y + (view.Top + view.TranslationY + view.PivotY * (1 - view.ScaleY)) * scaleY;
+            scaleX *= view.ScaleX;
+            scaleY *= view.ScaleY;
+            int w = (int)(view.Width * scaleX), h = (int)(view.Height * scaleY);
+            if (w == 0 || h == 0)
+                yield break;
+            if (!string.IsNullOrEmpty(view.ContentDescription))
+                yield return $"{view.ContentDescription} ({(int)left},{(int)top} {w}x{h})";
+            if (view is ViewGroup group)
+                for (var i = 0; i < group.ChildCount; i++)
+                    foreach (var named in Named(group.GetChildAt(i), left - group.ScrollX * scaleX, top - group.ScrollY * scaleY, scaleX, scaleY))
+                        yield return named;
+        }
+
         private static int IdOf(string name) =>
             (int?)typeof(CalnoTor.Resource.Id).GetField(name)?.GetValue(null) ?? int.MinValue;
 
@@ -228,6 +272,9 @@ namespace CalnoTor.Example
             foreach (var pager in Views(root).OfType<Android.Support.V4.View.ViewPager>())
             {
                 Print($"[host] pager at page {pager.CurrentItem + 1}");
+                var location = new int[2];
+                pager.GetLocationInWindow(location);
+                Print("[host] its page shows: " + string.Join(" | ", Enumerable.Range(0, pager.ChildCount).SelectMany(i => Named(pager.GetChildAt(i), location[0], location[1], 1, 1))));
                 foreach (var webView in WebViews(pager))
                 {
                     var page = webView.Requests.LastOrDefault(r => r.StartsWith("data:"));

@@ -292,6 +292,48 @@ namespace Android.Support.V4.View
             for (var i = 0; i < ChildCount; i++) GetChildAt(i).Layout(0, 0, Width, Height);
         }
 
+        // Needed by the paged reader (019 PageNavigation): as Android's pager, a horizontal drag past the paging slop becomes the
+        // pager's; lifted past half the page, or flung (25 dp at 400 dp/s), it shows the next or the previous page.
+        private float downX, downY;
+        private long downTime;
+        private bool dragging;
+
+        private bool StartsDrag(MotionEvent e)
+        {
+            var dx = Math.Abs(e.GetX() - downX);
+            return dragging = dragging || dx > ViewConfiguration.Get(Context).ScaledPagingTouchSlop && dx * 0.5f > Math.Abs(e.GetY() - downY);
+        }
+
+        public override bool OnInterceptTouchEvent(MotionEvent ev)
+        {
+            if (ev.ActionMasked == MotionEventActions.Down) { downX = ev.GetX(); downY = ev.GetY(); downTime = ev.EventTime; dragging = false; }
+            return ev.ActionMasked == MotionEventActions.Move ? StartsDrag(ev) : dragging;
+        }
+
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            switch (e.ActionMasked)
+            {
+                case MotionEventActions.Down:
+                    downX = e.GetX(); downY = e.GetY(); downTime = e.EventTime; dragging = false;
+                    return adapter != null && adapter.Count > 0;
+                case MotionEventActions.Move:
+                    StartsDrag(e);
+                    return true;
+                case MotionEventActions.Up when dragging:
+                    dragging = false;
+                    var dx = e.GetX() - downX;
+                    var density = Resources.DisplayMetrics.Density;
+                    var velocity = dx * 1000 / Math.Max(1, e.EventTime - downTime);
+                    if (Math.Abs(dx) > Width / 2 || Math.Abs(dx) > 25 * density && Math.Abs(velocity) > 400 * density)
+                        SetCurrentItem(dx < 0 ? current + 1 : current - 1, true);
+                    return true;
+                default:
+                    dragging = false;
+                    return true;
+            }
+        }
+
         public interface IPageTransformer : IJavaObject
         {
             void TransformPage(Android.Views.View page, float position);

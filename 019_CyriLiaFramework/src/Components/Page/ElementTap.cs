@@ -152,16 +152,25 @@ namespace CyriLia.Framework.Components.Page
             }
             switch (tap.Type)
             {
+                // The page's config names a tap's type Event, Close, CloseAll, Dynamic, Link, Video
+                // or Audio.
+                case TapEventType.Event:
                 case TapEventType.SEvent: SendEvent(tap); break;
+                case TapEventType.Close:
                 case TapEventType.SCloseCurrent: CloseCurrentPage(tap); break;
+                case TapEventType.CloseAll:
                 case TapEventType.SCloseAll: CloseAllDynamics(tap); break;
+                case TapEventType.Dynamic:
                 case TapEventType.SPageDynamic: ShowDynamic(tap); break;
+                case TapEventType.Link:
                 case TapEventType.SLink: ShowLink(tap); break;
                 case TapEventType.SNumberQuiz: SendEvent(tap); break;
                 case TapEventType.STextQuiz: SendEvent(tap); break;
                 case TapEventType.SHotSpot: SendEvent(tap); break;
                 case TapEventType.SFileHotspot: SendEvent(tap); break;
+                case TapEventType.Video:
                 case TapEventType.SVideo: ShowVideo(tap); break;
+                case TapEventType.Audio:
                 case TapEventType.SAudio: PlayAudio(tap); break;
                 case TapEventType.SContentMessage: 
                 case TapEventType.SContext:

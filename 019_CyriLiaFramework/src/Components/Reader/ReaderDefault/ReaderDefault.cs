@@ -267,14 +267,16 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
                 return;
 
             // Data[0] is the PageSetId. The optional data[1] sets animation and defaults to false.
-            if (message.Type == IXVELIOMessageType.ReaderFindAndShowPageId || message.Type == IXVELIOMessageType.PageSetNavigation) {
+            // A page's hotspot asks for a page set by UserSelectedPage, for a page label by UserSelectedPageLabel.
+            if (message.Type == IXVELIOMessageType.ReaderFindAndShowPageId || message.Type == IXVELIOMessageType.PageSetNavigation
+                || message.Type == IXVELIOMessageType.UserSelectedPage) {
                 int pageId = Convert.ToInt32(data[0]);
                 bool animated = false;
                 if (data.Length > 1)
                     animated = Convert.ToBoolean(data[1]);
 
                 ShowPageId(pageId, animated);
-            } else if (message.Type == IXVELIOMessageType.OpenTargetPage) {
+            } else if (message.Type == IXVELIOMessageType.OpenTargetPage || message.Type == IXVELIOMessageType.UserSelectedPageLabel) {
                 ShowPageLabel(data[0]);
             }
         }
