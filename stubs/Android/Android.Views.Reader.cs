@@ -37,8 +37,9 @@ namespace Android.Views
                 for (var i = children.Count - 1; i >= 0; i--)
                 {
                     var child = children[i];
-                    // A child not laid out yet takes any point.
-                    if (child.Visibility != ViewStates.Visible || child.Width > 0 && child.Height > 0 && !Under(group, child, e)) continue;
+                    // A child in a window is hit where it was laid out (a view of no size is never hit); out of a window, a child
+                    // not laid out takes any point.
+                    if (child.Visibility != ViewStates.Visible || (child.IsAttachedToWindow || child.Width > 0 && child.Height > 0) && !Under(group, child, e)) continue;
                     if (ToChild(group, child, e))
                     {
                         group.TouchTarget = child;

@@ -59,7 +59,7 @@ namespace CalnoTor.Tests
             {
                 // Her own shelf: the open publications and those of her level, each with its local facts.
                 var own = JArray.Parse(Process(Get("/users/publications.json")).Message);
-                Assert.Equal(new[] { 101, 102, 103, 104, 106 }, Ids(own));
+                Assert.Equal(new[] { 101, 102, 103, 104, 106, 107 }, Ids(own));
                 Assert.All(own, p => { Assert.Equal(0, (int)p["progress"]); Assert.True((bool)p["access_authorized"]); });
 
                 // The store's chemistry book is found but not bought.

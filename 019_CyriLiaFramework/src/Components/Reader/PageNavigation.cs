@@ -107,6 +107,10 @@ namespace CyriLia.Framework.Components.Reader
 
         public async Task UpdateCurrentIndex(int index, bool animated)
         {
+            // An index outside [0, TotalIndex) is not the pager's, so next on the last page and previous
+            // on the first leave the index on the page shown.
+            if (index < 0 || index >= this.TotalIndex)
+                return;
             // LastView is recorded even when the index does not change, making it equal to the
             // current index in that case.
             this.LastView = this.CurrentIndex;

@@ -108,8 +108,8 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 IEditionModel edition = await history.Edition();
 
                 // RawServerData is passed along as parsed JSON so the web side gets the server's
-                // original fields.
-                object rawInfo = edition != null ? JsonConvert.DeserializeObject<dynamic>(edition.RawServerData) : null;
+                // original fields; an edition the shelf never listed (downloaded by its id) has none.
+                object rawInfo = edition?.RawServerData != null ? JsonConvert.DeserializeObject<dynamic>(edition.RawServerData) : null;
                 // History entries whose edition can't be loaded are left out, so the list may be
                 // shorter than `quantity`.
                 if (edition != null )
