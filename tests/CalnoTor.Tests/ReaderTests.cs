@@ -69,7 +69,7 @@ namespace CalnoTor.Tests
 
                 var history = JArray.Parse(app.Exec("CustomListPlugin", "ContinueReadingList", "[]").Message);
                 Assert.Equal(2, (int)history.Select(h => h["EditionHistoryReading"]).Single(h => (int)h["EditionFk"] == 101)["PageIndex"]);
-                await Open(101);
+                await Open(101, afresh: false);
                 Shows(12);
             }
             finally
@@ -172,10 +172,13 @@ namespace CalnoTor.Tests
         /// <summary>
         /// The shelf downloads the edition and opens it; the reader shows a page.
         /// </summary>
-        private async Task Open(int id, bool rendered = true)
+        private async Task Open(int id, bool rendered = true, bool afresh = true)
         {
             var urls = Mvx.IoCProvider.Resolve<IUrlService>();
             Assert.True(AppHost.WaitFor(() => urls.ServiceInfo(ServiceType.Edition).Result != null, TimeSpan.FromSeconds(30)));
+            // Downloaded afresh, so that the user now signed in (or nobody) may read it.
+            if (afresh)
+                await Editions.RemoveFromDisk(id);
             Assert.Equal(PluginResult.Status.Ok, app.Exec("ShelfPlugin", "DownloadEdition", $"[\"{id}\"]").ResultStatus);
             Assert.True(AppHost.WaitFor(() =>
             {

@@ -106,12 +106,15 @@ namespace CyriLia.Framework.Components.Reader
                 nativeView.LayoutParameters = new RelativeLayout.LayoutParams(layoutParams, layoutParams);
 
                 // The view must finish preparing before navigation is told it will be used and
-                // before Controller completes.
+                // before Controller completes. A fragment destroyed meanwhile (Controller null) has
+                // handed the view back to navigation for reuse, so it neither uses nor disposes it.
                 await controller.View.PrepareView;
+                if (this.Controller == null)
+                    return;
                 await this.pageNavigation.WillUseView(controller, this.ContentIndex);
                 
                 this.Controller?.SetResult(controller);
-            }else{
+            }else if (this.Controller != null){
                 controller?.Dispose();
             }
         }
