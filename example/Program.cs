@@ -14,7 +14,8 @@
 // takes taps; "#name" names the view by its id; quotes keep spaces at the ends); "type <text>" types into the search field and submits; "press home" and "press back"
 // press the action bar's home button and the back button. A second later it prints what the screen shows.
 // "touch <x> <y>" and "swipe <x1> <y1> <x2> <y2>" put a finger on the window on top at those pixels (a 1080x1920 screen)
-// and lift it there, or drag it to the second point and lift it; the page a pager shows is printed with its named views.
+// and lift it there, or drag it to the second point and lift it; "hold <x> <y>" keeps it down a second (a long press);
+// the page a pager shows is printed with its named views.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -114,8 +115,8 @@ namespace CalnoTor.Example
                 {
                     if (parts[0] == "am" && parts[1] == "start")
                         Start(arguments);
-                    else if (parts[0] == "touch" || parts[0] == "swipe")
-                        Finger(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(float.Parse).ToArray());
+                    else if (parts[0] == "touch" || parts[0] == "swipe" || parts[0] == "hold")
+                        Finger(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(float.Parse).ToArray(), parts[0] == "hold");
                     else if (parts[0] == "tap" || parts[0] == "type" || parts[0] == "press")
                         Touch(parts[0], line.Trim().Substring(parts[0].Length).Trim().Trim('"'));
                     else
@@ -213,15 +214,21 @@ namespace CalnoTor.Example
         /// <summary>
         /// A finger down on the window on top at (x, y), moved in five steps to (x2, y2) when given, and lifted.
         /// </summary>
-        private static void Finger(float[] p)
+        private static void Finger(float[] p, bool hold = false)
         {
             var window = ActivityStack.Top?.Window?.DecorView;
             if (window == null || p.Length != 2 && p.Length != 4)
                 return;
             var (x2, y2) = p.Length == 4 ? (p[2], p[3]) : (p[0], p[1]);
             var down = System.Environment.TickCount64;
-            Print($"[host] {(p.Length == 4 ? "swipe" : "touch")} {string.Join(" ", p)}");
+            Print($"[host] {(hold ? "hold" : p.Length == 4 ? "swipe" : "touch")} {string.Join(" ", p)}");
             window.DispatchTouchEvent(MotionEvent.Obtain(down, down, MotionEventActions.Down, p[0], p[1], MetaKeyStates.None));
+            if (hold)
+            {
+                new Handler(Looper.MainLooper).PostDelayed(() => window.DispatchTouchEvent(MotionEvent.Obtain(down, down + 1000, MotionEventActions.Up, x2, y2, MetaKeyStates.None)), 1000);
+                new Handler(Looper.MainLooper).PostDelayed(Shows, 2000);
+                return;
+            }
             for (var i = 1; p.Length == 4 && i <= 5; i++)
                 window.DispatchTouchEvent(MotionEvent.Obtain(down, down + i * 20, MotionEventActions.Move, p[0] + (x2 - p[0]) * i / 5, p[1] + (y2 - p[1]) * i / 5, MetaKeyStates.None));
             window.DispatchTouchEvent(MotionEvent.Obtain(down, down + 120, MotionEventActions.Up, x2, y2, MetaKeyStates.None));

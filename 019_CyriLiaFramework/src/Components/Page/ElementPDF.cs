@@ -43,7 +43,7 @@ namespace CyriLia.Framework.Components.Page
             pdf = CreateView<ICorePDF>(true);
             pdf.Name = "ElementPDf|Pdf";
 
-            selection = CreateAction(ActionType.Touch, "Anotações");
+            selection = CreateAction(ActionType.LongPress, "Anotações");
 
             masterView.AddSubView(pdf);
             pdf.Rect = pdf.FullRect();
