@@ -270,8 +270,6 @@ namespace CyriLia.Framework.Manager.Annotation
                 PageSetId = model.PageSetId,
                 Orientation = model.Orientation,
                 CredentialLevelFk = activeLevel.Id,
-                // Empty content, as a revived row gets: a page with no strokes yet loads empty.
-                Content = "",
                 Visible = true
             };
 
