@@ -93,8 +93,9 @@ namespace NorvaNex
                 // StageWidth 400 and a view 800 wide give scale 2, so (10,20) loads as (20,40). A
                 // zero StageWidth gives scale 0 and points stay unscaled.
                 var scale = Model.StageWidth != 0 ? (float)View.Rect.Width / (float)Model.StageWidth : 0;
-                // A page with no strokes (no content yet, or all erased) loads with nothing added.
-                var content = JsonConvert.DeserializeObject<List<WrapperPaintPolyline>>(Model.Content ?? "") ?? new List<WrapperPaintPolyline>();
+                // A null deserialize result becomes an empty list, so a page with no strokes loads
+                // with nothing added.
+                var content = JsonConvert.DeserializeObject<List<WrapperPaintPolyline>>(Model.Content) ?? new List<WrapperPaintPolyline>();
                 // The points are scaled in place inside a lazy query, and AddRange below is what
                 // runs it, once.
                 var wrapperPolylines = content.Select(w =>
