@@ -170,6 +170,37 @@ namespace CalnoTor.Tests
         }
 
         /// <summary>
+        /// On the PDF page of edition 104, a long press is the PDF element's long-press action, and
+        /// pins a note there.
+        /// </summary>
+        [Fact]
+        public async Task ALongPressOnAPdfPagePinsANote()
+        {
+            var repository = Mvx.IoCProvider.Resolve<CyriLia.Framework.Repository.IRepository>();
+            try
+            {
+                await Open(104);
+                // Held until a pin shows (the page's layers load a moment after its elements).
+                var pinned = false;
+                for (var tries = 0; tries < 5 && !pinned; tries++)
+                {
+                    var down = System.Environment.TickCount64;
+                    AppHost.OnMain(() => ActivityStack.Top.Window.DecorView.DispatchTouchEvent(MotionEvent.Obtain(down, down, MotionEventActions.Down, 400, 900, MetaKeyStates.None)));
+                    pinned = AppHost.WaitFor(() => Named().Contains("IXVELIOPinNote"), TimeSpan.FromSeconds(2));
+                    AppHost.OnMain(() => ActivityStack.Top.Window.DecorView.DispatchTouchEvent(MotionEvent.Obtain(down, down + 2000, MotionEventActions.Up, 400, 900, MetaKeyStates.None)));
+                }
+                Assert.True(pinned, "no pin");
+                Assert.Equal("41", Assert.Single(await repository.Execute<AnnotationModel>(n => n.EditionFK == 104 && !n.Deleted)).PageSetId);
+            }
+            finally
+            {
+                await Close(104);
+                foreach (var note in await repository.Execute<AnnotationModel>(n => n.EditionFK == 104))
+                    await note.Delete();
+            }
+        }
+
+        /// <summary>
         /// The shelf downloads the edition and opens it; the reader shows a page.
         /// </summary>
         private async Task Open(int id, bool rendered = true, bool afresh = true)
