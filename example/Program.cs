@@ -12,7 +12,8 @@
 // What a user does on the native screen on top: "tap <text>" taps the dialog button, the drawer or
 // toolbar entry, or the view showing that text (the view itself or the nearest one around it that
 // takes taps; "#name" names the view by its id; quotes keep spaces at the ends); "type <text>" types into the search field and submits; "press home" and "press back"
-// press the action bar's home button and the back button. A second later it prints what the screen shows.
+// press the action bar's home button and the back button; "tap <title>" also picks an entry of a popup menu shown.
+// A second later it prints what the screen shows.
 // "touch <x> <y>" and "swipe <x1> <y1> <x2> <y2>" put a finger on the window on top at those pixels (a 1080x1920 screen)
 // and lift it there, or drag it to the second point and lift it; "hold <x> <y>" keeps it down a second (a long press);
 // the page a pager shows is printed with its named views.
@@ -185,6 +186,14 @@ namespace CalnoTor.Example
             }
             else
             {
+                var menu = Android.Widget.PopupMenu.Shown.LastOrDefault(m => m.IsShowing && Items(m.Menu).Any(i => i.TitleFormatted == text));
+                if (menu != null)
+                {
+                    menu.Click(Items(menu.Menu).First(i => i.TitleFormatted == text));
+                    Print($"[host] tap {text}");
+                    new Handler(Looper.MainLooper).PostDelayed(Shows, 1000);
+                    return;
+                }
                 var dialog = Dialog.Showing.OfType<AlertDialog>().LastOrDefault(d => Buttons.Any(b => d.ButtonText(b) == text));
                 var item = Menus(root).FirstOrDefault(m => m.TitleFormatted == text) ?? Menus(root).FirstOrDefault(m => m.TitleFormatted?.Trim() == text);
                 if (dialog != null)
@@ -291,6 +300,8 @@ namespace CalnoTor.Example
                         Print("[host] its web page runs " + script.Substring(3));
                 }
             }
+            foreach (var menu in Android.Widget.PopupMenu.Shown.Where(m => m.IsShowing))
+                Print("[host] menu shows: " + string.Join(" | ", Items(menu.Menu).Select(i => i.TitleFormatted)));
             if (Android.Widget.PopupWindow.LastShown?.IsShowing == true)
                 Print("[host] popup shows: " + string.Join(" | ", Texts(Android.Widget.PopupWindow.LastShown.ContentView).Where(t => !string.IsNullOrEmpty(t))));
         }
