@@ -187,16 +187,11 @@ namespace CalnoTor.Example
             else
             {
                 var menu = Android.Widget.PopupMenu.Shown.LastOrDefault(m => m.IsShowing && Items(m.Menu).Any(i => i.TitleFormatted == text));
-                if (menu != null)
-                {
-                    menu.Click(Items(menu.Menu).First(i => i.TitleFormatted == text));
-                    Print($"[host] tap {text}");
-                    new Handler(Looper.MainLooper).PostDelayed(Shows, 1000);
-                    return;
-                }
                 var dialog = Dialog.Showing.OfType<AlertDialog>().LastOrDefault(d => Buttons.Any(b => d.ButtonText(b) == text));
                 var item = Menus(root).FirstOrDefault(m => m.TitleFormatted == text) ?? Menus(root).FirstOrDefault(m => m.TitleFormatted?.Trim() == text);
-                if (dialog != null)
+                if (menu != null)
+                    menu.Click(Items(menu.Menu).First(i => i.TitleFormatted == text));
+                else if (dialog != null)
                     dialog.Press(Buttons.First(b => dialog.ButtonText(b) == text));
                 else if (item != null && Views(root).OfType<Android.Support.Design.Widget.NavigationView>().FirstOrDefault(n => Items(n.Menu).Contains(item)) is var navigation && navigation != null)
                     navigation.Select(item);
@@ -214,7 +209,7 @@ namespace CalnoTor.Example
                             break;
                     }
                 }
-                done |= dialog != null || item != null;
+                done |= menu != null || dialog != null || item != null;
             }
             Print(done ? $"[host] {verb} {text}" : $"[host] nothing to {verb}: {text}");
             new Handler(Looper.MainLooper).PostDelayed(Shows, 1000);
