@@ -171,7 +171,7 @@ namespace CalnoTor.Example
             if (verb == "press" && activity != null)
             {
                 if (text == "back")
-                    activity.OnBackPressed();
+                    ActivityStack.Back();
                 else
                     activity.OnOptionsItemSelected(new Menu().Add(0, Android.Resource.Id.Home, 0, ""));
                 done = true;

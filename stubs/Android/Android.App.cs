@@ -203,7 +203,7 @@ namespace Android.App
         internal void PerformResume() { State = LifeState.Resumed; OnResume(); }
         internal void PerformPause() { State = LifeState.Paused; OnPause(); }
         internal void PerformStop() { State = LifeState.Stopped; OnStop(); }
-        internal void PerformDestroy() { State = LifeState.Destroyed; OnDestroy(); }
+        internal void PerformDestroy() { State = LifeState.Destroyed; Android.Widget.Popups.Finished(this); OnDestroy(); }
         internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
         internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
     }
@@ -252,8 +252,11 @@ namespace Android.App
             catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
         }
 
-        /// <summary>Presses the back key on the top activity.</summary>
-        public static void Back() => Top?.OnBackPressed();
+        /// <summary>Presses the back key: a popup menu showing over the top activity takes it, else the activity.</summary>
+        public static void Back()
+        {
+            if (Top is Activity top && !Android.Widget.Popups.Back(top)) top.OnBackPressed();
+        }
 
         /// <summary>Hands a new configuration (say a rotation) to every running activity.</summary>
         public static void ChangeConfiguration(Android.Content.Res.Configuration configuration)

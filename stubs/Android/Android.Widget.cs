@@ -502,14 +502,14 @@ namespace Android.Widget
         public int Height { get; set; }
         public bool OutsideTouchable { get; set; }
         public float Elevation { get; set; }
-        public bool IsShowing { get; private set; }
+        public bool IsShowing { get; internal set; }
         public View Anchor { get; private set; }
 
         public event EventHandler DismissEvent;
 
         public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable background) { }
         public void ShowAsDropDown(View anchor) => ShowAsDropDown(anchor, 0, 0);
-        public void ShowAsDropDown(View anchor, int xoff, int yoff) { Anchor = anchor; IsShowing = true; LastShown = this; }
+        public void ShowAsDropDown(View anchor, int xoff, int yoff) { Anchor = anchor; IsShowing = true; LastShown = this; Popups.Show(this); }
         public static PopupWindow LastShown { get; private set; } // what a user sees, as AlertDialog keeps it (012 the EPUB settings popup)
         public void ShowAsDropDown(View anchor, int xoff, int yoff, [GeneratedEnum] GravityFlags gravity) => ShowAsDropDown(anchor, xoff, yoff);
         public void Update(int x, int y, int width, int height) { Width = width; Height = height; }
@@ -518,6 +518,7 @@ namespace Android.Widget
         {
             if (!IsShowing) return;
             IsShowing = false;
+            Popups.Gone(this);
             DismissEvent?.Invoke(this, EventArgs.Empty);
         }
     }
@@ -531,10 +532,10 @@ namespace Android.Widget
         public bool IsShowing { get; private set; }
         public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
         public void Inflate(int menuRes) { foreach (var item in MenuFile.Items(menuRes)) Menu.Add(0, item.Id, 0, item.Title); } // the items of the menu file (019 PDF selection options)
-        public void Show() { IsShowing = true; lock (shown) shown.Add(this); } // kept for the host, as toasts are (019 PDF selection options)
+        public void Show() { IsShowing = true; Popups.Show(this); lock (shown) shown.Add(this); } // kept for the host, as toasts are (019 PDF selection options)
         private static readonly List<PopupMenu> shown = new List<PopupMenu>(); // every popup menu shown, oldest first (019 PDF selection options)
         public static IReadOnlyList<PopupMenu> Shown { get { lock (shown) return shown.ToList(); } } // (019 PDF selection options)
-        public void Dismiss() => IsShowing = false;
+        public void Dismiss() { IsShowing = false; Popups.Gone(this); }
 
         /// <summary>The user picks an item: MenuItemClick runs and the menu closes.</summary>
         public bool Click(IMenuItem item)
@@ -550,6 +551,46 @@ namespace Android.Widget
             public MenuItemClickEventArgs(bool handled, IMenuItem item) { Handled = handled; Item = item; }
             public bool Handled { get; set; }
             public IMenuItem Item { get; }
+        }
+    }
+
+    /// <summary>
+    /// The popups showing over each activity's window (the activity on top when shown). A popup menu takes a back press and
+    /// closes; a finger on the window (a popup is not laid out on the screen here, so it is outside every popup) closes the
+    /// popup menus and goes no further, or else closes the popup windows set OutsideTouchable and goes on to the window.
+    /// A finished activity's popups go with its window, with no dismiss event.
+    /// </summary>
+    internal static class Popups
+    {
+        private static readonly List<(Android.App.Activity Owner, Java.Lang.Object Popup)> showing = new List<(Android.App.Activity, Java.Lang.Object)>();
+
+        internal static void Show(Java.Lang.Object popup) { Gone(popup); lock (showing) showing.Add((Android.App.ActivityStack.Top, popup)); }
+        internal static void Gone(Java.Lang.Object popup) { lock (showing) showing.RemoveAll(p => p.Popup == popup); }
+        private static List<Java.Lang.Object> Over(Android.App.Activity owner) { lock (showing) return showing.Where(p => p.Owner == owner).Select(p => p.Popup).ToList(); }
+
+        internal static bool Back(Android.App.Activity owner)
+        {
+            var menu = Over(owner).OfType<PopupMenu>().LastOrDefault();
+            menu?.Dismiss();
+            return menu != null;
+        }
+
+        internal static bool TouchOutside(Android.App.Activity owner)
+        {
+            var over = Over(owner);
+            foreach (var menu in over.OfType<PopupMenu>()) menu.Dismiss();
+            if (over.Any(p => p is PopupMenu)) return true;
+            foreach (var window in over.OfType<PopupWindow>().Where(w => w.OutsideTouchable)) window.Dismiss();
+            return false;
+        }
+
+        internal static void Finished(Android.App.Activity owner)
+        {
+            foreach (var popup in Over(owner))
+            {
+                Gone(popup);
+                if (popup is PopupWindow window) window.IsShowing = false; else ((PopupMenu)popup).Dismiss();
+            }
         }
     }
 
