@@ -33,6 +33,21 @@ namespace CalnoTor.Tests
             Assert.Contains(ActivityStack.Activities, a => a is AppConfigView);
         }
 
+        /// <summary>A web view's first load on a domain with no cookie yet sets the "iammobile" cookie, with no error.</summary>
+        [Fact]
+        public void AWebViewsFirstLoadSetsTheMobileCookie()
+        {
+            var errors = new IxvelioSystemMessage();
+            var failed = false;
+            errors.NewMessage = m => failed |= ((IxvelioSystemMessage)m).Type == SystemMessageType.Error;
+            errors.Subscribe();
+            Android.Webkit.CookieManager.Instance.RemoveAllCookie();
+            AppHost.OnMain(() => Mvx.IoCProvider.Resolve<CyriLia.Framework.Components.Primitive.ICoreWebView>().LoadUrl(app.ServerUrl + "/services"));
+            errors.UnSubscribe();
+            Assert.Contains("iammobile=true", Android.Webkit.CookieManager.Instance.GetCookie(new Uri(app.ServerUrl).Host));
+            Assert.False(failed);
+        }
+
         /// <summary>
         /// The start itself, as a fresh install with no server to reach: the shipped service list and
         /// template still take the app to its shelf.

@@ -297,7 +297,7 @@ namespace CyriLia.Framework.Components.Primitive
 
                 CookieManager.Instance.RemoveExpiredCookie();
 
-                if (CookieManager.Instance.GetCookie(webdomain).Contains("iammobile")) return;
+                if (CookieManager.Instance.GetCookie(webdomain)?.Contains("iammobile") == true) return;
                 
                 // Expires about ten years (3650 days) ahead, and the format string fixes the time
                 // at 00:00:00.
