@@ -33,8 +33,8 @@ namespace Cordova.Droid.Manager
 
             int key = view.GetHashCode();
 
-            // A view that is still waiting has all its entries dropped before it is stored again.
-            if (dicViews.Remove(key))
+            // A view whose entries are still stored has them all dropped before it is stored again.
+            if (dicViews.ContainsKey(key) || fullscreenCallback.ContainsKey(key))
                 RemoveAll(key);
 
             dicViews.Add(key, view);
@@ -74,7 +74,8 @@ namespace Cordova.Droid.Manager
             fullscreenCallback.Remove(key.Value);
             callback.OnCustomViewHidden();
             Activity activityToClose = null;
-            if (closeActivity && this.dicActivity[key.Value].TryGetTarget(out activityToClose))
+            WeakReference<Activity> activityRef = null;
+            if (closeActivity && this.dicActivity.TryGetValue(key.Value, out activityRef) && activityRef.TryGetTarget(out activityToClose))
             {
                 activityToClose.Finish();
             }
