@@ -534,7 +534,8 @@ return newHighlights[0].toJson();
             // The HTML is produced once per completion source. A completed source means this
             // chapter's content is already prepared. Unload installs a fresh source for the next
             // chapter.
-            if (ContentTask == null || ContentTask.Task.IsCompleted)
+            var contentSource = ContentTask;
+            if (contentSource == null || contentSource.Task.IsCompleted)
                 return;
             var contentTask = Content?.HtmlContent;
             if (contentTask == null)
@@ -544,7 +545,7 @@ return newHighlights[0].toJson();
                 ContentTask.SetResult("");
                 return;
             }
-            string html = null;
+            string html = "";
             using (var content = await contentTask.ConfigureAwait(false))
                 if(content != null)
                     using(var streamRead = new StreamReader(content))
@@ -552,7 +553,7 @@ return newHighlights[0].toJson();
             html = await InjectApisJS(html);
             // TrySetResult is used because Dispose may have already completed the source with an
             // empty string.
-            ContentTask.TrySetResult(html);
+            contentSource.TrySetResult(html);
         }
 
 
