@@ -548,14 +548,15 @@ namespace CyriLia.Framework.Components.Reader.Epub
 			message.Send();
 			await Task.Delay(TimeSpan.FromSeconds(0.4));
 
-			percentLoad = progress;
-
 			// When the target is already shown no page change would trigger a focus, so the
 			// current chapter is reloaded at the progress directly.
 			if (index == CurrentIndex)
 				await CurrentChapter.Load(progress);
 			else
+			{
+				percentLoad = progress;
 				await PageNavigation?.UpdateCurrentIndex(index, false);
+			}
 		}
 		public async void NavigateToChapter(int index, bool animated = true)
 		{
