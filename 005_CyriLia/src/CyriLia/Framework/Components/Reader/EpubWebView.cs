@@ -68,6 +68,7 @@ namespace CyriLia.Framework.Components.Reader
             nativeView.OnHighlightRequest += NativeView_OnHighlightRequest;
             nativeView.OnPageView += OnHPageView;
             nativeView.OnLoadFinished += NativeView_OnLoadFinished;
+            ConfigSetup();
             Container.NativeView<ViewGroup>().AddView(nativeView, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
             if (Android.App.Application.Context is CyriLia.Framework.Interfaces.Android.Activity.IIxvelioApplication app)
             {
@@ -197,7 +198,7 @@ namespace CyriLia.Framework.Components.Reader
 
         public void LoadAtPercent(float thePercent, bool animated = false)
         {
-            if (this.nativeView == null || !ContentLoaded) return;
+            if (this.nativeView == null || !ContentLoaded || nativeView.Width == 0) return;
             try
             {
                 int horizontal = nativeView.HorizontalScrollRange();
