@@ -133,13 +133,14 @@ namespace NorvaNex
 
         /// <summary>
         /// Serialises page messages so that load, complete and unload for one page are handled in
-        /// arrival order. If a handler throws, Release is never reached and later page messages
-        /// wait forever.
+        /// arrival order. The semaphore is released even if a handler throws, so later page
+        /// messages still run.
         /// </summary>
         private async void TrackInteraction(IRDPMessageInteraction interaction)
         {			
 			if (!(interaction?.Data is IPageModel model)) { return; }
 			await _interactionSemaphore.WaitAsync();
+			try {
 			switch(interaction.Type)
 			{
 				case IXVELIOMessageType.PageCompleted:
@@ -155,7 +156,11 @@ namespace NorvaNex
 					await TrackPageUnloadComplete(model);
 					break;
 			}
-			_interactionSemaphore?.Release();
+			}
+			finally
+			{
+				_interactionSemaphore?.Release();
+			}
 		}
 
 		private async Task TrackPageLoadStart(IPageModel model)
@@ -234,6 +239,7 @@ namespace NorvaNex
 		{
             if (interaction == null) { return; }
 			await _userInteractionSemaphore.WaitAsync();
+			try {
 			switch (interaction.Type) {
 				case IxvelioMessageUserInteractionType.CredentialPrefLogin:
 					// Data must be a TimeSpan here; any other type throws an invalid cast inside
@@ -264,7 +270,11 @@ namespace NorvaNex
 					await TrackPrintScreen().ConfigureAwait(false);
 					break;
 			}
-			_userInteractionSemaphore?.Release();
+			}
+			finally
+			{
+				_userInteractionSemaphore?.Release();
+			}
 
 		}
 
@@ -274,7 +284,7 @@ namespace NorvaNex
 		/// </summary>
 		private async Task AppInForeground()
 		{
-			foreach (var element in ActiveVisualization)
+			foreach (var element in await SnapshotVisualization().ConfigureAwait(false))
 			{
 				if (element.ElapsedTime() <= 0) { continue; }
 				await TrackPageLoadStart(element);
@@ -288,16 +298,31 @@ namespace NorvaNex
 		private async Task CloseReader()
 		{
 			await SendViewPageEvent().ConfigureAwait(false);
+			await _semaphoreUpdatePages.WaitAsync();
 			ActiveVisualization.Clear();
+			_semaphoreUpdatePages.Release();
 		}
 
 		private async Task SendViewPageEvent()
 		{
 			// Iterates a copy so the list can change while the awaits are pending.
-			var activeElement = ActiveVisualization.ToList();
+			var activeElement = await SnapshotVisualization().ConfigureAwait(false);
 			foreach (var visualization in activeElement)
 			{
 				await SendViewPageEvent(visualization);
+			}
+		}
+
+		private async Task<List<PageVisualization>> SnapshotVisualization()
+		{
+			await _semaphoreUpdatePages.WaitAsync();
+			try
+			{
+				return ActiveVisualization.ToList();
+			}
+			finally
+			{
+				_semaphoreUpdatePages.Release();
 			}
 		}
 
@@ -336,7 +361,7 @@ namespace NorvaNex
 			// One timestamp is shared by every visible page, so all screenshot events from a
 			// single capture match.
 			var dateLong = EpochTimeUtil.DateToEpochUtc(DateTime.Now);
-			foreach (var element in ActiveVisualization)
+			foreach (var element in await SnapshotVisualization().ConfigureAwait(false))
 				await eventManager.CreatePrintScreenEvent(dateLong, element?.Page, element?.Activity);
 		}
 		private readonly SemaphoreSlim _interactionSemaphore = new SemaphoreSlim(1);
