@@ -55,6 +55,8 @@ namespace NorvaNex
 
         async void RemoveOldItens()
         {
+            try
+            {
             // Cutoff in epoch milliseconds, e.g. now 2,000,000,000,000 minus 1,296,000,000
             // (fifteen days) gives 1,998,704,000,000.
             var timespan = EpochTimeUtil.GetNowEpochUtc() - TimeSpan.FromDays(15).TotalMilliseconds;
@@ -66,6 +68,8 @@ namespace NorvaNex
             await this.Repository.InTransaction(_transaction =>
                 result.ForEach(i => this.Repository.Delete(i, _transaction))
             ).ConfigureAwait(false);
+            }
+            catch (Exception) { }
         }
 
         /// <summary>
