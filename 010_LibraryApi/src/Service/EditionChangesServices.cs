@@ -107,17 +107,26 @@ namespace Library.Api.Service
 
             try
             {
-                var tasks = new List<Task>();
+                var tasks = new List<Task<bool>>();
                 var result = new List<dynamic>();
 
                 foreach (var model1 in editionQueue)
                 {
-                    var info = JsonConvert.DeserializeObject<dynamic>(model1.RawServerData);
-                    tasks.Add(EditionUtil.InsertEditionInfo(info, model1));
+                    dynamic info;
+                    try
+                    {
+                        info = JsonConvert.DeserializeObject<dynamic>(model1.RawServerData);
+                    }
+                    catch (Exception)
+                    {
+                        continue;
+                    }
+                    tasks.Add(TryInsertEditionInfo(info, model1));
                     result.Add(info);
                 }
 
-                await Task.WhenAll(tasks.ToArray()).ConfigureAwait(false);
+                var inserted = await Task.WhenAll(tasks.ToArray()).ConfigureAwait(false);
+                result = result.Where((r, i) => inserted[i]).ToList();
 
                 var json = JsonConvert.SerializeObject(result, Formatting.None,
                     new JsonSerializerSettings {DateFormatString = "yyyy'-'MM'-'dd'T'HH':'mm':'ss.FFFFFFFK"});
@@ -127,8 +136,8 @@ namespace Library.Api.Service
             catch (Exception)
             {
                 // On failure each edition is requeued unless a newer copy was queued meanwhile;
-                // the retry happens while processing is still true, so it only queues and waits
-                // for a later trigger.
+                // the retry happens while processing is still true, so it only queues and the
+                // next batch is started once this one finishes.
                 foreach (var model1 in editionQueue)
                 {
                     if (!QueueEditions.ContainsKey(model1.Id))
@@ -140,6 +149,23 @@ namespace Library.Api.Service
             finally
             {
                 processing = false;
+                if (QueueEditions.Count > 0)
+                {
+                    SendEditionUpdated(QueueEditions.Values.First());
+                }
+            }
+        }
+
+        private static async Task<bool> TryInsertEditionInfo(dynamic info, IEditionModel model)
+        {
+            try
+            {
+                await EditionUtil.InsertEditionInfo(info, model);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
             }
         }
 
