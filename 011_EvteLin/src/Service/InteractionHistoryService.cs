@@ -208,7 +208,30 @@ namespace EvteLin.Service
         }
         private async Task AppInBackground()
         {
-            await SendViewPageEvent().ConfigureAwait(false);
+            await _pageviewSemaphore.WaitAsync();
+            var visualizations = new List<UserInteraction>(ActiveInteraction);
+            _pageviewSemaphore.Release();
+            foreach (var visualization in visualizations)
+            {
+                // Open views are stored up to now and kept tracked, so AppInForeground can resume them.
+                if (visualization.Started == DateTime.MinValue || visualization.Finished != DateTime.MinValue) continue;
+                var view = new UserInteraction()
+                {
+                    Type = visualization.Type,
+                    EditionId = visualization.EditionId,
+                    PageLabel = visualization.PageLabel,
+                    PageSection = visualization.PageSection,
+                    UserId = visualization.UserId,
+                    UserToken = visualization.UserToken,
+                    WithInternet = visualization.WithInternet,
+                    PageToken = visualization.PageToken,
+                    Started = visualization.Started,
+                    Finished = DateTime.Now,
+                    LibrarySync = DateTime.MinValue
+                };
+                visualization.Started = DateTime.MinValue;
+                await Repository.Insert(view).ConfigureAwait(false);
+            }
         }
         private async Task CloseReader()
         {
