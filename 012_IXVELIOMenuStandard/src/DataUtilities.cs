@@ -199,6 +199,8 @@ namespace IXVELIOMenuStandard
 		public static async Task<List<SearchResultWrapper>> SearchContent(string query)
 		{
 			var edition = await ActiveEdition().ConfigureAwait(false);
+			if (edition == null)
+				return new List<SearchResultWrapper>();
 			var pages = await edition.Pages().ConfigureAwait(false);
 			// When the edition has no search database file, an empty list is returned instead of
 			// querying.
