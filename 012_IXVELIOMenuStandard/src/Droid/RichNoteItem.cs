@@ -86,18 +86,24 @@ namespace IXVELIOMenuStandard.Droid
         }
 
         /// <summary>
-        /// Unlike PageListItem, no session stamp guards the awaits here, so a reused row can
-        /// receive images from an earlier model.
+        /// As in PageListItem, a session stamp guards the awaits here, so a reused row ignores
+        /// images from an earlier model.
         /// </summary>
         public override async void Bind(IRichAnnotationModel model)
         {
             base.Bind(model);
             Model = model;
 
+            var session = ++thumbSession;
+
             PageImage.SetImageBitmap(null);
 
             var page = await model.Page();
+            if (session != thumbSession)
+                return;
             var thumbPath = await SharedUtilities.SharedUtilities.GetLocalOrDownloadThumb(page);
+            if (session != thumbSession)
+                return;
 
             var image = BitmapFactory.DecodeFile(thumbPath);
 
@@ -119,6 +125,8 @@ namespace IXVELIOMenuStandard.Droid
             if (string.IsNullOrEmpty(model.Content))
             {
                 var previewImage = await ResolveSvgPreview(model);
+                if (session != thumbSession)
+                    return;
                 ContentImage.SetImageBitmap(previewImage);
                 return;
             }
