@@ -34,9 +34,9 @@ namespace IXVELIOMenuStandard.SharedUtilities
                 // ConfigureAwait(false), so the message below may be sent off the calling thread.
                 var activePage = await editionService.PageFromPageSetId(pagesetId).ConfigureAwait(false);
 
-                // In portrait mode the target becomes the related page-set id of the page holding
-                // the highlight.
-                if (ixvelioContentViewer.Orientation == InterfaceOrientation.Portrait)
+                // In portrait mode a landscape page holding the highlight is reached through its
+                // related page-set id.
+                if (ixvelioContentViewer.Orientation == InterfaceOrientation.Portrait && activePage.Orientation == PublicationOrientation.Landscape)
                 {
                     pagesetId = activePage.Relationship;
                 }
