@@ -83,8 +83,8 @@ namespace IXVELIOMobileCenter
         }
 
         /// <summary>
-        /// async void: exceptions after the first await are not observable by the caller, and a
-        /// missing "IXVELIOMobileCenter" entry throws on indexing.
+        /// async void: exceptions after the first await are not observable by the caller; a
+        /// missing "IXVELIOMobileCenter" entry leaves reporting unconfigured.
         /// </summary>
         private async void UpdateConfig()
         {
@@ -94,6 +94,11 @@ namespace IXVELIOMobileCenter
             if (config != null)
             {
                 dynamic appCenterConfg = config.FirstOrDefault(m => m["name"].ToString() == "IXVELIOMobileCenter");
+                if (appCenterConfg == null)
+                {
+                    this.semaphore.Release();
+                    return;
+                }
                 string version = config.FirstOrDefault(m => m["name"].ToString() == "IXVELIOMobileCenter")["version"].ToString();
                 string[] versionArray = version.Split('.');
                 if (versionArray.Length > 3)
