@@ -16,6 +16,7 @@ namespace DrabeRa
     {
         object internalToken;
         object message;
+        int registrationVersion;
 
         readonly IAuthService authService;
         readonly IDeviceInfo deviceInfo;
@@ -158,6 +159,7 @@ namespace DrabeRa
         /// <param name="level">The level.</param>
         public async void Register(object token, ICredentialLevelModel level)
         {
+            var version = Interlocked.Increment(ref this.registrationVersion);
             // Waits until some caller completes Initialized; the constructor never does, so every
             // registration, including the first token, stays parked here until then.
             var isInitialized = await Initialized.Task;
@@ -168,7 +170,10 @@ namespace DrabeRa
             // read config and device info one at a time; the service call runs outside it.
             await this.Semaphore.WaitAsync();
 
-            var tags = new List<string>
+            List<string> tags;
+            try
+            {
+            tags = new List<string>
             {
                 // app info
                 $"appName:{this.ToValidContent(await this.configManager.GetValue<string>(ConfigType.App_Name, true))}",
@@ -185,9 +190,17 @@ namespace DrabeRa
             var uid = level?.UserId ?? "undefined";
             tags.Add($"userId:{uid}");
 
-            // Released before the service call so that a slow or retrying registration does not
-            // block others from building their tags.
-            this.Semaphore.Release();
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            finally
+            {
+                // Released before the service call so that a slow or retrying registration does not
+                // block others from building their tags.
+                this.Semaphore.Release();
+            }
 
             var result = false;
 
@@ -203,8 +216,10 @@ namespace DrabeRa
             {
                 // try after 10s again
                 await Task.Delay(TimeSpan.FromSeconds(10));
-                // Not awaited: each failed attempt starts a fresh chain that retries every 10
-                // seconds with the same token and level until the abstract Register returns true.
+                if (version != Volatile.Read(ref this.registrationVersion))
+                    return;
+                // Not awaited: the latest failed attempt retries every 10 seconds with the same
+                // token and level until the abstract Register returns true.
                 this.Register(token, level);
             }
         }
