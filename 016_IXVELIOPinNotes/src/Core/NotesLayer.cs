@@ -304,6 +304,7 @@ namespace IXVELIOPinNotes.Core
         {
             // With ConfigureAwait(false), everything after this line may run off the UI thread.
             var model = await ModelUpdated(annotationModel).ConfigureAwait(false);
+            if (model == null) { return; }
             model.Content = annotationModel.Content;
             model.RegisterUpdate();
             await model.Update().ConfigureAwait(false);
