@@ -26,6 +26,7 @@ namespace ZenvaLix.Android
 		public PDFFileStream(String path) : base()
 		{
 			stream = new FileStream(path, FileMode.Open, FileAccess.Read);
+			autoCloseStream = true;
 		}
 
 		public int Get_size()
