@@ -166,8 +166,10 @@ namespace CyriLia.Framework.Authentication
             args.Type = DownloadType.InMemory;
             var result = await downloadManager.Execute(args);
 
+            if (result?.Response == null || !result.ResponseSuccess) return true;
             var dicResult = JsonConvert.DeserializeObject<Dictionary<string, object>>(result.Response.Content);
-            return dicResult["multisession_login_token"].ToString().Equals(activeLevel.MultisessionLoginToken, StringComparison.InvariantCulture);
+            if (dicResult == null || !dicResult.TryGetValue("multisession_login_token", out var token) || token == null) return true;
+            return token.ToString().Equals(activeLevel.MultisessionLoginToken, StringComparison.InvariantCulture);
         }
 
         public async Task<bool> ResetPassword(string email)
@@ -613,6 +615,7 @@ namespace CyriLia.Framework.Authentication
             else
             {
                 local.LastLogin = lastLogin;
+                local.Password = localPwf;
                 await local.Update();
             }
 
@@ -840,6 +843,8 @@ namespace CyriLia.Framework.Authentication
 
         private async Task<List<IInstitutionModel>> SyncInstitutions(IDownloadResult downloadInfo)
         {
+            if (downloadInfo?.Response == null || !downloadInfo.ResponseSuccess)
+                return await ListLocalInstitutions().ConfigureAwait(false);
             string xml = downloadInfo.Response.Content;
             var removeInstitutions = await (await repository.Query<InstitutionModel>().ConfigureAwait(false)).AsList().ConfigureAwait(false);
             var newInstitutions = institutionParser.ParseInstitutions(xml);
