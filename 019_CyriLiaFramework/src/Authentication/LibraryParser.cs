@@ -100,7 +100,7 @@ namespace CyriLia.Framework.Authentication
                 TokenType = "Token token=",
                 UserId = GetPropertyJsonObject("id", content).ToString(),
                 ServerResponse = doc,
-                Subscriber = Convert.ToBoolean(GetPropertyJsonObject("subscriber", content)),
+                Subscriber = GetPropertyJsonObject("subscriber", content).ToString() != String.Empty && Convert.ToBoolean(GetPropertyJsonObject("subscriber", content)),
                 LoginToken = GetPropertyJsonObject("login_token", content).ToString(), 
                 MultisessionLoginToken = GetPropertyJsonObject("multisession_login_token", content).ToString()
             };
