@@ -199,6 +199,12 @@ namespace CyriLia.Framework.Components.Gestures
             toDispatch = gesture;
           } 
 
+          if (toDispatch == null && gesture is ICoreSwipeGestureRecognizer &&
+                   gesture.DispatchShouldBegin(gesture.Touch))
+          {
+            toDispatch = gesture;
+          }
+
           if (toDispatch != null)
           {
             toDispatch.DispatchAction(gesture.Touch);
