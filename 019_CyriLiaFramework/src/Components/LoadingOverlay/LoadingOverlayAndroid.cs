@@ -82,6 +82,11 @@ namespace CyriLia.Framework.Components.LoadingOverlay
             return true;
         }
 
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            return true;
+        }
+
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
