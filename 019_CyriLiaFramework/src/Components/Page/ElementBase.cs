@@ -171,7 +171,7 @@ namespace CyriLia.Framework.Components.Page
             if (!AcceptSubElement) return false;
             if (View == null) return false;
 
-            ListViewsRef.Add(view);
+            if (view != null) ListViewsRef.Add(view);
             if (view != null)
                 View.AddSubView(view);
 
