@@ -119,6 +119,7 @@ namespace CyriLia.Framework.Components.Page
                 await this.downloadMask.PrepareView;
                 await this.PageView.View.PrepareView;
 
+                this.progressContainer.AddSubView(this.labelView);
                 this.progressContainer.AddSubView(this.progressView);
 
                 this.downloadMask.AddSubView(this.progressContainer);
@@ -148,9 +149,12 @@ namespace CyriLia.Framework.Components.Page
             if (this.PageView?.View == null) return;
 
             await this.PageView.View.PrepareView;
+            if (!this.RequesProgress || this.PageView?.View == null) return;
             await this.SetupDownloadMask();
+            if (!this.RequesProgress || this.downloadMask == null) return;
             this.downloadMask.Rect = this.downloadMask.FullRect();
             await this.downloadMask.PrepareView;
+            if (!this.RequesProgress || this.downloadMask == null) return;
 
             this.AdjustProgressViewPosition();
             // The stored progress is applied again, so a value set before the overlay existed
