@@ -841,7 +841,7 @@ namespace CyriLia.Framework.Components.Page
 
         public void RemoveFromContext(ICoreViewAnimation animation = null, bool destroyView = true)
         {
-            RemoveDynamic(this, animation, destroyView);
+            (RootPage as PageRenderView ?? this).RemoveDynamic(this, animation, destroyView);
         }
 
         public void RemoveAllDynamics(ICoreViewAnimation animation = null, bool destroyViews = true)
