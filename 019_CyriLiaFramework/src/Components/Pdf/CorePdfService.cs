@@ -342,9 +342,9 @@ namespace CyriLia.Framework.Components.Pdf
         processing.Release();
       }
 
-      if (disposed)
+      if (nativeImage == null || disposed)
       {
-        nativeImage.DisposeIfDisposable();
+        nativeImage?.DisposeIfDisposable();
         return null;
       }
       
@@ -400,7 +400,15 @@ namespace CyriLia.Framework.Components.Pdf
         return 0;
       }
 
-      return await pageObj.ObjectsCount();
+      await processing.WaitAsync();
+      try
+      {
+        return await pageObj.ObjectsCount();
+      }
+      finally
+      {
+        processing.Release();
+      }
     }
 
     public async Task<List<ICorePdfWord>> Words(int from, int to, int page)
@@ -414,7 +422,15 @@ namespace CyriLia.Framework.Components.Pdf
         return null;
       }
 
-      return await pageObj.Words(from, to);
+      await processing.WaitAsync();
+      try
+      {
+        return await pageObj.Words(from, to);
+      }
+      finally
+      {
+        processing.Release();
+      }
     }
 
     public async Task<ICoreSize> PageSize(int page)
