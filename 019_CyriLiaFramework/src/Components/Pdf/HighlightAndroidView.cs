@@ -181,7 +181,7 @@ namespace CyriLia.Framework.Components.Pdf {
 
 			txtContent.Text = Model.UserContent;
 			txtHighlight.Text = Model.ReferenceContent;
-			for (int i = 0; i < btnColors.Length; i++)
+			for (int i = 0; i < btnColors.Length && i < colorOptions.Length; i++)
 				if (colorOptions[i].Equals(model.Color)) {
 					OnSelectColor(btnColors[i], null);
 					break;
