@@ -35,7 +35,7 @@ namespace CyriLia.Framework.Components.Pdf {
 
 		void OnTapClose(object sender, EventArgs e)
 		{
-			FinishActivity(777);
+			Finish();
 		}
 	}
 }
