@@ -119,28 +119,28 @@ namespace CyriLia.Framework.Components.Primitive
             {
                 this.popover.PopoverWillShow += () =>
                 {
-                    this.PopoverWillShow();
+                    this.PopoverWillShow?.Invoke();
                 };
             }
             if (this.PopoverDidShow != null)
             {
                 this.popover.PopoverDidShow += () =>
                 {
-                    this.PopoverDidShow();
+                    this.PopoverDidShow?.Invoke();
                 };
             }
             if (this.PopoverWillDismiss != null)
             {
                 this.popover.PopoverWillDismiss += () =>
                 {
-                    this.PopoverWillDismiss();
+                    this.PopoverWillDismiss?.Invoke();
                 };
             }
             if (this.PopoverDidDismiss != null)
             {
                 this.popover.PopoverDidDismiss += () =>
                 {
-                    this.PopoverDidDismiss();
+                    this.PopoverDidDismiss?.Invoke();
                 };
             }
             // Only rectangles flagged for it are scaled; others are taken as pixels already.
