@@ -726,6 +726,7 @@ namespace CyriLia.Framework.Components.Primitive
         {
             if (zoomStartedWithPinch)
             {
+                this.zoomStartedWithPinch = false;
                 this.MasterContainerEndZoom(null);
             }
 
