@@ -37,3 +37,14 @@ namespace Android.Text
     [Flags]
     public enum InputTypes { Null = 0, ClassText = 1, TextFlagMultiLine = 131072 }
 }
+
+namespace Android.Text.Method
+{
+    public interface ITransformationMethod { }
+
+    /// <summary>Shows a text field's characters as dots.</summary>
+    public class PasswordTransformationMethod : Java.Lang.Object, ITransformationMethod
+    {
+        public static PasswordTransformationMethod Instance { get; } = new PasswordTransformationMethod();
+    }
+}

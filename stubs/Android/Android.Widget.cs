@@ -190,6 +190,8 @@ namespace Android.Widget
         public GravityFlags Gravity { get; set; } = GravityFlags.Top | GravityFlags.Start;
         public Typeface Typeface { get; private set; }
         public Android.Text.InputTypes InputType { get; set; }
+        public void SetRawInputType(Android.Text.InputTypes type) => InputType = type;
+        public Android.Text.Method.ITransformationMethod TransformationMethod { get; set; }
         public Android.Views.InputMethods.ImeAction ImeOptions { get; set; }
         public Paint Paint { get; } = new Paint();
 

@@ -27,15 +27,37 @@ namespace CyriLia.Framework.Components.Primitive
         /// <value>The root view.</value>
         private CustomViewGroup RootView => NativeViewComponent as CustomViewGroup;
 
+        private string text;
+        private float fontSize;
+        private bool isPassword;
+
         /// <inheritdoc />
-        public string Text { get; set; }
+        public string Text
+        {
+            get => TextField != null ? TextField.Text : text;
+            set { text = value; if (TextField != null) TextField.Text = value; }
+        }
 
         /// <inheritdoc />
 
-        public float FontSize { get; set; }
+        public float FontSize
+        {
+            get => fontSize;
+            set { fontSize = value; if (TextField != null) TextField.TextSize = value; }
+        }
 
         /// <inheritdoc />
-        public bool IsPassword { get; set; }
+        public bool IsPassword
+        {
+            get => isPassword;
+            set { isPassword = value; ApplyPassword(); }
+        }
+
+        private void ApplyPassword()
+        {
+            if (TextField != null)
+                TextField.TransformationMethod = isPassword ? global::Android.Text.Method.PasswordTransformationMethod.Instance : null;
+        }
 
         /// <inheritdoc />
         /// <summary>
@@ -54,12 +76,17 @@ namespace CyriLia.Framework.Components.Primitive
             // OnEditorAction below.
             TextField = new EditText(IxvelioApplication.CurrentActivity)
             {
-                InputType = global::Android.Text.InputTypes.TextFlagMultiLine,
+                InputType = global::Android.Text.InputTypes.ClassText | global::Android.Text.InputTypes.TextFlagMultiLine,
                 ImeOptions = global::Android.Views.InputMethods.ImeAction.Done,
                 VerticalScrollBarEnabled = true,
                 HorizontalScrollBarEnabled = false
             };
+            TextField.SetRawInputType(global::Android.Text.InputTypes.ClassText);
             TextField.SetTextColor(global::Android.Graphics.Color.Black);
+            TextField.Text = text;
+            if (fontSize > 0)
+                TextField.TextSize = fontSize;
+            ApplyPassword();
             TextField.SetPadding(0, 0, 0, 0);
             TextField.EditorAction += OnEditorAction;
             TextField.SetBackgroundColor(global::Android.Graphics.Color.White);
