@@ -261,10 +261,12 @@ namespace CyriLia.Framework.Components.Primitive
 
         public async Task<Stream> ViewToImageDataAsync()
         {
-            // Runs ViewToImageData on a worker thread, so the view is drawn off the UI thread.
-            return await Task.Run(() => {
+            // Runs ViewToImageData on the UI thread, so the view is drawn where it is laid out.
+            if (Looper.MyLooper() == Looper.MainLooper)
                 return ViewToImageData();
-            });
+            TaskCompletionSource<Stream> completion = new TaskCompletionSource<Stream>();
+            new Handler(Looper.MainLooper).Post(() => { try { completion.SetResult(ViewToImageData()); } catch (Exception ex) { completion.SetException(ex); } });
+            return await completion.Task;
         }
 
         public IxvelioAndroidView()
@@ -515,8 +517,8 @@ namespace CyriLia.Framework.Components.Primitive
                 int[] windowLocationDest = new int[2];
                 toView.NativeView<View>().GetLocationInWindow(windowLocationDest);
                 currentScale = CalculateScale(1, toView.NativeView<View>());
-                convertedRect.X += windowLocationDest[0] - windowLocationSource[0];
-                convertedRect.Y += windowLocationDest[1] - windowLocationSource[1];
+                convertedRect.X += windowLocationSource[0] - windowLocationDest[0];
+                convertedRect.Y += windowLocationSource[1] - windowLocationDest[1];
                 convertedRect.X = (int)(convertedRect.X / currentScale);
                 convertedRect.Y = (int)(convertedRect.Y  / currentScale);
                 convertedRect.Width = (int)(convertedRect.Width / currentScale);
