@@ -176,9 +176,8 @@ namespace CyriLia.Framework.Components.Reader
         //! Initialize
         public async void Initialize()
         {
-            // Any failure here (fewer than two options, a missing thumbnail file, a bad colour) is
-            // swallowed, leaving the pop-up hidden and SelectionResult never completed unless
-            // closed some other way.
+            // Any failure here (fewer than two options, a missing thumbnail file, a bad colour)
+            // closes the pop-up as Close does: SelectionResult gets the initial selection.
             try
             {
                 await this.LoadColor();
@@ -213,7 +212,8 @@ namespace CyriLia.Framework.Components.Reader
                 this.container.Animate().TranslationY(0f).SetDuration(1).Start();
             }catch(Exception)
             {
-                
+                this.TaskSource.TrySetResult(this.InitSelection);
+                this.CloseTrigger?.Invoke();
             }
             
 
