@@ -83,8 +83,8 @@ namespace CyriLia.Framework.Components.Reader
 
         private bool initialized;
         /// <summary>
-        /// Attaching happens only on the first resume; later resumes reuse the already attached
-        /// view.
+        /// Attaching happens on the first resume after the view is created; later resumes reuse
+        /// the already attached view.
         /// </summary>
         public override async void OnResume()
         {
@@ -94,7 +94,7 @@ namespace CyriLia.Framework.Components.Reader
             }
             this.initialized = true;
             
-            var controller = await this.InternalController.Task;
+            var controller = this.InternalController == null ? null : await this.InternalController.Task;
             if (controller != null && controller.View != null && this.container != null){
                 var nativeView = controller.View.NativeView<View>();
 
@@ -113,7 +113,7 @@ namespace CyriLia.Framework.Components.Reader
                     return;
                 await this.pageNavigation.WillUseView(controller, this.ContentIndex);
                 
-                this.Controller?.SetResult(controller);
+                this.Controller?.TrySetResult(controller);
             }else if (this.Controller != null){
                 controller?.Dispose();
             }
@@ -123,6 +123,7 @@ namespace CyriLia.Framework.Components.Reader
         {
             base.OnDestroyView();
             this.container?.RemoveAllViews();
+            this.initialized = false;
         }
         
         public override async void OnDestroy()
@@ -130,7 +131,7 @@ namespace CyriLia.Framework.Components.Reader
             base.OnDestroy();
             // Waits for the controller even after destruction so it is always returned to
             // navigation.
-            var controller = await this.InternalController.Task;
+            var controller = this.InternalController == null ? null : await this.InternalController.Task;
             if (controller != null){
                 this.pageNavigation?.DiscartView?.Invoke(controller);
             }
