@@ -301,6 +301,10 @@ namespace CyriLia.Framework.Components.Reader
             // The short delay lets the tap finish before the menu moves; DisabledSlideMenu is
             // checked after it, so it wins even for message requests.
             await Task.Delay(250);
+            if (this.ReaderViewModel == null || this.MenuContainer == null || this.Container == null || this.MenuShadow == null)
+            {
+                return;
+            }
             if (this.ReaderViewModel.Reader.DisabledSlideMenu)
             {
                 return;
