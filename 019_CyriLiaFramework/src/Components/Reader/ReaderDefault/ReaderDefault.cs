@@ -62,9 +62,9 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
         IReaderViewModel ReaderViewModel { get; set; }
 
         /// <summary>
-        /// Setting a new orientation stores it before calling UpdateNavigationPosition. That call
-        /// then sees no change and only adjusts the layout, so content is reloaded only through the
-        /// path in UpdateNavigationPosition.
+        /// Setting a new orientation passes it to UpdateNavigationPosition, which stores it and
+        /// reloads the content, so content is reloaded only through the path in
+        /// UpdateNavigationPosition.
         /// </summary>
         public InterfaceOrientation Orientation {
             get => internalOrientation;
@@ -73,8 +73,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
                     return;
                 }
 
-                internalOrientation = value;
-                UpdateNavigationPosition(internalOrientation);
+                UpdateNavigationPosition(value);
             }
         }
 
@@ -317,7 +316,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
             // Only an orientation change reloads the content. Changes to size, offset or margins
             // only reposition the navigation view.
             if (newOrientation != Orientation) {
-                Orientation = newOrientation;
+                internalOrientation = newOrientation;
                 ReloadContent();
             } else {
                 AdjustNavigationView();
