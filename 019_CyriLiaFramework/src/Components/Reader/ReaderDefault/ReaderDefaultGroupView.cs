@@ -353,7 +353,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault
                     var pageRect = pv.PageRect;
 
                     pageRect.X = OffsetX;
-                    pageRect.Y = OffsetY;
+                    pageRect.Y += OffsetY;
                     pv.PageRect = pageRect;
                 }
             }            
