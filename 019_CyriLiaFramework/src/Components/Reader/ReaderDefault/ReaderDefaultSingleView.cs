@@ -41,7 +41,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault
             set
             {
                 // CurrentPageView must not be null here; the setter dereferences it directly,
-                // which fails after Dispose or a completed Load.
+                // which fails after Dispose.
                 CurrentPageView.Model = value;
                 UnLoad();
                 UnLoadPreview();
@@ -102,9 +102,8 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault
                 return;
 
             ContentLoaded = true;
-            // After a successful Load, CurrentPageView, View and Pages are null, and later UnLoad
-            // and preview calls do nothing on the page.
-            CurrentPageView = null;
+            // After a successful Load, CurrentPageView keeps its content until UnLoad is called.
+            CurrentPageView?.LoadContent();
             UpdateFocus();
         }
 
