@@ -87,7 +87,11 @@ namespace CyriLia.Framework.Components.Reader
                 return;
 
             await container.PrepareView;
+            if (mask == null)
+                return;
             await mask.PrepareView;
+            if (container == null || mask == null || message == null || progress == null)
+                return;
 
             mask.SetBackgroundColor(backgroundColor);
 
