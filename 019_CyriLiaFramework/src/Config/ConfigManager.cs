@@ -123,19 +123,24 @@ namespace CyriLia.Framework.Config
         {
             await semaphore.WaitAsync().ConfigureAwait(false);
 
-            // Only found rows are cached, so a missing type is queried from the repository again
-            // on every call.
-            if (!cache.TryGetValue(type, out ConfigModel configModel))
+            ConfigModel configModel;
+            try
             {
-                configModel = await repository.QueryFirst<ConfigModel>(model => model.ConfigType == type).ConfigureAwait(false);
+                // Only found rows are cached, so a missing type is queried from the repository again
+                // on every call.
+                if (!cache.TryGetValue(type, out configModel))
+                {
+                    configModel = await repository.QueryFirst<ConfigModel>(model => model.ConfigType == type).ConfigureAwait(false);
 
-                if (configModel != null)
-                    cache.Add(type, configModel);
+                    if (configModel != null)
+                        cache.Add(type, configModel);
+                }
             }
-
-            // If QueryFirst throws, this Release is skipped and later waits on the semaphore
-            // block.
-            semaphore.Release();
+            finally
+            {
+                // The semaphore is released even if QueryFirst throws.
+                semaphore.Release();
+            }
 
             return configModel;
         }
@@ -222,6 +227,9 @@ namespace CyriLia.Framework.Config
 
         public async Task<IConfigModel> InsertConfig(ConfigType type, string value)
         {
+            if (type == ConfigType.Reader)
+                type = ConfigType.EBookReader;
+
             // Existing values are kept; only an absent type gets this value.
             var model = await GetRepositoryConfigModel(type).ConfigureAwait(false);
 
