@@ -296,7 +296,7 @@ namespace CyriLia.Framework.Config
                 var content = await ResolveResult(result);
                 // An exception in ResolveResult before this line leaves the task unset, so the
                 // await below never completes.
-                customTask.SetResult(content);
+                customTask.TrySetResult(content);
             };
 
             downloadManager.Request(args);
@@ -315,8 +315,8 @@ namespace CyriLia.Framework.Config
 
         private async Task<string> ResolveResult(IDownloadResult result)
         {
-            // result is dereferenced before the null check below, so a null result throws here.
-            var path = result.FullPath;
+            // A null result gives a null path and null content.
+            var path = result?.FullPath;
             string content = null;
 
             if (result?.ResponseSuccess ?? false)
