@@ -48,6 +48,7 @@ namespace CalnoTor.Tests
             Assert.Equal(new[] { 101 }, novels.Select(e => (int)e["id"]));
             var found = JArray.Parse(app.Exec("ShelfPlugin", "SearchInPublicEditions", "[{\"q\":\"washerwomen\"}]").Message);
             Assert.Equal(new[] { 101 }, found.Select(e => (int)e["id"]));
+            Assert.Equal(PluginResult.Status.Error, app.Exec("ShelfPlugin", "GetEditionFragments", "[\"no-such-edition\"]").ResultStatus);
             Off(101);
 
             Assert.Equal(PluginResult.Status.Ok, app.Exec("ShelfPlugin", "DownloadEdition", "[\"101\"]").ResultStatus);

@@ -461,6 +461,10 @@ namespace CyriLia.Framework.Cordova
 					await GetEditionFragmentsFromLocal(command.CallbackIdentifier, e);
 				}				
 			}
+			else if (e == null)
+			{
+				ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
+			}
 			else
 			{
 				await GetEditionFragmentsFromRemoteServer(command.CallbackIdentifier, e);
@@ -1201,7 +1205,7 @@ namespace CyriLia.Framework.Cordova
 			int categoryId = 0;
 			if (command.Arguments.Count > 1)
 			{
-				categoryId = Convert.ToInt16(command.Arguments[1]);
+				categoryId = Convert.ToInt32(command.Arguments[1]);
 			}
 
 			var category = await categoryService.CategoryById(categoryId);
