@@ -87,8 +87,7 @@ namespace CyriLia.Framework.Extensions
                     methodName += $"; details:: {errorMessage} ";        
                     LockFailedException exception = new LockFailedException(methodName);
                     IxvelioSystemMessage.Create(SystemMessageType.Generic, exception).Send();
-                    
-                   
+                    throw exception;
                 }
                 else
                 {
