@@ -8,7 +8,7 @@ namespace CyriLia.Framework.Extensions
 
         public static string SafeSubString(this string s, int start, int lenght)
         {
-            if (start <= 0 || lenght < start)
+            if (start < 0 || start >= s.Length)
             {
                 return s;
             }
