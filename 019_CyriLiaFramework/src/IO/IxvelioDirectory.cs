@@ -186,8 +186,8 @@ namespace CyriLia.Framework.IO
                 return new string[0];
 
             var result = await folder.GetFoldersAsync().ConfigureAwait(false);
-            var dirs = new string[result.Count];
-            for (int i = 0; i < dirs.Length; i++)
+            var dirs = new List<string>(result.Count);
+            for (int i = 0; i < result.Count; i++)
             {
                 var dirName = result[i].Name;
                 // ignora as pastas com __ (mac os <- ios) e .dirs.
@@ -196,9 +196,9 @@ namespace CyriLia.Framework.IO
                     || dirName.IndexOf(".", StringComparison.Ordinal) == 0)
                     continue;
 
-                dirs[i] = result[i].Path;
+                dirs.Add(result[i].Path);
             }
-            return dirs;
+            return dirs.ToArray();
         }
 
         public Task<long> Size(string path)
