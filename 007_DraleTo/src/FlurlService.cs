@@ -75,7 +75,7 @@ namespace DraleTo
 				}
 				else
 				{
-					__fullPath = __fullPath.Replace(PortablePath.DirectorySeparatorChar + __fileName, "");
+					__fullPath = __fullPath.Substring(0, __fullPath.Length - __fileName.Length - 1);
 				}
 
 				request.LocalFileName = __fileName;

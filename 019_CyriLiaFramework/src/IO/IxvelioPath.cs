@@ -34,7 +34,7 @@ namespace CyriLia.Framework.IO
                 var lastFolder = array[array.Length - 1];
                 var replace = $"{separator}{lastFolder}";
 
-                filderall = filderall.Replace(replace, "");
+                filderall = filderall.Substring(0, filderall.Length - replace.Length);
             }
 
             return filderall;
