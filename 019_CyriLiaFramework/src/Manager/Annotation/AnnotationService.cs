@@ -290,9 +290,9 @@ namespace CyriLia.Framework.Manager.Annotation
             var list = new List<int>();
             (await authService.ActiveLevels().ConfigureAwait(false))?.ForEach(obj => list.Add(obj.Id));
             var pageToken = await model.PageToken().ConfigureAwait(false);
-            var edition = await model.Edition().ConfigureAwait(false);
+            var editionUid = (await model.Edition().ConfigureAwait(false))?.Uid;
             var annotations = await repository.Execute<RichAnnotationModel>(ann =>
-                !ann.Deleted && (ann.EditionFK == model.EditionFK || edition.Uid != null && ann.ContentUid == edition.Uid) &&
+                !ann.Deleted && (ann.EditionFK == model.EditionFK || editionUid != null && ann.ContentUid == editionUid) &&
                 ann.PageSetId == model.PageSetId &&
                 (int)ann.Orientation == (int)model.Orientation && list.Contains(ann.CredentialLevelFk)).ConfigureAwait(false);
             return new List<IRichAnnotationModel>(annotations);
@@ -347,10 +347,15 @@ namespace CyriLia.Framework.Manager.Annotation
             if (model == null)
                 return false;
 
-            // The rich variant calls RegisterUpdate instead of RegisterSync/SyncNow. It returns
-            // whether the update succeeded.
-            model.RegisterUpdate();
-            return await model.Update().ConfigureAwait(false);
+            // RegisterSync runs before Update, and SyncNow runs only after the update succeeds. It
+            // returns whether the update succeeded.
+            model.RegisterSync();
+            var updated = await model.Update().ConfigureAwait(false);
+
+            if (updated)
+                model.SyncNow();
+
+            return updated;
         }
 
         #endregion
