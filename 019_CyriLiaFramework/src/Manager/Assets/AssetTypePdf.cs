@@ -111,7 +111,7 @@ namespace CyriLia.Framework.Manager.Assets {
 
             var pdfService = await RegisteredService(model);
             // With no action the call returns the document service itself when T matches it.
-            if (arguments.Action == null) {
+            if (string.IsNullOrEmpty(arguments.Action)) {
                 if (pdfService is T)
                     return (T)(object)pdfService;
                 
@@ -175,7 +175,11 @@ namespace CyriLia.Framework.Manager.Assets {
             var values = new Dictionary<string, string>() {
                 { sid, content }
             };
-            await storageService.InsertValue(values, true).ConfigureAwait(false);
+            try {
+                await storageService.InsertValue(values, true).ConfigureAwait(false);
+            }
+            catch (Exception) {
+            }
         }
 
         private async Task<ICorePdfService> Initialize(string path) {
