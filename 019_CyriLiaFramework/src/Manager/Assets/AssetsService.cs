@@ -50,7 +50,10 @@ namespace CyriLia.Framework.Manager.Assets
             // A new session id is taken on each Load so that a Download loop still running for an
             // earlier edition stops after its current asset.
             sessionId = DateTime.Now.GetHashCode();
+            await semaphore.WaitAsync();
             Edition = edition;
+            mapAssets.Clear();
+            semaphore.Release();
             var assets = await Edition.Assets();
 
             // Not awaited: Load returns true as soon as the asset list is read, and downloads
@@ -223,7 +226,8 @@ namespace CyriLia.Framework.Manager.Assets
             args.SaveFileName = localPath;
             args.Callback = async (info) =>
             {
-                if (info?.ResponseSuccess ?? false)
+                var result = info?.ResponseSuccess ?? false;
+                if (result)
                 {
                     // Files ending in ".s" are re-encrypted for the edition one at a time, guarded
                     // by their own semaphore so they do not hold up lookups.
@@ -236,6 +240,10 @@ namespace CyriLia.Framework.Manager.Assets
                             var edition = await model.Edition();
                             await crypto.ReencryptSunflowerContent(localPath, edition.EstructureId);
                         }
+                        catch (Exception)
+                        {
+                            result = false;
+                        }
                         finally
                         {
                             cryptingContentSemaphore.Release();
@@ -245,22 +253,19 @@ namespace CyriLia.Framework.Manager.Assets
 
                 // The result is set after re-encryption finishes, so waiters see the file only in
                 // its final state.
-                taskCompletation.SetResult(info?.ResponseSuccess ?? false);
+                taskCompletation.SetResult(result);
                 return;
             };
             MvvmCross.Mvx.IoCProvider.Resolve<IDownloadManager>().Request(args);
             var status = await taskCompletation.Task;
-            // A failed download leaves its token in waittingAssets, so later requests for it await
-            // the same failed result.
-            if (!status)
-                return false;
-
+            // The token is removed once the download finishes, so a later request after a failure
+            // starts a new download.
             await semaphore.WaitAsync();
             if (waittingAssets.ContainsKey(model.Token()))
                 waittingAssets.Remove(model.Token());
 
             semaphore.Release();
-            return true;
+            return status;
         }
 
         public async Task<bool> Unload() {
