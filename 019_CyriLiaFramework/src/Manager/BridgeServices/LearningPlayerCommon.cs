@@ -214,9 +214,18 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 string contentId = command.Arguments[0].ToString();
                 var source = ContentInfoMap[contentId];
                 Type valueType = ContentTypeMap[contentId];
-                var content = JsonConvert.DeserializeObject(command.Arguments[1], valueType);
                 this.ContentInfoMap.Remove(contentId);
                 this.ContentTypeMap.Remove(contentId);
+                object content;
+                try
+                {
+                    content = JsonConvert.DeserializeObject(command.Arguments[1], valueType);
+                }
+                catch (Exception)
+                {
+                    source.TrySetResult(null);
+                    throw;
+                }
                 source.TrySetResult(content);
                 ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
             }
