@@ -84,6 +84,9 @@ namespace CyriLia.Framework.Manager.BridgeServices
         protected override void Dispose(bool disposing) {
             base.Dispose(disposing);
 
+            AnnotationsService.RichAnnotationVisibleUpdate -= RichAnnotationChange;
+            AnnotationsService.RichAnnotationEditModeUpdate -= RichAnnotationEditModeChange;
+
             searchRepository?.Dispose();
             searchRepository = null;
             MessageInteraction?.Dispose();
@@ -228,7 +231,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
         private async Task NewIxvelioMessage(IRDPMessageModel model)
         {
-            if (model.Model == null || reader == null) { return; }
+            if (model.Model == null || reader?.Edition == null) { return; }
 
             // The case guards compare against reader.Edition.Id. A record from another edition
             // falls through every case and is silently ignored.
