@@ -74,7 +74,7 @@ namespace CyriLia.Framework.Manager.BridgeServices.Wrapper
         public string Thumb { get; set; }
 
         [JsonProperty("publication_id")]
-        public int PublicationId => PublicationJson?.id;
+        public int PublicationId => (int?)PublicationJson?.id ?? 0;
 
         [JsonProperty(PropertyName = "publication")]
         public dynamic PublicationJson { get;  set; }
