@@ -67,7 +67,7 @@ namespace CyriLia.Framework.Manager.BridgeServices {
 
         [JsonProperty("date")]
         public string Date {
-            get { return this.Model.Created.ToString("dd/MM/yyyy"); }
+            get { return this.Model.Created.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture); }
             set {
                 var date = DateTime.ParseExact(value, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 this.Model.Created = date;
