@@ -21,9 +21,9 @@ namespace CyriLia.Framework.Manager
                 }
                 else
                 {
-                    // Rounds half up and caps at 100. For example, 2 of 3 pages gives 67, and 399
-                    // of 400 already gives 100, so IsFinished is true.
-                    return Math.Min(100, (Int32)(((Single)this.DownloadedPages / (Single)this.TotalPages) * 100f + 0.5f));
+                    // Rounds half up and caps at 100, or at 99 while pages are missing. For example,
+                    // 2 of 3 pages gives 67, and 399 of 400 gives 99, so IsFinished stays false.
+                    return Math.Min(this.DownloadedPages < this.TotalPages ? 99 : 100, (Int32)(((Single)this.DownloadedPages / (Single)this.TotalPages) * 100f + 0.5f));
                 }
             }
         }
