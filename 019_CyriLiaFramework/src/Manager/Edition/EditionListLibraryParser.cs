@@ -141,29 +141,29 @@ namespace CyriLia.Framework.Manager.Edition
 					// is reported as a parse error.
 					if (d.First () == '1')
 					{
-						// Only the last character is used as the count, so "5: 12" gives 2.
-						var val = d.Substring(d.Length - 1);
+						// The trailing digits are used as the count, so "5: 12" gives 12.
+						var val = TrailingDigits(d);
 						rating.OneStarQty = Convert.ToInt32(val);
 					}
 					else if (d.First() == '2')
 
 					{
-						var val = d.Substring(d.Length - 1);
+						var val = TrailingDigits(d);
 						rating.TwoStarQty = Convert.ToInt32(val);
 					}
 					else if (d.First() == '3')
 					{
-						var val = d.Substring(d.Length - 1);
+						var val = TrailingDigits(d);
 						rating.ThreeStarQty = Convert.ToInt32(val);
 					}
 					else if (d.First() == '4')
 					{
-						var val = d.Substring(d.Length - 1);
+						var val = TrailingDigits(d);
 						rating.FourStarQty = Convert.ToInt32(val);
 					}
 					else if (d.First() == '5')
 					{
-						var val = d.Substring(d.Length - 1);
+						var val = TrailingDigits(d);
 						rating.FiveStarQty = Convert.ToInt32(val);
 					}
 				}
@@ -217,6 +217,14 @@ namespace CyriLia.Framework.Manager.Edition
 			}
 
 			return result;
+		}
+
+		private static string TrailingDigits(string d)
+		{
+			var start = d.Length;
+			while (start > 0 && d[start - 1] >= '0' && d[start - 1] <= '9')
+				start--;
+			return d.Substring(start);
 		}
 	}
 }
