@@ -141,14 +141,16 @@ namespace CyriLia.Framework.Manager.Learning
                         var args = await urlService.Convert(service);
                         args.Type = DownloadType.InMemory;
                         response = await downloadManager.Execute(args);
-                        // UpdateOffer returns null when parsing fails, so the dereference on the
-                        // next line would then throw out of this method; only the semaphore
-                        // release in finally runs.
+                        // UpdateOffer returns null when parsing fails; the stored offer is then
+                        // left as it was and reloaded below.
                         offer = await UpdateOffer(response?.Response?.Content);
 
-                        offer.ServerSignature = token;
-                        offer.ServerResponse = response.Response.Content;
-                        await offer.Update();
+                        if (offer != null)
+                        {
+                            offer.ServerSignature = token;
+                            offer.ServerResponse = response.Response.Content;
+                            await offer.Update();
+                        }
 
                         // Reloads the offer from the repository so the caller gets the stored row
                         // for the active level.
