@@ -129,9 +129,8 @@ namespace CyriLia.Framework.Manager.Learning.Wrapper
         [JsonProperty(PropertyName = "createdAt", NullValueHandling = NullValueHandling.Ignore)]
         public string CreatedAt
         {
-            // The format uses hh, which is a 12-hour clock, and the result is the local value with
-            // a literal Z appended.
-            get => Model.CreatedAt.ToString("yyyy-MM-ddThh:mm:ssZ");
+            // The value is converted to UTC and written on a 24-hour clock with a literal Z appended.
+            get => Model.CreatedAt.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
             set
             {
                 var date = DateTimeUtils.SafeParse(value);
