@@ -30,12 +30,14 @@ namespace CyriLia.Framework.Manager.Learning.Wrapper
         }
 
         /// <summary>
-        /// This constructor leaves Activities and SubContexts null, so Populate and Result throw on
-        /// an instance built this way.
+        /// This constructor starts Activities and SubContexts as empty lists, so Populate and Result
+        /// can be called on an instance built this way.
         /// </summary>
         public WrapperContext(ContextModel model)
         {
             Model = model;
+            Activities = new List<WrapperActivity>();
+            SubContexts = new List<WrapperContext>();
         }
 
         [JsonProperty(PropertyName = "id")]
@@ -83,9 +85,8 @@ namespace CyriLia.Framework.Manager.Learning.Wrapper
         [JsonProperty(PropertyName = "createdAt", NullValueHandling = NullValueHandling.Ignore)]
         public string CreatedAt
         {
-            // Formats the date with a literal Z, so the value is written as UTC whatever its
-            // actual kind.
-            get { return Model.CreatedAt.ToString("yyyy-MM-ddTHH:mm:ssZ"); }
+            // The value is converted to UTC before the literal Z is appended.
+            get { return Model.CreatedAt.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"); }
             set {
                 var date = DateTimeUtils.SafeParse(value);
                 Model.CreatedAt = date;
