@@ -149,15 +149,14 @@ namespace CyriLia.Framework.Manager.Learning.Wrapper
         string customThumb;
 
         /// <summary>
-        /// The setter dereferences value, so JSON null for this field throws during
-        /// deserialization.
+        /// JSON null for this field clears the model's restricted content role title and role.
         /// </summary>
         [JsonProperty(PropertyName = "restrictedContentRole")]
         public WrapperRestrictedContentRole RestrictedContentRole {
             get { return _restrictedContentRole; }
             set {
-                Model.RestrictedContentRoleTitle = value.Title;
-                Model.RestrictedContentRole = value.Role;
+                Model.RestrictedContentRoleTitle = value?.Title;
+                Model.RestrictedContentRole = value?.Role;
                 _restrictedContentRole = value; }
         }
 
@@ -193,10 +192,11 @@ namespace CyriLia.Framework.Manager.Learning.Wrapper
 
             TotalActivities = downloadStatus.TotalActivities;
             DownloadedActivities = downloadStatus.DownloadedActivities;
-            // Only the title is copied back; Id and Role stay at their defaults in the wrapper.
+            // Title and Role are copied back; Id stays at its default in the wrapper.
             RestrictedContentRole = new WrapperRestrictedContentRole()
             {
-                Title = Model.RestrictedContentRoleTitle
+                Title = Model.RestrictedContentRoleTitle,
+                Role = Model.RestrictedContentRole
             };
             // Resolves the cached thumbnail file for the offer model after all other data is
             // loaded.
