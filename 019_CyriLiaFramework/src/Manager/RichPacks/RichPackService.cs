@@ -739,9 +739,10 @@ namespace CyriLia.Framework.Manager.RichPacks
                 PostStartThumbDownload(pages);
             }
 
-            // Keeps filling slots until the limit is hit or nothing is waiting; the recursive post
+            // Keeps filling slots until the limit is hit or nothing is waiting; the recursive call
             // runs after verifingQueue has been cleared.
-            PostVerifyQueue();
+            verifingQueue = false;
+            await VerifyQueue();
         }
 
         private async Task<bool> IsPageQueuedForDownload(IPageModel page)
@@ -1107,7 +1108,7 @@ namespace CyriLia.Framework.Manager.RichPacks
 
                 if (task.IsCompleted)
                 {
-                    var richPack = await task;
+                    var richPack = task.Status == TaskStatus.RanToCompletion ? task.Result : null;
 
                     if (richPack != null)
                     {
