@@ -184,8 +184,7 @@ namespace CyriLia.Framework.Manager.RichPacks
             List<ISub> listNewSubs = new List<ISub>();
             ISub lastSub = null;
 
-            // Iterates over a copy because the flattening branch below appends to parent.Childs,
-            // which can be the same list object that is being walked.
+            // Iterates over a copy of the incoming list; results are collected in a new list.
             subs.ToList().ForEach(sub =>
             {
 
@@ -222,12 +221,12 @@ namespace CyriLia.Framework.Manager.RichPacks
                 {
                     // A View at origin 0,0 with no taps and no colour is treated as a pure
                     // wrapper. Its children are optimised again against the grandparent and
-                    // appended to parent.Childs, and the wrapper is dropped. Width and height are
-                    // not checked.
+                    // added to the output in its place, and the wrapper is dropped. Width and
+                    // height are not checked.
                     if (sub is View && (sub as View).Rect.X == 0 && (sub as View).Rect.Y == 0 && (sub as View).Taps.Count == 0 && string.IsNullOrEmpty((sub as View).Color))
                     {
                         var childsView = OptimezeSubs((sub as View).Childs, parent);
-                        parent.Childs.AddRange(childsView);
+                        listNewSubs.AddRange(childsView);
 
                         lastSub = sub;
                         return;
