@@ -96,6 +96,8 @@ namespace CyriLia.Framework.Manager.Storage
             }
             
             await semaphore.WaitAsync();
+            try
+            {
             // The level id is part of each file name, so the same key keeps separate files for
             // different users.
             var idFk = await GetActiveLevelIdFK().ConfigureAwait(false);
@@ -132,7 +134,11 @@ namespace CyriLia.Framework.Manager.Storage
             // Replaces the whole cache with this call's map, including skipped and unwritten
             // entries.
             this.cache = new Dictionary<string, string>(map); //copia dos dados
-            semaphore.Release();
+            }
+            finally
+            {
+                semaphore.Release();
+            }
         }
 
         public async Task<string> GetValue(string key)
@@ -144,6 +150,8 @@ namespace CyriLia.Framework.Manager.Storage
           
             string value = null;
             await semaphore.WaitAsync();
+            try
+            {
             var idFk = await GetActiveLevelIdFK().ConfigureAwait(false);
             var folder = await FolderPath.Task.ConfigureAwait(false);
 
@@ -165,7 +173,11 @@ namespace CyriLia.Framework.Manager.Storage
                 }
             }
 
-            semaphore.Release();
+            }
+            finally
+            {
+                semaphore.Release();
+            }
             return value;
         }
 
