@@ -83,6 +83,8 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
                 return;
             }
             this.syncing = true;
+            try
+            {
             // The five-second wait lets a burst of local list changes collapse into one pass.
             // While syncing is true, further messages are dropped, not queued, and the next timer
             // pass picks up anything they would have sent.
@@ -90,7 +92,15 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
             // Execute serializes passes on SemaphoreSlim, so a forced pass that overlaps the timer
             // pass waits for it rather than running alongside it.
             await this.Execute();
-            this.syncing = false;
+            }
+            catch (Exception)
+            {
+                // The next timer pass retries the sync.
+            }
+            finally
+            {
+                this.syncing = false;
+            }
         }
 
         private async Task<IList<IUserPersonalizedListModel>> PendingCreateSync()
@@ -174,6 +184,8 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
             TaskCompletionSource<bool> result = new TaskCompletionSource<bool>();
             Action<Net.IDownloadResult> callback = async (Net.IDownloadResult info) =>
             {
+                try
+                {
                 var response = info.Response;
                 if (!info.ResponseSuccess)
                 {
@@ -213,6 +225,11 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
                 else
                 {
                     result.SetResult(false);
+                }
+                }
+                catch (Exception)
+                {
+                    result.TrySetResult(false);
                 }
             };
             Net.IDownloadArgs args = await DefaultAuthArgs(userListModel);
