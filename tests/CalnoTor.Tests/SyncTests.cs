@@ -85,6 +85,13 @@ namespace CalnoTor.Tests
             await Run(Mvx.IoCProvider.Resolve<UserPersonalizedListSyncTask>());
             var list = Assert.Single(Sync.Records(ana, "custom_lists"), l => (string)l["name"] == "Para ler");
             Assert.Equal(new[] { 101, 106 }, list["publication_ids"].AsArray().Select(i => (int)i));
+            // An edition taken off the list and put back before the next sync stays on it.
+            app.Exec("CustomListPlugin", "RemoveEditionsUserPersonalizedList", $"[\"{made["id"]}\",\"[106]\"]");
+            app.Exec("CustomListPlugin", "UpdateUserPersonalizedList", $"[\"{made["id"]}\",\"[106]\"]");
+            await Run(Mvx.IoCProvider.Resolve<UserPersonalizedListSyncTask>());
+            await Run(Mvx.IoCProvider.Resolve<UserPersonalizedListSyncTask>());
+            list = Assert.Single(Sync.Records(ana, "custom_lists"), l => (string)l["name"] == "Para ler");
+            Assert.Equal(new[] { 101, 106 }, list["publication_ids"].AsArray().Select(i => (int)i));
 
             // Reading history and a rating reach the server; a rating from the tablet comes down once.
             await Mvx.IoCProvider.Resolve<IEditionService>().RegisterPageRead(page);

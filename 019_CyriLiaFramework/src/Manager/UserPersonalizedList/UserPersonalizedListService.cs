@@ -124,6 +124,13 @@ namespace CyriLia.Framework.Manager.UserPersonalizedList
                     removeObj.Delete(transactionId);
                 }
 
+                foreach (var relation in oldRelationships.FindAll(o => o.Deleted && editionIds.Contains(o.EditionFk)))
+                {
+                    relation.Deleted = false;
+                    relation.LastUpdate = DateTime.Now;
+                    relation.Update(transactionId);
+                }
+
                 foreach (var newId in newIds)
                 {
                     new UserPersonalizedListRelationshipEdition
@@ -144,12 +151,19 @@ namespace CyriLia.Framework.Manager.UserPersonalizedList
         {
             var oldRelationships = await repository.Execute<UserPersonalizedListRelationshipEdition>(m => m.UserPersonalizedListFk == model.Id).ConfigureAwait(false);
 
-            // Links flagged Deleted still count as present, so an edition removed by
-            // RemoveEditions is not linked again here and stays hidden from GetEditionIds.
+            // Links flagged Deleted by RemoveEditions are undeleted, so their pending removal is
+            // dropped and the edition shows up in GetEditionIds again.
             var newIds = editionIds.FindAll(i => oldRelationships.Find(o => o.EditionFk == i) == null);
 
             await repository.InTransaction(transactionId =>
             {
+                foreach (var relation in oldRelationships.FindAll(o => o.Deleted && editionIds.Contains(o.EditionFk)))
+                {
+                    relation.Deleted = false;
+                    relation.LastUpdate = DateTime.Now;
+                    relation.Update(transactionId);
+                }
+
                 foreach (var newId in newIds)
                 {
                     new UserPersonalizedListRelationshipEdition
