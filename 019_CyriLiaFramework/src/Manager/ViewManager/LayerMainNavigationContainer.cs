@@ -473,8 +473,8 @@ namespace CyriLia.Framework.Manager.ViewManager
                 var width = DeviceInfo.AdjustDpi(SideMenuPlugin.Width);
 
                 // Closed, the menu's left edge is margin minus width (fully off screen); open, it
-                // is margin plus width. For example, margin 0 and width 300 gives -300 or 300.
-                int leftAnimationValue = hidden ? leftMargin - width : leftMargin + width;
+                // is the margin. For example, margin 0 and width 300 gives -300 or 0.
+                int leftAnimationValue = hidden ? leftMargin - width : leftMargin;
 
 
                 animations.Add(new CoreViewAnimation() { FloatValue = leftAnimationValue, Type = CoreViewAnimationType.AxisX });
