@@ -89,7 +89,7 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
 			if (SubContent != null)
 			{
 				SubContent.View.Rect = SubContent.View.FullRect();
-				SubContent.Load();
+				return SubContent.Load();
 			}
 			return Task.FromResult(0);
 		}
