@@ -309,14 +309,18 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
 
             await semaphore.WaitAsync();
 
-            if (status)
-                await StartReader();
-            else
-                UnloadReader();
-
-            // The release is not in a finally block, so an exception from StartReader leaves the
-            // semaphore held.
-            semaphore.Release();
+            try
+            {
+                if (status)
+                    await StartReader();
+                else
+                    UnloadReader();
+            }
+            finally
+            {
+                // The release is in a finally block, so it also runs when StartReader throws.
+                semaphore.Release();
+            }
         }
 
         private async void CreateReaderView()
