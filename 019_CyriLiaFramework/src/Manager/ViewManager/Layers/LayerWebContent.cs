@@ -219,12 +219,18 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
 					else if (uri == null)
 					{
 						// The overlay is keyed to the activity token and shown while the package
-						// downloads, then the lookup runs again; if index.html is still missing
-						// the download repeats for as long as there is a connection.
+						// downloads, then the lookup runs once more; if index.html is still missing
+						// the overlay is hidden and an alert is shown.
 						await StatusDownload.Setup(View, ActivityModel.Token());
 						await StatusDownload.Show();
 						await LearningService.Download(new List<IActivityModel>() { model });
-						return await ActivityUri(model);
+						localPath = await LearningService.ActivityLocalPath(model);
+						uri = await FileUtilities.FinderInPath(FileSystem, "index.html", localPath);
+						if (uri == null)
+						{
+							await StatusDownload.Hidden();
+							ShowMessageLoadFail();
+						}
 					}
 					break;
 			}
