@@ -89,8 +89,8 @@ namespace CyriLia.Framework.Model
             foreach (var model in models)
             {
                 // Removes any entry with the same Id before adding, so a repeated add replaces
-                // rather than duplicates; unsaved models all share Id 0 and replace each other.
-                InternalActivities.RemoveAll(a => a.Id == model.Id);
+                // rather than duplicates; unsaved models with Id 0 replace only the same instance.
+                InternalActivities.RemoveAll(a => a.Id == model.Id && (a.Id != 0 || ReferenceEquals(a, model)));
                 // The cast throws for any IActivityModel that is not an ActivityModel.
                 InternalActivities.Add((ActivityModel)model);
                 // Sets the link in memory only; nothing is saved here.
@@ -147,7 +147,7 @@ namespace CyriLia.Framework.Model
             await SubContexts();
             foreach (var model in models)
             {
-                InternalSubContexts.RemoveAll(a => a.Id == model.Id);
+                InternalSubContexts.RemoveAll(a => a.Id == model.Id && (a.Id != 0 || ReferenceEquals(a, model)));
                 // The cast throws for any IContextModel that is not a ContextModel.
                 InternalSubContexts.Add((ContextModel)model);
                 model.ParentContextFk = Id;
