@@ -142,8 +142,10 @@ namespace CyriLia.Framework.Model
             }
         }
         /// <summary>
-        /// TokenLibrary and TokenManager have no Ignore or JsonIgnore attributes, unlike Token.
+        /// TokenLibrary and TokenManager, like Token, are kept only in their Crypto* columns.
         /// </summary>
+        [Ignore]
+        [JsonIgnore]
         public string TokenLibrary
         {
             get
@@ -155,6 +157,8 @@ namespace CyriLia.Framework.Model
                 SetCryptValue(nameof(CryptoTokenLibrary), value);
             }
         }
+        [Ignore]
+        [JsonIgnore]
         public string TokenManager
         {
             get
