@@ -100,7 +100,7 @@ namespace CyriLia.Framework.Model
         /// </summary>
         Task<string> IEditionFragment.ComputeSignature()
         {
-            return Task.FromResult(SHA1.Hash(string.Concat(this.PageSets, this.LastUpdated.ToLongDateString(), this.ExpirationAsDateTime.ToString())));
+            return Task.FromResult(SHA1.Hash(string.Concat(string.Join(",", this.PageSets ?? Enumerable.Empty<string>()), this.LastUpdated.ToLongDateString(), this.ExpirationAsDateTime.ToString())));
         }
 
         [JsonProperty(PropertyName = "name")]
