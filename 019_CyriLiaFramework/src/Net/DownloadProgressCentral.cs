@@ -24,7 +24,7 @@ namespace CyriLia.Framework.Net
             var task = new TaskCompletionSource<bool>();
             SubscribeOnLiveProgressNotification(downloadId, (progress) =>
             {
-                if (progress.Progress >= 1f)
+                if (progress != null && progress.Progress >= 1f)
                 {
                     task.TrySetResult(true);
                 }
