@@ -42,9 +42,11 @@ namespace CyriLia.Framework.Net
                 return false;
             }
 
-            // Equality compares only StartRequest as text, so two items started at the same
-            // formatted time are equal whatever their Args.
-            return this.StartRequest.ToString().Equals(item.StartRequest.ToString());
+            // Equality compares StartRequest as text together with Args.HashToken, matching
+            // the values used by GetHashCode.
+            return this.StartRequest.ToString().Equals(item.StartRequest.ToString())
+                && Object.Equals(this.Args == null ? null : (object)this.Args.HashToken,
+                                 item.Args == null ? null : (object)item.Args.HashToken);
         }
 
         public override int GetHashCode()
