@@ -20,7 +20,7 @@ namespace CyriLia.Framework.Net
         /// <summary>
         ///     Progress
         /// </summary>
-        public int CurrentProgress => progress == null ? 0 : ((int) progress.Progress * 100);
+        public int CurrentProgress => progress == null ? 0 : (int) (progress.Progress * 100);
 
         /// <summary>
         ///     Progress
