@@ -96,17 +96,22 @@ namespace CyriLia.Framework.Repository
         public async Task DestroyConnection()
         {
             await connectionLock.WaitAsync();
-            // Clears the pooled connections so the file can be deleted and a later open does not
-            // reuse a stale handle.
-            SQLiteAsyncConnection.ResetPool();
-            sqLiteConnection = null;
-            var fs = Mvx.IoCProvider.Resolve<IRDPFileSystem>();
-            var path = DatabasePath();
+            try
+            {
+                // Clears the pooled connections so the file can be deleted and a later open does not
+                // reuse a stale handle.
+                SQLiteAsyncConnection.ResetPool();
+                sqLiteConnection = null;
+                var fs = Mvx.IoCProvider.Resolve<IRDPFileSystem>();
+                var path = DatabasePath();
 
-            if (await fs.File.Exists(path))
-                await fs.File.Delete(path);
-
-            connectionLock.Release();
+                if (await fs.File.Exists(path))
+                    await fs.File.Delete(path);
+            }
+            finally
+            {
+                connectionLock.Release();
+            }
         }
 
         private string DatabasePath()
@@ -141,6 +146,7 @@ namespace CyriLia.Framework.Repository
                 catch (Exception)
                 {
                     //ignore
+                    sqLiteConnection = null;
                 }
             }
 
