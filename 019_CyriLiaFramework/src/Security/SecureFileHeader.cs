@@ -67,6 +67,9 @@ namespace CyriLia.Framework.Security
             if (Version == 3 && !this.ExtractV3())
                 return;
 
+            if (Version < 1 || Version > 3)
+                return;
+
             this.ContentOffsetStart = (int)this.ContentStream.Position;
             this.IsValid = true;
         }
