@@ -113,7 +113,7 @@ namespace CyriLia.Framework.Security
 
             if (origin == SeekOrigin.End)
             {
-                maxPosition = offsetEnd - offset;
+                maxPosition = offsetEnd + offset;
                 origin = SeekOrigin.Begin;
             }
             else
@@ -173,6 +173,9 @@ namespace CyriLia.Framework.Security
         {
             int totalBytesProcessed = 0;
             int recordBegin = 0;
+
+            if (Header != null && !Header.IsValid)
+                return 0;
 
             if (this.cipher == null)
                 this.cipher = CreateCipher(null) as BufferedBlockCipher;
