@@ -24,9 +24,8 @@ namespace CyriLia.Framework.Utilities
         public static long Timestamp(this DateTime time)
         {
             DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            // A local-kind time is subtracted without UTC conversion, so the result shifts by the
-            // local offset.
-            return (long)(time - epoch).TotalSeconds;
+            // A local-kind time is converted to UTC before subtraction; other kinds are used as given.
+            return (long)((time.Kind == DateTimeKind.Local ? time.ToUniversalTime() : time) - epoch).TotalSeconds;
         }
     }
 }
