@@ -9,8 +9,12 @@ namespace CyriLia.Framework.Utilities
         {
             // Needs a stream with a known Length below 2 GB; a single Read may return fewer bytes
             // than requested.
-            byte[] result = new byte[stream.Length];
-            stream.Read(result, 0, (int)stream.Length);
+            byte[] result = new byte[stream.Length - stream.Position];
+            int offset = 0, read;
+            while (offset < result.Length && (read = stream.Read(result, offset, result.Length - offset)) > 0)
+                offset += read;
+            if (offset < result.Length)
+                System.Array.Resize(ref result, offset);
             return result;
         }
 
