@@ -758,9 +758,9 @@ namespace CyriLia.Framework.Utils
         {
             get
             {
-                // Compared against TotalMemory, which is in MB. 1024 * 256 = 262144, so for
-                // example 512 MB counts as low.
-                var criterio = 1024 * 256;
+                // Compared against TotalMemory, which is in MB. 256 MB in KB is 1024 * 256, so
+                // dividing by 1024 gives 256 MB; for example 512 MB does not count as low.
+                var criterio = 1024 * 256 / 1024;
                 return TotalMemory < criterio;
             }
         }
