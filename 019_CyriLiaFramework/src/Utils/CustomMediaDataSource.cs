@@ -30,6 +30,8 @@ namespace CyriLia.Framework.Utils
 
         public override int ReadAt(long position, byte[] buffer, int offset, int size)
         {
+            if (position >= Data.Length)
+                return -1;
             Data.Seek(position, SeekOrigin.Begin);
             return Data.Read(buffer, offset, size);
         }
