@@ -48,18 +48,16 @@ namespace CyriLia.Framework.Utils
                     // Folds the current translation into the margin and resets translation to
                     // zero, so the view's layout position matches where it is drawn. Example:
                     // margin value 10 with TranslationX 5 gives LeftMargin 15 and TranslationX 0.
-                    var layoutParams = new ViewGroup.MarginLayoutParams(view.LayoutParameters)
-                    {
-                        LeftMargin = (int)(val + view.TranslationX)
-                    };
+                    var layoutParams = view.LayoutParameters as ViewGroup.MarginLayoutParams
+                        ?? new ViewGroup.MarginLayoutParams(view.LayoutParameters);
+                    layoutParams.LeftMargin = (int)(val + view.TranslationX);
                     view.LayoutParameters = layoutParams;
                     view.TranslationX = 0;
                     break;
                 case CoreViewAnimationType.AxisY:
-                    var layoutParams2 = new ViewGroup.MarginLayoutParams(view.LayoutParameters)
-                    {
-                        TopMargin = (int)(val + view.TranslationY),
-                    };
+                    var layoutParams2 = view.LayoutParameters as ViewGroup.MarginLayoutParams
+                        ?? new ViewGroup.MarginLayoutParams(view.LayoutParameters);
+                    layoutParams2.TopMargin = (int)(val + view.TranslationY);
                     view.LayoutParameters = layoutParams2;
                     view.TranslationY = 0;
                     break;
