@@ -138,8 +138,8 @@ namespace CyriLia.Framework.Utils
         }
 
         /// <summary>
-        /// Every intent uses request code 0 with CancelCurrent, so a new intent with the same
-        /// action cancels the earlier one.
+        /// Every intent uses the edition Id as request code with UpdateCurrent, so a new intent with
+        /// the same action and edition refreshes the earlier one.
         /// </summary>
         private static PendingIntent MakePendingIntent(string broadcast, Context content, string paramenterSend)
         {
@@ -150,7 +150,9 @@ namespace CyriLia.Framework.Utils
 
             intent.SetFlags(ActivityFlags.ClearTask | ActivityFlags.NewTask);
 
-            return PendingIntent.GetBroadcast(content, 0, intent, PendingIntentFlags.CancelCurrent);
+            int.TryParse(paramenterSend, out int requestCode);
+
+            return PendingIntent.GetBroadcast(content, requestCode, intent, PendingIntentFlags.UpdateCurrent);
         }
 
         public void CancelNotification()
