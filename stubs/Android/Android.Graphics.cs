@@ -172,6 +172,7 @@ namespace Android.Graphics
         public void DrawRect(RectF rect, Paint paint) { }
         public void DrawRect(float left, float top, float right, float bottom, Paint paint) { }
         public void DrawText(string text, float x, float y, Paint paint) { } // the reader menu's icon-font drawable (012 IconDrawable)
+        public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint) { }
     }
 
     /// <summary>A bitmap's size and config; its pixels are not kept.</summary>
@@ -418,6 +419,7 @@ namespace Android.Graphics.Drawables
     {
         public BitmapDrawable(Bitmap bitmap) { Bitmap = bitmap; }
         public Bitmap Bitmap { get; }
+        public Paint Paint { get; } = new Paint();
     }
 
     public enum ClipDrawableOrientation { Horizontal = 1, Vertical = 2 }

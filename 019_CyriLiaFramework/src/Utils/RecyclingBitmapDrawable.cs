@@ -39,7 +39,10 @@ public class RecyclingBitmapDrawable : BitmapDrawable
             {
                 try
                 {
-                    base.Draw(canvas);
+                    if (inBitmap.Equals(Bitmap))
+                        base.Draw(canvas);
+                    else
+                        canvas.DrawBitmap(inBitmap, null, Bounds, Paint);
                 }
                 catch (Exception ex)
                 {
