@@ -253,6 +253,7 @@ namespace CyriLia.Framework.ViewModels
             StandardMessages = null;
 
             AuthService.AuthenticationLogout -= AuthServiceOnAuthenticationLogout;
+            NetworkReachability.ConnectivityTypeChanged -= NetworkReachability_ConnectivityTypeChanged;
             UnloadReader();
 
             Edition = null;
