@@ -68,6 +68,7 @@ namespace CyriLia.Framework.Views.Custom
         {
             this.GestureManager = Mvx.Resolve<IAndroidGestureManager>();
             this.Gestures = new List<ICoreGestureRecognizer>();
+            this.ViewTreeObserver.AddOnPreDrawListener(this);
         }
 
         /// <summary>
