@@ -315,7 +315,7 @@ namespace CyriLia.Framework.Views.Custom
             var olddrawable = this.Drawable;
             base.SetImageDrawable(drawable);
 
-            if (olddrawable == null) return;
+            if (olddrawable == null || olddrawable.Equals(drawable)) return;
 
             (olddrawable as Java.Lang.Object).Dispose();
         }
