@@ -56,6 +56,7 @@ namespace Android.Media
         public void Pause() => IsPlaying = false;
         public void SeekTo(int msec) => CurrentPosition = msec;
         public void Release() { IsPlaying = false; CurrentPosition = 0; }
+        public void Reset() { IsPlaying = false; CurrentPosition = 0; Looping = false; }
 
         public class VideoSizeChangedEventArgs : EventArgs
         {

@@ -231,6 +231,15 @@ namespace CyriLia.Framework.Views.Custom
             // Drops the previous server and path mappings before the new source is set.
             CloseAllServerStream();
 
+            var looping = mediaPlayer.Looping;
+            mediaPlayer.Reset();
+            mediaPlayer.Looping = looping;
+            mediaPlayer.SetAudioStreamType(Stream.Music);
+            if (SurfaceView != null) {
+                mediaPlayer.SetSurface(SurfaceView);
+            }
+            initiaized = false;
+
             var crypto = Mvx.IoCProvider.Resolve<ICryptoService>();
 
             var isSecureFile = await crypto.IsSecureFile(videoUri.Path);
@@ -313,8 +322,8 @@ namespace CyriLia.Framework.Views.Custom
 
         public bool OnSurfaceTextureDestroyed(Android.Graphics.SurfaceTexture surface)
         {
-            // Returning false tells TextureView not to release the SurfaceTexture itself.
-            return false;
+            // Returning true lets TextureView release the SurfaceTexture itself.
+            return true;
         }
 
         public void OnSurfaceTextureSizeChanged(Android.Graphics.SurfaceTexture surface, int width, int height)
