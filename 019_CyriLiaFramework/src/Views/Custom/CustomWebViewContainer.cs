@@ -57,14 +57,24 @@ namespace CyriLia.Framework.Views.Custom
         {
             await GestureManager.HoldEndGesture.WaitAsync();
 
-            // The script result comes back JSON-encoded, so an empty selection arrives as two
-            // quote characters. Any non-empty selection drops the discrete gestures.
-            if (await WebView?.ExecuteScript("window.getSelection().toString()") != "\"\"")
+            try
             {
-                GestureManager.RemoveDiscreteGestures();
+                // The script result comes back JSON-encoded, so an empty selection arrives as two
+                // quote characters. Any non-empty selection drops the discrete gestures.
+                var webView = WebView;
+                if (webView != null && await webView.ExecuteScript("window.getSelection().toString()") != "\"\"")
+                {
+                    GestureManager.RemoveDiscreteGestures();
+                }
             }
-
-            GestureManager.HoldEndGesture.Release();
+            catch (Exception ex)
+            {
+                Log.LogManager.GetLogger(typeof(CustomWebViewContainer)).Warn(ex);
+            }
+            finally
+            {
+                GestureManager.HoldEndGesture.Release();
+            }
         }
 
         public override bool OnTouchEvent(MotionEvent e)
