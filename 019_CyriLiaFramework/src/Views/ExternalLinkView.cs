@@ -93,7 +93,15 @@ namespace CyriLia.Framework.Views
             Mvx.IoCProvider.Resolve<IWebviewPluginService>().RegisterServices(this.webView, bridgeServices,true);
 
             await this.container.PrepareView;
+            if (this.webView == null)
+            {
+                return;
+            }
             await this.webView.PrepareView;
+            if (this.webView == null)
+            {
+                return;
+            }
             UpdateSize();
             this.webView.LoadUrl(url);
         }
@@ -113,6 +121,10 @@ namespace CyriLia.Framework.Views
             var deviceInfo = Mvx.IoCProvider.Resolve<IDeviceInfo>();
 
             var pageWidth = await ViewModel.PageWidth();
+            if (this.webView == null)
+            {
+                return;
+            }
             // With no page width given, the container's own width is used, then adjusted for DPI.
             var devideWidth = pageWidth ?? this.container.Rect.Width;
             devideWidth = deviceInfo.AdjustDpi(devideWidth);
