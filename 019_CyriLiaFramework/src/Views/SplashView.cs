@@ -24,11 +24,12 @@ namespace CyriLia.Framework.Views
 
 
         /// <summary>
-        /// The extras are read from this.Intent, not from the intent that is passed in.
+        /// The passed-in intent replaces this.Intent, and its extras are stored.
         /// </summary>
         protected override void OnNewIntent(Intent intent)
         {
             base.OnNewIntent(intent);
+            this.Intent = intent;
             if(this.Intent.Extras != null)
             {
                 IxvelioApplication.ApplicationIntent = this.Intent.Extras;
