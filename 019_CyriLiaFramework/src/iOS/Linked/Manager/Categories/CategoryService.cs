@@ -59,7 +59,7 @@ namespace CyriLia.Framework.iOS.Linked.Manager.Categories
             var models = await ListRemoteCategories(ServiceType.PublicCategoryListing, parameters).ConfigureAwait(false);
 
             // Neukládat pokud je to jen load more
-            if (parameters == null || (parameters != null && !parameters.ContainsKey("per_page")))
+            if (models != null && (parameters == null || (parameters != null && !parameters.ContainsKey("per_page"))))
             {
                 // Clears the public flag on every stored category before the new list sets it
                 // again, so a category the server no longer returns ends up hidden here.
