@@ -105,8 +105,8 @@ namespace NorvaNex.Android
 
         public override Java.Lang.Boolean ShouldAllowBridgeAccess(string p0)
         {
-            // Bridge access is allowed from any URL.
-            return new Java.Lang.Boolean(true);
+            // Bridge access is decided by the default policy and the other plugins.
+            return null;
         }
 
         public override Java.Lang.Boolean ShouldAllowNavigation(string p0)
