@@ -58,7 +58,11 @@ namespace NorvaNex.Android.Views
             // OnResume runs on every return to the foreground; after the first run, later changes
             // arrive through OptionsUpdated.
             if (initialized)
+            {
+                RichOptions.OptionsUpdated += UpdateWithOptionsValues;
+                UpdateWithOptionsValues();
                 return;
+            }
 
             initialized = true;
 
@@ -88,6 +92,12 @@ namespace NorvaNex.Android.Views
         public override void OnStart()
         {
             base.OnStart();
+        }
+
+        public override void OnPause()
+        {
+            BindActions(false);
+            base.OnPause();
         }
 
         void BindViews()
