@@ -36,6 +36,7 @@ namespace NorvaNex
         private static int MarkFactor = 7;
         private bool initialized = false;
         private bool disposed = false;
+        private bool loadFailed = false;
 
         private static System.Threading.SemaphoreSlim renderSemaphore = new System.Threading.SemaphoreSlim(1);
 
@@ -87,15 +88,16 @@ namespace NorvaNex
             await renderSemaphore.WaitAsync();
             try
             {
+                loadFailed = false;
                 await View.PrepareView;
 
                 // Saved points are in the coordinates of the width they were drawn at. Example:
                 // StageWidth 400 and a view 800 wide give scale 2, so (10,20) loads as (20,40). A
                 // zero StageWidth gives scale 0 and points stay unscaled.
                 var scale = Model.StageWidth != 0 ? (float)View.Rect.Width / (float)Model.StageWidth : 0;
-                // A null deserialize result becomes an empty list, so a page with no strokes loads
-                // with nothing added.
-                var content = JsonConvert.DeserializeObject<List<WrapperPaintPolyline>>(Model.Content) ?? new List<WrapperPaintPolyline>();
+                // No stored content or a null deserialize result becomes an empty list, so a page
+                // with no strokes loads with nothing added.
+                var content = (Model.Content == null ? null : JsonConvert.DeserializeObject<List<WrapperPaintPolyline>>(Model.Content)) ?? new List<WrapperPaintPolyline>();
                 // The points are scaled in place inside a lazy query, and AddRange below is what
                 // runs it, once.
                 var wrapperPolylines = content.Select(w =>
@@ -117,6 +119,7 @@ namespace NorvaNex
             }
             catch (Exception ex)
             {
+                loadFailed = true;
                 Console.WriteLine(ex);
             }
             finally
@@ -148,6 +151,10 @@ namespace NorvaNex
 
         public virtual void SaveChanges()
         {
+            // Stored content is kept when it could not be loaded, so it is not replaced.
+            if (loadFailed)
+                return;
+
             // The view size is stored with the content so Load can rescale the points if the page
             // is later shown at another width.
             var rect = View.Rect;
