@@ -89,8 +89,9 @@ namespace NorvaNex {
                     byte[] byteArray = Encoding.UTF8.GetBytes(canvasContent);
 
                     using (var stream = new MemoryStream(byteArray)) {
-                        svg = new SKSvg();
-                        svg.Load(stream);
+                        var parsed = new SKSvg();
+                        parsed.Load(stream);
+                        svg = parsed;
                     }
                 }
                 catch (Exception) {
