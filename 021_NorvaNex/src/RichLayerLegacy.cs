@@ -17,11 +17,12 @@ namespace NorvaNex {
 
 		internal static async Task LegacyEditAnnotation(RichLayer layer, ILayerModalComponent modal, IRichAnnotationPlugin plugin, IRichAnnotationModel annotation)
 		{
-			// The static flag lets only one edit session run at a time; it is cleared only when
-			// the modal disappears.
+			// The static flag lets only one edit session run at a time; it is cleared when
+			// the modal disappears or when setup fails before the modal is shown.
 			if (editing || annotation == null || !annotation.EditMode) return;
 
 			editing = true;
+			try {
 			var cache = RichAnnotationService.InstanceService.Resolve<ICacheFileNameBuilder>();
 			var annotationService = RichAnnotationService.InstanceService.Resolve<IAnnotationService>();
 			var message = RichAnnotationService.InstanceService.Resolve<IRDPSystemMessage>();
@@ -73,6 +74,10 @@ namespace NorvaNex {
 			await modal.Init(annotation, plugin);
 			var viewService = RichAnnotationService.InstanceService.Resolve<IViewService>();
 			viewService.PresentModal(modal);
+			} catch {
+				editing = false;
+				throw;
+			}
 		}
 	}
 }
