@@ -58,7 +58,7 @@ namespace Android.Content.Res
 
         /// <summary>
         /// The app's resource folder. Unless the host sets it, the first found of: "Resources" beside the program,
-        /// or 002_CalnoTor/Resources in the program's folder or a folder above it (then the same from the current folder).
+        /// or src/CalnoTor/Resources in the program's folder or a folder above it (then the same from the current folder).
         /// </summary>
         public static string Root
         {
@@ -75,7 +75,7 @@ namespace Android.Content.Res
                     return beside;
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                 {
-                    var candidate = Path.Combine(dir.FullName, "002_CalnoTor", "Resources");
+                    var candidate = Path.Combine(dir.FullName, "src", "CalnoTor", "Resources");
                     if (Directory.Exists(candidate)) return candidate;
                 }
             }

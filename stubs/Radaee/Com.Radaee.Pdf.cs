@@ -1,5 +1,5 @@
 // Stand-in for the Radaee PDF SDK's Com.Radaee.Pdf (not served; its native librdpdf cannot run here): only the members
-// 017_ZenvaLixAndroid calls. Documents are read for real through PdfPig: pages and their sizes, the characters of a page
+// ZenvaLix.Android calls. Documents are read for real through PdfPig: pages and their sizes, the characters of a page
 // with their boxes (in PDF units, origin bottom left, as Radaee gives them), words, metadata and annotations. Metadata,
 // annotations and added page content are kept and saved back through the document's stream as an incremental update,
 // which Radaee also does. Rendering leaves the bitmap blank. Global.Init, the licence activation, always refuses.
