@@ -27,8 +27,8 @@ using Hub = WindowsAzure.Messaging.NotificationHub;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// Analytics and interaction history (issue 17); push, crash reporting and download
-    /// notifications (issue 18).
+    /// Analytics and interaction history; push, crash reporting and download
+    /// notifications.
     /// </summary>
     [Collection("app")]
     public class AnalyticsTests

@@ -14,7 +14,7 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// The framework's data layer (issue 2), as the running app has it.
+    /// The framework's data layer, as the running app has it.
     /// </summary>
     [Collection("app")]
     public class DataLayerTests

@@ -20,7 +20,7 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// Editions (issue 8): the shelf lists, downloads and deletes editions, against the stand-in
+    /// Editions: the shelf lists, downloads and deletes editions, against the stand-in
     /// server's public edition 101 (three page sets in two sections) and edition 102 (level readers).
     /// Each test starts and ends with edition 101 off the disk.
     /// </summary>

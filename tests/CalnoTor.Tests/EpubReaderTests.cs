@@ -19,7 +19,7 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// The EPUB reader (issue 10): EpubService and the reader screen as the app runs them.
+    /// The EPUB reader: EpubService and the reader screen as the app runs them.
     /// </summary>
     [Collection("app")]
     public class EpubReaderTests

@@ -16,7 +16,7 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// The web app's LibraryApiPlugin (issue 7): its JSON commands from the shelf page, routed by name
+    /// The web app's LibraryApiPlugin: its JSON commands from the shelf page, routed by name
     /// or by method and path template to the services, which add the local facts to the server's
     /// replies; a command with no route goes through the cached fetch.
     /// </summary>

@@ -12,7 +12,7 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// The reader's local content server (issue 9): 008 AndroidHttpServer as the app registers it.
+    /// The reader's local content server: 008 AndroidHttpServer as the app registers it.
     /// </summary>
     [Collection("app")]
     public class LocalHttpServerTests

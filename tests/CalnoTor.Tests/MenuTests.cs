@@ -31,7 +31,7 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// The reader menu (issue 16): the drawer, the toolbar and the lists in the reader of the stand-in
+    /// The reader menu: the drawer, the toolbar and the lists in the reader of the stand-in
     /// server's rich-pack edition 101 (page sets 11, 12, 13 in the sections "Opening" and "The
     /// courtyard", with a search database); its texts per language. Edition 101 ends off the disk.
     /// </summary>

@@ -25,7 +25,7 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// The page layers of the paged reader: drawing (issue 14) and pin notes (issue 15), on a page
+    /// The page layers of the paged reader: drawing and pin notes, on a page
     /// shown as the reader shows it (its render container in the window, the layers found and loaded
     /// by the page's layer manager), driven by touches and by the drawing toolbar's buttons. Each test
     /// uses a page of its own and leaves the drawing tools closed.
@@ -40,7 +40,7 @@ namespace CalnoTor.Tests
         private readonly AppHost app = AppHost.Instance;
         private readonly IAnnotationService annotations = Mvx.IoCProvider.Resolve<IAnnotationService>();
 
-        // ---- drawing (issue 14) ----
+        // ---- drawing ----
 
         [Fact]
         public async Task StrokesDrawnWithPenAndMarkerAreStoredAsThePageDrawingAndShownAgainOnReopen()
@@ -159,7 +159,7 @@ namespace CalnoTor.Tests
             Assert.Contains(app.Requests, r => r == "GET /templates/richannotation.zip");
         }
 
-        // ---- pin notes (issue 15) ----
+        // ---- pin notes ----
 
         [Fact]
         public async Task LongPressCreatesANoteStoredWithItsPageAndItsPlaceInPercent()

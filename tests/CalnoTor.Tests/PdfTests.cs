@@ -15,7 +15,7 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// PDF (issue 12): documents opened, read, selected and highlighted through the framework's PDF
+    /// PDF: documents opened, read, selected and highlighted through the framework's PDF
     /// service and view on the Radaee stand-in, and the social mark with the engine's licence refused.
     /// </summary>
     [Collection("app")]

@@ -21,7 +21,7 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// Purchases (issue 19): the store edition's product with its price, purchase and restore through
+    /// Purchases: the store edition's product with its price, purchase and restore through
     /// the purchase plugin, and the tickets that open the edition. The store edition is the server's
     /// "Chemistry Basics" (product pub.chemistry_basics), as the shelf page finds it in the store.
     /// </summary>

@@ -26,7 +26,7 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// The paged reader (issue 11) over the stand-in server's rich-pack editions: 101 (page sets 11,
+    /// The paged reader over the stand-in server's rich-pack editions: 101 (page sets 11,
     /// 12 and 13, one a screen; the cover has a hotspot to page set 13) and 107 (stacked: section 0
     /// holds page sets 71 and 72, section 7 page set 73 with a landscape page besides). Each test
     /// ends on the shelf with the edition off the disk.

@@ -28,7 +28,7 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// The learning player and the other screens (issue 20): learning offers, the web player, the
+    /// The learning player and the other screens: learning offers, the web player, the
     /// modal, the external link and the info screens, as the app runs them.
     /// </summary>
     [Collection("app")]

@@ -14,7 +14,7 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// Sign-in and the account (issue 6), through the paywall plugin of the shelf page. Every test
+    /// Sign-in and the account, through the paywall plugin of the shelf page. Every test
     /// leaves the app signed out.
     /// </summary>
     [Collection("app")]

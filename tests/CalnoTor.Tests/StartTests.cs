@@ -14,8 +14,8 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// The start (issue 4), the remote configuration and downloads (issue 3) and the Cordova bridge
-    /// (issue 5), as the app runs them.
+    /// The start, the remote configuration and downloads and the Cordova bridge, as the app runs
+    /// them.
     /// </summary>
     [Collection("app")]
     public class StartTests

@@ -28,7 +28,7 @@ using Xunit;
 namespace CalnoTor.Tests
 {
     /// <summary>
-    /// Annotations and sync (issue 13): the user's marks and lists kept and synced with the server.
+    /// Annotations and sync: the user's marks and lists kept and synced with the server.
     /// </summary>
     [Collection("app")]
     public class SyncTests
