@@ -24,7 +24,7 @@ namespace CyriLia.Framework.Manager.Edition
 		}
 
 		static async Task<List<CategoryModel>> ExtractCategories(XNode node) {
-			var add = new List<CategoryModel>();
+			var categories = new List<CategoryModel>();
 
 			// Only direct child category elements are taken at this level; deeper ones are reached
 			// by the recursive subcategory pass.
@@ -37,7 +37,7 @@ namespace CyriLia.Framework.Manager.Edition
 				var category = ExtractCategory(el);
 				if (category != null) {
 					category.Position = counter;
-					add.Add(category);
+					categories.Add(category);
 					// Children are read from this same element, so each level of nesting becomes a
 					// level of the tree.
 					var subCategories = await ExtractSubCategories(el);
@@ -46,15 +46,15 @@ namespace CyriLia.Framework.Manager.Edition
 				}
 			}
 
-			return add;
+			return categories;
 		}
 
 		static async Task<IEnumerable<ICategoryModel>> ExtractSubCategories(XNode node) {
-			var add = new List<ICategoryModel> ();
+			var categories = new List<ICategoryModel> ();
 
 			var result = node.XPathSelectElements("category");
 			if (result == null) {
-				return add;
+				return categories;
 			}
 
 			int counter = 0;
@@ -63,14 +63,14 @@ namespace CyriLia.Framework.Manager.Edition
 
 				if (category != null) {
 					category.Position = counter;
-					add.Add(category);
+					categories.Add(category);
 					var subCategories = await ExtractSubCategories (el);
 					await (category as CategoryModel).AddSubCategories ((subCategories as IEnumerable<ICategoryModel>).ToList());
 					counter++;
 				}
 			}
 
-			return add;
+			return categories;
 		}
 
 		/// <summary>

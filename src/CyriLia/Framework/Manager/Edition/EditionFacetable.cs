@@ -43,14 +43,14 @@ namespace CyriLia.Framework.Manager.Edition
                 }
 
                 // Authors and labels keep the order given in the facets section.
-                foreach (var facetes in wrapper.Facets.Authors)
+                foreach (var author in wrapper.Facets.Authors)
                 {
-                    bookCatalogFacetable.Authors.Add(facetes.AuthorModel);
+                    bookCatalogFacetable.Authors.Add(author.AuthorModel);
                 }
 
-                foreach (var facetes in wrapper.Facets.Labels)
+                foreach (var label in wrapper.Facets.Labels)
                 {
-                    bookCatalogFacetable.Labels.Add(facetes.LabelModel);
+                    bookCatalogFacetable.Labels.Add(label.LabelModel);
                 }
 
                 return bookCatalogFacetable;

@@ -1165,51 +1165,51 @@ namespace CyriLia.Framework.Manager.Edition
 
             foreach (var item in newMap.Keys)
             {
-                // Despite its name, oldItem holds the freshly received edition from newMap;
-                // dummyValue below is the stored row that gets merged into.
-                var oldItem = newMap[item];
+                // receivedEdition holds the freshly received edition from newMap;
+                // storedEdition below is the stored row that gets merged into.
+                var receivedEdition = newMap[item];
 
                 if (oldMap.ContainsKey(item))
                 {
-                    var dummyValue = oldMap[item];
+                    var storedEdition = oldMap[item];
 
                     // An existing row is rewritten only when LastUpdate or RawServerData differ.
                     // Otherwise it is returned unchanged through notUpdateList, so unchanged
                     // editions cost no database write.
-                    if (oldItem.LastUpdate != dummyValue.LastUpdate
-                        || oldItem.RawServerData != dummyValue.RawServerData)
+                    if (receivedEdition.LastUpdate != storedEdition.LastUpdate
+                        || receivedEdition.RawServerData != storedEdition.RawServerData)
                     {
                         // The stored RawServerData is captured before the merge. If the incoming
                         // copy carries none, the old value is put back, so a sparse list response
                         // cannot wipe the stored server data.
-                        var watermarkModelString = dummyValue.RawServerData; 
+                        var storedRawServerData = storedEdition.RawServerData; 
 
-                        await dummyValue.MergeModel(oldItem, false, 0).ConfigureAwait(false);
+                        await storedEdition.MergeModel(receivedEdition, false, 0).ConfigureAwait(false);
 
-                        if (string.IsNullOrEmpty(dummyValue.RawServerData) && !string.IsNullOrEmpty(watermarkModelString))
+                        if (string.IsNullOrEmpty(storedEdition.RawServerData) && !string.IsNullOrEmpty(storedRawServerData))
                         {
-                            dummyValue.RawServerData = watermarkModelString;
+                            storedEdition.RawServerData = storedRawServerData;
                         }
 
-                        updateList.Add(dummyValue);
+                        updateList.Add(storedEdition);
                     }
                     else
                     {
-                        notUpdateList.Add(dummyValue);
+                        notUpdateList.Add(storedEdition);
                     }
 
                     // Whatever is left in oldMap after this loop was not in the response. Those
                     // rows become candidates for deletion below.
-                    oldMap.Remove(oldItem.Id);
+                    oldMap.Remove(receivedEdition.Id);
                 }
                 else
                 {
-                    insertList.Add(oldItem);
+                    insertList.Add(receivedEdition);
                 }
 
                 // Watermarks are registered for every received edition, whether it is inserted,
                 // updated or unchanged.
-                await watermarkService.AddWatermark(oldItem, await oldItem.Watermarks().ConfigureAwait(false)).ConfigureAwait(false);
+                await watermarkService.AddWatermark(receivedEdition, await receivedEdition.Watermarks().ConfigureAwait(false)).ConfigureAwait(false);
 
             }
 
@@ -1305,12 +1305,12 @@ namespace CyriLia.Framework.Manager.Edition
             var updateList = new List<IPageModel>();
             var deleteList = new List<IPageModel>();
 
-            foreach (var pageSetId in newMap.Keys)
+            foreach (var key in newMap.Keys)
             {
                 IPageModel oldPage = null;
-                var newPage = newMap[pageSetId];
+                var newPage = newMap[key];
 
-                oldMap.TryGetValue(pageSetId, out oldPage);
+                oldMap.TryGetValue(key, out oldPage);
 
                 // A page whose LastUpdate is unchanged keeps its local row, so its download state
                 // is preserved. A changed or new page is inserted as the new record and its old
@@ -1320,7 +1320,7 @@ namespace CyriLia.Framework.Manager.Edition
                     //Apenas atualizati os dados do modelo antigo utilizando os dados do modelo novo.
                     await oldPage.MergeModel(newPage, false, 1);
                     updateList.Add(oldPage);
-                    oldMap.Remove(pageSetId);
+                    oldMap.Remove(key);
                 }
                 else
                 {
@@ -1489,12 +1489,12 @@ namespace CyriLia.Framework.Manager.Edition
                 if (!pagesUpdated.ContainsKey(page.Id))
                     pagesUpdated.Add(page.Id, page);
 
-                IPageModel wrapper = null;
-                if ((wrapper = pagesLandscape.Find(p => p.RichPack == page.RichPack)) != null)
+                IPageModel landscapePage = null;
+                if ((landscapePage = pagesLandscape.Find(p => p.RichPack == page.RichPack)) != null)
                 {
-                    wrapper.DownloadStatus = EditionDownloadStatus.Deleted;
-                    if (!pagesUpdated.ContainsKey(wrapper.Id))
-                        pagesUpdated.Add(wrapper.Id, wrapper);
+                    landscapePage.DownloadStatus = EditionDownloadStatus.Deleted;
+                    if (!pagesUpdated.ContainsKey(landscapePage.Id))
+                        pagesUpdated.Add(landscapePage.Id, landscapePage);
                     if (!pagesDelete.ContainsKey(page.RichPack))
                         pagesDelete.Add(page.RichPack, page);
                 }
@@ -1921,16 +1921,16 @@ namespace CyriLia.Framework.Manager.Edition
 
             downloadManager.Request(downloadInfo);
 
-            var oldList = await task.Task.ConfigureAwait(false);
+            var editions = await task.Task.ConfigureAwait(false);
 
-            if (oldList == null)
+            if (editions == null)
             {
-                return oldList;
+                return editions;
             }
 
             await repository.InTransaction(i =>
             {
-                foreach (var edition in oldList)
+                foreach (var edition in editions)
                 {
                     if (service.ServiceType == ServiceType.ServiceTypeListEditionFilteredPublic)
                     {
@@ -1951,7 +1951,7 @@ namespace CyriLia.Framework.Manager.Edition
                 }
             }).ConfigureAwait(false);
 
-            return oldList;
+            return editions;
         }
     }
 }
