@@ -300,8 +300,8 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 }
             }
 
-            ICredentialLevelModel circulation = await authService.ActiveLevel().ConfigureAwait(false);
-            if (interestId == 0 && (circulation == null))
+            ICredentialLevelModel activeLevel = await authService.ActiveLevel().ConfigureAwait(false);
+            if (interestId == 0 && (activeLevel == null))
             {
                 ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
@@ -358,8 +358,8 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 }
             }
 
-            ICredentialLevelModel circulation = await authService.ActiveLevel().ConfigureAwait(false);
-            if (interestId == 0 && (circulation == null))
+            ICredentialLevelModel activeLevel = await authService.ActiveLevel().ConfigureAwait(false);
+            if (interestId == 0 && (activeLevel == null))
             {
                 ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;
@@ -372,8 +372,8 @@ namespace CyriLia.Framework.Manager.BridgeServices
             List<WrapperLibraryAuthor> wrapperAuthors = new List<WrapperLibraryAuthor>();
             foreach (IAuthorModel author in authors)
             {
-                WrapperLibraryAuthor wrapperPublisher = new WrapperLibraryAuthor(author);
-                wrapperAuthors.Add(wrapperPublisher);
+                WrapperLibraryAuthor wrapperAuthor = new WrapperLibraryAuthor(author);
+                wrapperAuthors.Add(wrapperAuthor);
             }
 
             Send(wrapperAuthors, command.CallbackIdentifier);

@@ -55,8 +55,8 @@ namespace CyriLia.Framework.Manager.BridgeServices
         /// </summary>
         public void DeleteEdition(ICDVCommand command) {
             ResponseWithStatus(CDVResponseStatus.OK, command.CallbackIdentifier);
-            var readerol = Mvx.IoCProvider.Resolve<IGlobalInstances>().Get<IReaderViewer>();
-            var edition = readerol?.Edition;
+            var readerViewer = Mvx.IoCProvider.Resolve<IGlobalInstances>().Get<IReaderViewer>();
+            var edition = readerViewer?.Edition;
             ICoreAlertView alertDialog = Mvx.IoCProvider.Resolve<ICoreAlertView>();
             alertDialog.Title = UiMessages.RemoveEditionTitle;
             alertDialog.Message = UiMessages.RemoveEditionMessage;

@@ -921,12 +921,12 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             // Both casts test the runtime type, so at most one of the two branches below applies.
             // A List<PageModel> is not a List<IPageModel> and is sent unwrapped.
-            var page        = list as List<IPageModel>;
+            var pageList    = list as List<IPageModel>;
             var listPages   = list as List<List<IPageModel>>;
             object obj      = list;
-            if (page != null) {
+            if (pageList != null) {
                 List<WrapperPage> wrapper = new List<WrapperPage>();
-                foreach(var pageModel in page){
+                foreach(var pageModel in pageList){
                     var w = new WrapperPage();
                     await w.Populate(pageModel);
                     wrapper.Add(w);
@@ -1014,15 +1014,15 @@ namespace CyriLia.Framework.Manager.BridgeServices
         }
 
         /// <summary>
-        /// Despite its name, the parameter is compared with the page Id. Returns false when there
+        /// The parameter is compared with the page Id. Returns false when there
         /// is no edition, no pages or no match, or when the service returns null.
         /// </summary>
-        private async Task<bool> AddRichAnnotation(int pageSetId) {
+        private async Task<bool> AddRichAnnotation(int pageId) {
             var edition = reader?.Edition;
             var pages   = reader?.Pages;
             if (edition == null || pages == null) { return false; }
 
-            var page = pages.Find(page1 => page1.Id == pageSetId);
+            var page = pages.Find(page1 => page1.Id == pageId);
             if (page == null) { return false;}
 
             var result = await AnnotationsService.AddRichAnnotation(page);

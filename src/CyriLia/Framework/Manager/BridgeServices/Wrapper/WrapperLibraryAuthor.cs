@@ -80,12 +80,12 @@ namespace CyriLia.Framework.Manager.BridgeServices.Wrapper
         /// </summary>
         public static Task<List<WrapperLibraryAuthor>> Make(IList<IAuthorModel> models)
         {
-            List<WrapperLibraryAuthor> models2 = new List<WrapperLibraryAuthor>();
+            List<WrapperLibraryAuthor> wrappers = new List<WrapperLibraryAuthor>();
             foreach (IAuthorModel model in models)
             {
-                models2.Add(new WrapperLibraryAuthor(model));
+                wrappers.Add(new WrapperLibraryAuthor(model));
             }
-            return Task.FromResult(models2);
+            return Task.FromResult(wrappers);
         }
     }
 }
