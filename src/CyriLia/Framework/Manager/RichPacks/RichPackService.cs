@@ -659,19 +659,19 @@ namespace CyriLia.Framework.Manager.RichPacks
         /// <returns>Return null when don't exists other page to download</returns>
         private async Task<IPageModel> FindNextAvailablePageToDownload()
         {
-            IEnumerable<PageModel> page;
+            IEnumerable<PageModel> pages;
 
             using (var query = await repository.Query<PageModel>(model => model.DownloadStatus == EditionDownloadStatus.Waiting).ConfigureAwait(false))
             {
                 // The later OrderByDescending is the primary key: highest priority first, and
                 // among equal priority the most recent request.
-                page = await query.OrderByDescending(model => model.DownloadRequest)
+                pages = await query.OrderByDescending(model => model.DownloadRequest)
                     .OrderByDescending(model => model.Priority)
                     .Take(1)
                     .AsList().ConfigureAwait(false);
             }
 
-            return page.FirstOrDefault();
+            return pages.FirstOrDefault();
         }
 
         private async void PostVerifyQueue()
@@ -1065,19 +1065,19 @@ namespace CyriLia.Framework.Manager.RichPacks
                 }
 
                 // Same flattening for portrait, keyed on the dynamicPortrait entry.
-                dynamicLandscape = pack.PageList.Find(p => p.Id == "dynamicPortrait");
-                if (dynamicLandscape != null)
+                var dynamicPortrait = pack.PageList.Find(p => p.Id == "dynamicPortrait");
+                if (dynamicPortrait != null)
                 {
                     var portrait = pack.PageList.Find(p => p.Id == "portrait");
 
-                    var dynamicLandscapeContent = portrait.Subs.First().Childs;
-                    portrait.Subs = dynamicLandscapeContent;
+                    var dynamicPortraitContent = portrait.Subs.First().Childs;
+                    portrait.Subs = dynamicPortraitContent;
 
-                    if (dynamicLandscapeContent.Count == 1 &&
-                         dynamicLandscapeContent.First().Id.Equals($"{page.PageSetId}:dynamicPortrait"))
+                    if (dynamicPortraitContent.Count == 1 &&
+                         dynamicPortraitContent.First().Id.Equals($"{page.PageSetId}:dynamicPortrait"))
                     {
                         pack.PageList.Remove(portrait);
-                        dynamicLandscape.Id = "portrait";
+                        dynamicPortrait.Id = "portrait";
                     }
                 }
 
