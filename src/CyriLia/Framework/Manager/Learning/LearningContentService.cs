@@ -37,7 +37,7 @@ namespace CyriLia.Framework.Manager.Learning
         /// Semaphore to avoid multiple remote loaded request
         /// Only one at time
         /// </summary>
-        private readonly SemaphoreSlim remoteOffers;
+        private readonly SemaphoreSlim offersSemaphore;
 
         public Action<List<IOfferModel>> OffersUpdated { get; set; }
 
@@ -59,7 +59,7 @@ namespace CyriLia.Framework.Manager.Learning
             this.initContext = SynchronizationContext.Current;
             // Initial count 1 makes this a mutex: RemoteOffers and ResolveOffer each hold it
             // across their whole network and database work, so at most one of them runs at a time.
-            this.remoteOffers = new SemaphoreSlim(1);
+            this.offersSemaphore = new SemaphoreSlim(1);
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace CyriLia.Framework.Manager.Learning
         /// </summary>
         public async Task<ILearningContentRemoteResponse> RemoteOffers(Dictionary<string, object> filters)
         {
-            await remoteOffers.WaitAsync();
+            await offersSemaphore.WaitAsync();
             ILearningContentRemoteResponse result = null;
             try
             {
@@ -103,7 +103,7 @@ namespace CyriLia.Framework.Manager.Learning
             }
             finally
             {
-                remoteOffers.Release();
+                offersSemaphore.Release();
             }
 
             return result;
@@ -116,7 +116,7 @@ namespace CyriLia.Framework.Manager.Learning
         /// <returns></returns>
         public async Task<IOfferModel> ResolveOffer(int offerId)
         {
-            await remoteOffers.WaitAsync();
+            await offersSemaphore.WaitAsync();
             IOfferModel offer = null;
             try
             {
@@ -160,7 +160,7 @@ namespace CyriLia.Framework.Manager.Learning
             }
             finally
             {
-                remoteOffers.Release();
+                offersSemaphore.Release();
             }
 
             return offer;
@@ -441,16 +441,16 @@ namespace CyriLia.Framework.Manager.Learning
             var activities = await ctx.Activities().ConfigureAwait(false);
             var contexts = await ctx.SubContexts().ConfigureAwait(false);
 
-            bool result1 = activities.Find(obj => obj.ServerId == model.ServerId) != null;
-            if (result1)
+            bool containsActivity = activities.Find(obj => obj.ServerId == model.ServerId) != null;
+            if (containsActivity)
             {
                 result.Add(ctx);
                 return result;
             }
 
-            foreach (var sb in contexts)
+            foreach (var subContext in contexts)
             {
-                var r = await ContextBefore(sb, model).ConfigureAwait(false);
+                var r = await ContextBefore(subContext, model).ConfigureAwait(false);
                 if (r?.Count > 0)
                 {
                     result.Add(ctx);

@@ -337,12 +337,12 @@ namespace CyriLia.Framework.Manager.Learning
             // An activity counts as downloaded only when a downloaded edition matches its content.
             // The edition must also have the same publisher or a publisher id of 0, which matches
             // any publisher.
-            var editionsOk = allActivities.FindAll(a =>
+            var downloadedActivities = allActivities.FindAll(a =>
             {
                 return editions.Find(e => e.EstructureId == a.ContentId && (e.PublisherId == a.PublisherId || e.PublisherId == 0)) != null;
             });
 
-            return editionsOk.Cast<IActivityModel>().ToList();
+            return downloadedActivities.Cast<IActivityModel>().ToList();
         }
 
         public Task<ILearningDownloadStatus> ActivitiesDownloadStatus(IOfferModel offer = null)
@@ -383,7 +383,7 @@ namespace CyriLia.Framework.Manager.Learning
             a.OfferServerId == offeServerId && a.CredentialLevelFk == activeLevel.Id && (a.Type == ActivityType.IxvelioContent || a.Type == ActivityType.HtmlContent))
             .ConfigureAwait(false);
 
-            var editionsOk = allActivities.FindAll(a => {
+            var downloadedActivities = allActivities.FindAll(a => {
                 return ids.Contains(a.ContentId);
             });
 
@@ -392,7 +392,7 @@ namespace CyriLia.Framework.Manager.Learning
             // finished editions gives 3 of 5.
             return new LearningDownloadStatus
             {
-                DownloadedActivities = editionsOk.Count,
+                DownloadedActivities = downloadedActivities.Count,
                 TotalActivities = allActivities.Count
             };
         }

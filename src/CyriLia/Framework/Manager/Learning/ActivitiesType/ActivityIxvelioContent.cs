@@ -33,7 +33,7 @@ namespace CyriLia.Framework.Manager.Learning.ActivitiesType
 
 
 
-        int temp;
+        int structureId;
 
         [JsonProperty(PropertyName = "providerUrl")]
         public string ContentUrl { get; set; }
@@ -47,11 +47,11 @@ namespace CyriLia.Framework.Manager.Learning.ActivitiesType
         {
             get
             {
-                return temp;
+                return structureId;
             }
             set
             {
-                temp = value;
+                structureId = value;
                 EditionId = value;
             }
         }

@@ -119,22 +119,22 @@ namespace CyriLia.Framework.Manager.Learning.Wrapper
             Model = ctx;
             var ctxs = await ctx.SubContexts().ConfigureAwait(false);
             var acts = await ctx.Activities().ConfigureAwait(false);
-            var c = await ctx.ContextType().ConfigureAwait(false);
+            var contextType = await ctx.ContextType().ConfigureAwait(false);
 
             SubContexts.Clear();
             Activities.Clear();
-            ContextType = c != null ? new WrapperContextType(c) : null;
-            foreach (var k in ctxs)
+            ContextType = contextType != null ? new WrapperContextType(contextType) : null;
+            foreach (var subContext in ctxs)
             {
                 var w = new WrapperContext();
-                await w.Populate((ContextModel) k).ConfigureAwait(false);
+                await w.Populate((ContextModel) subContext).ConfigureAwait(false);
                 SubContexts.Add(w);
             }
 
-            foreach (var n in acts)
+            foreach (var activity in acts)
             {
                 var w = new WrapperActivity();
-                await w.Populate((ActivityModel) n).ConfigureAwait(false);
+                await w.Populate((ActivityModel) activity).ConfigureAwait(false);
                 Activities.Add(w);
             }
         }

@@ -214,8 +214,8 @@ namespace CyriLia.Framework.Manager.Learning.Wrapper
                 // context present in both places appears twice.
                 if (Contexts != null)
                     TreeOffers.Contexts.AddRange(Contexts);
-                var v = Model as OfferModel;
-                v.InternalOfferTree = await TreeOffers.Result(interactions);
+                var offerModel = Model as OfferModel;
+                offerModel.InternalOfferTree = await TreeOffers.Result(interactions);
             }
             result.Model = Model;
             result.Interactions = interactions;

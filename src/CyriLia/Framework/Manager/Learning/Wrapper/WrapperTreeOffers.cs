@@ -90,16 +90,16 @@ namespace CyriLia.Framework.Manager.Learning.Wrapper
             }
             await model.Populate().ConfigureAwait(false);
             Model = model;
-            var c = await model.Contexts();
+            var contexts = await model.Contexts();
             // Cleared before the loadChilds check, so a shallow populate always ends with no
             // contexts.
             Contexts.Clear();
             if (!loadChilds)
                 return;
-            foreach (var k in c)
+            foreach (var context in contexts)
             {
                 var w = new WrapperContext();
-                await w.Populate((ContextModel)k);
+                await w.Populate((ContextModel)context);
                 Contexts.Add(w);
             }
 
