@@ -291,9 +291,9 @@ namespace CyriLia.Framework.Manager.Interests
             if (!NetworkReachabilty.HasInternet() ||
                 LastRequestAuthorsFromInterests.AddMinutes(15) > DateTime.Now)
             {
-                var remoteAuthors = await LocalAuthorsFromInterests(interestModel).ConfigureAwait(false);
-                await SyncAuthorsFromInterestList(remoteAuthors, interestModel).ConfigureAwait(false);
-                return remoteAuthors;
+                var localAuthors = await LocalAuthorsFromInterests(interestModel).ConfigureAwait(false);
+                await SyncAuthorsFromInterestList(localAuthors, interestModel).ConfigureAwait(false);
+                return localAuthors;
             }
 
             var authors = await RemoteAuthorsFromInterests(customParams).ConfigureAwait(false);
@@ -360,10 +360,10 @@ namespace CyriLia.Framework.Manager.Interests
 
            
 
-            var relations = await Repository.Execute<AuthorModel>(m => authorsId.Contains(m.Id)).ConfigureAwait(false);
+            var authors = await Repository.Execute<AuthorModel>(m => authorsId.Contains(m.Id)).ConfigureAwait(false);
 
             var toReturn =
-                new List<IAuthorModel>(relations as IEnumerable<IAuthorModel>);
+                new List<IAuthorModel>(authors as IEnumerable<IAuthorModel>);
             return toReturn;
         }
 
@@ -415,9 +415,9 @@ namespace CyriLia.Framework.Manager.Interests
             if (!NetworkReachabilty.HasInternet() ||
                 LastRequestPublishersFromInterests.AddMinutes(15) > DateTime.Now)
             {
-                var remotePublishers = await LocalPublishersFromInterests(interestModel).ConfigureAwait(false);
-                await SyncPublishersFromInterestList(remotePublishers, interestModel).ConfigureAwait(false);
-                return remotePublishers;
+                var localPublishers = await LocalPublishersFromInterests(interestModel).ConfigureAwait(false);
+                await SyncPublishersFromInterestList(localPublishers, interestModel).ConfigureAwait(false);
+                return localPublishers;
             }
 
             var publishers = await RemotePublishersFromInterests(customParams).ConfigureAwait(false);
@@ -480,9 +480,9 @@ namespace CyriLia.Framework.Manager.Interests
                 .ForEach(m => publishersId.Add(m.PublisherFk));
 
 
-            var relations = await Repository.Execute<PublisherModel>(m => publishersId.Contains(m.Id)).ConfigureAwait(false);
+            var publishers = await Repository.Execute<PublisherModel>(m => publishersId.Contains(m.Id)).ConfigureAwait(false);
             var toReturn =
-                new List<IPublisherModel>(relations as IEnumerable<IPublisherModel>);
+                new List<IPublisherModel>(publishers as IEnumerable<IPublisherModel>);
             return toReturn;
         }
 
@@ -497,14 +497,14 @@ namespace CyriLia.Framework.Manager.Interests
 
             Action<IDownloadResult> callback = info =>
             {
-                List<IPublisherModel> authors = null;
+                List<IPublisherModel> publishers = null;
                 if (info.ResponseSuccess)
                 {
-                    authors = Publisher.PublisherParser.ParseLibrary(info.Response.Content);
+                    publishers = Publisher.PublisherParser.ParseLibrary(info.Response.Content);
                     LastRequestPublishersFromInterests = DateTime.Now;
                 }
 
-                result.SetResult(authors);
+                result.SetResult(publishers);
             };
 
             var serviceModel = await UrlService.ServiceInfo(ServiceType.PUBLISHER_LIBRARY_FROM_INTEREST)
