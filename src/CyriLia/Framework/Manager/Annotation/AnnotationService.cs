@@ -101,11 +101,11 @@ namespace CyriLia.Framework.Manager.Annotation
             var list = new List<int>();
             (await authService.ActiveLevels().ConfigureAwait(false))?.ForEach(obj => list.Add(obj.Id));
 
-            var pendingAnnotations = await repository
+            var annotations = await repository
                 .Execute<AnnotationModel>(ann => !ann.Deleted && ann.EditionFK == model.Id
                                                               && list.Contains(ann.CredentialLevelFk))
                 .ConfigureAwait(false);
-            return new List<IAnnotationModel>(pendingAnnotations);
+            return new List<IAnnotationModel>(annotations);
         }
 
         public async Task<IAnnotationModel> Annotation(int id)
@@ -116,11 +116,11 @@ namespace CyriLia.Framework.Manager.Annotation
         public async Task<IAnnotationModel> CreateAnnotation(ICorePoint startPos, ICorePoint endPos, IPageModel page, string text)
         {
             // The Everyone level is used as a fallback when no level is active.
-            var l = await authService.ActiveLevel() ?? await authService.EveryoneLevel();
+            var level = await authService.ActiveLevel() ?? await authService.EveryoneLevel();
             var id = 0;
             try
             {
-                id = Convert.ToInt32(l.UserId);
+                id = Convert.ToInt32(level.UserId);
             }
             catch (Exception e)
             {
@@ -134,7 +134,7 @@ namespace CyriLia.Framework.Manager.Annotation
                 Content = text,
                 StartPosition = startPos,
                 EndPosition = endPos,
-                CredentialLevelFk = l.Id,
+                CredentialLevelFk = level.Id,
                 AuthorId = id,
                 PageSetId = await page.PageToken(),
                 EditionFK = page.EditionFK,
@@ -333,8 +333,8 @@ namespace CyriLia.Framework.Manager.Annotation
 
             // An annotation belongs to the edition either by foreign key or by a matching non-null
             // content Uid.
-            var pendingAnnotations = await repository.Execute<RichAnnotationModel>(ann => !ann.Deleted && (ann.EditionFK == model.Id || model.Uid != null && ann.ContentUid == model.Uid) && list.Contains(ann.CredentialLevelFk)).ConfigureAwait(false);
-            return new List<IRichAnnotationModel>(pendingAnnotations);
+            var annotations = await repository.Execute<RichAnnotationModel>(ann => !ann.Deleted && (ann.EditionFK == model.Id || model.Uid != null && ann.ContentUid == model.Uid) && list.Contains(ann.CredentialLevelFk)).ConfigureAwait(false);
+            return new List<IRichAnnotationModel>(annotations);
         }
 
         public async Task<IRichAnnotationModel> RichAnnotation(int id)
