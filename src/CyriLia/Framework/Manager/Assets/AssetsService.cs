@@ -88,11 +88,11 @@ namespace CyriLia.Framework.Manager.Assets
             if (model == null || Edition == null)
                 return false;
 
-            var setting = await AssetByName(model.Name);
-            if (setting == null)
+            var asset = await AssetByName(model.Name);
+            if (asset == null)
                 return false;
 
-            var service = ServiceType(setting);
+            var service = ServiceType(asset);
             if(service == null)
                 return false;
 
@@ -108,15 +108,15 @@ namespace CyriLia.Framework.Manager.Assets
             if (model == null|| Edition == null)
                 return false;
 
-            var setting = await AssetByName(model.Name);
-            if (setting == null)
+            var asset = await AssetByName(model.Name);
+            if (asset == null)
                 return false;
 
-            var service = ServiceType(setting);
+            var service = ServiceType(asset);
             if (service == null)
                 return false;
 
-            bool status = await service.Initialized(setting);
+            bool status = await service.Initialized(asset);
             if (status)
                 return true;
 
@@ -160,13 +160,13 @@ namespace CyriLia.Framework.Manager.Assets
 
         public async Task<T> ProcessAsset<T>(IAssetArguments arguments)
         {
-            var setting = await AssetByName(arguments.Name);
-            // A null setting yields a null service and so default(T).
-            var type = ServiceType(setting);
-            if (type == null)
+            var asset = await AssetByName(arguments.Name);
+            // A null asset yields a null service and so default(T).
+            var service = ServiceType(asset);
+            if (service == null)
                 return default(T);
 
-            return await type.Process<T>(setting, arguments).ConfigureAwait(false);
+            return await service.Process<T>(asset, arguments).ConfigureAwait(false);
         }
 
         private IAssetTypeBase ServiceType(IAssetModel model)
