@@ -24,13 +24,13 @@ namespace CyriLia.Framework.Manager.Author
 		{
 			try
 			{
-				List<WrapperLibraryAuthor> libraryModel = JsonConvert.DeserializeObject<List<WrapperLibraryAuthor>>(response);
-				List<IAuthorModel> model = new List<IAuthorModel>();
-				foreach (WrapperLibraryAuthor library in libraryModel)
+				List<WrapperLibraryAuthor> wrappers = JsonConvert.DeserializeObject<List<WrapperLibraryAuthor>>(response);
+				List<IAuthorModel> authors = new List<IAuthorModel>();
+				foreach (WrapperLibraryAuthor wrapper in wrappers)
 				{
-					model.Add(library.AuthorModel);
+					authors.Add(wrapper.AuthorModel);
 				}
-				return model;
+				return authors;
 			}
 			catch (Exception ex)
 			{

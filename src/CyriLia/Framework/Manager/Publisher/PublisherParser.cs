@@ -18,9 +18,9 @@ namespace CyriLia.Framework.Manager.Publisher
         {
             try
             {
-                var wrapper = JsonConvert.DeserializeObject<List<WrapperLibraryPublisher>>(response);
+                var wrappers = JsonConvert.DeserializeObject<List<WrapperLibraryPublisher>>(response);
                 List<IPublisherModel> ret = new List<IPublisherModel>();
-                foreach (var item in wrapper)
+                foreach (var item in wrappers)
                 {
                     ret.Add(item.PublisherModel);
                 }
