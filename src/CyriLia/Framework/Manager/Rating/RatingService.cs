@@ -236,8 +236,8 @@ namespace CyriLia.Framework.Manager.Rating
                     result = new List<IRatingModel>();
                     foreach (var rating in ratings)
                     {
-                        var publicationModel = await rating.Result();
-                        result.Add(publicationModel);
+                        var ratingModel = await rating.Result();
+                        result.Add(ratingModel);
                     }
                 }
                 catch (Exception)
