@@ -115,11 +115,11 @@ namespace CyriLia.Framework.Manager.UserPersonalizedList
             var newIds = editionIds.FindAll(i => oldRelationships.Find(o => o.EditionFk == i) == null);
             // These links are deleted outright, unlike RemoveEditions, which only flags them as
             // Deleted.
-            var removeObsj = oldRelationships.FindAll(o => !editionIds.Contains(o.EditionFk));
+            var toRemove = oldRelationships.FindAll(o => !editionIds.Contains(o.EditionFk));
 
             await repository.InTransaction(transactionId =>
             {
-                foreach (var removeObj in removeObsj)
+                foreach (var removeObj in toRemove)
                 {
                     removeObj.Delete(transactionId);
                 }

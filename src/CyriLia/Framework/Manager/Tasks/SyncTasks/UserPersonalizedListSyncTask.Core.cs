@@ -153,29 +153,29 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
             }
             foreach (UserPersonalizedListModel item in itemsForCreate)
             {
-                List<IEditionModel> editionModel = await item.Editions();
-                List<int> editionFks = editionModel.Select(e => e.Id).ToList();
-                await EditionService.SynchronizeEditions(new List<IEditionModel>(editionModel), false).ConfigureAwait(false);
+                List<IEditionModel> editions = await item.Editions();
+                List<int> editionIds = editions.Select(e => e.Id).ToList();
+                await EditionService.SynchronizeEditions(new List<IEditionModel>(editions), false).ConfigureAwait(false);
                 // Setting LastUpdate equal to LastSync marks the copy as in step, so
                 // PendingUpdateSync does not send it straight back to the server.
                 item.LastUpdate = item.LastSync = DateTime.Now;
-                await PersonalListService.CreateUserList(editionFks, item.Name, item);
+                await PersonalListService.CreateUserList(editionIds, item.Name, item);
             }
-            foreach (UserPersonalizedListModel item2 in itemsForUpdate)
+            foreach (UserPersonalizedListModel item in itemsForUpdate)
             {
-                UserPersonalizedListModel remote = remoteUserList.Find((UserPersonalizedListModel r) => r.ServerId == item2.ServerId);
-                List<IEditionModel> editionModel2 = await remote.Editions();
-                List<int> editionFks2 = editionModel2.Select(e => e.Id).ToList();
+                UserPersonalizedListModel remote = remoteUserList.Find((UserPersonalizedListModel r) => r.ServerId == item.ServerId);
+                List<IEditionModel> editions = await remote.Editions();
+                List<int> editionIds = editions.Select(e => e.Id).ToList();
                 // The remote editions are read before MergeModel, so the replacement uses the
-                // server's membership even if the merge changes item2.
-                await item2.MergeModel(remote);
-                await EditionService.SynchronizeEditions(new List<IEditionModel>(editionModel2), false).ConfigureAwait(false);
-                await PersonalListService.ReplaceEditions(item2, editionFks2);
+                // server's membership even if the merge changes item.
+                await item.MergeModel(remote);
+                await EditionService.SynchronizeEditions(new List<IEditionModel>(editions), false).ConfigureAwait(false);
+                await PersonalListService.ReplaceEditions(item, editionIds);
             }
-            foreach (UserPersonalizedListModel item3 in itemsForDelete)
+            foreach (UserPersonalizedListModel item in itemsForDelete)
             {
-                await PersonalListService.DeleteUserList(item3);
-                await item3.Delete();
+                await PersonalListService.DeleteUserList(item);
+                await item.Delete();
             }
         }
 
@@ -499,9 +499,9 @@ namespace CyriLia.Framework.Manager.Tasks.SyncTasks
             // Deletes run last, so a list that was deleted locally during this pass is not created
             // or updated first.
             IList<IUserPersonalizedListModel> pendingDelete = await this.PendingDeleteSync().ConfigureAwait(false);
-            foreach (IUserPersonalizedListModel item3 in pendingDelete)
+            foreach (IUserPersonalizedListModel item in pendingDelete)
             {
-                await this.DeleteRemoteList(item3).ConfigureAwait(false);
+                await this.DeleteRemoteList(item).ConfigureAwait(false);
             }
             return true;
         }
