@@ -263,9 +263,9 @@ namespace CyriLia.Framework.Manager.ViewManager
             view.Title = UiMessages.LoadEditionFailTitle;
             view.PositiveLabel = UiMessages.LoadEditionFailButtonBack;
             // Pressing the alert's first button closes the whole player through Model.Close.
-            view.OptionListen = async (ICoreAlertView arg1, AlertButtonResult arg2) =>
+            view.OptionListen = async (ICoreAlertView alert, AlertButtonResult button) =>
             {
-                if (arg2 == AlertButtonResult.Positive)
+                if (button == AlertButtonResult.Positive)
                 {
                     Close();
                 }
@@ -780,13 +780,13 @@ namespace CyriLia.Framework.Manager.ViewManager
                 case ActivityType.Website:
                 case ActivityType.AppCorrect:
 
-                    var lw = Mvx.IoCProvider.Resolve<ILayerWebContent>();
+                    var webLayer = Mvx.IoCProvider.Resolve<ILayerWebContent>();
 
-                    lw.View.SetBackgroundColor("#ffffff");
+                    webLayer.View.SetBackgroundColor("#ffffff");
 
-                    if (await lw.Render(model))
+                    if (await webLayer.Render(model))
                     {
-                        layer = lw;
+                        layer = webLayer;
                     }
 
                     break;

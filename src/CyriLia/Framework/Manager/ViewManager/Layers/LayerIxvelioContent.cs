@@ -286,11 +286,11 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
         {
             // UnloadReader does not clear Edition, but the reference is kept and restored so
             // StartReader reopens the same edition.
-            var piece = Edition;
+            var edition = Edition;
 
             UnloadReader();
 
-            Edition = piece;
+            Edition = edition;
 
             // Marks the restart as a reload of content already present.
             SkipDownloadEdition = true;
