@@ -65,7 +65,7 @@ namespace CyriLia.Framework.Manager.Edition
 					category.Position = counter;
 					categories.Add(category);
 					var subCategories = await ExtractSubCategories (el);
-					await (category as CategoryModel).AddSubCategories ((subCategories as IEnumerable<ICategoryModel>).ToList());
+					await category.AddSubCategories (subCategories.ToList());
 					counter++;
 				}
 			}

@@ -207,14 +207,12 @@ namespace CyriLia.Framework.Manager.Edition
 
         public async Task<IEditionModel> GetEdition(int id)
         {
-            var edition = await repository.Get<EditionModel>(id).ConfigureAwait(false);
-            return edition;
+            return await repository.Get<EditionModel>(id).ConfigureAwait(false);
         }
 
         public async Task<IEditionModel> GetEditionByStructure(int id)
         {
-            var edition = await repository.QueryFirst<EditionModel>(model => model.EstructureId == id).ConfigureAwait(false);
-            return edition;
+            return await repository.QueryFirst<EditionModel>(model => model.EstructureId == id).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -509,8 +507,7 @@ namespace CyriLia.Framework.Manager.Edition
 
         public async Task<IEditionModel> RemotePrivateOldestEdition()
         {
-            var edition = await RemoteEdition(ServiceType.PrivateOldestEdition).ConfigureAwait(false);
-            return edition;
+            return await RemoteEdition(ServiceType.PrivateOldestEdition).ConfigureAwait(false);
         }
 
         public async Task<IEditionModel> RemotePublicEdition(int editionId)
@@ -1467,8 +1464,7 @@ namespace CyriLia.Framework.Manager.Edition
             }
 
             var edition = await GetOrCreateEdition(fragment.EditionFK).ConfigureAwait(false);
-            var allPages = await edition.Pages().ConfigureAwait(false);
-            var pages = allPages;
+            var pages = await edition.Pages().ConfigureAwait(false);
 
             var pagesPortrait = pages.FindAll(page => page.Orientation == PublicationOrientation.Portrait && fragment.PageSets.FirstOrDefault(st => st.Contains(page.PageSetId.ToString())) != null);
             var pagesLandscape = pages.FindAll(page => page.Orientation == PublicationOrientation.Landscape &&
@@ -1735,10 +1731,10 @@ namespace CyriLia.Framework.Manager.Edition
 
             // The size is the edition directory plus its temporary rich pack directory.
             var path = deviceInfo.GetEditionDir(edition.Id);
-            var size = (long)await fileSystem.Directory.Size(path).ConfigureAwait(false);
+            var size = await fileSystem.Directory.Size(path).ConfigureAwait(false);
 
             path = RichPackTempLocalPath(edition);
-            size += (long)await fileSystem.Directory.Size(path).ConfigureAwait(false);
+            size += await fileSystem.Directory.Size(path).ConfigureAwait(false);
 
             return size;
         }
