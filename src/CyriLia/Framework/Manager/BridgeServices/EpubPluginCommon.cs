@@ -63,7 +63,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             alertDialog.NegativeLabel = UiMessages.RemoveEditionMessageButtonCancel;
             alertDialog.PositiveLabel = UiMessages.RemoveEditionMessageButtonConfirm;
             alertDialog.Show((_, button) => {
-                if ((int) button == (int) AlertButtonResult.Positive) {
+                if (button == AlertButtonResult.Positive) {
                     IxvelioMessageUserInteraction.Create(IxvelioMessageUserInteractionType.RemoveEdition, edition).Send();
                 }
             });

@@ -65,11 +65,11 @@ namespace CyriLia.Framework.Manager.BridgeServices
             // label.
             alertDialog.Show((_, button) => {
                 string value = options[0];
-                if ((int)button == 0){
+                if (button == AlertButtonResult.Positive){
                     value = options[0];
-                }else if ((int)button == 1){
+                }else if (button == AlertButtonResult.Cancel){
                     value = options[1];
-                }else if ((int)button == 2){
+                }else if (button == AlertButtonResult.Negative){
                     value = options[2];
                 }
                 ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, value);

@@ -14,7 +14,7 @@ namespace CyriLia.Framework.Manager.BridgeServices {
 
         public WrapperSunflowerEditionStructure() {
             this.Model = new EditionModel();
-            ((IModel)this.Model).IgnoreAutoChildrenLoad = true;
+            this.Model.IgnoreAutoChildrenLoad = true;
         }
 
         [JsonProperty("id")]
