@@ -624,8 +624,7 @@ namespace CyriLia.Framework.Manager.Learning
                     var contexts = await tree.Contexts().ConfigureAwait(false);
                     if (contexts != null)
                     {
-                        var a = await ExtractActivies(contexts);
-                        result.AddRange(a);
+                        result.AddRange(await ExtractActivies(contexts));
                     }
                 }
             }

@@ -20,7 +20,7 @@ namespace CyriLia.Framework.Manager.Learning.Wrapper
         public WrapperOffer()
         {
             Model = new OfferModel();
-            ((IModel)Model).IgnoreAutoChildrenLoad = true;
+            Model.IgnoreAutoChildrenLoad = true;
             TreeOffers = new WrapperTreeOffers();
         }
 
@@ -126,8 +126,8 @@ namespace CyriLia.Framework.Manager.Learning.Wrapper
         {
             // Reads the HTML-ready thumbnail path but writes the raw URI, so a round trip does not
             // give back the same string.
-            get { return ((IThumbModel)Model).ThumbUriForHtml; }
-            set { ((IThumbModel)Model).ThumbUri = value; }
+            get { return Model.ThumbUriForHtml; }
+            set { Model.ThumbUri = value; }
         }
 
         [JsonProperty(PropertyName = "serverResponse")]
@@ -200,7 +200,7 @@ namespace CyriLia.Framework.Manager.Learning.Wrapper
             };
             // Resolves the cached thumbnail file for the offer model after all other data is
             // loaded.
-            await cacheFileName.Resolve((IThumbModel)model, true, false).ConfigureAwait(false);
+            await cacheFileName.Resolve(model, true, false).ConfigureAwait(false);
         }
 
         public async Task<WrapperOfferResult> Result()
