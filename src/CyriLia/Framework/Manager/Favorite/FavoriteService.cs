@@ -126,7 +126,7 @@ namespace CyriLia.Framework.Manager.Favorite
             // Matches on PageSetId, not the favourite's Id, and only among rows not yet deleted.
             // When none matches, the overload below returns false.
             var model = await repository.QueryFirst<FavoritePageModel>( fav => fav.PageSetId == id && fav.Deleted == false);
-            return await RemoveFavoritePage((IFavoritePageModel)model).ConfigureAwait(false);
+            return await RemoveFavoritePage(model).ConfigureAwait(false);
         }
 
         public async Task<bool> AddFavoritePage(IPageModel page, IEditionModel edition)
