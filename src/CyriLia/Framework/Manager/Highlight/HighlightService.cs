@@ -49,8 +49,7 @@ namespace CyriLia.Framework.Manager.Highlight
                     && list.Contains(ann.CredentialLevelFk))
                 .ConfigureAwait(false);
 
-            var returnList = new List<IHighlightPdfModel>(all);
-            return returnList;
+            return new List<IHighlightPdfModel>(all);
         }
 
         public async Task<IHighlightPdfModel> PendingSync()
@@ -155,8 +154,7 @@ namespace CyriLia.Framework.Manager.Highlight
                 .ConfigureAwait(false);
             }
 
-            var returnList = new List<IHighlightPdfModel>(all);
-            return returnList;
+            return new List<IHighlightPdfModel>(all);
         }
 
         public async Task<List<IHighlightPdfModel>> Models(IEditionModel model)
@@ -169,14 +167,12 @@ namespace CyriLia.Framework.Manager.Highlight
                 .Execute<HighlightPdfModel>(ann => ann.Deleted == false && (ann.EditionFk == model.Id || ann.ContentUid == model.Uid) && list.Contains(ann.CredentialLevelFk))
                 .ConfigureAwait(false);
 
-            var returnList = new List<IHighlightPdfModel>(all);
-            return returnList;
+            return new List<IHighlightPdfModel>(all);
         }
 
         public async Task<IHighlightPdfModel> Model(int id)
         {
-            var model = await repository.Get<HighlightPdfModel>(id).ConfigureAwait(false);
-            return model;
+            return await repository.Get<HighlightPdfModel>(id).ConfigureAwait(false);
         }
 
         public async Task<IHighlightPdfModel> Create(IHighlightPosition startPos, IHighlightPosition endPos)
