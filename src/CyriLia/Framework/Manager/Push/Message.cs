@@ -48,7 +48,7 @@ namespace CyriLia.Framework.Manager.Push
         {
             // Notification channels exist only from API 26; older devices post without one and
             // ignore the channel id given to the builder.
-            if ((int)Build.VERSION.SdkInt < 26)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.O)
                 return;
             // The channel is reused if present, so changing its importance or vibration here never
             // affects installs that already created it.
