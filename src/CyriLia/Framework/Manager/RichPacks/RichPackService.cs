@@ -633,9 +633,7 @@ namespace CyriLia.Framework.Manager.RichPacks
 
             // Every page of the edition sharing this pack gets the same status, since one archive
             // serves them all.
-            var pagesTemp = await repository.Execute<PageModel>(model => model.RichPack == pageIn.RichPack && model.EditionFK == pageIn.EditionFK).ConfigureAwait(false);
-
-            var pages = pagesTemp;
+            var pages = await repository.Execute<PageModel>(model => model.RichPack == pageIn.RichPack && model.EditionFK == pageIn.EditionFK).ConfigureAwait(false);
 
             await repository.InTransaction((i) =>
             {
