@@ -32,7 +32,7 @@ namespace CyriLia.Framework.Manager.UserPersonalizedList
                     {
                         // Each wrapper's list model is cast to the concrete type, because
                         // InternalEditions is set on it next.
-                        var libraryUserPersonalizedList = (UserPersonalizedListModel)(object)userPersonalizedList.UserPersonalizedListModel;
+                        var libraryUserPersonalizedList = (UserPersonalizedListModel)userPersonalizedList.UserPersonalizedListModel;
 
                         var editions = new List<EditionModel>();
                         // A null Editions collection throws here and ends up in the catch below.
