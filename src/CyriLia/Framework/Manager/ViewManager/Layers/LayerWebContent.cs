@@ -58,8 +58,8 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
 			// Starts transparent so nothing shows until loading begins; StartLoad fades it in to
 			// full opacity over 0.4 seconds.
 			WebView.Alpha = 0;
-			((ICDVView)WebView).StartLoad += WebView_StartLoad;
-			((ICDVView)webView).EndLoad += WebView_EndLoad;
+			WebView.StartLoad += WebView_StartLoad;
+			webView.EndLoad += WebView_EndLoad;
 
 			LearningService = learningService;
 			DeviceInto = deviceInfo;
@@ -110,7 +110,7 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
 			// reuses a built-in name.
 			Plugins.ForEach(p => { services.Add(p.Key, p.Value); });
 
-			Mvx.IoCProvider.Resolve<IWebviewPluginService>().RegisterServices((ICDVView)WebView, services, true);
+			Mvx.IoCProvider.Resolve<IWebviewPluginService>().RegisterServices(WebView, services, true);
 		}
 		public Task<bool> Render(IActivityModel model)
 		{
@@ -164,7 +164,7 @@ namespace CyriLia.Framework.Manager.ViewManager.Layers
 				// Orientation is unlocked and the URL loaded; an exception from either is
 				// swallowed, so a failed load leaves the view empty.
 				DeviceInto.OrientationSupported = InterfaceOrientation.Portrait | InterfaceOrientation.Landscape;
-				((ICDVView)WebView).LoadUrl(Url);
+				WebView.LoadUrl(Url);
 			}
 			catch (Exception)
 			{
