@@ -202,11 +202,11 @@ namespace CyriLia.Framework.Components.Page
 
         private async Task UpdateSearchResult()
         {
-            var lstSearchResults = await RequestSearchResult();
-            if (lstSearchResults == null)
+            var searchResult = await RequestSearchResult();
+            if (searchResult == null)
                 return;
 
-            UpdateSearchResult(new List<ISearchResult> { lstSearchResults });
+            UpdateSearchResult(new List<ISearchResult> { searchResult });
         }
 
         /// <summary>
@@ -220,11 +220,11 @@ namespace CyriLia.Framework.Components.Page
 
             var pageModel = PageRender.Model;
             
-            var word = lstSearchResults.Find(searchResult =>
+            var pageResult = lstSearchResults.Find(searchResult =>
                 searchResult.PageSetId == pageModel.PageSetId ||
                 pageModel.Orientation == PublicationOrientation.Landscape && pageModel.Relationship == searchResult.PageSetId);
-            if (word != null)
-                UpdateView(word);
+            if (pageResult != null)
+                UpdateView(pageResult);
         }
 
         /// <summary>

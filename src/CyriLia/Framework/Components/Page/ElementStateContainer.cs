@@ -41,11 +41,11 @@ namespace CyriLia.Framework.Components.Page
             get => ViewReference.Rect;
             set
             {
-                var depth = 1;
+                var side = 1;
                 // The container's own view is 1 by 1 at the given origin; state elements are added
                 // as siblings in the parent view, so only X and Y of the incoming rect matter
                 // here.
-                ViewReference.Rect = CoreRect.Make(value.X, value.Y, depth, depth, false);
+                ViewReference.Rect = CoreRect.Make(value.X, value.Y, side, side, false);
             }
         }
 
@@ -183,13 +183,13 @@ namespace CyriLia.Framework.Components.Page
             var loop = !action.StopAtEnd;
             if (loop)
             {
-                var otherServices = new List<Task>();
+                var stateTasks = new List<Task>();
                 foreach (var state in info.StateOrder)
                 {
-                    otherServices.Add(ElementsFromState(state, true));
+                    stateTasks.Add(ElementsFromState(state, true));
                 }
 
-                await Task.WhenAll(otherServices);
+                await Task.WhenAll(stateTasks);
             }
 
             // Passes the action delay explicitly; secondsDelay is only used when PlaySlide gets
@@ -324,28 +324,28 @@ namespace CyriLia.Framework.Components.Page
         {
             if (!(ElementInfo is StateContainer state)) return;
 
-            var c = false;
-            var actvFrame = loop ? state.StateOrder.Last() : null;
+            var foundActive = false;
+            var targetFrame = loop ? state.StateOrder.Last() : null;
             var reversedStates = state.StateOrder.ToList();
             reversedStates.Reverse();
             foreach (var s in reversedStates)
             {
                 if (s.Equals(activeFrame))
                 {
-                    c = true;
+                    foundActive = true;
                 }
-                else if (c)
+                else if (foundActive)
                 {
-                    actvFrame = s;
+                    targetFrame = s;
                     break;
                 }
             }
 
             // Nothing happens unless activeFrame was found in StateOrder. The non-short-circuit &
             // still evaluates both sides.
-            if (!string.IsNullOrEmpty(actvFrame) & c)
+            if (!string.IsNullOrEmpty(targetFrame) & foundActive)
             {
-                await ShowState(actvFrame);
+                await ShowState(targetFrame);
             }
         }
 
@@ -357,24 +357,24 @@ namespace CyriLia.Framework.Components.Page
         {
             if (!(ElementInfo is StateContainer state)) return;
 
-            var c = false;
-            var actvFrame = loop ? state.StateOrder.FirstOrDefault() : null;
+            var foundActive = false;
+            var targetFrame = loop ? state.StateOrder.FirstOrDefault() : null;
             foreach (var s in state.StateOrder)
             {
                 if (s.Equals(activeFrame))
                 {
-                    c = true;
+                    foundActive = true;
                 }
-                else if (c)
+                else if (foundActive)
                 {
-                    actvFrame = s;
+                    targetFrame = s;
                     break;
                 }
             }
 
-            if (!string.IsNullOrEmpty(actvFrame) & c)
+            if (!string.IsNullOrEmpty(targetFrame) & foundActive)
             {
-                await ShowState(actvFrame);
+                await ShowState(targetFrame);
             }
         }
 

@@ -219,12 +219,12 @@ namespace CyriLia.Framework.Components.Page
                         if (data.ContainsKey("sectionOrder") && data.ContainsKey("pageOrder"))
                         {
                             // A value that fails to parse leaves 0 as the section or page order.
-                            Int32.TryParse(data["sectionOrder"], out int sectionIderx);
+                            Int32.TryParse(data["sectionOrder"], out int sectionIndex);
                             Int32.TryParse(data["pageOrder"], out int order);
 
                             IPageModel pageModel = Mvx.IoCProvider.Resolve<IPageModel>();
                             pageModel.EditionFK = this.PageRender.Model.EditionFK;
-                            pageModel.SectionIndex = sectionIderx;
+                            pageModel.SectionIndex = sectionIndex;
                             pageModel.Order = order;
 
                             // The requested page index is stored on the session before the content

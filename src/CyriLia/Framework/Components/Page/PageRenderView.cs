@@ -110,7 +110,7 @@ namespace CyriLia.Framework.Components.Page
                 // The render area is the page size placed at the origin. For example, PageRect
                 // (100, 50, 768, 1024) gives RenderArea (0, 0, 768, 1024).
                 RenderArea = CoreRect.Make(0, 0, pageRect.Width, pageRect.Height);
-                UpdateReaderContainerSize(RenderArea );
+                UpdateRenderContainerSize(RenderArea );
             }
         }
 
@@ -625,7 +625,7 @@ namespace CyriLia.Framework.Components.Page
         /// </summary>
         async Task CreateNewRenderContainer(bool destroyViews = true)
         {
-            RemoveOldReaderContainer(destroyViews);
+            RemoveOldRenderContainer(destroyViews);
 
             if (RenderContainer == null && !Disposed)
             {
@@ -633,7 +633,7 @@ namespace CyriLia.Framework.Components.Page
                 RenderContainer.View.Name = nameof(RenderContainer);
             }
 
-            UpdateReaderContainerSize(RenderArea);
+            UpdateRenderContainerSize(RenderArea);
 
             if (RenderContainer != null)
             {
@@ -642,14 +642,14 @@ namespace CyriLia.Framework.Components.Page
             }
         }
 
-        void RemoveOldReaderContainer(bool destroyViews = true)
+        void RemoveOldRenderContainer(bool destroyViews = true)
         {
             RenderContainer?.Dispose();
             RenderContainer = null;
             Elements?.Clear();
         }
 
-        void UpdateReaderContainerSize(ICoreRect renderArea)
+        void UpdateRenderContainerSize(ICoreRect renderArea)
         {
             if (RenderContainer == null)
             {
@@ -687,7 +687,7 @@ namespace CyriLia.Framework.Components.Page
             LayerManager = null;
 
             RemoveAllDynamics(null, true);
-            RemoveOldReaderContainer(destroyViews);
+            RemoveOldRenderContainer(destroyViews);
 
             pageStatus?.Dispose();
             pageStatus = null;
