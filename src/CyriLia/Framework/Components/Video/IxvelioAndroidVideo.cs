@@ -110,8 +110,8 @@ namespace CyriLia.Framework.Components.Video
     /// </summary>
     public Task LoadUri(string uri)
     {
-      var urii = Android.Net.Uri.Parse(uri);
-      VideoComponent.VideoUri = urii;
+      var videoUri = Android.Net.Uri.Parse(uri);
+      VideoComponent.VideoUri = videoUri;
       return Task.FromResult(0);
     }
 

@@ -260,8 +260,8 @@ namespace CyriLia.Framework.Components.Video
     /// </summary>
     void MoveTo(int progress)
     {
-      var currentPosition = (int?)(componentVideo?.VideoComponent?.Duration * progress / 100);
-      componentVideo?.VideoComponent?.SeekTo(currentPosition.Value);
+      var targetPosition = (int?)(componentVideo?.VideoComponent?.Duration * progress / 100);
+      componentVideo?.VideoComponent?.SeekTo(targetPosition.Value);
     }
   }
 }
