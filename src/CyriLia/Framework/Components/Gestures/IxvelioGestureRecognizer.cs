@@ -226,7 +226,7 @@ namespace CyriLia.Framework.Components.Gestures
         }
         #endregion
 
-        private float Factory { get; set; }
+        private float ScaleFactor { get; set; }
 
         public IxvelioPanGestureRecognizer(IAndroidGestureManager gestureManager)
         {
@@ -248,7 +248,7 @@ namespace CyriLia.Framework.Components.Gestures
             Span.X = 0;
             Span.Y = 0;
             var size = View.ConvertRect(CoreRect.Make(0, 0, 100, 100, false), null);
-            Factory = size.Width / 100f;
+            ScaleFactor = size.Width / 100f;
 
             return base.DispatchShouldReceiveTouch(touch);
         }
@@ -276,10 +276,10 @@ namespace CyriLia.Framework.Components.Gestures
 
             // Delta of raw screen positions divided by the factor, e.g. 50 px with factor 2 gives
             // 25.
-            var velocity = new Android.Graphics.Point(to.MasterX - from.MasterX, to.MasterY - from.MasterY);
+            var delta = new Android.Graphics.Point(to.MasterX - from.MasterX, to.MasterY - from.MasterY);
 
-            Span.X = (int)System.Math.Round(velocity.X / Factory);
-            Span.Y = (int)System.Math.Round(velocity.Y / Factory);
+            Span.X = (int)System.Math.Round(delta.X / ScaleFactor);
+            Span.Y = (int)System.Math.Round(delta.Y / ScaleFactor);
         }
     }
 
@@ -385,7 +385,7 @@ namespace CyriLia.Framework.Components.Gestures
         /// </summary>
         public override bool DispatchShouldReceiveTouch(ICoreGestureTouch touch)
         {
-            UpdateScaleFactory();
+            UpdateScaleFactor();
             LastToch = null;
             Span.X = 0;
             Span.Y = 0;
@@ -408,17 +408,17 @@ namespace CyriLia.Framework.Components.Gestures
                 base.DispatchAction(touch);
         }
 
-        private float ScaleFactory { get; set; }
+        private float ScaleFactor { get; set; }
 
         /// <summary>
         /// Ratio of normalized width to real frame width, used to divide pixel deltas.
         /// </summary>
-        private void UpdateScaleFactory()
+        private void UpdateScaleFactor()
         {
             var realFrame = View.Rect;
             var normalizedSize = View.ConvertRect(realFrame, null);
             var scaleX = normalizedSize.Width / (float)realFrame.Width;
-            ScaleFactory = scaleX;
+            ScaleFactor = scaleX;
         }
 
         private void CalculateSpan(ICorePoint from, ICorePoint to)
@@ -434,9 +434,9 @@ namespace CyriLia.Framework.Components.Gestures
             if (from.IsEqual(to))
                 return;
 
-            float factory = ScaleFactory;
-            Span.X = (int)((to.X - from.X) / factory);
-            Span.Y = (int)((to.Y - from.Y) / factory);
+            float scaleFactor = ScaleFactor;
+            Span.X = (int)((to.X - from.X) / scaleFactor);
+            Span.Y = (int)((to.Y - from.Y) / scaleFactor);
         }
 
         private ICorePoint Point(ICoreGestureTouch touch)
