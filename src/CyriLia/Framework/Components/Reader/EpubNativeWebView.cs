@@ -239,12 +239,12 @@ namespace CyriLia.Framework.Components.Reader
 
         public async Task<string> ExecJS(string script, bool updateLayout = false)
         {
-            string v = null;
+            string result = null;
             if ((int)Build.VERSION.SdkInt >= 19)
             {
-                var jsCallback = new global::Cordova.Droid.ExecuteScript();
-                EvaluateJavascript(script, jsCallback);
-                v = await jsCallback.TaskSource.Task;
+                var scriptCallback = new global::Cordova.Droid.ExecuteScript();
+                EvaluateJavascript(script, scriptCallback);
+                result = await scriptCallback.TaskSource.Task;
             }
             else
             {
@@ -252,11 +252,11 @@ namespace CyriLia.Framework.Components.Reader
                 TaskCompletionSource<string> task = new TaskCompletionSource<string>();
                 jsCallback.Add(session, task);
                 this.LoadUrl(string.Format("javascript:Android.ProcessJS({0},{1})", session, script));
-                v = await task.Task;
+                result = await task.Task;
                 jsCallback.Remove(session);
             }
             if (updateLayout) ChangePageStatus();
-            return v;
+            return result;
         }
 
         public override void ScrollTo(int x, int y)

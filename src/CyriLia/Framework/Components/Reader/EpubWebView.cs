@@ -148,10 +148,10 @@ namespace CyriLia.Framework.Components.Reader
 
         private async void NativeView_OnHighlightRequest(string obj)
         {
-            var highlightEpubService = await HighlightEpubService.Model(obj);
-            var highlightEditive = InstanceService.Resolve<IHighlightEditModal>();
-            highlightEditive.Setup(highlightEpubService);
-            highlightEditive.Show();
+            var highlight = await HighlightEpubService.Model(obj);
+            var highlightEditor = InstanceService.Resolve<IHighlightEditModal>();
+            highlightEditor.Setup(highlight);
+            highlightEditor.Show();
         }
 
         private void Subscribe()

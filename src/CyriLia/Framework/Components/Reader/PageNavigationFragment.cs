@@ -74,9 +74,9 @@ namespace CyriLia.Framework.Components.Reader
             this.container?.Dispose();
             this.container = null;
             
-            var layoutParams = ViewGroup.LayoutParams.MatchParent;
+            var matchParent = ViewGroup.LayoutParams.MatchParent;
             this.container = new RelativeLayout(this.Activity);
-            this.container.LayoutParameters = new ViewGroup.LayoutParams(layoutParams, layoutParams);
+            this.container.LayoutParameters = new ViewGroup.LayoutParams(matchParent, matchParent);
             
             return this.container;
         }
@@ -102,8 +102,8 @@ namespace CyriLia.Framework.Components.Reader
                 // have only one parent.
                 controller.View.RemoveFromSuperView();
                 this.container.AddView(nativeView);
-                var layoutParams = ViewGroup.LayoutParams.MatchParent;
-                nativeView.LayoutParameters = new RelativeLayout.LayoutParams(layoutParams, layoutParams);
+                var matchParent = ViewGroup.LayoutParams.MatchParent;
+                nativeView.LayoutParameters = new RelativeLayout.LayoutParams(matchParent, matchParent);
 
                 // The view must finish preparing before navigation is told it will be used and
                 // before Controller completes. A fragment destroyed meanwhile (Controller null) has

@@ -102,10 +102,10 @@ namespace CyriLia.Framework.Components.Reader
         //! create tap gesture
         private ICoreTapGestureRecognizer CreateGesture()
         {
-            var element = Mvx.IoCProvider.Resolve<ICoreTapGestureRecognizer>();
-            element.Name = "Tap-Menu";
-            element.NumberOfTapsRequired = 1;
-            return element;
+            var gesture = Mvx.IoCProvider.Resolve<ICoreTapGestureRecognizer>();
+            gesture.Name = "Tap-Menu";
+            gesture.NumberOfTapsRequired = 1;
+            return gesture;
         }
 
         //! load menu webview
@@ -218,14 +218,14 @@ namespace CyriLia.Framework.Components.Reader
             }
             if (this.WebView == null)
             {
-                var dpi = Mvx.IoCProvider.Resolve<IDeviceInfo>().AdjustDpi(MenuWidth);
+                var menuWidthPx = Mvx.IoCProvider.Resolve<IDeviceInfo>().AdjustDpi(MenuWidth);
                 this.WebView = Mvx.IoCProvider.Resolve<ICoreWebView>();
                 this.WebView.Name = "ControlUp-WebView";
                 this.MenuContainer?.AddSubView(this.WebView);
                 if (this.MenuContainer != null)
                 {
                     var menuRect = this.MenuContainer.FullHeight();
-                    menuRect.Width = dpi;
+                    menuRect.Width = menuWidthPx;
                     // Places the menu its own width left of the container, off screen, which is
                     // the closed state; Handler treats X == 0 as open.
                     menuRect.X -= menuRect.Width;
@@ -237,7 +237,7 @@ namespace CyriLia.Framework.Components.Reader
                 {
                     var rect = Mvx.IoCProvider.Resolve<ICoreRect>();
                     rect = WebView.FullHeight();
-                    rect.Width = dpi;
+                    rect.Width = menuWidthPx;
                     rect.Y = 0;
                     this.WebView.Rect = rect;
                 }
@@ -259,11 +259,11 @@ namespace CyriLia.Framework.Components.Reader
         }
 
         //! new message
-        private void NewMessage(object IXVELIOSystemMessage)
+        private void NewMessage(object obj)
         {
             // The cast assumes every message is an IRDPMessageInteraction; anything else gives
             // null and the Type read throws.
-            var message = IXVELIOSystemMessage as IRDPMessageInteraction;
+            var message = obj as IRDPMessageInteraction;
             if (message.Type == IXVELIOMessageType.CloseMenu)
             {
                 this.ToggleMenu(false);

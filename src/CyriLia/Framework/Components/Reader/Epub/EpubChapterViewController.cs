@@ -130,7 +130,7 @@ namespace CyriLia.Framework.Components.Reader.Epub
 
             if (!Loaded)
                 return;
-            var mList = new List<IPageModel>();
+            var pageModels = new List<IPageModel>();
             foreach(var pageLabel in list)
             {
                 var model = InstanceService.Resolve<IPageModel>();
@@ -140,9 +140,9 @@ namespace CyriLia.Framework.Components.Reader.Epub
                 model.PageLabel = pageLabel;
                 model.OrderIndex = (int.Parse(pageLabel) + 1).ToString();
                 model.EditionFK = Edition.Id;
-                mList.Add(model);
+                pageModels.Add(model);
             }
-            NotifyPageStatus(mList);
+            NotifyPageStatus(pageModels);
             
 
         }
@@ -291,12 +291,12 @@ namespace CyriLia.Framework.Components.Reader.Epub
             animation.Type = CoreViewAnimationType.Alpha;
             animation.FloatValue = 1f;
 
-            var wBackground = InstanceService.Resolve<ICoreViewAnimation>();
-            wBackground.Type = CoreViewAnimationType.Alpha;
+            var backgroundAnimation = InstanceService.Resolve<ICoreViewAnimation>();
+            backgroundAnimation.Type = CoreViewAnimationType.Alpha;
             WebView.View.ApplyAnimation(animation, 0.4f, 0);
-            wBackground.FloatValue = 0.1f;
+            backgroundAnimation.FloatValue = 0.1f;
             await WebView.ExecuteScript("HorizontalAndroid()");
-            WebviewBackground.ApplyAnimation(wBackground, 0.6f, 0);
+            WebviewBackground.ApplyAnimation(backgroundAnimation, 0.6f, 0);
             await WebView.ExecuteScript("wrappingSentencesWithinPTags()");
             await WebView.ExecuteScript("sliceEpub();");
 
@@ -340,11 +340,11 @@ namespace CyriLia.Framework.Components.Reader.Epub
             // Only the five most recent samples are kept, so older reading pace drops out.
             if (PreviousTimers.Count > 5)
                 PreviousTimers.RemoveAt(0);
-            float total_sum = 0;
-            foreach (float previewT in PreviousTimers)
-                total_sum += previewT;
+            float totalSum = 0;
+            foreach (float timer in PreviousTimers)
+                totalSum += timer;
 
-            currentTimer = total_sum / (float) PreviousTimers.Count;
+            currentTimer = totalSum / (float) PreviousTimers.Count;
 
             int remainPages = totalPages - onPage;
             // Banker's rounding applies here: 2.5 minutes becomes 2 and 3.5 becomes 4.
@@ -406,7 +406,7 @@ namespace CyriLia.Framework.Components.Reader.Epub
                 disableSelectionTag = "<link rel=\"stylesheet\" type=\"text/css\" href=\"/DisableSelection.css\"/>";
 
             var bridgeJsTag = "<script type=\"text/javascript\" src=\"/Bridge.js\"></script>\n";
-            var epubPageView = "<script type=\"text/javascript\" src=\"/EpubPageView.js\"></script>\n";
+            var epubPageViewTag = "<script type=\"text/javascript\" src=\"/EpubPageView.js\"></script>\n";
             var rangyCoreTag = "<script type=\"text/javascript\" src=\"/rangy-core.js\"></script>\n";
             var rangyClassApplier = "<script type=\"text/javascript\" src=\"/rangy-classapplier.js\"></script>\n";
             var rangyHighlighter = "<script type=\"text/javascript\" src=\"/rangy-highlighter.js\"></script>\n";
@@ -452,7 +452,7 @@ return newHighlights[0].toJson();
                           cssTag + "\n" +
                           disableSelectionTag + "\n" +
                           bridgeJsTag + "\n" +
-                          epubPageView + "\n" +
+                          epubPageViewTag + "\n" +
                           rangyCoreTag + "\n" +
                           rangyClassApplier + "\n" +
                           rangyHighlighter + "\n" +

@@ -300,17 +300,17 @@ namespace CyriLia.Framework.Components.Reader.Epub
 
 			return Task.FromResult((ICoreViewController)item);
 		}
-		async Task<bool> PageNavigation_ViewDidDisappear(ICoreViewController cvc, int page)
+		async Task<bool> PageNavigation_ViewDidDisappear(ICoreViewController viewController, int page)
 		{
-			if (!(cvc is EpubChapterViewController epubChapterViewController))
+			if (!(viewController is EpubChapterViewController epubChapterViewController))
 				return false;
 
 			await epubChapterViewController.ViewDidDisappear();
 			return true;
 		}
-		async Task<bool> PageNavigation_ViewDidAppear(ICoreViewController cvc, int page)
+		async Task<bool> PageNavigation_ViewDidAppear(ICoreViewController viewController, int page)
 		{
-			if (!(cvc is EpubChapterViewController epubChapterViewController))
+			if (!(viewController is EpubChapterViewController epubChapterViewController))
 				return false;
 
 			await epubChapterViewController.ViewDidAppear();

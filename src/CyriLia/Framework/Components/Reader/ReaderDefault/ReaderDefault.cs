@@ -291,11 +291,11 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
                 PageNavigation.UpdateCurrentIndex(PageNavigation.CurrentIndex - 1, true);
             } else if (message.Type == IxvelioMessageUserInteractionType.OpenTargetPageIndex) {
                 // Data is cast directly to int and used as a group index.
-                int pageId = (int) message.Data;
-                ShowPage(pageId, true);
+                int pageIndex = (int) message.Data;
+                ShowPage(pageIndex, true);
             } else if (message.Type == IxvelioMessageUserInteractionType.OpenTargetPage) {
-                string pageId = message.Data.ToString();
-                ShowPageLabel(pageId);
+                string pageLabel = message.Data.ToString();
+                ShowPageLabel(pageLabel);
             }
         }
 
@@ -632,9 +632,9 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
             return pageNumber;
         }
 
-        public void ShowPageLabel(string pageNumber) {
+        public void ShowPageLabel(string pageLabel) {
 
-            int pageIndex = ListPageLabel(pageNumber);
+            int pageIndex = ListPageLabel(pageLabel);
 
             // A label not found in the current layout shows a not-found alert instead of
             // navigating.
@@ -648,7 +648,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
             }
         }
 
-        internal int ListPageLabel(string pageId) {
+        internal int ListPageLabel(string pageLabel) {
             int pageIndex = -1;
 
             // In landscape the label is first looked up among the portrait pages. If found, it is
@@ -656,14 +656,14 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
             // linked page, the original label is searched as it is.
             if (Orientation == InterfaceOrientation.Landscape) {
                 for (int i = 0; i < portraitPages.Count; i++) {
-                    IPageModel page = portraitPages[i].Find(obj => obj.PageLabel.Equals(pageId));
+                    IPageModel page = portraitPages[i].Find(obj => obj.PageLabel.Equals(pageLabel));
                     if (page != null) {
                         IPageModel landscape = FindPageSetId(landscapePages, page.Relationship);
                         if (landscape == null) {
                             break;
                         }
 
-                        pageId = landscape.PageLabel;
+                        pageLabel = landscape.PageLabel;
                         break;
                     }
                 }
@@ -672,7 +672,7 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
             for (int i = 0; i < currentPages.Count; i++) {
                 // Equivalent to Any(label matches). The index returned is a group index in
                 // currentPages, not a page index.
-                if (!currentPages[i].All(page => !page.PageLabel.Equals(pageId))) {
+                if (!currentPages[i].All(page => !page.PageLabel.Equals(pageLabel))) {
                     pageIndex = i;
                     break;
                 }
@@ -750,12 +750,12 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
             // target. It is matched by section index, order and the orientation being shown, and
             // it is cleared so that it is used only once.
             if (SessionService?.PageIndexRequested != null) {
-                PublicationOrientation pubOr = PublicationOrientation.Portrait;
+                PublicationOrientation shownOrientation = PublicationOrientation.Portrait;
                 if (Orientation == InterfaceOrientation.Landscape) {
-                    pubOr = PublicationOrientation.Landscape;
+                    shownOrientation = PublicationOrientation.Landscape;
                 }
-                IPageModel pr = SessionService.PageIndexRequested;
-                List<IPageModel> pages = await PagesAvailable(p => p.SectionIndex == pr.SectionIndex && p.Order == pr.Order && p.Orientation == pubOr);
+                IPageModel requestedPage = SessionService.PageIndexRequested;
+                List<IPageModel> pages = await PagesAvailable(p => p.SectionIndex == requestedPage.SectionIndex && p.Order == requestedPage.Order && p.Orientation == shownOrientation);
                 model = pages != null ? pages.FirstOrDefault() : null;
 
                 SessionService.PageIndexRequested = null;
@@ -764,14 +764,14 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
             if (model != null) {
                 int pageSetId = model.PageSetId;
 
-                PublicationOrientation pubOr = PublicationOrientation.Portrait;
+                PublicationOrientation shownOrientation = PublicationOrientation.Portrait;
                 if (Orientation == InterfaceOrientation.Landscape) {
-                    pubOr = PublicationOrientation.Landscape;
+                    shownOrientation = PublicationOrientation.Landscape;
                 }
 
                 // A stored page can belong to the other orientation. In that case its Relationship
                 // is used as the PageSetId of the matching page in the current layout.
-                if (model.Orientation != pubOr) {
+                if (model.Orientation != shownOrientation) {
                     pageSetId = model.Relationship;
                 }
                 ShowPageId(pageSetId, false);
@@ -836,11 +836,11 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault {
 
             // The bar spans the reader width minus the horizontal margins and sits at the top-left
             // of MainView.
-            int diffLeft = LeftAndTopMargin != null ? LeftAndTopMargin.X : 0;
-            int diffRight = RightAndBottomMargion != null ? RightAndBottomMargion.X : 0;
+            int leftMargin = LeftAndTopMargin != null ? LeftAndTopMargin.X : 0;
+            int rightMargin = RightAndBottomMargion != null ? RightAndBottomMargion.X : 0;
 
             ICoreRect rect = ReaderViewModel.View.Bounds();
-            int width = rect.Width - diffLeft - diffRight;
+            int width = rect.Width - leftMargin - rightMargin;
 
             rect.X = 0;
             rect.Y = 0;

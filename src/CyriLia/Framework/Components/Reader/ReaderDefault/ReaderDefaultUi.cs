@@ -154,13 +154,13 @@ namespace CyriLia.Framework.Components.Reader.ReaderDefault
             tapGesture.NumberOfTapsRequired = 1;
             tapGesture.Handler += (a) =>
             {
-                ChangeTopBarStatus();
+                ToggleSideBar();
             };
 
             uiContainer.AddGesture(tapGesture);
         }
 
-        private void ChangeTopBarStatus()
+        private void ToggleSideBar()
         {
             // An X of exactly 0 means fully shown; any other position, including partway through
             // an animation, counts as hidden and opens the bar.
