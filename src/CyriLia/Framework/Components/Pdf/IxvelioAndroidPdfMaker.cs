@@ -95,7 +95,7 @@ namespace CyriLia.Framework.Components.Pdf
         ICorePopover CreateSelectionOptions(ICoreView coreView, int width, int height)
         {
             var popover = Mvx.IoCProvider.Resolve<ICorePopover>();
-            var main = Mvx.IoCProvider.Resolve<IDeviceInfo>().GetScreenSize();
+            var screenSize = Mvx.IoCProvider.Resolve<IDeviceInfo>().GetScreenSize();
 
             // Clearing the field on dismiss stops OptionSelected from dismissing an already closed
             // popover.
@@ -107,7 +107,7 @@ namespace CyriLia.Framework.Components.Pdf
             popover.Setup(coreView.NativeView<object>());
 
             // Content size is capped at the screen size.
-            popover.SetContentSize(Math.Min(width, main.Width), Math.Min(height, main.Height));
+            popover.SetContentSize(Math.Min(width, screenSize.Width), Math.Min(height, screenSize.Height));
 
             return popover;
         }

@@ -150,9 +150,9 @@ namespace CyriLia.Framework.Components.Primitive
             // Try find in Assets
             var assetArgs = Mvx.IoCProvider.Resolve<IAssetArguments>();
 
-            var exitAsset = await assetArgs.Resolve(uri);
+            var assetExists = await assetArgs.Resolve(uri);
 
-            if (!exitAsset)
+            if (!assetExists)
                 return Stream.Null;
 
 

@@ -81,23 +81,23 @@ namespace CyriLia.Framework.Components.Primitive
             // set.
             set
             {
-                Android.Views.GravityFlags ns = Android.Views.GravityFlags.Left;
+                Android.Views.GravityFlags gravity = Android.Views.GravityFlags.Left;
                 switch (value)
                 {
                     case CoreLabelAlignment.Left:
-                        ns = Android.Views.GravityFlags.Left | Android.Views.GravityFlags.CenterVertical;
+                        gravity = Android.Views.GravityFlags.Left | Android.Views.GravityFlags.CenterVertical;
                         break;
                     case CoreLabelAlignment.Right:
-                        ns = Android.Views.GravityFlags.Right | Android.Views.GravityFlags.CenterVertical;
+                        gravity = Android.Views.GravityFlags.Right | Android.Views.GravityFlags.CenterVertical;
                         break;
                     case CoreLabelAlignment.Center:
-                        ns = Android.Views.GravityFlags.Center;
+                        gravity = Android.Views.GravityFlags.Center;
                         break;
                 }
 
                 if (this.TextView == null) return;
 
-                this.TextView.Gravity = ns;
+                this.TextView.Gravity = gravity;
             }
         }
     }
