@@ -68,8 +68,8 @@ namespace CyriLia.Framework.Components
 
             if (this.InitH != this.EndH)
             {
-                float calculatedY = (this.InitH + f * (this.EndH - this.InitH));
-                layoutParams.Height = (int)calculatedY;
+                float calculatedH = (this.InitH + f * (this.EndH - this.InitH));
+                layoutParams.Height = (int)calculatedH;
                 flag = true;
             }
 
