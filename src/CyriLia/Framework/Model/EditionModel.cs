@@ -687,8 +687,8 @@ namespace CyriLia.Framework.Model
             else
             {
 
-                var epb = Mvx.IoCProvider.Resolve<IEpubService>();
-                if (await epb.IsDownloaded(this))
+                var epubService = Mvx.IoCProvider.Resolve<IEpubService>();
+                if (await epubService.IsDownloaded(this))
                 {
                     DownloadProgress = 100;
                     // The setter has already stored the value in the backing field, so this yields
