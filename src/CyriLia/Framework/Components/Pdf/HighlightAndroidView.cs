@@ -170,7 +170,7 @@ namespace CyriLia.Framework.Components.Pdf {
 
 			for (int i = 0; i < btnColors.Length; i++) {
 				try {
-					View v = (View)btnColors[i];
+					View v = btnColors[i];
 					v.Click += OnSelectColor;
 					v.SetBackgroundColor(Color.ParseColor(colorOptions[i]));
 				}

@@ -44,7 +44,7 @@ namespace CyriLia.Framework.Components.Pdf
     }
     public Task<ICoreSize> Size()
     {
-      return (pdfMaker as Pdf.ICorePdfMaker)?.Size();
+      return pdfMaker?.Size();
     }
 
     public IxvelioAndroidPdf() 
