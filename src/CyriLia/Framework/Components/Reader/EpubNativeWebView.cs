@@ -176,9 +176,9 @@ namespace CyriLia.Framework.Components.Reader
             {
                 int width = ComputeHorizontalScrollRange();
                 int widthPage = width / Width;
-                maxPag = Convert.ToInt32(widthPage);
+                maxPag = widthPage;
                 widthPage = ScrollX / Width;
-                paginaAtual = Convert.ToInt32(widthPage);
+                paginaAtual = widthPage;
             }
             catch (OverflowException e)
             {
@@ -233,7 +233,7 @@ namespace CyriLia.Framework.Components.Reader
         {
             float pages = (float)position / (float)Width;
             double page = Math.Round(pages);
-            ShowElementInPosition((int)(Width * (double)page), null);
+            ShowElementInPosition((int)(Width * page), null);
         }
 
 

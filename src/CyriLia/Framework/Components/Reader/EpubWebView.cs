@@ -203,7 +203,7 @@ namespace CyriLia.Framework.Components.Reader
             {
                 int horizontal = nativeView.HorizontalScrollRange();
                 int totalPages = horizontal / nativeView.Width;
-                double pageToShow = Math.Round((double)((thePercent / 100) * totalPages), MidpointRounding.AwayFromZero);
+                double pageToShow = Math.Round((thePercent / 100) * totalPages, MidpointRounding.AwayFromZero);
                 nativeView.ScrollTo(Convert.ToInt32(pageToShow * nativeView.Width), 0);
                 this.nativeView.DispatchReadingProgressUpdated();
             }

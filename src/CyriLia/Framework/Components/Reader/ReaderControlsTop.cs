@@ -122,23 +122,23 @@ namespace CyriLia.Framework.Components.Reader
             {
                 {
                     "Learning",
-                    (ICDVPlugin) learningPlugin
+                    learningPlugin
                 },
                 {
                     "LearningPlugin",
-                    (ICDVPlugin) newLearningPlugin
+                    newLearningPlugin
                 },
                 {
                     "StoragePlugin",
-                    (ICDVPlugin) Mvx.IoCProvider.Resolve<IStoragePlugin>()
+                    Mvx.IoCProvider.Resolve<IStoragePlugin>()
                 },
                 {
                     "ShelfPlugin",
-                    (ICDVPlugin) Mvx.IoCProvider.Resolve<IShelfPlugin>()
+                    Mvx.IoCProvider.Resolve<IShelfPlugin>()
                 },
                 {
                     "GlobalMessagePlugin",
-                    (ICDVPlugin) globalMessage
+                    globalMessage
                 }
             };
             // Only HTML and EPUB editions get a menu page; for other types localPath stays null

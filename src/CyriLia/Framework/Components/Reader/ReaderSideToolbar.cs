@@ -18,8 +18,7 @@ namespace CyriLia.Framework.Components.Reader
         {
 			Mvx.IoCProvider.Resolve<IGlobalInstances>().Set(this);
 
-			// The base Create always returns an ICoreWebView, so the cast holds.
-			return (ICoreWebView)base.Create();
+			return base.Create();
         }
 
         public override void Dispose()

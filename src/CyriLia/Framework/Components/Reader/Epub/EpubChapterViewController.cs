@@ -596,9 +596,8 @@ return newHighlights[0].toJson();
             // new source, so a mismatch afterwards means this chapter was unloaded while its HTML
             // was being read. The stale HTML is then dropped instead of being loaded.
             var session = ContentTask.GetHashCode();
-            var htmlContent = await ContentTask.Task;
+            var html = await ContentTask.Task;
 
-            var html = (string)htmlContent;
             // A null Content here also means the controller was unloaded or disposed during the
             // await.
             if (session != ContentTask.GetHashCode() || Content == null)
