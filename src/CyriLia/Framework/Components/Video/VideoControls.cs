@@ -260,7 +260,7 @@ namespace CyriLia.Framework.Components.Video
     /// </summary>
     void MoveTo(int progress)
     {
-      var targetPosition = (int?)(componentVideo?.VideoComponent?.Duration * progress / 100);
+      var targetPosition = componentVideo?.VideoComponent?.Duration * progress / 100;
       componentVideo?.VideoComponent?.SeekTo(targetPosition.Value);
     }
   }
