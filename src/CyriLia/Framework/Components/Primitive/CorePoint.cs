@@ -76,8 +76,8 @@ namespace CyriLia.Framework.Components.Primitive
         /// </summary>
         public void ApplyScale(float scale)
 			{
-				X = (int)((float)X * scale);
-				Y = (int)((float)Y * scale);
+				X = (int)(X * scale);
+				Y = (int)(Y * scale);
 			}
 
 			public string ToJson()
