@@ -546,7 +546,7 @@ namespace CyriLia.Framework.Model
                 }
                 // The file sits in this edition's own directory, so editions with the same search
                 // file name do not collide.
-                return Path.Combine(DeviceInfo.GetEditionDir(Convert.ToInt32(Id)), uriName);
+                return Path.Combine(DeviceInfo.GetEditionDir(Id), uriName);
 
             }
         }
