@@ -417,8 +417,7 @@ namespace CyriLia.Framework.Components.Gestures
         {
             var realFrame = View.Rect;
             var normalizedSize = View.ConvertRect(realFrame, null);
-            var scaleX = normalizedSize.Width / (float)realFrame.Width;
-            ScaleFactor = scaleX;
+            ScaleFactor = normalizedSize.Width / (float)realFrame.Width;
         }
 
         private void CalculateSpan(ICorePoint from, ICorePoint to)
