@@ -38,9 +38,8 @@ namespace CyriLia.Framework.Components.Primitive
         private void draw(string hex)
         {
             var component = this.ProgressBar;
-            var color = hex;
             var drawable = new ShapeDrawable(new RoundRectShape(new float[] {5, 5, 5, 5, 5, 5, 5, 5}, null, null));
-            drawable.Paint.Color = Color.ParseColor(color);
+            drawable.Paint.Color = Color.ParseColor(hex);
             var clip = new Android.Graphics.Drawables.ClipDrawable(drawable, Android.Views.GravityFlags.Left,
                 ClipDrawableOrientation.Horizontal);
             component.ProgressDrawable = clip;
