@@ -533,9 +533,7 @@ namespace CyriLia.Framework.Components.Pdf
         // exists.
         return CoreSize.Zero();
       }
-      int  w    = pageObj.Width;
-      int  h    = pageObj.Height;
-      var size = CoreSize.Make(w, h);
+      var size = CoreSize.Make(pageObj.Width, pageObj.Height);
       sizes[page] = size;
       return size;
     }
