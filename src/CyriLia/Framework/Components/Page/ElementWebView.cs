@@ -146,8 +146,7 @@ namespace CyriLia.Framework.Components.Page
             };
 
 
-            var resolvePluginService = Mvx.IoCProvider.Resolve<IWebviewPluginService>();
-            resolvePluginService.RegisterServices(this.webView, pluginsDic);
+            Mvx.IoCProvider.Resolve<IWebviewPluginService>().RegisterServices(this.webView, pluginsDic);
         }
     }
 }
