@@ -33,7 +33,7 @@ namespace CyriLia.Framework.Components.LoadingOverlay
             // The 70% black backdrop dims the page behind the spinner.
             ContainerView.Alpha = 0.70f;
             SetGravity(GravityFlags.Center);
-            AddView(ContainerView, -1, -1);
+            AddView(ContainerView, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
             var progressBarLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             progressBarLayoutParams.AddRule(LayoutRules.CenterInParent);
