@@ -198,7 +198,7 @@ namespace CyriLia.Framework.Components.Primitive
 
             this.NativeContainerViewComponent = new CustomViewGroup(context)
             {
-                LayoutParameters = new ViewGroup.MarginLayoutParams(-1, -1), Name = "ScrollContainer"
+                LayoutParameters = new ViewGroup.MarginLayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent), Name = "ScrollContainer"
             };
 
             this.MasterContainer.SetClipChildren(false);
