@@ -75,9 +75,9 @@ namespace CyriLia.Framework.Components.Video
 
       Controls = new VideoControls(this);
 
-      // Both children fill the container (-1 is match-parent), and the controls are added last so
+      // Both children fill the container (MatchParent), and the controls are added last so
       // they sit on top of the video.
-      var param = new RelativeLayout.LayoutParams(-1, -1);
+      var param = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
       Container.AddView(VideoComponent, param);
       Container.AddView(Controls, param);
       NativeViewComponent = Container;

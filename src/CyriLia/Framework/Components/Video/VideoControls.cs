@@ -96,7 +96,7 @@ namespace CyriLia.Framework.Components.Video
     {
       return (layoutParams as CyriLia.Framework.Views.Custom.LayoutParams)
           ?? (layoutParams != null ? new CyriLia.Framework.Views.Custom.LayoutParams(layoutParams) : null)
-          ?? new CyriLia.Framework.Views.Custom.LayoutParams(-1, -1);
+          ?? new CyriLia.Framework.Views.Custom.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
     }
 
     /// <summary>
