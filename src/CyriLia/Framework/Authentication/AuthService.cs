@@ -159,8 +159,8 @@ namespace CyriLia.Framework.Authentication
             if (activeLevel == null || !hasInternet || !activeLevel.Multisession || !await IsLogged())
                 return true;
 
-            var urlService = await this.urlService.ServiceInfo(ServiceType.UserInfo);
-            var args = await this.urlService.Convert(urlService);
+            var serviceInfo = await this.urlService.ServiceInfo(ServiceType.UserInfo);
+            var args = await this.urlService.Convert(serviceInfo);
             if (args == null) return true;
 
             args.Type = DownloadType.InMemory;
@@ -406,8 +406,8 @@ namespace CyriLia.Framework.Authentication
                 var serverType = await configManager.GetValue<ServerType>(ConfigType.URLServiceType, true);
                 if (serverType == ServerType.Gamification)
                 {
-                    var rawCredential = (await rawCredentials.Systems()).First();
-                    var firstLevel = (await rawCredential.Levels()).First();
+                    var firstSystem = (await rawCredentials.Systems()).First();
+                    var firstLevel = (await firstSystem.Levels()).First();
                     await CustomAdditionalToken(firstLevel);
                 }
 
@@ -580,7 +580,7 @@ namespace CyriLia.Framework.Authentication
         }
         #endregion
 
-        private async Task CustomAdditionalToken(ICredentialLevelModel rawCredentials)
+        private async Task CustomAdditionalToken(ICredentialLevelModel level)
         {
             var service = await urlService.ServiceInfo(ServiceType.GamificationToken);
             var args = await urlService.Convert(service);
@@ -588,34 +588,34 @@ namespace CyriLia.Framework.Authentication
 
             args.Type = DownloadType.InMemory;
 
-            args.AddParameter("Authorization", ("Bearer " + rawCredentials.TokenManager), ParameterType.Header);
+            args.AddParameter("Authorization", ("Bearer " + level.TokenManager), ParameterType.Header);
             var result = await downloadManager.Execute(args);
 
             var information = JObject.Parse(result.Response.Content);
             var gamificationToken = information?.Property("token")?.Value?.ToString();
-            rawCredentials.TokenLibrary = gamificationToken;
+            level.TokenLibrary = gamificationToken;
         }
 
-        private async Task<CredentialModel> SyncLocalAuthCredentials(string login, string pwd, ICredentialModel incoming)
+        private async Task<CredentialModel> SyncLocalAuthCredentials(string login, string password, ICredentialModel incoming)
         {
             if (incoming == null)
                 return null;
 
             string localLogin = string.Copy(login);
-            string localPwf = string.Copy(pwd);
+            string localPassword = string.Copy(password);
 
             var local = await repository.QueryFirst<CredentialModel>(model => model.Login == localLogin).ConfigureAwait(false);
             var lastLogin = DateTime.Now;
 
             if (local == null)
             {
-                local = new CredentialModel() { Login = localLogin, Password = localPwf, LastLogin = lastLogin };
+                local = new CredentialModel() { Login = localLogin, Password = localPassword, LastLogin = lastLogin };
                 await local.Insert();
             }
             else
             {
                 local.LastLogin = lastLogin;
-                local.Password = localPwf;
+                local.Password = localPassword;
                 await local.Update();
             }
 
@@ -803,12 +803,12 @@ namespace CyriLia.Framework.Authentication
         private async Task InactivateAllCredentials()
         {
             cacheActiveLevel = null;
-            var sys = await repository.Execute<CredentialSystemModel>(m => m.Active);
-            var lvls = await repository.Execute<CredentialLevelModel>(m => m.Active);
+            var activeSystems = await repository.Execute<CredentialSystemModel>(m => m.Active);
+            var activeLevels = await repository.Execute<CredentialLevelModel>(m => m.Active);
             await repository.InTransaction(transactionId =>
             {
-                sys.ForEach(m => { m.Active = false; m.Update(transactionId); });
-                lvls.ForEach(m => { m.Active = false; m.Update(transactionId); });
+                activeSystems.ForEach(m => { m.Active = false; m.Update(transactionId); });
+                activeLevels.ForEach(m => { m.Active = false; m.Update(transactionId); });
             });
         }
 
@@ -935,10 +935,9 @@ namespace CyriLia.Framework.Authentication
 
         public async Task RentFragments(Action<bool> callback, string json)
         {
-            var str = ServiceType.UserEditionFragmentRent;
-            var serviceInfo2 = await urlService.ServiceInfo(str);
+            var serviceInfo = await urlService.ServiceInfo(ServiceType.UserEditionFragmentRent);
             var args = Mvx.IoCProvider.Resolve<IDownloadArgs>();
-            args.UrlServiceModel = serviceInfo2;
+            args.UrlServiceModel = serviceInfo;
             args.Type = DownloadType.InMemory;
             var publications = JsonConvert.DeserializeObject<EditionFragmentCartHolder>(json);
             BuildEditionFragmentsParameters(args, publications);
