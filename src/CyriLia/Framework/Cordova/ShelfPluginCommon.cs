@@ -380,8 +380,8 @@ namespace CyriLia.Framework.Cordova
 				return;
 			}
 			var available = networkReachabilty.HasInternet();
-			var invert = available.ToString().ToLower();
-			ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, invert, keepCallback);
+			var availableText = available.ToString().ToLower();
+			ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, availableText, keepCallback);
 		}
 
 		public void OnPauseReceived(ICDVCommand command)
@@ -1704,12 +1704,12 @@ namespace CyriLia.Framework.Cordova
 			if (id == 0)
 			{
 				var args = command.Arguments[0].Split(',').ToList();
-				var editionId = args[0];
+				var highlightId = args[0];
 				if (args.Count > 1 && args[1] == "epub")
 				{
 					try
 					{
-						await highlightEpubService.RemoveHighLightById(Convert.ToInt32(editionId));
+						await highlightEpubService.RemoveHighLightById(Convert.ToInt32(highlightId));
 					}
 					catch (Exception e)
 					{
