@@ -27,17 +27,17 @@ namespace CyriLia.Framework.IO
             // Drops the last segment: "books/1/page.xml" gives "books/1". A path without a
             // separator is returned as is.
             var array = path.Split(separator);
-            string filderall = path;
+            string folderPath = path;
 
             if (array.Length > 1)
             {
                 var lastFolder = array[array.Length - 1];
                 var replace = $"{separator}{lastFolder}";
 
-                filderall = filderall.Substring(0, filderall.Length - replace.Length);
+                folderPath = folderPath.Substring(0, folderPath.Length - replace.Length);
             }
 
-            return filderall;
+            return folderPath;
         }
     }
 }
