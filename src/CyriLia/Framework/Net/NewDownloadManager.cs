@@ -165,7 +165,7 @@ namespace CyriLia.Framework.Net
 
 				var downloads = args.Type == DownloadType.InMemory ? this.downloadsMemory : this.downloadsDisk;
 				var semaphore = args.Type == DownloadType.InMemory ? this.semaphoreMemory : this.semaphoreDisk;
-				string finialFileName = string.Empty;
+				string backupFileName = string.Empty;
 				IDownloadResult downloadResult = null;
 
 				var group = await this.GroupRequest(args, downloads, semaphore);
@@ -204,18 +204,18 @@ namespace CyriLia.Framework.Net
 							cacheFile = await this.fileSystem.File.OpenWrite(args.SaveFileName);
 							if (cacheFile != null && cacheFile.Length > 0)
 							{
-								// finialFileName stays empty unless a backup was made, and the
+								// backupFileName stays empty unless a backup was made, and the
 								// restore step below only runs when it is set.
-								finialFileName = args.SaveFileName + ".old";
+								backupFileName = args.SaveFileName + ".old";
 
 								//Verifica se existe uma backup para apagar se tiver
-								await this.fileSystem.File.Delete(finialFileName);
+								await this.fileSystem.File.Delete(backupFileName);
 								
 								Stream copyToFile = null;
 								
 								try
 								{
-									copyToFile = await this.fileSystem.File.Create(finialFileName);
+									copyToFile = await this.fileSystem.File.Create(backupFileName);
 
 									if (copyToFile != null)
 									{
@@ -270,10 +270,10 @@ namespace CyriLia.Framework.Net
 						args.SaveFileName = args.SaveFileName.Replace(fileName, downloadFileName);
 					}
 
-					DateTime start2 = DateTime.Now;
+					DateTime downloadStart = DateTime.Now;
 					// Progress events are timed from this start so that the slow-connection check
 					// can skip the first second of each download.
-					args.DownloadProgress += info => this.DownloadProgressUpdated(start2, info);
+					args.DownloadProgress += info => this.DownloadProgressUpdated(downloadStart, info);
 					downloadResult = await this.ExecuteRequest(args);
 					
 					if (!string.IsNullOrEmpty(fileName))
@@ -292,7 +292,7 @@ namespace CyriLia.Framework.Net
 
 				if (args.Type == DownloadType.InDisk)
 				{
-					if (!string.IsNullOrEmpty(finialFileName))
+					if (!string.IsNullOrEmpty(backupFileName))
 					{
 						// When the download fails, the ".downloading" name is deleted, the backup
 						// is copied into it, and the result is turned into OK so callers still get
@@ -314,7 +314,7 @@ namespace CyriLia.Framework.Net
 									
 									try
 									{
-										backupCacheFile = await this.fileSystem.File.OpenWrite(finialFileName);
+										backupCacheFile = await this.fileSystem.File.OpenWrite(backupFileName);
 										if (backupCacheFile != null)
 										{
 											await backupCacheFile.CopyToAsync(saveFileCache);
@@ -342,7 +342,7 @@ namespace CyriLia.Framework.Net
 						}
 							
 						//Apaga o backup pq a nova ficou em cache com nomes iguais
-						await this.fileSystem.File.Delete(finialFileName);
+						await this.fileSystem.File.Delete(backupFileName);
 					}
 
 					//apaga o erro caso exista

@@ -190,9 +190,9 @@ namespace CyriLia.Framework.Net
             {
                 // Each parameter is stored as a small dictionary of its type name and value text,
                 // keyed by parameter name; a duplicate name throws on Add.
-                Dictionary<string, string> cParameter =
+                Dictionary<string, string> parameterEntry =
                     new Dictionary<string, string> {[ParameterTypeKey] = p.Type.ToString(), [ParameterValueKey] = p.Value?.ToString()};
-                parameters.Add(p.Name, cParameter);
+                parameters.Add(p.Name, parameterEntry);
             }
 
             var parameterString = JsonConvert.SerializeObject(parameters);
@@ -219,9 +219,9 @@ namespace CyriLia.Framework.Net
                     var val = parameters[p].ToString();
                     try
                     {
-                        var cParameter = JsonConvert.DeserializeObject<Dictionary<string, string>>(val);
-                        var type = Enum.Parse(typeof(ParameterType), cParameter[ParameterTypeKey]);
-                        result.AddParameter(p, cParameter[ParameterValueKey], (ParameterType) type);
+                        var parameterEntry = JsonConvert.DeserializeObject<Dictionary<string, string>>(val);
+                        var type = Enum.Parse(typeof(ParameterType), parameterEntry[ParameterTypeKey]);
+                        result.AddParameter(p, parameterEntry[ParameterValueKey], (ParameterType) type);
                     }
                     catch ( Exception )
                     {

@@ -202,20 +202,20 @@ namespace CyriLia.Framework.Net
             for (var m = regexContext.Match(newContent); m.Success; m = m.NextMatch())
                 for (int i = 0; i < m.Groups.Count; i++)
                 {
-                    var c = m.Groups[i];
-                    foreach (Capture g in c.Captures)
-                        if (!string.IsNullOrEmpty(g.Value))
+                    var group = m.Groups[i];
+                    foreach (Capture capture in group.Captures)
+                        if (!string.IsNullOrEmpty(capture.Value))
                         {
                             // The key is the match with every colon removed; for ":lang" the key
                             // is "lang".
-                            var key = g.ToString().Replace(":", "");
+                            var key = capture.ToString().Replace(":", "");
                             try
                             {
                                 var newValue = await DynamicValue(key).ConfigureAwait(false);
                                 // When no value is found the placeholder stays in the url
                                 // unchanged.
                                 if (newValue != null)
-                                    newContent = newContent.Replace(g.Value, newValue);
+                                    newContent = newContent.Replace(capture.Value, newValue);
                             }
                             catch (Exception e)
                             {
