@@ -709,8 +709,8 @@ namespace CyriLia.Framework.Repository
             if (field == null) return null;
 
             if (!IgnoreCryptCache && cryptMap.ContainsKey(field)) {
-                var encrypValue = cryptMap[field];
-                return encrypValue;
+                var cachedValue = cryptMap[field];
+                return cachedValue;
             }
 
             var property = this.GetType().GetProperty(field, BindingFlags.Public |

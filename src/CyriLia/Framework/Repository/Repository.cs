@@ -560,14 +560,14 @@ namespace CyriLia.Framework.Repository
             var listModels = Models();
             // First() throws on an empty list. GetSqlConnection would catch that and leave the
             // connection unset.
-            var privateModel = listModels.First();
+            var firstModel = listModels.First();
             try
             {
                 // Tables are created one by one so that a failing model does not stop the others.
                 // The batch call that follows then returns the combined result.
-                foreach (var privModel in listModels)
+                foreach (var modelType in listModels)
                 {
-                    await conn.CreateTablesAsync(CreateFlags.AllImplicit, privModel);
+                    await conn.CreateTablesAsync(CreateFlags.AllImplicit, modelType);
                 }
             }
             catch (Exception)

@@ -90,7 +90,7 @@ namespace CyriLia.Framework.Repository
             var deviceInfo = Mvx.IoCProvider.Resolve<IDeviceInfo>();
             var fs = Mvx.IoCProvider.Resolve<IRDPFileSystem>();
             // Reads RichPacksDir, but the value is not used afterwards.
-            var sdIsPresent = deviceInfo.RichPacksDir;
+            var richPacksDir = deviceInfo.RichPacksDir;
             try
             {
                 // If opening fails, the file is deleted and null is returned, so later queries on
