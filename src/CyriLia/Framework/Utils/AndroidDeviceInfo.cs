@@ -367,9 +367,9 @@ namespace CyriLia.Framework.Utils
 				
 			    if (Mvx.IoCProvider.CanResolve<ICoreWebView>())
 				{
-                    var cw = Mvx.IoCProvider.Resolve<ICoreWebView>();
-                    await ((ICDVView)cw).ResetData();
-                    ((IDisposable)cw).Dispose();
+                    var webView = Mvx.IoCProvider.Resolve<ICoreWebView>();
+                    await ((ICDVView)webView).ResetData();
+                    ((IDisposable)webView).Dispose();
                 }
             }
             catch (System.Exception)
@@ -685,10 +685,10 @@ namespace CyriLia.Framework.Utils
             get {
                 // Before API 18, only the int-based StatFs accessors exist. The cast to long
                 // happens before multiplying, to avoid int overflow.
-                bool hasjellyBean1 = Build.VERSION.SdkInt >= BuildVersionCodes.JellyBeanMr2;
+                bool hasJellyBeanMr2 = Build.VERSION.SdkInt >= BuildVersionCodes.JellyBeanMr2;
                 StatFs stat = new StatFs(RootDir);
 
-                if (!hasjellyBean1)
+                if (!hasJellyBeanMr2)
                 {
                     return (long)stat.AvailableBlocks * stat.BlockSize;
                 }

@@ -17,13 +17,13 @@ namespace CyriLia.Framework.Utils
             if (!Enum.TryParse(intent.Action, out NotificationType typeNotification))
                 return;
 
-            var messageId = intent.GetStringExtra("Parameter");
+            var editionIdText = intent.GetStringExtra("Parameter");
 
-            if (messageId == null)
+            if (editionIdText == null)
                 return;
 
             // A value that is not numeric throws here, inside an async void method.
-            var id = Convert.ToInt32(messageId);
+            var id = Convert.ToInt32(editionIdText);
 
             var edition = await Mvx.IoCProvider.Resolve<IEditionService>().GetOrCreateEdition(id);
 

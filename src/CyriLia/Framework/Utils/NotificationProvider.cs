@@ -141,18 +141,18 @@ namespace CyriLia.Framework.Utils
         /// Every intent uses the edition Id as request code with UpdateCurrent, so a new intent with
         /// the same action and edition refreshes the earlier one.
         /// </summary>
-        private static PendingIntent MakePendingIntent(string broadcast, Context content, string paramenterSend)
+        private static PendingIntent MakePendingIntent(string broadcast, Context context, string editionId)
         {
             Intent intent = new Intent(broadcast);
 
-            if (paramenterSend != "")
-                intent.PutExtra("Parameter", paramenterSend);
+            if (editionId != "")
+                intent.PutExtra("Parameter", editionId);
 
             intent.SetFlags(ActivityFlags.ClearTask | ActivityFlags.NewTask);
 
-            int.TryParse(paramenterSend, out int requestCode);
+            int.TryParse(editionId, out int requestCode);
 
-            return PendingIntent.GetBroadcast(content, requestCode, intent, PendingIntentFlags.UpdateCurrent);
+            return PendingIntent.GetBroadcast(context, requestCode, intent, PendingIntentFlags.UpdateCurrent);
         }
 
         public void CancelNotification()

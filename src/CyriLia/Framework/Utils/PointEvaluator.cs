@@ -13,9 +13,9 @@ namespace CyriLia.Framework.Utils
     {
         public Object Evaluate(float fraction, Object startValue, Object endValue)
         {
-            Point startPointF = (Point)startValue;
-            Point endPointF = (Point)endValue;
-            return new Point((int)(startPointF.X + (fraction * (endPointF.X - startPointF.X))), (int)(startPointF.Y + (fraction * (endPointF.Y - startPointF.Y))));
+            Point startPoint = (Point)startValue;
+            Point endPoint = (Point)endValue;
+            return new Point((int)(startPoint.X + (fraction * (endPoint.X - startPoint.X))), (int)(startPoint.Y + (fraction * (endPoint.Y - startPoint.Y))));
         }
     }
 }
