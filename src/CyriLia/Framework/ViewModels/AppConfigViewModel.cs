@@ -561,14 +561,14 @@ namespace CyriLia.Framework.ViewModels
         async Task UpdateDownloadLimit()
         {
             var service = Mvx.IoCProvider.Resolve<IBenchmarkService>();
-            var porc = await service.ProcessCapacity();
+            var capacityPercent = await service.ProcessCapacity();
 
-            var downloadsPcount = await this.ConfigManager.GetValue<int>(ConfigType.MAX_DOWNLOADS, true);
-            var richQPcount = await this.ConfigManager.GetValue<int>(ConfigType.MAX_RICH_DOWNLOADS, true);
+            var maxDownloads = await this.ConfigManager.GetValue<int>(ConfigType.MAX_DOWNLOADS, true);
+            var maxRichDownloads = await this.ConfigManager.GetValue<int>(ConfigType.MAX_RICH_DOWNLOADS, true);
 
-            var factor = porc / 100f;
-            var tempDownloads = (int)((downloadsPcount * factor) + 0.5f);
-            var tempRich = (int)((richQPcount * factor) + 0.5f);
+            var factor = capacityPercent / 100f;
+            var tempDownloads = (int)((maxDownloads * factor) + 0.5f);
+            var tempRich = (int)((maxRichDownloads * factor) + 0.5f);
 
             var download = Math.Max(1, tempDownloads);
             var rich = Math.Max(1, tempRich);

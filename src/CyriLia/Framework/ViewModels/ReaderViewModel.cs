@@ -343,12 +343,12 @@ namespace CyriLia.Framework.ViewModels
                 return;
             }
 
-            var deleteOnClose = await ConfigManager.GetConfig(ConfigType.reader_keep_downloaded_edition);
-            if (deleteOnClose != null)
+            var keepDownloadedConfig = await ConfigManager.GetConfig(ConfigType.reader_keep_downloaded_edition);
+            if (keepDownloadedConfig != null)
             {
                 // The config stores whether to keep the download, so the stored value is inverted
                 // here; with no config entry the edition is kept on close.
-                _deleteOnClose = !deleteOnClose.ValueAsBool;
+                _deleteOnClose = !keepDownloadedConfig.ValueAsBool;
             }
 
             await ProcessEdition();
@@ -633,16 +633,16 @@ namespace CyriLia.Framework.ViewModels
 
             // Bottom controls are set up and awaited before the reader, and the top controls after
             // it; each part is optional if nothing is registered for it.
-            var Setup_bar_action = ReaderControlsBottom?.Setup(this);
-            if (Setup_bar_action != null)
+            var bottomControlsSetup = ReaderControlsBottom?.Setup(this);
+            if (bottomControlsSetup != null)
             {
-                await Setup_bar_action;
+                await bottomControlsSetup;
             }
             Reader?.Setup(this);
-            var Setup_burger_action = ReaderControlsTop?.Setup(this);
-            if (Setup_burger_action != null)
+            var topControlsSetup = ReaderControlsTop?.Setup(this);
+            if (topControlsSetup != null)
             {
-                await Setup_burger_action;
+                await topControlsSetup;
             }
 
             if (Reader != null)
