@@ -126,10 +126,10 @@ namespace CyriLia.Framework.Views
                 return;
             }
             // With no page width given, the container's own width is used, then adjusted for DPI.
-            var devideWidth = pageWidth ?? this.container.Rect.Width;
-            devideWidth = deviceInfo.AdjustDpi(devideWidth);
+            var pageWidthPx = pageWidth ?? this.container.Rect.Width;
+            pageWidthPx = deviceInfo.AdjustDpi(pageWidthPx);
 
-            var scale = (container.Rect.Width / (float)devideWidth);
+            var scale = (container.Rect.Width / (float)pageWidthPx);
 
             // Setting the scale back to 1 first lets the web view lay out at full size before the
             // new scale is applied.

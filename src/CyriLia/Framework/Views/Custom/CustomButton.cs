@@ -77,14 +77,14 @@ namespace CyriLia.Framework.Views.Custom
         /// </summary>
         public override bool DispatchTouchEvent(MotionEvent e)
         {
-            var x = base.DispatchTouchEvent(e);
+            var consumed = base.DispatchTouchEvent(e);
 
-            if (x == true)
+            if (consumed == true)
             {
                 GestureManager.RemoveDiscreteGestures();
             }
 
-            return x;
+            return consumed;
         }
 
         /// <summary>

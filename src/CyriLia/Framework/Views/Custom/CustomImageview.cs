@@ -285,17 +285,17 @@ namespace CyriLia.Framework.Views.Custom
         {
             if (OnTouch != null)
             {
-                bool retorno = false;
+                bool handled = false;
                 Delegate[] invocationList = OnTouch.GetInvocationList();
                 foreach (var handler in invocationList)
                 {
                     if ((bool)handler.DynamicInvoke(e))
                     {
-                        retorno = true;
+                        handled = true;
                     }
                 }
 
-                return retorno;
+                return handled;
             }
             return base.OnTouchEvent(e);
         }

@@ -19,7 +19,7 @@ namespace CyriLia.Framework.Views.Custom
         public int internalAlpha = 255;
         private float internalScale = 1.0f;
 
-		protected CustomTextView (IntPtr p, Android.Runtime.JniHandleOwnership t): base(p, t) {
+		protected CustomTextView (IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer): base(javaReference, transfer) {
                 
 		}
 

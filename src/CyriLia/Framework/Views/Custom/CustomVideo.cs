@@ -132,9 +132,9 @@ namespace CyriLia.Framework.Views.Custom
 
             bool useWr = wr < hr;
 
-            var b1 = useWr ? mediaPlayer.VideoWidth : mediaPlayer.VideoHeight;
+            var fittedVideoSide = useWr ? mediaPlayer.VideoWidth : mediaPlayer.VideoHeight;
 
-            float scale = (useWr ? Width : Height) / (float)b1;
+            float scale = (useWr ? Width : Height) / (float)fittedVideoSide;
 
             int scaledWidth = (int)(mediaPlayer.VideoWidth * scale);
             int scaledHeight = (int)(mediaPlayer.VideoHeight * scale);
@@ -311,12 +311,12 @@ namespace CyriLia.Framework.Views.Custom
 
             // The new surface is attached before the old one is released, so the player never
             // holds a released surface.
-            Surface SurfaceView = new Surface(surface);
-            mediaPlayer.SetSurface(SurfaceView);
+            Surface newSurface = new Surface(surface);
+            mediaPlayer.SetSurface(newSurface);
 
             this.SurfaceView?.Release();
             this.SurfaceView?.Dispose();
-            this.SurfaceView = SurfaceView;
+            this.SurfaceView = newSurface;
             
         }
 
