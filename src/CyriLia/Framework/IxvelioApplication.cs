@@ -247,8 +247,8 @@ namespace CyriLia.Framework
                 filter.AddAction(name);
             }
             // We create the broadcast receiver
-            var broadcastReceiverBroadcastReceiver = new IxvelioBroadcastReceiverBroadcastReceiver();
-            this.RegisterReceiver(broadcastReceiverBroadcastReceiver, filter);
+            var receiver = new IxvelioBroadcastReceiverBroadcastReceiver();
+            this.RegisterReceiver(receiver, filter);
            
         }
 
