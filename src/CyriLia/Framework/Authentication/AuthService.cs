@@ -922,7 +922,7 @@ namespace CyriLia.Framework.Authentication
             try
             {
                 JObject json = JObject.Parse(content);
-                remainDownloadCount = ((JToken)json["total"]).Value<int>();
+                remainDownloadCount = json["total"].Value<int>();
             }
             catch (Exception)
             {
