@@ -1849,7 +1849,7 @@ namespace CyriLia.Framework.Cordova
 
 			if (!string.IsNullOrEmpty(thumb))
 			{
-				(edition as IThumbModel).ThumbUri = thumb;
+				edition.ThumbUri = thumb;
 			}
 			await edition.Update();
 
@@ -1966,7 +1966,7 @@ namespace CyriLia.Framework.Cordova
 			{
 				dynamic prms = JsonConvert.DeserializeObject<dynamic>(command.Arguments[0]);
 				var url = await Mvx.IoCProvider.Resolve<ITemplateService>().ShelfLocalPath();
-				url = (string)url + prms.route;
+				url = url + prms.route;
 				deviceInfo.OpenExternalUrl(url, true);
 			}
 			catch
