@@ -163,9 +163,7 @@ namespace CyriLia.Framework
             if ((message = newMessage as IxvelioMessageUserInteraction) == null)
                 return;
 
-            var messageType = message.Type;
-
-            switch (messageType)
+            switch (message.Type)
             {
                 case IxvelioMessageUserInteractionType.RESOURCE_PAUSED:
                     // Repeated RESOURCE_PAUSED messages are ignored while the laser is already on.
@@ -208,9 +206,7 @@ namespace CyriLia.Framework
             if ((message = newMessage as IxvelioSystemMessage) == null)
                 return;
 
-            var messageType = message.Type;
-
-            switch (messageType)
+            switch (message.Type)
             {
                 case SystemMessageType.ShowLoadingOverlay:
 

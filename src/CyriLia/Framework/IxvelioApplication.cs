@@ -97,7 +97,7 @@ namespace CyriLia.Framework
             using (var intent = new Intent(Application.Context.ApplicationContext, typeof(CyriLia.Framework.Components.Video.ComponentInFullScreen)))
             {
                 intent.PutExtra(CyriLia.Framework.Components.Video.ComponentInFullScreen.ComponentId,code);
-                ((Activity)CurrentActivity).StartActivityIfNeeded(intent, (int)code);
+                CurrentActivity.StartActivityIfNeeded(intent, code);
             }
         }
 
