@@ -141,10 +141,8 @@ namespace CyriLia.Framework.Net
 
         public async Task<IUrlServiceModel> ServiceInfo ( ServiceType service )
         {
-            var result =
-                await repository.QueryFirst<UrlServiceModel>( model => model.ServiceType == service )
-                    .ConfigureAwait(false);
-            return result;
+            return await repository.QueryFirst<UrlServiceModel>( model => model.ServiceType == service )
+                .ConfigureAwait(false);
         }
 
         public async Task<IDownloadArgs> Convert ( IUrlServiceModel service )
