@@ -49,11 +49,11 @@ namespace CyriLia.Framework.Plugins
         {
             get
             {
-                return (this.Common as IApplicationTourPlugin).Completed;
+                return this.Common.Completed;
             }
             set
             {
-                (this.Common as IApplicationTourPlugin).Completed = value;
+                this.Common.Completed = value;
             }
         }
 
@@ -61,27 +61,27 @@ namespace CyriLia.Framework.Plugins
         {
             get
             {
-                return (this.Common as IApplicationTourPlugin).SetupAuthorized;
+                return this.Common.SetupAuthorized;
             }
             set
             {
-                (this.Common as IApplicationTourPlugin).SetupAuthorized = value;
+                this.Common.SetupAuthorized = value;
             }
         }
 
         public void AuthorizeSetup(ICDVCommand command)
         {
-            (this.Common as IApplicationTourServices<ICDVCommand>).AuthorizeSetup(command);
+            this.Common.AuthorizeSetup(command);
         }
 
         public void ListenAppSetupProgress(ICDVCommand command)
         {
-            (this.Common as IApplicationTourServices<ICDVCommand>).ListenAppSetupProgress(command);
+            this.Common.ListenAppSetupProgress(command);
         }
 
         public void TourCompleted(ICDVCommand command)
         {
-            (this.Common as IApplicationTourServices<ICDVCommand>).TourCompleted(command);
+            this.Common.TourCompleted(command);
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace CyriLia.Framework.Plugins
         /// </summary>
         public void UpdateSetupProgress(int progress)
         {
-            (this.Common as IApplicationTourPlugin).UpdateSetupProgress(progress);
+            this.Common.UpdateSetupProgress(progress);
         }
 
         #endregion

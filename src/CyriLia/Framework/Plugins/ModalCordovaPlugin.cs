@@ -19,11 +19,11 @@ namespace CyriLia.Framework.Plugins
         {
             get
             {
-                return ((IModalPlugin)this.common).CloseModal;
+                return this.common.CloseModal;
             }
             set
             {
-                (this.common as IModalPlugin).CloseModal = value;
+                this.common.CloseModal = value;
             }
         }
 
@@ -58,7 +58,7 @@ namespace CyriLia.Framework.Plugins
 
         public void Close(ICDVCommand command)
         {
-            (this.common as IModalPluginServices<ICDVCommand>).Close(command);
+            this.common.Close(command);
         }
 
     }

@@ -320,13 +320,13 @@ namespace CyriLia.Framework.Plugins
         }
 
         /// <summary>
-        /// The resolved common must also implement IShelfPlugin. Otherwise the as-cast gives null
+        /// The value is stored on common, which is an IShelfPlugin. After Dispose common is null
         /// and both accessors throw NullReferenceException.
         /// </summary>
         public Func<ICDVCommand, bool> InterceptCommnad
         {
-            get => (common as IShelfPlugin).InterceptCommnad;
-            set => (common as IShelfPlugin).InterceptCommnad = value;
+            get => common.InterceptCommnad;
+            set => common.InterceptCommnad = value;
         }
 
         #endregion
