@@ -453,9 +453,7 @@ namespace CyriLia.Framework.Repository
 
             var map = ModelMap();
 
-            var ret = !IsEqual(modelMap, map);
-
-            return ret;
+            return !IsEqual(modelMap, map);
         }
 
         public bool RoolBackLastSnapShot()
