@@ -184,7 +184,7 @@ namespace CyriLia.Framework.Utils
             using (var handler = new Handler(Looper.MainLooper))
             {
                 handler.Post(() => {
-                    var egl = (IEGL10)EGLContext.EGL.JavaCast<IEGL10>();
+                    var egl = EGLContext.EGL.JavaCast<IEGL10>();
                     EGLDisplay display = egl.EglGetDisplay(EGL10.EglDefaultDisplay);
                     int[] version = new int[2];
                     egl.EglInitialize(display, version);
@@ -368,8 +368,8 @@ namespace CyriLia.Framework.Utils
 			    if (Mvx.IoCProvider.CanResolve<ICoreWebView>())
 				{
                     var webView = Mvx.IoCProvider.Resolve<ICoreWebView>();
-                    await ((ICDVView)webView).ResetData();
-                    ((IDisposable)webView).Dispose();
+                    await webView.ResetData();
+                    webView.Dispose();
                 }
             }
             catch (System.Exception)
@@ -567,23 +567,20 @@ namespace CyriLia.Framework.Utils
         {
             get
             {
-                string dirPath = Path.Combine(RootDir, "packs");
-                return dirPath;
+                return Path.Combine(RootDir, "packs");
             }
         }
 
         public override string GetEditionDir(int editionId)
         {
-            string dirPath = Path.Combine(RichPacksDir, editionId.ToString());
-            return dirPath;
+            return Path.Combine(RichPacksDir, editionId.ToString());
         }
 
         public override string TemplatesDir
         {
             get
             {
-                string dirPath = Path.Combine(SystemDir, "templates");
-                return dirPath;
+                return Path.Combine(SystemDir, "templates");
             }
         }
 

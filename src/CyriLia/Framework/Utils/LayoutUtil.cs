@@ -69,7 +69,7 @@ namespace CyriLia.Framework.Utils
         /// </summary>
         public static void ExecuteInUI(Action action)
         {
-            ((Activity)IxvelioApplication.CurrentActivity)?.RunOnUiThread(action);
+            IxvelioApplication.CurrentActivity?.RunOnUiThread(action);
         }
 
         public static ViewStates Convert(bool status)
