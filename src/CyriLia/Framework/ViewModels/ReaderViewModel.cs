@@ -270,8 +270,7 @@ namespace CyriLia.Framework.ViewModels
         private void NewIxvelioMessage(object newMessage)
         {
             var message = newMessage as IxvelioMessageUserInteraction;
-            var msg = newMessage as IxvelioMessageUserInteraction;
-            var edition = (newMessage is IxvelioMessageUserInteraction ? msg.Data : null) as IEditionModel;
+            var edition = (newMessage is IxvelioMessageUserInteraction ? message.Data : null) as IEditionModel;
             if (message == null || message.Type != IxvelioMessageUserInteractionType.CancelEditionDownload)
                 return;
             if (edition != null && edition.Id == Edition.Id)

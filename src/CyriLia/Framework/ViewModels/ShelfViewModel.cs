@@ -161,9 +161,8 @@ namespace CyriLia.Framework.ViewModels
 		/// </summary>
 		private async void ShelfServiceOnOnOpenEdition(CyriLia.Framework.ViewModels.Arguments.ReaderViewArguments args)
 		{
-			ShelfViewModel shelfViewModel = this;
 			ShelfViewModel.log.DebugFormat("Solicitando abertura da edição", Array.Empty<object>());
-			await shelfViewModel.ShowViewModel<ReaderViewModel, CyriLia.Framework.ViewModels.Arguments.ReaderViewArguments>(args);
+			await this.ShowViewModel<ReaderViewModel, CyriLia.Framework.ViewModels.Arguments.ReaderViewArguments>(args);
 		}
 
 		private void UnsubscriberOpenEditionEvent()
