@@ -133,7 +133,7 @@ namespace CyriLia.Framework.Views
 
             // Setting the scale back to 1 first lets the web view lay out at full size before the
             // new scale is applied.
-            this.webView.Scale = (float)1;//use in android for construction size with full size content
+            this.webView.Scale = 1f;//use in android for construction size with full size content
             this.webView.Scale = scale;
             var inverseScale = 1 / webView.Scale;
 

@@ -92,12 +92,12 @@ namespace CyriLia.Framework.Views
         void SetupSystemMessage()
         {
             this.systemMessage = Mvx.Resolve<IRDPSystemMessage>();
-            ((IIxvelioMessage)this.systemMessage).NewMessage += NewSystemMessage;
+            this.systemMessage.NewMessage += NewSystemMessage;
 
             this.systemMessage.Subscribe();
 
             this.userInteraction = Mvx.Resolve<IIxvelioMessageUserInteraction>();
-            ((IIxvelioMessage)this.userInteraction).NewMessage += NewInteractionMessage;
+            this.userInteraction.NewMessage += NewInteractionMessage;
             this.userInteraction.Subscribe();
 
         }

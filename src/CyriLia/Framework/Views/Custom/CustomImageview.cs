@@ -308,7 +308,7 @@ namespace CyriLia.Framework.Views.Custom
         {
             if (disposed)
             {
-                ((Java.Lang.Object)drawable)?.Dispose();
+                drawable?.Dispose();
                 return;
             }
 
@@ -317,7 +317,7 @@ namespace CyriLia.Framework.Views.Custom
 
             if (olddrawable == null || olddrawable.Equals(drawable)) return;
 
-            (olddrawable as Java.Lang.Object).Dispose();
+            olddrawable.Dispose();
         }
 
 

@@ -290,7 +290,7 @@ namespace CyriLia.Framework.Views.Custom
 
         void CloseAllServerStream()
         {
-            ((IDisposable)HttpServer)?.Dispose();
+            HttpServer?.Dispose();
             HttpServer = null;
             MapStream.Clear();
         }
