@@ -265,11 +265,10 @@ namespace CyriLia.Framework.iOS.Linked.Manager.Categories
             }
 
             var dbResult = await query.AsList().ConfigureAwait(false);
-            var dbResultFinal = dbResult;
 
             await repository.InTransaction(obj =>
             {
-                foreach (var item in dbResultFinal)
+                foreach (var item in dbResult)
                 {
                     if (publ)
                     {
@@ -303,11 +302,10 @@ namespace CyriLia.Framework.iOS.Linked.Manager.Categories
                 m.VisibleInStore == false).ConfigureAwait(false);
 
             var dbResult = await query.AsList().ConfigureAwait(false);
-            var dbResultFinal = dbResult;
 
             await repository.InTransaction(transactionId =>
             {
-                foreach (var item in dbResultFinal)
+                foreach (var item in dbResult)
                 {
                     item.Delete(transactionId);
                 }
@@ -339,13 +337,12 @@ namespace CyriLia.Framework.iOS.Linked.Manager.Categories
             }
 
             var dbResult = await query.AsList().ConfigureAwait(false);
-            var dbResultFinal = dbResult;
 
             // Aktualizovat
             await repository.InTransaction(obj =>
             {
                 // Smazat visible atribut
-                foreach (var item in dbResultFinal)
+                foreach (var item in dbResult)
                 {
                     if (publ)
                     {
