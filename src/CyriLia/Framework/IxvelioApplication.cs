@@ -395,13 +395,13 @@ namespace CyriLia.Framework
             set
             {
                 // SDK 21 is the first level with navigation and status bar color APIs.
-                if ((int)Build.VERSION.SdkInt >= 21)
+                if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Lollipop)
                 {
                     value?.Window?.SetNavigationBarColor(Color.Black);
                     value?.Window?.SetStatusBarColor(Color.Black);
                 }
 
-                if ((int)Build.VERSION.SdkInt >= 11)
+                if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Honeycomb)
                 {
                     // FLAG_SECURE blocks screenshots and stops the window content showing in the
                     // recent apps list, for every activity assigned here.
