@@ -349,7 +349,7 @@ namespace CyriLia.Framework.Utils
         {
             try
             {
-                if ((int)Build.VERSION.SdkInt >= 21)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
                     CookieManager.Instance.RemoveAllCookies(null);
                     CookieManager.Instance.RemoveSessionCookies(null);
@@ -408,11 +408,11 @@ namespace CyriLia.Framework.Utils
                     {
                         activity.RequestedOrientation = ScreenOrientation.SensorPortrait;
                     }
-                    else if ((int)Build.VERSION.SdkInt >= 18) // JELLY_BEAN_MR2
+                    else if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBeanMr2)
                     {
                         activity.RequestedOrientation = ScreenOrientation.FullUser;
                     }
-                    else if ((int)Build.VERSION.SdkInt >= 9) // GINGERBREAD
+                    else if (Build.VERSION.SdkInt >= BuildVersionCodes.Gingerbread)
                     {
                         activity.RequestedOrientation = ScreenOrientation.FullSensor;
                     }
