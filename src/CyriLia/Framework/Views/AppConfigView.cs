@@ -37,7 +37,7 @@ namespace CyriLia.Framework.Views
             RequestWindowFeature(WindowFeatures.NoTitle);
             Window.SetFlags(WindowManagerFlags.Fullscreen, WindowManagerFlags.Fullscreen);
             // Remove a linha na area dos botões soft keys
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Kitkat)
             {
                 Window.SetFlags(WindowManagerFlags.LayoutNoLimits, WindowManagerFlags.LayoutNoLimits);
             }

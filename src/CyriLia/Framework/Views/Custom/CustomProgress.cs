@@ -145,7 +145,7 @@ namespace CyriLia.Framework.Views.Custom
 
             // On API levels above 21, the bar is switched to software rendering after
             // initialisation.
-            if ((int)Android.OS.Build.VERSION.SdkInt > 21)
+            if ((int)Android.OS.Build.VERSION.SdkInt > (int)BuildVersionCodes.Lollipop)
             {
                this.SetLayerType(LayerType.Software, new Paint());
             }

@@ -104,8 +104,8 @@ namespace CyriLia.Framework.Views.Custom
             };
             TextureView.SetOpaque(true);
 
-            // -1 is MatchParent for both dimensions; OnLayout later sets the real bounds.
-            AddView(TextureView, -1, -1);
+            // MatchParent for both dimensions; OnLayout later sets the real bounds.
+            AddView(TextureView, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
             mediaPlayer = new MediaPlayer();
             mediaPlayer.SetAudioStreamType(Stream.Music);

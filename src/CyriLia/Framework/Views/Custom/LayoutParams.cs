@@ -73,7 +73,7 @@ namespace CyriLia.Framework.Views.Custom
 
         /// <summary>
         /// Returns the same instance when it is already this type, and wraps any other params. A
-        /// null input yields a new instance with -1 by -1, which is MATCH_PARENT in both
+        /// null input yields a new instance that is MatchParent in both
         /// directions.
         /// </summary>
         public static LayoutParams ToIxvelioLayout(ViewGroup.LayoutParams layoutParams)
@@ -83,7 +83,7 @@ namespace CyriLia.Framework.Views.Custom
             if (ixvelioLayout == null && layoutParams != null)
                 ixvelioLayout = new LayoutParams(layoutParams);
 
-            return ixvelioLayout ?? new LayoutParams(-1, -1);
+            return ixvelioLayout ?? new LayoutParams(MatchParent, MatchParent);
         }
 
         /// <summary>
