@@ -63,7 +63,7 @@ namespace Cordova.Droid
 			disposed = true;
 		}
 
-		public override bool Execute(string p0, string p1, CallbackContext p2)
+		public override bool Execute(string p0, string rawArgs, CallbackContext callbackContext)
 		{
 			if (disposed) return false;
 
@@ -74,12 +74,12 @@ namespace Cordova.Droid
 
 			if (method != null)
 			{
-				var arguments = new JSONArray(p1);
+				var arguments = new JSONArray(rawArgs);
 				var command = new CdvCommand()
 				{
 					Class = Class.Name,
 					Method = p0,
-					CallbackIdentifier = p2.CallbackId,
+					CallbackIdentifier = callbackContext.CallbackId,
 					Arguments = new List<string>()
 
 				};
