@@ -101,9 +101,9 @@ namespace NorvaNex
             // raise a new one.
             try
             {
-                var excep = ExtractMessage(exception);
-                if (excep == null) { return; }
-                eventManager.CreateExceptionEvent(excep);
+                var innermost = InnermostException(exception);
+                if (innermost == null) { return; }
+                eventManager.CreateExceptionEvent(innermost);
             }
             catch (Exception) { }
         }
@@ -112,11 +112,11 @@ namespace NorvaNex
         /// Walks to the innermost exception, e.g. Aggregate -&gt; Http -&gt; Socket yields the
         /// Socket exception.
         /// </summary>
-        private Exception ExtractMessage(Exception exception)
+        private Exception InnermostException(Exception exception)
         {
             if (exception == null) { return null; }
             if (exception.InnerException == null) { return exception; }
-            return ExtractMessage(exception.InnerException);
+            return InnermostException(exception.InnerException);
         }
 
         private async void NewMessage(object obj)
@@ -306,8 +306,8 @@ namespace NorvaNex
 		private async Task SendViewPageEvent()
 		{
 			// Iterates a copy so the list can change while the awaits are pending.
-			var activeElement = await SnapshotVisualization().ConfigureAwait(false);
-			foreach (var visualization in activeElement)
+			var visualizations = await SnapshotVisualization().ConfigureAwait(false);
+			foreach (var visualization in visualizations)
 			{
 				await SendViewPageEvent(visualization);
 			}
@@ -342,10 +342,10 @@ namespace NorvaNex
 			await eventManager.CreatePageViewEvent(elapsedTime, page.LoadTime(), page.Page, page.Activity);
 		}
 
-		private async Task TrackPin(bool createOrDelete, IAnnotationModel model)
+		private async Task TrackPin(bool created, IAnnotationModel model)
         {
 			IActivityModel active = LearningService.ActiveActivity();
-			await eventManager.CreatePinEvent(createOrDelete, model, active);
+			await eventManager.CreatePinEvent(created, model, active);
         }
 
 		private async Task TrackLogin(bool success)

@@ -59,9 +59,9 @@ namespace NorvaNex
             {
             // Cutoff in epoch milliseconds, e.g. now 2,000,000,000,000 minus 1,296,000,000
             // (fifteen days) gives 1,998,704,000,000.
-            var timespan = EpochTimeUtil.GetNowEpochUtc() - TimeSpan.FromDays(15).TotalMilliseconds;
+            var cutoff = EpochTimeUtil.GetNowEpochUtc() - TimeSpan.FromDays(15).TotalMilliseconds;
             // Sent rows with a null send time match too, so they are purged however old they are.
-            var query = await this.Repository.Query<EventModel>(m => m.Sended == true && (m.SendedAt <= timespan || m.SendedAt == null)).ConfigureAwait(false);
+            var query = await this.Repository.Query<EventModel>(m => m.Sended == true && (m.SendedAt <= cutoff || m.SendedAt == null)).ConfigureAwait(false);
             query = query.Take(1000);
             var result = await query.AsList().ConfigureAwait(false);
             // Deletes run in one transaction; an empty result still opens it.
@@ -97,11 +97,11 @@ namespace NorvaNex
 
             var args = EventHubInteractions.InstanceService.Resolve<IDownloadArgs>();
             // A fresh SAS token is built for every post.
-            var sas_url = SasUtil.SasToken(EventHubConf.Namespace, EventHubConf.SASName, EventHubConf.SASKey);
+            var sasToken = SasUtil.SasToken(EventHubConf.Namespace, EventHubConf.SASName, EventHubConf.SASKey);
             args.Method = DownloadMethod.POSTJSON;
             args.Type = DownloadType.InMemory;
             args.Url = TargetUri;
-            args.AddParameter("Authorization", sas_url, ParameterType.Header);
+            args.AddParameter("Authorization", sasToken, ParameterType.Header);
             args.AddParameter("Content-Type", "application/json", ParameterType.Header);
 
             // The stored envelope is JSON; each top-level key becomes its own body parameter.

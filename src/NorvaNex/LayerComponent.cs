@@ -218,7 +218,7 @@ namespace NorvaNex
             if (richType == RichMode.Pen ||
                 richType == RichMode.Mark)
             {
-                var stroke = 0f;
+                var opacity = 0f;
                 var size = 0;
                 var color = "";
 
@@ -227,7 +227,7 @@ namespace NorvaNex
                 if (richType == RichMode.Pen)
                 {
                     color = RichOptions.PenColorHex;
-                    stroke = RichOptions.PenOpcacity;
+                    opacity = RichOptions.PenOpcacity;
                     // Pen and highlighter sizes are scaled by fixed factors. Example: PenSize 3
                     // gives a width of 6, and MarkSize 3 gives 21.
                     size = RichOptions.PenSize * PenFactor;
@@ -235,20 +235,20 @@ namespace NorvaNex
                 else if (richType == RichMode.Mark)
                 {
                     color = RichOptions.MarkColorHex;
-                    stroke = RichOptions.MarkOpcacity;
+                    opacity = RichOptions.MarkOpcacity;
                     size = RichOptions.MarkSize * MarkFactor;
                     polyline.Paint.StrokeCap = SKStrokeCap.Square;
                 }
-                var ocolor = SKColor.Parse(color);
+                var skColor = SKColor.Parse(color);
                 // Only the alpha is replaced. Opacity 0.5 gives alpha 127, because the byte cast
                 // truncates 127.5.
-                ocolor.ToHsv(out var h, out var s, out var v);
-                var alpha = (byte)(255 * stroke);
-                ocolor = SKColor.FromHsv(h, s, v, alpha);
+                skColor.ToHsv(out var h, out var s, out var v);
+                var alpha = (byte)(255 * opacity);
+                skColor = SKColor.FromHsv(h, s, v, alpha);
 
 
 
-                polyline.Paint.Color = ocolor;
+                polyline.Paint.Color = skColor;
                 polyline.Paint.StrokeWidth = size;
                 polyline.Paint.IsStroke = true;
                 polyline.Paint.IsAntialias = true;
@@ -315,7 +315,7 @@ namespace NorvaNex
         /// Drops every stroke with any point inside a circle of radius 22 around the touch. The
         /// eraser trail is extended here as well, so deletePolyline must not be null.
         /// </summary>
-        private List<PaintPolyline> RemovePointOnHit(List<PaintPolyline> points, float x, float y)
+        private List<PaintPolyline> RemovePointOnHit(List<PaintPolyline> polylines, float x, float y)
         {
             var remain = new List<PaintPolyline>();
             deletePolyline.Path.LineTo(x, y);
@@ -323,7 +323,7 @@ namespace NorvaNex
             var area = new SKPath();
             area.AddCircle(x, y, 22, SKPathDirection.Clockwise);
 
-            foreach (var item in points)
+            foreach (var item in polylines)
             {
                 // Each subdivision pass roughly doubles the point count, so long segments can
                 // still be hit away from their ends. Highlighters get 8 passes and pens 4, which
@@ -344,10 +344,10 @@ namespace NorvaNex
             return remain;
         }
 
-        private SKPath MorePoints(SKPath path, int pointCount)
+        private SKPath MorePoints(SKPath path, int passes)
         {
             var auxPath = path;
-            for (var i = 0; i < pointCount; i++)
+            for (var i = 0; i < passes; i++)
             {
                 auxPath = MorePoints(auxPath);
             }

@@ -141,14 +141,14 @@ namespace NorvaNex
             Network_StatusChanged(network.HasInternet());
         }
 
-        private void Network_StatusChanged(bool obj)
+        private void Network_StatusChanged(bool hasInternet)
         {
             if (string.IsNullOrEmpty(connectionStatusHandler))
             {
                 return;
             }
 
-            var content = obj.ToString();
+            var content = hasInternet.ToString();
             // keepCallback keeps the callback open, so later status changes can reuse the same
             // identifier.
             Plugin.ResponseWithStatusAsString(CyriLia.Framework.Components.ServicesBridge.Models.CDVResponseStatus.OK, connectionStatusHandler, content, keepCallback: true);

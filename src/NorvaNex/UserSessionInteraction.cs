@@ -70,11 +70,11 @@ namespace NorvaNex
 		private static async Task<UserSessionInteractionModel> CreateSession()
 		{
 			IStorageServices storageService = EventHubInteractions.InstanceService.Resolve<IStorageServices>();
-            var sessionkey = await storageService.GetValue(SessionKey).ConfigureAwait(false);
+            var lastSessionId = await storageService.GetValue(SessionKey).ConfigureAwait(false);
 			int id = 0;
-            if (sessionkey != null)
+            if (lastSessionId != null)
             {                
-                int.TryParse(sessionkey, out id);
+                int.TryParse(lastSessionId, out id);
             }
 			id++;
 			var session = new UserSessionInteractionModel

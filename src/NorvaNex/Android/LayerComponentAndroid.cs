@@ -30,11 +30,11 @@ namespace NorvaNex.Android
             Container.InterceptTouch += InterceptTouch;
             Canvas.PaintSurface += DrawCanvas;
             Canvas.SetBackgroundColor(Color.Transparent);
-            var wrapparams = ViewGroup.LayoutParams.MatchParent;
+            var matchParent = ViewGroup.LayoutParams.MatchParent;
 
 
             Canvas.Touch += Canvas_Touch;
-            Container.AddView(Canvas, wrapparams, wrapparams);
+            Container.AddView(Canvas, matchParent, matchParent);
             // If the core view is missing, the container is never attached and the layer shows
             // nothing.
             if (View == null)

@@ -92,24 +92,24 @@ namespace NorvaNex.Android
         /// <summary>
         /// Allows requests for any URL.
         /// </summary>
-        public override Java.Lang.Boolean ShouldAllowRequest(string p0)
+        public override Java.Lang.Boolean ShouldAllowRequest(string url)
         {
             return new Java.Lang.Boolean(true);
         }
 
-        public override Java.Lang.Boolean ShouldOpenExternalUrl(string p0)
+        public override Java.Lang.Boolean ShouldOpenExternalUrl(string url)
         {
             // External URLs are never opened.
             return new Java.Lang.Boolean(false);
         }
 
-        public override Java.Lang.Boolean ShouldAllowBridgeAccess(string p0)
+        public override Java.Lang.Boolean ShouldAllowBridgeAccess(string url)
         {
             // Bridge access is decided by the default policy and the other plugins.
             return null;
         }
 
-        public override Java.Lang.Boolean ShouldAllowNavigation(string p0)
+        public override Java.Lang.Boolean ShouldAllowNavigation(string url)
         {
             // Navigation is allowed to any URL.
             return new Java.Lang.Boolean(true);

@@ -231,11 +231,11 @@ namespace NorvaNex.Legacy
         {
             // recupera as informações do request
             var result = await downloadManager.RequestInfo(url);
-            var lastModifiedKey = await storageService.GetValue(RichAnnotationServiceLastModifiedKey).ConfigureAwait(false);
+            var storedPath = await storageService.GetValue(RichAnnotationServiceLastModifiedKey).ConfigureAwait(false);
             var newestVersion = this.ExtractTokenFromRequest(result?.Response);
             // A version counts as new when its millisecond value doesn't appear in the stored
             // folder path. A value of 0 or less means there is no update.
-            if (newestVersion > 0 && (string.IsNullOrEmpty(lastModifiedKey) || lastModifiedKey.IndexOf(newestVersion.ToString(), StringComparison.Ordinal) == -1))
+            if (newestVersion > 0 && (string.IsNullOrEmpty(storedPath) || storedPath.IndexOf(newestVersion.ToString(), StringComparison.Ordinal) == -1))
             {
                 return newestVersion;
             }

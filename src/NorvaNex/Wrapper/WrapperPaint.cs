@@ -23,8 +23,8 @@ namespace NorvaNex.Wrapper
             {
                 // Parsing ignores case. An unknown name leaves the default enum value (0) instead
                 // of throwing; the same holds for StrokeJoin and Style.
-                Enum.TryParse<SKStrokeCap>(value, true, out var color);
-                Paint.StrokeCap = color;
+                Enum.TryParse<SKStrokeCap>(value, true, out var cap);
+                Paint.StrokeCap = cap;
             }
         }
 
@@ -37,8 +37,8 @@ namespace NorvaNex.Wrapper
             }
             set
             {
-                Enum.TryParse<SKStrokeJoin>(value, true, out var color);
-                Paint.StrokeJoin = color;
+                Enum.TryParse<SKStrokeJoin>(value, true, out var join);
+                Paint.StrokeJoin = join;
             }
         }
 
@@ -51,8 +51,8 @@ namespace NorvaNex.Wrapper
             }
             set
             {
-                Enum.TryParse<SKPaintStyle>(value, true, out var color);
-                Paint.Style = color;
+                Enum.TryParse<SKPaintStyle>(value, true, out var style);
+                Paint.Style = style;
             }
         }
 

@@ -18,10 +18,10 @@ namespace NorvaNex.Android.Utility
         /// <summary>
         /// Converts dp to pixels and truncates: 13 dp at density 2.75 gives 35.75, returned as 35.
         /// </summary>
-        public static int AdjustDpi(float px)
+        public static int AdjustDpi(float dp)
         {
-            float dpi = ScreenDensity * px;
-            return (int)dpi;
+            float px = ScreenDensity * dp;
+            return (int)px;
         }
 
         /// <summary>

@@ -216,25 +216,25 @@ namespace NorvaNex.Android.Views
         public global::Android.Views.View GetView(int position, global::Android.Views.View convertView, ViewGroup parent)
         {
             var color = GetItem(position).ToString();
-            var reference = CircleButton();
+            var button = CircleButton();
             // Any entry starting with "#" is a colour; anything else gets the expand button.
             if (color.StartsWith("#", StringComparison.InvariantCulture))
             {
-                var view = reference.Background as global::Android.Graphics.Drawables.GradientDrawable;
-                if (view != null)
+                var drawable = button.Background as global::Android.Graphics.Drawables.GradientDrawable;
+                if (drawable != null)
                 {
-                    view.SetColor(global::Android.Graphics.Color.ParseColor(color));
+                    drawable.SetColor(global::Android.Graphics.Color.ParseColor(color));
                 }
 
-                reference.Click += (s, e) =>
+                button.Click += (s, e) =>
                 {
                     ColorSelected?.Invoke(color);
                 };
             }
             else
             {
-                var view = reference.Background as global::Android.Graphics.Drawables.GradientDrawable;
-                view.SetColors
+                var drawable = button.Background as global::Android.Graphics.Drawables.GradientDrawable;
+                drawable.SetColors
                 (
                     new int[]
                     {
@@ -248,14 +248,14 @@ namespace NorvaNex.Android.Views
                     }
                 );
 
-                reference.Click += (s, e) =>
+                button.Click += (s, e) =>
                 {
                     ShowSecondyColors();
                 };
             }
 
 
-            return reference;
+            return button;
         }
 
         /// <summary>
