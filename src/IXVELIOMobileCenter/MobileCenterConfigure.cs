@@ -145,7 +145,7 @@ namespace IXVELIOMobileCenter
             {
                 // The innermost exception supplies the stack trace and message; the outer one is
                 // still what is tracked.
-                var exe = ExtractMessage(e);
+                var innermost = InnermostException(e);
                 ICredentialLevelModel cred = await this.authService.ActiveLevel();
                 Dictionary<string, string> properties =
                     new Dictionary<string, string>
@@ -153,8 +153,8 @@ namespace IXVELIOMobileCenter
                         { "DeviceUdid", this.deviceInfo.Udid },
                         { "UserId", cred?.UserId ?? "undefined" },
                         { "User-Agent", this.userAgent ?? "undefined" },
-                        { "StackTrace", exe.StackTrace },
-                        { "Message", exe.Message }
+                        { "StackTrace", innermost.StackTrace },
+                        { "Message", innermost.Message }
                     };
                 Crashes.TrackError(e, properties);
                 // Event name is always "Exception", whatever the actual exception type.
@@ -165,7 +165,7 @@ namespace IXVELIOMobileCenter
             }
         }
 
-        private Exception ExtractMessage(Exception exception)
+        private Exception InnermostException(Exception exception)
         {
             if (exception == null)
             {
@@ -177,7 +177,7 @@ namespace IXVELIOMobileCenter
                 return exception;
             }
 
-            return this.ExtractMessage(exception.InnerException);
+            return this.InnermostException(exception.InnerException);
         }
 
         public async Task Initialize(string key)
