@@ -124,15 +124,15 @@ namespace Library.Api.Plugin
                 // Templates with fewer placeholders are tried first, so a literal route such as
                 // /{routeType}/publications/search.json is not taken by
                 // /{routeType}/publications/{publicationId}.json.
-                foreach (var property in item.GetType().GetMethods().OrderBy(m => m.GetCustomAttribute<ServiceApiAttribute>()?.PathName?.Count(c => c == '{') ?? 0))
+                foreach (var method in item.GetType().GetMethods().OrderBy(m => m.GetCustomAttribute<ServiceApiAttribute>()?.PathName?.Count(c => c == '{') ?? 0))
                 {
-                    var attribute = property.GetCustomAttribute<ServiceApiAttribute>();
+                    var attribute = method.GetCustomAttribute<ServiceApiAttribute>();
                     if (attribute == null) continue;
 
                     if (attribute.CorrectService(serviceInfo))
                     {
 
-                        var parameters = property.GetParameters();
+                        var parameters = method.GetParameters();
 
 
                         var objects = new object[parameters.Length];
@@ -171,7 +171,7 @@ namespace Library.Api.Plugin
 
                         // Only methods returning Task<object> yield a result; any other return
                         // type gives null, so no final reply is sent.
-                        var invoke = property.Invoke(item, objects) as Task<object>;
+                        var invoke = method.Invoke(item, objects) as Task<object>;
 
                       
                         return invoke != null ? await invoke.ConfigureAwait(false) : null;

@@ -110,18 +110,18 @@ namespace Library.Api.Service
                 var tasks = new List<Task<bool>>();
                 var result = new List<dynamic>();
 
-                foreach (var model1 in editionQueue)
+                foreach (var queuedEdition in editionQueue)
                 {
                     dynamic info;
                     try
                     {
-                        info = JsonConvert.DeserializeObject<dynamic>(model1.RawServerData);
+                        info = JsonConvert.DeserializeObject<dynamic>(queuedEdition.RawServerData);
                     }
                     catch (Exception)
                     {
                         continue;
                     }
-                    tasks.Add(TryInsertEditionInfo(info, model1));
+                    tasks.Add(TryInsertEditionInfo(info, queuedEdition));
                     result.Add(info);
                 }
 
@@ -138,11 +138,11 @@ namespace Library.Api.Service
                 // On failure each edition is requeued unless a newer copy was queued meanwhile;
                 // the retry happens while processing is still true, so it only queues and the
                 // next batch is started once this one finishes.
-                foreach (var model1 in editionQueue)
+                foreach (var queuedEdition in editionQueue)
                 {
-                    if (!QueueEditions.ContainsKey(model1.Id))
+                    if (!QueueEditions.ContainsKey(queuedEdition.Id))
                     {
-                        SendEditionUpdated(model1);
+                        SendEditionUpdated(queuedEdition);
                     }
                 }
             }

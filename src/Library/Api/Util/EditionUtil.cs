@@ -39,10 +39,10 @@ namespace Library.Api.Util
         /// </summary>
         public static async Task InsertEditionInfo(dynamic data, string json)
         {
-            var editions = await ExtractEdition(json).ConfigureAwait(false);
+            var edition = await ExtractEdition(json).ConfigureAwait(false);
             // The single edition is synchronized with local storage as a one-item list. If that
             // yields nothing, FirstOrDefault gives null and the overload below writes nothing.
-            var synchronized = await editionService.SynchronizeEditions(new System.Collections.Generic.List<IEditionModel>() { editions }, false).ConfigureAwait(false);
+            var synchronized = await editionService.SynchronizeEditions(new System.Collections.Generic.List<IEditionModel>() { edition }, false).ConfigureAwait(false);
             await InsertEditionInfo(data, synchronized.FirstOrDefault()).ConfigureAwait(false);
         }
 
