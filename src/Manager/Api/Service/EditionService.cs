@@ -229,9 +229,9 @@ namespace Manager.Api.Service
 
 				// Synchronization must finish before the visibility flags are set, because the
 				// flags are set on the stored editions it returns, not on the extracted models.
-				var extractedInfo = await editionService.SynchronizeEditions(toProcess.Keys.ToList(), false).ConfigureAwait(false);
+				var syncedEditions = await editionService.SynchronizeEditions(toProcess.Keys.ToList(), false).ConfigureAwait(false);
 				var toUodate = new List<IEditionModel>();
-				foreach(var ed in extractedInfo)
+				foreach(var ed in syncedEditions)
 				{
 					bool shouldUpdate = false;
 					// Flags are only ever set here, never cleared. An edition seen under one route
@@ -272,10 +272,10 @@ namespace Manager.Api.Service
 					// Synchronized editions are matched to the raw entries by Id. An entry whose
 					// edition did not come back from synchronization is returned without local
 					// details.
-					var m2 = extractedInfo.Find(ed => ed.Id == m.Id);
-					if (m2 != null)
+					var syncedEdition = syncedEditions.Find(ed => ed.Id == m.Id);
+					if (syncedEdition != null)
 					{												
-						fetchEditions.Add(Library.Api.Util.EditionUtil.InsertEditionInfo(toProcess[m], m2));
+						fetchEditions.Add(Library.Api.Util.EditionUtil.InsertEditionInfo(toProcess[m], syncedEdition));
 					}
 				}
 				
@@ -322,15 +322,15 @@ namespace Manager.Api.Service
                     guids.AddRange(ExtractEditionProducts(editionInfo));
                 }
 
-                var editionInfos = await editionService.SynchronizeEditions(toProcess.Keys.ToList(), false).ConfigureAwait(false);
+                var syncedEditions = await editionService.SynchronizeEditions(toProcess.Keys.ToList(), false).ConfigureAwait(false);
 
                 var fetchEditions = new List<System.Threading.Tasks.Task>();
                 foreach (var m in toProcess.Keys)
                 {
-                    var m2 = editionInfos.Find(ed => ed.Id == m.Id);
-                    if (m2 != null)
+                    var syncedEdition = syncedEditions.Find(ed => ed.Id == m.Id);
+                    if (syncedEdition != null)
                     {
-                        fetchEditions.Add(Library.Api.Util.EditionUtil.InsertEditionInfo(toProcess[m], m2));
+                        fetchEditions.Add(Library.Api.Util.EditionUtil.InsertEditionInfo(toProcess[m], syncedEdition));
                     }
                 }
 
