@@ -82,13 +82,13 @@ namespace IxriTia.Setup
             args.AddParameter("mark_color", model?.Color);
             args.AddParameter("start_position", model?.StartPosition);
             args.AddParameter("end_position", model?.EndPosition);
-            var cl = await model.CredentialLevel();
+            var credential = await model.CredentialLevel();
             // Without a credential level the request still goes out, only without the
             // Authorization header.
-            if (cl == null) return;
+            if (credential == null) return;
             // Token type and token are joined with no separator, so any space the header needs
             // must already be in TokenType.
-            args.AddParameter("Authorization", cl.TokenType + cl.Token, ParameterType.Header);
+            args.AddParameter("Authorization", credential.TokenType + credential.Token, ParameterType.Header);
         }
     }
 }

@@ -52,8 +52,8 @@ namespace IxriTia.Setup
 
         private static async Task<bool> CreateRequest(IDownloadArgs args, IAnnotationModel model)
         {
-            var content = await model.Edition().ConfigureAwait(false);
-            args.Url = await Domain() + "/users/publications/" + content.Isbn + "/pins.json";
+            var edition = await model.Edition().ConfigureAwait(false);
+            args.Url = await Domain() + "/users/publications/" + edition.Isbn + "/pins.json";
             args.Method = DownloadMethod.POST;
             await FillArguments(args, model).ConfigureAwait(false);
             return true;
@@ -61,16 +61,16 @@ namespace IxriTia.Setup
 
         private static async Task<bool> DeleteRequest(IDownloadArgs args, IAnnotationModel model)
         {
-            var content = await model.Edition().ConfigureAwait(false);
-            args.Url = $"{await Domain()}/users/publications/{content.Isbn}/pins/{model.ServerId}.json";
+            var edition = await model.Edition().ConfigureAwait(false);
+            args.Url = $"{await Domain()}/users/publications/{edition.Isbn}/pins/{model.ServerId}.json";
             args.Method = DownloadMethod.DELETE;
             return true;
         }
 
         private static async Task<bool> UpdateRequest(IDownloadArgs args, IAnnotationModel model)
         {
-            var content = await model.Edition().ConfigureAwait(false);
-            args.Url = $"{await Domain()}/users/publications/{content.Isbn}/pins/{model.ServerId}.json";
+            var edition = await model.Edition().ConfigureAwait(false);
+            args.Url = $"{await Domain()}/users/publications/{edition.Isbn}/pins/{model.ServerId}.json";
             args.Method = DownloadMethod.PUT;
             await FillArguments(args, model).ConfigureAwait(false);
             return true;
@@ -122,11 +122,11 @@ namespace IxriTia.Setup
             args.AddParameter("Authorization", credential.TokenType + credential.Token, ParameterType.Header);
         }
 
-        public static float ConvertToServerFormat(float centerX)
+        public static float ConvertToServerFormat(float percent)
         {
             // Percent to a share of the page: 50 becomes 0.5, 100 becomes 1.0. Values outside 0 to
             // 100 are not clamped.
-            var centerXinPercentage = centerX / 100;
+            var centerXinPercentage = percent / 100;
             return centerXinPercentage;
         }
 
@@ -150,15 +150,15 @@ namespace IxriTia.Setup
                 await wrapper.Populate(JsonConvert.SerializeObject(annotation.Publication,
                     Formatting.None,
                     new JsonSerializerSettings() { DateFormatString = "yyyy'-'MM'-'dd'T'HH':'mm':'ss.FFFFFFFK" }));
-                var editionDel = await wrapper.Result();
+                var edition = await wrapper.Result();
                 // A publication that does not map is skipped for edition sync only; its pin was
                 // already kept above.
-                if (editionDel == null)
+                if (edition == null)
                 {
                     continue;
                 }
 
-                editions.Add(editionDel);
+                editions.Add(edition);
             }
 
             // The list is refilled in place because the caller holds this same list and saves what

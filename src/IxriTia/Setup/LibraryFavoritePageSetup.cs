@@ -136,9 +136,9 @@ namespace IxriTia.Setup
                     {
                         DateFormatString = "yyyy'-'MM'-'dd'T'HH':'mm':'ss.FFFFFFFK"
                     });
-                var weritable = DataSync.InstanceService.Resolve<IWrapperEdition>();
-                await weritable.Populate(jsonEdition);
-                var model = await weritable.Result();
+                var editionWrapper = DataSync.InstanceService.Resolve<IWrapperEdition>();
+                await editionWrapper.Populate(jsonEdition);
+                var model = await editionWrapper.Result();
                 // Publications the wrapper cannot turn into a model are skipped rather than
                 // failing the whole batch.
                 if (model == null)
