@@ -152,16 +152,16 @@ namespace IXVELIOMenuStandard.Droid
                 return svgBitmap;
             }
 
-            var svgContent = await DataUtilities.Base64Stream(model);
-            if (svgContent == null)
+            var imageStream = await DataUtilities.Base64Stream(model);
+            if (imageStream == null)
                 return null;
 
-            var imageContent = await CreateBitMapFromStream(svgContent);
+            var imageContent = await CreateBitMapFromStream(imageStream);
 
             svgBitmap = imageContent;
 
             // The stream is disposed only on the path where it was decoded.
-            svgContent.Dispose();
+            imageStream.Dispose();
 
             return svgBitmap;
         }
@@ -174,14 +174,14 @@ namespace IXVELIOMenuStandard.Droid
             Bitmap imageContent = null;
 
             // Canvas size is truncated to whole pixels, for example 100.7 x 50.2 gives 100 x 50.
-            var faceBitmap = new SKBitmap((int)svg.CanvasSize.Width, (int)svg.CanvasSize.Height);
+            var skBitmap = new SKBitmap((int)svg.CanvasSize.Width, (int)svg.CanvasSize.Height);
 
             try
             {
-                using (var canvas = new SKCanvas(faceBitmap))
+                using (var canvas = new SKCanvas(skBitmap))
                 {
                     canvas.DrawPicture(svg.Picture);
-                    imageContent = faceBitmap.ToBitmap();
+                    imageContent = skBitmap.ToBitmap();
                 }
             }
             finally
@@ -189,7 +189,7 @@ namespace IXVELIOMenuStandard.Droid
 
                 // The Android bitmap is already a separate object, so the Skia bitmap can be freed
                 // here.
-                faceBitmap?.Dispose();
+                skBitmap?.Dispose();
             }
 
             return Task.FromResult(imageContent);

@@ -13,7 +13,7 @@ namespace IXVELIOMenuStandard.Service
         /// "pt-BR"), and sets each through UpdateText. An empty, unknown or unreadable language keeps
         /// the texts as they are.
         /// </summary>
-        void ResolveConfig(string language)
+        void LoadTexts(string language)
         {
             if (string.IsNullOrWhiteSpace(language))
                 return;

@@ -103,23 +103,23 @@ namespace IXVELIOMenuStandard.Service
 
             //Language
             string language = await ConfigManager.GetValue<string>(ConfigType.Language);
-            ResolveConfig(language);
+            LoadTexts(language);
         }
 
         /// <summary>
-        /// Sets every public static field of UiMessages whose name equals type, ignoring case; a
-        /// type with no matching field changes nothing.
+        /// Sets every public static field of UiMessages whose name equals the given name, ignoring
+        /// case; a name with no matching field changes nothing.
         /// </summary>
-        void UpdateText(string type, string value)
+        void UpdateText(string name, string value)
         {
             var uiMessagesType = typeof(UiMessages);
-            FieldInfo[] membInfos = uiMessagesType.GetFields(BindingFlags.Public | BindingFlags.Static);
+            FieldInfo[] fields = uiMessagesType.GetFields(BindingFlags.Public | BindingFlags.Static);
 
-            foreach (var member in membInfos)
+            foreach (var field in fields)
             {
-                if (type.ToLower() == member.Name.ToLower())
+                if (name.ToLower() == field.Name.ToLower())
                 {
-                    member.SetValue(uiMessagesType, value);
+                    field.SetValue(uiMessagesType, value);
                 }
             }
         }

@@ -147,8 +147,8 @@ namespace IXVELIOMenuStandard.SharedUtilities
         {
             var iReaderView = MenuService.InstanceService.Resolve<IGlobalInstances>().Get<IReaderViewer>();
             var activePageModels = new List<IPageModel>();
-            var iCyriLia = iReaderView as IIxvelioContentViewer;
-            var activePageView = iCyriLia?.ActivePages?.FirstOrDefault();
+            var contentViewer = iReaderView as IIxvelioContentViewer;
+            var activePageView = contentViewer?.ActivePages?.FirstOrDefault();
 
             if (activePageView == null)
             {
@@ -157,7 +157,7 @@ namespace IXVELIOMenuStandard.SharedUtilities
 
             var leftPageSetId = activePageView.LeftPageSetId;
             var rightPageSetId = activePageView.RightPageSetId;
-            var pages = iCyriLia?.Pages;
+            var pages = contentViewer?.Pages;
             var pageModel = pages?.Find(pm => pm.PageSetId == leftPageSetId);
 
             if (pageModel != null)

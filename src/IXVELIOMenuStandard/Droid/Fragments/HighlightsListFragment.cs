@@ -95,16 +95,16 @@ namespace IXVELIOMenuStandard.Droid.Fragments
             int noteWidth = Resources.GetDimensionPixelSize(Resource.Dimension.note_width);
             // For example, 720 px over a 300 px note_width gives 2 columns. A container narrower
             // than one note gives 0, which is raised to 1 below.
-            int numNotes = Math.Abs(Container.Width / noteWidth);
-            numNotes = Math.Max(numNotes, 1);
+            int columns = Math.Abs(Container.Width / noteWidth);
+            columns = Math.Max(columns, 1);
 
             // A null Layout never matches, so a manager is always created the first time.
-            if (Layout?.SpanCount == numNotes)
+            if (Layout?.SpanCount == columns)
             {
                 return;
             }
 
-            Layout = new GridLayoutManager(Context, numNotes);
+            Layout = new GridLayoutManager(Context, columns);
             Recycle.SetLayoutManager(Layout);
         }
     }

@@ -89,10 +89,10 @@ namespace IXVELIOMenuStandard.Droid.Fragments
 
         private void UpdateGridLayout()
         {
-            int pageWidth = Resources.GetDimensionPixelSize(Resource.Dimension.search_width);
+            int itemWidth = Resources.GetDimensionPixelSize(Resource.Dimension.search_width);
             // Uses search_width. For example, 1200 px over 400 px gives 3 columns, and 0 px is
             // raised to 1.
-            int numCol = Math.Abs(Container.Width / pageWidth);
+            int numCol = Math.Abs(Container.Width / itemWidth);
             numCol = Math.Max(numCol, 1);
 
             // A null Layout makes this false on the first call, so a manager is always set.

@@ -92,18 +92,18 @@ namespace IXVELIOMenuStandard.Droid.Fragments
             int sectionWidth = Resources.GetDimensionPixelSize(Resource.Dimension.note_width);
             // Integer division rounds down. For example, 1080 px over a 300 px note_width gives 3
             // columns.
-            int numSections = Math.Abs(Container.Width / sectionWidth);
+            int columns = Math.Abs(Container.Width / sectionWidth);
             // Width is 0 before the first layout pass, so at least one column is kept.
-            numSections = Math.Max(numSections, 1);
+            columns = Math.Max(columns, 1);
 
             // A null Layout makes this comparison false, so the first call always creates a
             // manager.
-            if (Layout?.SpanCount == numSections)
+            if (Layout?.SpanCount == columns)
             {
                 return;
             }
 
-            Layout = new GridLayoutManager(Context, numSections);
+            Layout = new GridLayoutManager(Context, columns);
             Recycle.SetLayoutManager(Layout);
         }
     }

@@ -426,7 +426,7 @@ namespace IXVELIOMenuStandard.Droid.Integration
                     this.SearchContentView = new Android.Support.V7.Widget.SearchView(Activity);
                     this.SearchContentView.SetSearchableInfo(manager.GetSearchableInfo(Activity.ComponentName));
                     // will perform any action, like open a fragment
-                    this.SearchContentView.QueryTextSubmit += S_QueryTextSubmit;
+                    this.SearchContentView.QueryTextSubmit += SearchContentView_QueryTextSubmit;
 
                     var item = NativeMenu.Add("Busca");
                     item.SetIcon(Resource.Drawable.abc_ic_search_api_material);
@@ -473,7 +473,7 @@ namespace IXVELIOMenuStandard.Droid.Integration
             }
         }
 
-        private void S_QueryTextSubmit(object sender, Android.Support.V7.Widget.SearchView.QueryTextSubmitEventArgs e)
+        private void SearchContentView_QueryTextSubmit(object sender, Android.Support.V7.Widget.SearchView.QueryTextSubmitEventArgs e)
         {
             Fragments.SearchResultFragment fragment = new Fragments.SearchResultFragment();
             fragment.Data += () =>
@@ -851,37 +851,37 @@ namespace IXVELIOMenuStandard.Droid.Integration
 
         void SetupBackgroundStyle(View parent)
         {
-            var wbt = (Button)parent.FindViewById(Resource.Id.whiteBackgroundButton);
-            var sBt = (Button)parent.FindViewById(Resource.Id.sepiaBackgroundButton);
-            var bBt = (Button)parent.FindViewById(Resource.Id.blackBackgroundButton);
+            var whiteButton = (Button)parent.FindViewById(Resource.Id.whiteBackgroundButton);
+            var sepiaButton = (Button)parent.FindViewById(Resource.Id.sepiaBackgroundButton);
+            var blackButton = (Button)parent.FindViewById(Resource.Id.blackBackgroundButton);
 
             this.Backgrounds = new List<Button>();
-            this.Backgrounds.Add(wbt);
-            this.Backgrounds.Add(sBt);
-            this.Backgrounds.Add(bBt);
+            this.Backgrounds.Add(whiteButton);
+            this.Backgrounds.Add(sepiaButton);
+            this.Backgrounds.Add(blackButton);
 
-            wbt.Click += (sender, e) => {
-                this.ChangeStyle(EpubColorStyle.White, wbt);
+            whiteButton.Click += (sender, e) => {
+                this.ChangeStyle(EpubColorStyle.White, whiteButton);
             };
 
-            sBt.Click += (sender, e) => {
-                this.ChangeStyle(EpubColorStyle.Sepia, sBt);
+            sepiaButton.Click += (sender, e) => {
+                this.ChangeStyle(EpubColorStyle.Sepia, sepiaButton);
             };
 
-            bBt.Click += (sender, e) => {
-                this.ChangeStyle(EpubColorStyle.Black, bBt);
+            blackButton.Click += (sender, e) => {
+                this.ChangeStyle(EpubColorStyle.Black, blackButton);
             };
 
             View selectedView = null;
             switch (this.SettingsModel.ColorStyle) {
                 case EpubColorStyle.Black:
-                    selectedView = bBt;
+                    selectedView = blackButton;
                     break;
                 case EpubColorStyle.White:
-                    selectedView = wbt;
+                    selectedView = whiteButton;
                     break;
                 case EpubColorStyle.Sepia:
-                    selectedView = sBt;
+                    selectedView = sepiaButton;
                     break;
             }
             // removeIfEquals is false, so the stored style is highlighted at startup instead of
@@ -892,43 +892,43 @@ namespace IXVELIOMenuStandard.Droid.Integration
         void SetupFontFamily(View parent)
         {
             // icons
-            var boldIconHelvetica = (TextView)parent.FindViewById(Resource.Id.helveticaCheckmark);
-            var boldIconTimesNewRoman = (TextView)parent.FindViewById(Resource.Id.timesNewRomanCheckmark);
-            var boldIconCourierNew = (TextView)parent.FindViewById(Resource.Id.courierNewCheckmark);
-            var boldIconVerdana = (TextView)parent.FindViewById(Resource.Id.verdanaCheckmark);
-            boldIconHelvetica.SetTypeface(Util.CustomFontManager.Instance(Activity).GetTypeface(Util.CustomFont.BVIcons), TypefaceStyle.Normal);
-            boldIconTimesNewRoman.SetTypeface(Util.CustomFontManager.Instance(Activity).GetTypeface(Util.CustomFont.BVIcons), TypefaceStyle.Normal);
-            boldIconCourierNew.SetTypeface(Util.CustomFontManager.Instance(Activity).GetTypeface(Util.CustomFont.BVIcons), TypefaceStyle.Normal);
-            boldIconVerdana.SetTypeface(Util.CustomFontManager.Instance(Activity).GetTypeface(Util.CustomFont.BVIcons), TypefaceStyle.Normal);
+            var helveticaCheckmark = (TextView)parent.FindViewById(Resource.Id.helveticaCheckmark);
+            var timesNewRomanCheckmark = (TextView)parent.FindViewById(Resource.Id.timesNewRomanCheckmark);
+            var courierNewCheckmark = (TextView)parent.FindViewById(Resource.Id.courierNewCheckmark);
+            var verdanaCheckmark = (TextView)parent.FindViewById(Resource.Id.verdanaCheckmark);
+            helveticaCheckmark.SetTypeface(Util.CustomFontManager.Instance(Activity).GetTypeface(Util.CustomFont.BVIcons), TypefaceStyle.Normal);
+            timesNewRomanCheckmark.SetTypeface(Util.CustomFontManager.Instance(Activity).GetTypeface(Util.CustomFont.BVIcons), TypefaceStyle.Normal);
+            courierNewCheckmark.SetTypeface(Util.CustomFontManager.Instance(Activity).GetTypeface(Util.CustomFont.BVIcons), TypefaceStyle.Normal);
+            verdanaCheckmark.SetTypeface(Util.CustomFontManager.Instance(Activity).GetTypeface(Util.CustomFont.BVIcons), TypefaceStyle.Normal);
             this.Checkmarks = new List<TextView>();
-            this.Checkmarks.Add(boldIconHelvetica);
-            this.Checkmarks.Add(boldIconTimesNewRoman);
-            this.Checkmarks.Add(boldIconCourierNew);
-            this.Checkmarks.Add(boldIconVerdana);
+            this.Checkmarks.Add(helveticaCheckmark);
+            this.Checkmarks.Add(timesNewRomanCheckmark);
+            this.Checkmarks.Add(courierNewCheckmark);
+            this.Checkmarks.Add(verdanaCheckmark);
 
             // texts
             var helvetica = (Button)parent.FindViewById(Resource.Id.helveticaFontButton);
             helvetica.SetTypeface(Typeface.CreateFromAsset(Activity.Resources.Assets, "fonts/helvetica-normal.ttf"), TypefaceStyle.Normal);
             helvetica.Click += (sender, e) => {
-                this.ChangeFont("Helvetica", boldIconHelvetica, true);
+                this.ChangeFont("Helvetica", helveticaCheckmark, true);
             };
 
             var timesNewRoman = (Button)parent.FindViewById(Resource.Id.timesNewRomanFontButton);
             timesNewRoman.SetTypeface(Typeface.Create("times new roman", TypefaceStyle.Normal), TypefaceStyle.Normal);
             timesNewRoman.Click += (sender, e) => {
-                this.ChangeFont("Times New Roman", boldIconTimesNewRoman, true);
+                this.ChangeFont("Times New Roman", timesNewRomanCheckmark, true);
             };
 
             var courierNew = (Button)parent.FindViewById(Resource.Id.courierNewFontButton);
             courierNew.SetTypeface(Typeface.Create("courier new", TypefaceStyle.Normal), TypefaceStyle.Normal);
             courierNew.Click += (sender, e) => {
-                this.ChangeFont("Courier New", boldIconCourierNew, true);
+                this.ChangeFont("Courier New", courierNewCheckmark, true);
             };
 
             var verdana = (Button)parent.FindViewById(Resource.Id.verdanaFontButton);
             verdana.SetTypeface(Typeface.CreateFromAsset(Activity.Resources.Assets, "fonts/Verdana.ttf"), TypefaceStyle.Normal);
             verdana.Click += (sender, e) => {
-                this.ChangeFont("Verdana", boldIconVerdana, true);
+                this.ChangeFont("Verdana", verdanaCheckmark, true);
             };
 
             View selectedView = null;
@@ -938,16 +938,16 @@ namespace IXVELIOMenuStandard.Droid.Integration
             switch (this.SettingsModel.FontFamily.ToLower())
             {
                 case "courier new":
-                    selectedView = boldIconCourierNew;
+                    selectedView = courierNewCheckmark;
                     break;
                 case "helvetica":
-                    selectedView = boldIconHelvetica;
+                    selectedView = helveticaCheckmark;
                     break;
                 case "times new roman":
-                    selectedView = boldIconTimesNewRoman;
+                    selectedView = timesNewRomanCheckmark;
                     break;
                 case "verdana":
-                    selectedView = boldIconVerdana;
+                    selectedView = verdanaCheckmark;
                     break;
             }
             this.ChangeFont(SettingsModel.FontFamily, selectedView, false);
