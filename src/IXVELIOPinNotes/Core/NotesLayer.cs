@@ -357,11 +357,11 @@ namespace IXVELIOPinNotes.Core
                 foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(ass =>
                     ass == typeof(NotesLayer).Assembly))
                 {
-                    var assemblyName = assembly.GetManifestResourceNames().ToList()
+                    var resourceName = assembly.GetManifestResourceNames().ToList()
                         .Find(s => s.Contains(resouceName));
-                    if (!string.IsNullOrEmpty(assemblyName))
+                    if (!string.IsNullOrEmpty(resourceName))
                     {
-                        stream = assembly.GetManifestResourceStream(assemblyName);
+                        stream = assembly.GetManifestResourceStream(resourceName);
                         break;
                     }
                 }
@@ -375,10 +375,10 @@ namespace IXVELIOPinNotes.Core
             // seekable stream positioned at 0.
             if (stream != null && !(stream is System.IO.MemoryStream))
             {
-                var originalStream = new System.IO.MemoryStream();
-                stream.CopyTo(originalStream);
+                var copy = new System.IO.MemoryStream();
+                stream.CopyTo(copy);
                 stream.Dispose();
-                stream = originalStream;
+                stream = copy;
             }
 
             if (stream != null && stream.CanSeek)
