@@ -266,7 +266,7 @@ namespace EvteLin.Service
         {
             var level = await AuthService.ActiveLevel().ConfigureAwait(false);
             if (level == null) return null;
-            var page = new UserInteraction()
+            var interaction = new UserInteraction()
             {
                 Type = InteractionType.PageView,
                 EditionId = model.EditionFK,
@@ -277,19 +277,19 @@ namespace EvteLin.Service
                 WithInternet = NetworkReachabilty.HasInternet(),
                 PageToken = PageUtil.Token(model)
             };
-            return page;
+            return interaction;
         }
-        private async Task InsertInteraction(UserInteraction page)
+        private async Task InsertInteraction(UserInteraction interaction)
         {
             await _pageviewSemaphore.WaitAsync();
-            ActiveInteraction.Add(page);
+            ActiveInteraction.Add(interaction);
             _pageviewSemaphore.Release();
 
         }
-        private async Task RemoveInteraction(UserInteraction page)
+        private async Task RemoveInteraction(UserInteraction interaction)
         {
             await _pageviewSemaphore.WaitAsync();
-            ActiveInteraction.Remove(page);
+            ActiveInteraction.Remove(interaction);
             _pageviewSemaphore.Release();
 
         }
