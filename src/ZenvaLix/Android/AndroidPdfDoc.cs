@@ -46,8 +46,8 @@ namespace ZenvaLix.Android
 
 		public async Task<bool> OpenDocument(string filePath)
 		{
-			var s = await fileSystem.File.OpenRead(filePath);
-			return OpenDocument(s);
+			var stream = await fileSystem.File.OpenRead(filePath);
+			return OpenDocument(stream);
 		}
 
 		public bool OpenDocument(System.IO.Stream newStream)

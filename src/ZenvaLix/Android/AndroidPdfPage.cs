@@ -154,21 +154,21 @@ namespace ZenvaLix.Android
 			var listTextToConvert = new List<ICorePdfWord>();
 			AndroidPdfWord returnedWord = null;
 
-			int PA_START;
-			int PA_END;
+			int wordStart;
+			int wordEnd;
 			var rectLast = new float[4];
 			var rectFirst = new float[4];
 			for (var i = from; i < to; i++)
 			{
-				PA_START = NativePage.ObjsAlignWord(i, -1);
-				PA_END = NativePage.ObjsAlignWord(i, 1);
+				wordStart = NativePage.ObjsAlignWord(i, -1);
+				wordEnd = NativePage.ObjsAlignWord(i, 1);
 				// Jump to the end of this word so the loop's ++ continues after it.
-				i = PA_END;
-				NativePage.ObjsGetCharRect(PA_START, rectFirst);
-				NativePage.ObjsGetCharRect(PA_END, rectLast);
+				i = wordEnd;
+				NativePage.ObjsGetCharRect(wordStart, rectFirst);
+				NativePage.ObjsGetCharRect(wordEnd, rectLast);
 				returnedWord = new AndroidPdfWord();
-				returnedWord.InitPosition = PA_START;
-				returnedWord.EndPosition = PA_END;
+				returnedWord.InitPosition = wordStart;
+				returnedWord.EndPosition = wordEnd;
 				returnedWord.Text = NativePage.ObjsGetString(returnedWord.InitPosition, returnedWord.EndPosition + 1);
 				// Top is taken from the first char's upper edge, flipped. Width runs from the
 				// first char's left edge to the last char's right edge. Height is the first char's
@@ -329,14 +329,14 @@ namespace ZenvaLix.Android
 
 			var convertedColor = global::Android.Graphics.Color.ParseColor(color);
 			// Marks the selection's char range with the colour as an ARGB int.
-			var createdAnnotation = NativePage?.AddAnnotMarkup(selection.StartIndex, selection.EndIndex, 0, convertedColor.ToArgb());
+			var added = NativePage?.AddAnnotMarkup(selection.StartIndex, selection.EndIndex, 0, convertedColor.ToArgb());
 			ICorePdfAnnotation returnedAnnotation = null;
-			if (createdAnnotation == true)
+			if (added == true)
 			{
 				// The new annotation is taken to be the last one on the page.
-				Com.Radaee.Pdf.Page.Annotation x = NativePage?.GetAnnot(NativePage.AnnotCount - 1);
-				if (x != null)
-					returnedAnnotation = new AndroidPdfAnnotationWrapper(x, NativePage);
+				Com.Radaee.Pdf.Page.Annotation annotation = NativePage?.GetAnnot(NativePage.AnnotCount - 1);
+				if (annotation != null)
+					returnedAnnotation = new AndroidPdfAnnotationWrapper(annotation, NativePage);
 			}
 
 			return Task.FromResult(returnedAnnotation);
