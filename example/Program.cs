@@ -45,14 +45,14 @@ namespace CalnoTor.Example
             var applicationType = typeof(CalnoTor.MainApplication).Assembly.GetTypes()
                 .First(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
             var application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-            var server = Array.IndexOf(args, "--server");
-            if (server >= 0 && server + 1 < args.Length)
+            var serverIndex = Array.IndexOf(args, "--server");
+            if (serverIndex >= 0 && serverIndex + 1 < args.Length)
                 Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(application).Edit()
-                    .PutString(CyriLia.Framework.Utilities.DeviceInfoCommon.ManualCommandKey, "IXVELIOLibraryDomain|" + args[server + 1]).Commit();
-            var command = Array.IndexOf(args, "--command");
-            if (command >= 0 && command + 1 < args.Length)
+                    .PutString(CyriLia.Framework.Utilities.DeviceInfoCommon.ManualCommandKey, "IXVELIOLibraryDomain|" + args[serverIndex + 1]).Commit();
+            var commandIndex = Array.IndexOf(args, "--command");
+            if (commandIndex >= 0 && commandIndex + 1 < args.Length)
                 Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(application).Edit()
-                    .PutString(CyriLia.Framework.Utilities.DeviceInfoCommon.ManualCommandKey, args[command + 1]).Commit();
+                    .PutString(CyriLia.Framework.Utilities.DeviceInfoCommon.ManualCommandKey, args[commandIndex + 1]).Commit();
             application.OnCreate();
 
             ActivityStack.Changed += (sender, e) => Print($"[host] on top: {ActivityStack.Top?.GetType().Name ?? "nothing"}");
