@@ -63,7 +63,7 @@ namespace IxriTia.Wrapper
         {
             Model = DataSync.InstanceService.Resolve<IFavoritePageModel>();
 
-            ((IModel) Model).IgnoreAutoChildrenLoad = true;
+            Model.IgnoreAutoChildrenLoad = true;
         }
 
         public Task Populate(IFavoritePageModel model)

@@ -88,7 +88,7 @@ namespace IxriTia.Wrapper
         {
             Model = DataSync.InstanceService.Resolve<IHighlightEpubModel>();
 
-            ((IModel) Model).IgnoreAutoChildrenLoad = true;
+            Model.IgnoreAutoChildrenLoad = true;
             // Strips any braces from the GUID text so only the bare identifier remains.
             Model.HtmlId = Guid.NewGuid().ToString().Replace("{", "").Replace("}", "");
         }

@@ -103,7 +103,7 @@ namespace IxriTia.Wrapper
         {
             Model = DataSync.InstanceService.Resolve<IHighlightPdfModel>();
 
-            ((IModel) Model).IgnoreAutoChildrenLoad = true;
+            Model.IgnoreAutoChildrenLoad = true;
         }
 
         public Task Populate(IHighlightPdfModel model)

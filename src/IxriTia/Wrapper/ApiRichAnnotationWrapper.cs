@@ -88,7 +88,7 @@ namespace IxriTia.Wrapper
         {
             Model = DataSync.InstanceService.Resolve<IRichAnnotationModel>();
 
-            ((IModel) Model).IgnoreAutoChildrenLoad = true;
+            Model.IgnoreAutoChildrenLoad = true;
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace IxriTia.Wrapper
         {
             Model = DataSync.InstanceService.Resolve<IAnnotationModel>();
 
-            ((IModel) Model).IgnoreAutoChildrenLoad = true;
+            Model.IgnoreAutoChildrenLoad = true;
         }
 
         public Task Populate(IAnnotationModel model)
