@@ -94,7 +94,7 @@ namespace NorvaNex
                 // Saved points are in the coordinates of the width they were drawn at. Example:
                 // StageWidth 400 and a view 800 wide give scale 2, so (10,20) loads as (20,40). A
                 // zero StageWidth gives scale 0 and points stay unscaled.
-                var scale = Model.StageWidth != 0 ? (float)View.Rect.Width / (float)Model.StageWidth : 0;
+                var scale = Model.StageWidth != 0 ? (float)View.Rect.Width / Model.StageWidth : 0;
                 // No stored content or a null deserialize result becomes an empty list, so a page
                 // with no strokes loads with nothing added.
                 var content = (Model.Content == null ? null : JsonConvert.DeserializeObject<List<WrapperPaintPolyline>>(Model.Content)) ?? new List<WrapperPaintPolyline>();
@@ -158,8 +158,8 @@ namespace NorvaNex
             // The view size is stored with the content so Load can rescale the points if the page
             // is later shown at another width.
             var rect = View.Rect;
-            Model.StageWidth = (int)rect.Width;
-            Model.StageHeight = (int)rect.Height;
+            Model.StageWidth = rect.Width;
+            Model.StageHeight = rect.Height;
             Model.Content = Content();
         }
 

@@ -61,8 +61,8 @@ namespace NorvaNex {
             if (Viewer != null || string.IsNullOrEmpty(Uri)) return;
 
             Viewer = RichAnnotationService.InstanceService.Resolve<ICoreWebView>();
-            (Viewer as ICoreView).SetBackgroundColor("#ffffff");
-            (Viewer as ICoreView).Name = "AnnotationContainerEdit";
+            Viewer.SetBackgroundColor("#ffffff");
+            Viewer.Name = "AnnotationContainerEdit";
             // The plugin must carry the model before it is registered, since the web editor reads
             // the annotation through it.
             Plugin.Model = Model;
@@ -70,8 +70,8 @@ namespace NorvaNex {
                 {"RichAnnotationPlugin", Plugin},
                 {"ShelfPlugin", RichAnnotationService.InstanceService.Resolve<IShelfPlugin>()}
             });
-            View.AddSubView((ICoreView) Viewer);
-            (Viewer as ICoreView).Rect = (Viewer as ICoreView).FullRect();
+            View.AddSubView(Viewer);
+            Viewer.Rect = Viewer.FullRect();
             // The bridge is injected before the page loads so the editor can reach the registered
             // plugins.
             await Viewer.InsertCordova(Uri);

@@ -36,7 +36,7 @@ namespace NorvaNex.Android
 
         public void Dispose()
         {
-            ((IDisposable)View)?.Dispose();
+            View?.Dispose();
             View = null;
             Svg = null;
         }
