@@ -20,7 +20,7 @@ namespace IXVELIOPinNotes.Droid
             var view = new NoteInfo(Application.Context.ApplicationContext);
             var modal = NoteService.InstanceService.Resolve<ICoreModal>();
             // The editor is added to the modal's native ViewGroup and fills it.
-            var coreView = (ViewGroup) modal.View.NativeView<ViewGroup>();
+            var coreView = modal.View.NativeView<ViewGroup>();
             view.AnnotationModel = annnotationModel;
             view.DidDeleteAnnotation += ViewOnDidDeleteAnnotation;
             view.DidSaveAnnotation += ViewOnDidSaveAnnotation;
