@@ -32,7 +32,7 @@ namespace DraleTo
 
         public float SpeedInKb => Speed / 1024;
 
-        public float SpeedInMb => (float)(SpeedInKb / 1024);
+        public float SpeedInMb => SpeedInKb / 1024;
 
 
         private void UpdateInfos()
