@@ -212,7 +212,7 @@ namespace IXVELIOMenuStandard.Droid
 
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'BitmapFactory.Options.InMutable' is unsupported on: 'android' 21.0 and later
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'BitmapFactory.Options.InPreferQualityOverSpeed' is unsupported on: 'android' 21.0 and later
-            if ((int)Build.VERSION.SdkInt >= 11)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb)
             {
                 decodeOptions.InMutable = true;
                 decodeOptions.InPreferQualityOverSpeed = false;

@@ -595,8 +595,8 @@ namespace IXVELIOMenuStandard.Droid.Integration
 
             if (Layout.FindViewById(Resource.Id.masterContainer) is FrameLayout mainContainer)
             {
-                // -1 is ViewGroup.LayoutParams.MatchParent, applied to both width and height.
-                int matchParent = -1;
+                // MatchParent, applied to both width and height.
+                int matchParent = ViewGroup.LayoutParams.MatchParent;
                 mainContainer.AddView(rootView, matchParent, matchParent);
             }
         }
