@@ -49,7 +49,7 @@ namespace NorvaNex.Android.Views
         {
             LayoutInflater li = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
             global::Android.Views.View view = li.Inflate(Resource.Layout.ColorOptions, null);
-            AddView(view, -1, -1);
+            AddView(view, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
             // Colours must exist before BindViews sets the adapter, because the grid asks for
             // Count at once.

@@ -43,7 +43,7 @@ namespace NorvaNex.Android.Views
             View view = li.Inflate(Resource.Layout.SizeOptions, null);
             InitIndexSize = initIndexSize;
             InitOpacity = initOpacity;
-            AddView(view, -1, -1);
+            AddView(view, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
             BindViews();
             BindActions();
