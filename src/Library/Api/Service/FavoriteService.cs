@@ -59,8 +59,7 @@ namespace Library.Api.Service
             }
             // Only editions returned by the sync are flagged and enriched below; keys missing from
             // the result are skipped.
-            var sync = await editionService.SynchronizeEditions(editionsToken.Keys.ToList(), false).ConfigureAwait(false);
-            var localEditions = sync;
+            var localEditions = await editionService.SynchronizeEditions(editionsToken.Keys.ToList(), false).ConfigureAwait(false);
             var toUodate = new List<IEditionModel>();
             foreach (var ed in localEditions)
             {
