@@ -18,8 +18,7 @@ namespace DraleTo
         /// </summary>
         public override string ToString()
         {
-            var returnValue = $"Name: {Name} Value: {Value} Type: {Type}";
-            return returnValue;
+            return $"Name: {Name} Value: {Value} Type: {Type}";
         }
     }
 }

@@ -131,8 +131,7 @@ namespace DraleTo
 			request.Url.Query = uri.Query.TrimStart('?');
 			SetupParameters(request);
 
-			var response = await ExecuteRequest(request).ConfigureAwait(false);
-			return response;
+			return await ExecuteRequest(request).ConfigureAwait(false);
 		}
 
 		private async Task<FlurlResponse> ExecuteRequest(IFlurlRequest request)

@@ -69,8 +69,7 @@ namespace DraleTo
 		/// </summary>
 		public bool IsUpToDate(DateTime date)
 		{
-			var result = LastModified > date;
-			return result;
+			return LastModified > date;
 		}
 
 		public string DebuggableResource { get; private set; }
