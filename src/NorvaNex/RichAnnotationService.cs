@@ -194,8 +194,7 @@ namespace NorvaNex
             var message = obj as IRDPSystemMessage;
             if (message == null)
                 return;
-            var type = message.Type;
-            switch (type)
+            switch (message.Type)
             {
                 case SystemMessageType.ConfigurationsUpdated:
                     {

@@ -22,8 +22,7 @@ namespace NorvaNex.Draw
             Path.FillType = SKPathFillType.Winding;
             // DateTime.Now is local time, so the seconds are off from a true Unix timestamp by the
             // UTC offset.
-            var sinceEpoch = DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            Timestamp = (long)sinceEpoch.TotalSeconds;
+            Timestamp = (long)(DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
         }
     }
 }

@@ -75,8 +75,7 @@ namespace NorvaNex.Wrapper
             get
             {
                 // Writes the SKColor text form, and SKColor.Parse reads it back when loading.
-                var color = Paint.Color.ToString();
-                return color;
+                return Paint.Color.ToString();
             }
             set
             {

@@ -43,8 +43,7 @@ namespace NorvaNex.Wrapper
                 }
                 // Reads back the stored path points, which round-trips a polyline made of straight
                 // lines only.
-                var result = Model.Path.Points.ToList().Select(p => { return new float[] { p.X, p.Y }; }).ToList();
-                return result;
+                return Model.Path.Points.ToList().Select(p => { return new float[] { p.X, p.Y }; }).ToList();
             }
         }
 

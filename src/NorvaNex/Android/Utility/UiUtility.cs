@@ -20,8 +20,7 @@ namespace NorvaNex.Android.Utility
         /// </summary>
         public static int AdjustDpi(float dp)
         {
-            float px = ScreenDensity * dp;
-            return (int)px;
+            return (int)(ScreenDensity * dp);
         }
 
         /// <summary>
