@@ -341,8 +341,7 @@ namespace IXVELIOPinNotes.Core
 
         private async Task<IAnnotationModel> ModelUpdated(IAnnotationModel model)
         {
-            var updatedModel = await AnnotationService.Annotation(model.Id).ConfigureAwait(false);
-            return updatedModel;
+            return await AnnotationService.Annotation(model.Id).ConfigureAwait(false);
         }
 
         /// <summary>
