@@ -72,9 +72,7 @@ namespace IXVELIOMenuStandard
 
 		public static async Task<string> PageTitle(IHighlightBaseModel model)
 		{
-			var pageTitle = default(string);
-
-			return pageTitle;
+			return default(string);
 		}
 
 		public static async Task<string> PageTitle(IAnnotationModel model)
@@ -175,8 +173,7 @@ namespace IXVELIOMenuStandard
 			if(model == null)
 				model = await ActiveEdition();
 			
-			var all = await AnnService.Annotations(model);
-			return all;
+			return await AnnService.Annotations(model);
 		}
 
 		public static Task Delete(IAnnotationModel model)
@@ -186,14 +183,12 @@ namespace IXVELIOMenuStandard
 
 		public static async Task<List<IHighlightEpubModel>> EpubHighlights(IEditionModel edition)
 		{
-			var all = await HighlightEpubService.Models(edition).ConfigureAwait(false);
-			return all;
+			return await HighlightEpubService.Models(edition).ConfigureAwait(false);
 		}
 
 		public static async Task<List<IHighlightPdfModel>> EditionHighlights(IEditionModel edition)
 		{
-			var all = await HighlightService.Models(edition).ConfigureAwait(false);
-			return all;
+			return await HighlightService.Models(edition).ConfigureAwait(false);
 		}
 
 		public static async Task<List<SearchResultWrapper>> SearchContent(string query)

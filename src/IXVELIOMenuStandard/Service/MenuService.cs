@@ -71,32 +71,25 @@ namespace IXVELIOMenuStandard.Service
             SharedUtilities.Settings.PrimaryColorHex = color;
 
             //Rich Annotation
-            bool richAnnotEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.EnableRichAnnotations);
-            SharedUtilities.Settings.RichAnnotationEnabled = richAnnotEnableConfig;
+            SharedUtilities.Settings.RichAnnotationEnabled = await ConfigManager.GetValue<bool>(ConfigType.EnableRichAnnotations);
 
             //Epub Highlight
-            bool epubHighLightEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.EpubAnnotationsEnable);
-            SharedUtilities.Settings.EpubHighLightEnabled = epubHighLightEnableConfig;
+            SharedUtilities.Settings.EpubHighLightEnabled = await ConfigManager.GetValue<bool>(ConfigType.EpubAnnotationsEnable);
 
             //Favorites IXVELIO
-            bool  favoritesOnIxvelioContentConfig = await ConfigManager.GetValue<bool>(ConfigType.EnableFavoritesOnIxvelioContent);
-            SharedUtilities.Settings.FavoritesOnIxvelioContentEnabled = favoritesOnIxvelioContentConfig;
+            SharedUtilities.Settings.FavoritesOnIxvelioContentEnabled = await ConfigManager.GetValue<bool>(ConfigType.EnableFavoritesOnIxvelioContent);
 
             //Pdf Highlight
-            bool pdfHighLightEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.PdfAnnotationsEnable);
-            SharedUtilities.Settings.PdfHighLightEnabled = pdfHighLightEnableConfig;
+            SharedUtilities.Settings.PdfHighLightEnabled = await ConfigManager.GetValue<bool>(ConfigType.PdfAnnotationsEnable);
 
             //Pdf Note
-            bool pdfNoteEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.PdfNoteAnnotationsEnable);
-            SharedUtilities.Settings.PdfNoteEnabled = pdfNoteEnableConfig;
+            SharedUtilities.Settings.PdfNoteEnabled = await ConfigManager.GetValue<bool>(ConfigType.PdfNoteAnnotationsEnable);
 
             //Search
-            bool searchOnIxvelioContentEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.EnableSearchOnIxvelioContent);
-            SharedUtilities.Settings.SearchOnIxvelioContentEnabled = searchOnIxvelioContentEnableConfig;
+            SharedUtilities.Settings.SearchOnIxvelioContentEnabled = await ConfigManager.GetValue<bool>(ConfigType.EnableSearchOnIxvelioContent);
 
             //Ixvelio Summary
-            bool summaryOnIxvelioContentEnableConfig = await ConfigManager.GetValue<bool>(ConfigType.EnableSummaryOnIxvelioContent);
-            SharedUtilities.Settings.SummaryOnIxvelioContentEnabled = summaryOnIxvelioContentEnableConfig;
+            SharedUtilities.Settings.SummaryOnIxvelioContentEnabled = await ConfigManager.GetValue<bool>(ConfigType.EnableSummaryOnIxvelioContent);
 
             //Epub Summary
             SharedUtilities.Settings.SummaryOnEpubContentEnabled = true;

@@ -197,8 +197,7 @@ namespace IXVELIOMenuStandard.SharedUtilities
             systemMsg.Data = alert;
             systemMsg.Send();
 
-            var result = await alert.SelectionResult;
-            return result;
+            return await alert.SelectionResult;
         }
 
         /// <summary>
