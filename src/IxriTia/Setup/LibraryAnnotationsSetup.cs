@@ -126,8 +126,7 @@ namespace IxriTia.Setup
         {
             // Percent to a share of the page: 50 becomes 0.5, 100 becomes 1.0. Values outside 0 to
             // 100 are not clamped.
-            var centerXinPercentage = percent / 100;
-            return centerXinPercentage;
+            return percent / 100;
         }
 
         private static async Task<bool> PreInsertData(List<LibraryAnnotationsWrapper> wrappers)

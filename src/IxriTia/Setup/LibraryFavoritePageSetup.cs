@@ -63,8 +63,7 @@ namespace IxriTia.Setup
         private static async Task<string> Domain()
         {
             var info = await UrlService.ServiceInfo(ServiceType.RemoteEndSync).ConfigureAwait(false);
-            string url = await info.Url().ConfigureAwait(false);
-            return url;
+            return await info.Url().ConfigureAwait(false);
         }
 
         private static async Task<bool> ReadyRequest()
