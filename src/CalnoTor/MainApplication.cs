@@ -23,7 +23,7 @@ namespace CalnoTor
         {
             base.OnCreate();
             AppSettings.Set(ConfigType.IXVELIOLibraryDomain, "http://127.0.0.1:5080");
-            // Downloaded PDFs are stamped with their reader (019 SocialMarks; nothing else turns it on).
+            // Downloaded PDFs are stamped with their reader (the SocialMarks stamping; nothing else turns it on).
             CyriLia.Framework.Security.SocialMarks.PdfSocialMark.Enabled = true;
         }
     }
