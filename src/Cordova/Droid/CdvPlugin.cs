@@ -15,7 +15,7 @@ using CyriLia.Framework.Notification;
 namespace Cordova.Droid
 {
 	/// <summary>
-	/// Base for native plugins. A page action named p0 runs the public method of that name on the
+	/// Base for native plugins. A page action named actionName runs the public method of that name on the
 	/// subclass, which receives one CdvCommand.
 	/// </summary>
 	[Preserve(AllMembers = true)]
@@ -63,13 +63,13 @@ namespace Cordova.Droid
 			disposed = true;
 		}
 
-		public override bool Execute(string p0, string rawArgs, CallbackContext callbackContext)
+		public override bool Execute(string actionName, string rawArgs, CallbackContext callbackContext)
 		{
 			if (disposed) return false;
 
 			// The lookup is by exact name. An overloaded name makes GetMethod throw
 			// AmbiguousMatchException.
-			var method = this.GetType().GetMethod(p0);
+			var method = this.GetType().GetMethod(actionName);
 			bool ret = false;
 
 			if (method != null)
@@ -78,7 +78,7 @@ namespace Cordova.Droid
 				var command = new CdvCommand()
 				{
 					Class = Class.Name,
-					Method = p0,
+					Method = actionName,
 					CallbackIdentifier = callbackContext.CallbackId,
 					Arguments = new List<string>()
 
