@@ -1,4 +1,4 @@
-// Stand-in for the Android host's Android.Text: text-changed events, HTML turned into plain text, and the text enums.
+// Stand-in for the Android host's Android.Text: text-changed events, HTML turned into plain text, the text enums and the password transformation.
 using System;
 using System.Text.RegularExpressions;
 

@@ -15,8 +15,8 @@ using CyriLia.Framework.Notification;
 namespace Cordova.Droid
 {
 	/// <summary>
-	/// Base for native plugins. A page action named actionName runs the public method of that name on the
-	/// subclass, which receives one CdvCommand.
+	/// Base for native plugins. A page action runs the public method of the same name on the subclass,
+	/// which receives one CdvCommand.
 	/// </summary>
 	[Preserve(AllMembers = true)]
 	public class CdvPlugin : CordovaPlugin, ICDVPlugin
