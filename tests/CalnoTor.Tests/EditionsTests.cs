@@ -131,6 +131,7 @@ namespace CalnoTor.Tests
 
             await Packs.Download(await Editions.GetEdition(101));
             Assert.True(AppHost.WaitFor(() => Downloaded(101), TimeSpan.FromSeconds(30)));
+            Assert.True(await (await Editions.GetEdition(101)).IsDownloadFinished());
             Assert.All(names, n => Assert.Equal(before[n] + 1, Fetched(n)));
             Off(101);
         }

@@ -155,6 +155,9 @@ namespace CalnoTor.Tests
             Assert.Equal(PluginResult.Status.InvalidAction, app.Exec("ShelfPlugin", "NoSuchAction", "[]").ResultStatus);
             Assert.Equal(PluginResult.Status.JsonException, app.Exec("StoragePlugin", "GetValue", "{not json").ResultStatus);
             Assert.Equal(PluginResult.Status.ClassNotFoundException, app.Exec("NoSuchPlugin", "Any", "[]").ResultStatus);
+            Assert.Equal(PluginResult.Status.Error, app.Exec("CustomListPlugin", "PublicPublishers", "[\"{bad\"]").ResultStatus);
+            Assert.Equal(PluginResult.Status.JsonException, app.Exec("EditionPlugin", "PublicEditionsByCategory", "[\"1\",\"x\"]").ResultStatus);
+            Assert.Equal(PluginResult.Status.Error, app.Exec("UtilPlugin", "OAuth2", "[\"{bad\"]").ResultStatus);
         }
     }
 }

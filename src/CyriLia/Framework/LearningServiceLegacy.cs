@@ -186,7 +186,7 @@ namespace CyriLia.Framework
 
 		/// <summary>
 		/// On failure, waits 3 seconds and sends the same args again, repeating until a response
-		/// succeeds. Each retry adds one more callback to args.
+		/// succeeds.
 		/// </summary>
 		void ExecuteRequest(IDownloadArgs args, IActivityModel activity)
 		{
@@ -200,7 +200,7 @@ namespace CyriLia.Framework
 				}else{
 
 					await Task.Delay(TimeSpan.FromSeconds(3));
-					ExecuteRequest(args, activity);
+					dm.Request(args);
 				}
 			};
 

@@ -739,7 +739,7 @@ namespace CyriLia.Framework.Model
         public async Task<bool> IsDownloadFinished()
         {
             var total = await Repository.Count<PageModel>(model => model.EditionFK == Id && model.DownloadStatus != EditionDownloadStatus.Downloaded);
-            return total > 0;
+            return total == 0;
         }
 
         DateTime lastCheckTotalPages;

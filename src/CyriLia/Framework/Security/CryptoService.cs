@@ -11,7 +11,7 @@ namespace CyriLia.Framework.Security
     public class CryptoService : ICryptoService, ICryptoServiceBase
     {
         private const int bufferLength = 1024;
-        private const int RsaStrength = 1024;
+        private const int RsaStrength = 2048;
 
         public static Org.BouncyCastle.Crypto.Paddings.IBlockCipherPadding ss;
 

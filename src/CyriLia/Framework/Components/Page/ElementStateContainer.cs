@@ -449,11 +449,11 @@ namespace CyriLia.Framework.Components.Page
                     InteractionView.View.AddGesture(OneTapGesture);
                 }
 
-                // An overlay with no gestures is dropped. One that is kept joins the new state's
-                // elements so it fades in with them.
+                // An overlay with no gestures is dropped. One that is kept joins a copy of the new
+                // state's elements so it fades in with them, and stays out of the cached list.
                 if (InteractionView.View.Gestures.Count > 0)
                 {
-                    preElements.Add(InteractionView);
+                    preElements = new List<IElementBase>(preElements) { InteractionView };
                 }
                 else
                 {
@@ -518,8 +518,7 @@ namespace CyriLia.Framework.Components.Page
 
         private async Task<List<IElementBase>> ElementsFromState(string state, bool canCreate = false)
         {
-            // Cached lists are returned as they are, so callers change the cached list itself
-            // (ShowState adds the overlay to it).
+            // Cached lists are returned as they are, so a change by the caller changes the cache.
             if (!string.IsNullOrEmpty(state) && cacheViews.ContainsKey(state))
             {
                 return cacheViews[state];

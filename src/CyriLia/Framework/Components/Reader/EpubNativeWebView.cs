@@ -92,7 +92,9 @@ namespace CyriLia.Framework.Components.Reader
             OnLoadFinished += EpubNativeWebView_OnLoadFinished;
         }
 
-        private void ProcessJS(int sessionId, string content)
+        [JavascriptInterface]
+        [Java.Interop.Export("ProcessJS")]
+        public void ProcessJS(int sessionId, string content)
         {
             if (!jsCallback.ContainsKey(sessionId))
                 return;

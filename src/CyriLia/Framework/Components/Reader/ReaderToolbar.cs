@@ -130,6 +130,7 @@ namespace CyriLia.Framework.Components.Reader
         
 		public virtual void Dispose()
         {
+			disposed = true;
 			if (webView != null)
 			{
 				webView.Dispose();

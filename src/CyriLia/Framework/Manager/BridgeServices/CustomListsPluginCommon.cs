@@ -380,8 +380,8 @@ namespace CyriLia.Framework.Manager.BridgeServices
         }
 
         /// <summary>
-        /// The optional first argument is a JSON object of parameters. Unlike the ByCategory
-        /// variants, a malformed argument is not caught here.
+        /// The optional first argument is a JSON object of parameters; a malformed one answers
+        /// ERROR.
         /// </summary>
         public async void PublicPublishers(ICDVCommand command)
         {
@@ -389,7 +389,15 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             if (command.Arguments.Count > 0)
             {
-                customParams = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(command.Arguments[0]);
+                try
+                {
+                    customParams = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(command.Arguments[0]);
+                }
+                catch (Exception)
+                {
+                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
+                    return;
+                }
             }
 
             string cacheKey = GenerateCacheKey(command);
@@ -414,7 +422,15 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             if (command.Arguments.Count > 0)
             {
-                customParams = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(command.Arguments[0]);
+                try
+                {
+                    customParams = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(command.Arguments[0]);
+                }
+                catch (Exception)
+                {
+                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
+                    return;
+                }
             }
 
             string cacheKey = GenerateCacheKey(command);

@@ -346,10 +346,6 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
         }
 
-        /// <summary>
-        /// This method has no outer try/catch. An exception from the category lookup or the remote
-        /// listing escapes an async void method instead of producing an error response.
-        /// </summary>
         public async void PublicEditionsByCategory(ICDVCommand command)
         {
             if (command.Arguments.Count == 0)
@@ -358,64 +354,71 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 return;
             }
 
-            // First attempt to find the category by the arguments given.
-            var receiveValue = command.Arguments[0];
-            // The argument may be a numeric id or a category name; see FindCategory.
-            var category = await FindCategory(receiveValue);
-
-            // If it isn't found, we need to retrieve categories from remote. And try to search the category again.
-            if (category == null)
-            {
-                // The public category list is fetched from remote only on a local miss, then the
-                // lookup is tried once more. If it is still not found, the category stays null and
-                // is passed on as null to the listing call.
-                await CategoryService.RemotePublicCategory();
-                category = await FindCategory(receiveValue);
-            }
-
-            // First argument is offset
-            int offset = 1;
-            Dictionary<string, object> parameters = null;
-            // In the category calls the argument positions move up by one: 0 is the category, 1 is
-            // the offset, and 2 is the filters.
-            if (command.Arguments.Count > 1)
-            {
-                offset = Convert.ToInt32(command.Arguments[1]);
-            }
             try
             {
-                // Second argument is filters
-                parameters = JsonConvert.DeserializeObject<Dictionary<string, object>>(command.Arguments[2]);
+                // First attempt to find the category by the arguments given.
+                var receiveValue = command.Arguments[0];
+                // The argument may be a numeric id or a category name; see FindCategory.
+                var category = await FindCategory(receiveValue);
+
+                // If it isn't found, we need to retrieve categories from remote. And try to search the category again.
+                if (category == null)
+                {
+                    // The public category list is fetched from remote only on a local miss, then the
+                    // lookup is tried once more. If it is still not found, the category stays null and
+                    // is passed on as null to the listing call.
+                    await CategoryService.RemotePublicCategory();
+                    category = await FindCategory(receiveValue);
+                }
+
+                // First argument is offset
+                int offset = 1;
+                Dictionary<string, object> parameters = null;
+                // In the category calls the argument positions move up by one: 0 is the category, 1 is
+                // the offset, and 2 is the filters.
+                if (command.Arguments.Count > 1)
+                {
+                    offset = Convert.ToInt32(command.Arguments[1]);
+                }
+                try
+                {
+                    // Second argument is filters
+                    parameters = JsonConvert.DeserializeObject<Dictionary<string, object>>(command.Arguments[2]);
+                }
+                catch (Exception)
+                {
+                    parameters = null;
+                }
+                var key = GenerateCacheKey(command);
+                if (CacheEditions.ContainsKey(key))
+                {
+                    var resultCache = CacheEditions[key];
+                    ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, resultCache);
+                }
+                else
+                {
+                    var list = await EditionService.ListRemotePublicEditionsFromCategory(category, offset, parameters);
+                    if (list == null)
+                    {
+                        ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
+                        return;
+                    }
+                    // This is wrapped here rather than passed to the IEditionModel overload, so it
+                    // goes through Send<T> and is serialized as is.
+                    var wrapList = new List<WrapperEdition>();
+                    foreach (var e in list)
+                    {
+                        WrapperEdition wrapper = new WrapperEdition();
+                        await wrapper.Populate(e);
+                        wrapList.Add(wrapper);
+                    }
+                    Send(wrapList, command.CallbackIdentifier, key);
+
+                }
             }
             catch (Exception)
             {
-                parameters = null;
-            }
-            var key = GenerateCacheKey(command);
-            if (CacheEditions.ContainsKey(key))
-            {
-                var resultCache = CacheEditions[key];
-                ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, resultCache);
-            }
-            else
-            {
-                var list = await EditionService.ListRemotePublicEditionsFromCategory(category, offset, parameters);
-                if (list == null)
-                {
-                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
-                    return;
-                }
-                // This is wrapped here rather than passed to the IEditionModel overload, so it
-                // goes through Send<T> and is serialized as is.
-                var wrapList = new List<WrapperEdition>();
-                foreach (var e in list)
-                {
-                    WrapperEdition wrapper = new WrapperEdition();
-                    await wrapper.Populate(e);
-                    wrapList.Add(wrapper);
-                }
-                Send(wrapList, command.CallbackIdentifier, key);
-
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
             }
         }
 
@@ -427,51 +430,58 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 return;
             }
 
-            // First attempt to find the category by the arguments given.
-            var receiveValue = command.Arguments[0];
-
-            var category = await FindCategory(receiveValue);
-
-            // If it isn't found, we need to retrieve categories from remote. And try to search the category again.
-            if (category == null)
-            {
-                // Only the private category list is refreshed here. The public and store variants
-                // each refresh their own list.
-                await CategoryService.RemotePrivateCategory();
-                category = await FindCategory(receiveValue);
-            }
-
-            // First argument is offset
-            int offset = 1;
-            Dictionary<string, object> parameters = null;
-            if (command.Arguments.Count > 1)
-            {
-                offset = Convert.ToInt32(command.Arguments[1]);
-            }
             try
             {
-                // Second argument is filters
-                parameters = JsonConvert.DeserializeObject<Dictionary<string, object>>(command.Arguments[2]);
+                // First attempt to find the category by the arguments given.
+                var receiveValue = command.Arguments[0];
+
+                var category = await FindCategory(receiveValue);
+
+                // If it isn't found, we need to retrieve categories from remote. And try to search the category again.
+                if (category == null)
+                {
+                    // Only the private category list is refreshed here. The public and store variants
+                    // each refresh their own list.
+                    await CategoryService.RemotePrivateCategory();
+                    category = await FindCategory(receiveValue);
+                }
+
+                // First argument is offset
+                int offset = 1;
+                Dictionary<string, object> parameters = null;
+                if (command.Arguments.Count > 1)
+                {
+                    offset = Convert.ToInt32(command.Arguments[1]);
+                }
+                try
+                {
+                    // Second argument is filters
+                    parameters = JsonConvert.DeserializeObject<Dictionary<string, object>>(command.Arguments[2]);
+                }
+                catch (Exception)
+                {
+                    parameters = null;
+                }
+                var key = GenerateCacheKey(command);
+                if (CacheEditions.ContainsKey(key))
+                {
+                    var resultCache = CacheEditions[key];
+                    ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, resultCache);
+                }
+                else
+                {
+                    var list = await EditionService.ListRemotePrivateEditionsFromCategory(category, offset, parameters);
+                    if (list == null)
+                    {
+                        ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
+                        return;
+                    }
+                    Send(list ?? new List<IEditionModel>(), command.CallbackIdentifier, key);
+                }
             }
             catch (Exception)
             {
-                parameters = null;
-            }
-            var key = GenerateCacheKey(command);
-            if (CacheEditions.ContainsKey(key))
-            {
-                var resultCache = CacheEditions[key];
-                ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, resultCache);
-            }
-            else
-            {
-                var list = await EditionService.ListRemotePrivateEditionsFromCategory(category, offset, parameters);
-                if (list == null)
-                {
-                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
-                    return;
-                }
-                Send(list ?? new List<IEditionModel>(), command.CallbackIdentifier, key);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
             }
         }
 
@@ -483,50 +493,57 @@ namespace CyriLia.Framework.Manager.BridgeServices
                 return;
             }
 
-            // First attempt to find the category by the arguments given.
-            var receiveValue = command.Arguments[0];
-
-            var category = await FindCategory(receiveValue);
-
-            // If it isn't found, we need to retrieve categories from remote. And try to search the category again.
-            if (category == null)
-            {
-                // The store variant refreshes the store category list before retrying the lookup.
-                await CategoryService.RemoteStoreCategory();
-                category = await FindCategory(receiveValue);
-            }
-
-            // First argument is offset
-            int offset = 1;
-            Dictionary<string, object> parameters = null;
-            if (command.Arguments.Count > 1)
-            {
-                offset = Convert.ToInt32(command.Arguments[1]);
-            }
             try
             {
-                // Second argument is filters
-                parameters = JsonConvert.DeserializeObject<Dictionary<string, object>>(command.Arguments[2]);
+                // First attempt to find the category by the arguments given.
+                var receiveValue = command.Arguments[0];
+
+                var category = await FindCategory(receiveValue);
+
+                // If it isn't found, we need to retrieve categories from remote. And try to search the category again.
+                if (category == null)
+                {
+                    // The store variant refreshes the store category list before retrying the lookup.
+                    await CategoryService.RemoteStoreCategory();
+                    category = await FindCategory(receiveValue);
+                }
+
+                // First argument is offset
+                int offset = 1;
+                Dictionary<string, object> parameters = null;
+                if (command.Arguments.Count > 1)
+                {
+                    offset = Convert.ToInt32(command.Arguments[1]);
+                }
+                try
+                {
+                    // Second argument is filters
+                    parameters = JsonConvert.DeserializeObject<Dictionary<string, object>>(command.Arguments[2]);
+                }
+                catch (Exception)
+                {
+                    parameters = null;
+                }
+                var key = GenerateCacheKey(command);
+                if (CacheEditions.ContainsKey(key))
+                {
+                    var resultCache = CacheEditions[key];
+                    ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, resultCache);
+                }
+                else
+                {
+                    var list = await EditionService.ListRemoteStoreEditionsFromCategory(category, offset, parameters);
+                    if (list == null)
+                    {
+                        ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
+                        return;
+                    }
+                    Send(list ?? new List<IEditionModel>(), command.CallbackIdentifier, key);
+                }
             }
             catch (Exception)
             {
-                parameters = null;
-            }
-            var key = GenerateCacheKey(command);
-            if (CacheEditions.ContainsKey(key))
-            {
-                var resultCache = CacheEditions[key];
-                ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, resultCache);
-            }
-            else
-            {
-                var list = await EditionService.ListRemoteStoreEditionsFromCategory(category, offset, parameters);
-                if (list == null)
-                {
-                    ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier);
-                    return;
-                }
-                Send(list ?? new List<IEditionModel>(), command.CallbackIdentifier, key);
+                ResponseWithStatus(CDVResponseStatus.JSON_EXCEPTION, command.CallbackIdentifier);
             }
         }
 

@@ -98,9 +98,7 @@ namespace CyriLia.Framework.Manager.BridgeServices
             }
             catch(Exception e)
             {
-                // An exception is reported as OK with the exception message as the
-                // payload, so the page cannot tell it apart from a code by status alone.
-                ResponseWithStatusAsString(CDVResponseStatus.OK, command.CallbackIdentifier, e.Message);
+                ResponseWithStatusAsString(CDVResponseStatus.ERROR, command.CallbackIdentifier, e.Message);
             }
 
            

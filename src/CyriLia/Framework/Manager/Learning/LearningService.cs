@@ -141,6 +141,8 @@ namespace CyriLia.Framework.Manager.Learning
                 return;
             }
 
+            openingPlayer = true;
+
             var navigation = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
 
             var args = new WebPlayerViewArguments()
@@ -151,7 +153,6 @@ namespace CyriLia.Framework.Manager.Learning
 
             await navigation.Navigate<WebPlayerViewModel, WebPlayerViewArguments>(args);
 
-            openingPlayer = true;
             // The token is taken from the current time so that a later call can supersede this
             // one; only the call whose token is still current clears the flag after the delay.
             openPlayerToken = DateTime.Now.GetHashCode();

@@ -16,14 +16,14 @@ namespace CyriLia.Framework.Manager.Push
         public RegistrationIntentService() : base(typeof(RegistrationIntentService).Name) { }
 
         /// <summary>
-        /// async void: exceptions after the first await are caught only by this try block, and the
-        /// service may finish before the work completes.
+        /// Runs on the service's worker thread and waits there for the config lookup, so the
+        /// service stays alive until the token is published.
         /// </summary>
-        protected override async void OnHandleIntent(Intent intent)
+        protected override void OnHandleIntent(Intent intent)
         {
             try
             {
-                string senderId = await Mvx.IoCProvider.Resolve<IConfigManager>().GetValue<string>(ConfigType.GCMSenderID, true);
+                string senderId = Mvx.IoCProvider.Resolve<IConfigManager>().GetValue<string>(ConfigType.GCMSenderID, true).GetAwaiter().GetResult();
 
                 if (string.IsNullOrEmpty(senderId))
                     return;
