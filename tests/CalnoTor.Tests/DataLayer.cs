@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -38,6 +39,21 @@ namespace CalnoTor.Tests
             Assert.Equal(new[] { "device", "lang" }, parameters.Select(p => p.Key));
             Assert.Equal(ParameterType.Header, parameters[0].Type);
             Assert.All(parameters, p => Assert.Equal(service.Id, p.ServiceId));
+
+            // A model without the list takes the merged one's items.
+            var merged = new UrlServiceModel();
+            await merged.MergeModel(stored);
+            Assert.Equal(new[] { "device", "lang" }, merged.InternalParameters.Select(p => p.Key).OrderBy(k => k));
+
+            // A transaction whose work fails midway keeps none of it.
+            var repository = Mvx.IoCProvider.Resolve<IRepository>();
+            var partial = new UrlServiceModel { ServiceType = ServiceType.PingUri, HttpMethod = DownloadMethod.GET };
+            await repository.InTransaction(t =>
+            {
+                repository.Insert(partial, t);
+                throw new InvalidOperationException("stopped midway");
+            });
+            Assert.Null(await repository.Get<UrlServiceModel>(partial.Id));
             Assert.True(File.Exists(Path.Combine(app.DataRoot, "CalnoTor", "files", "ixvelioDatabase_v2.sqlite")));
         }
 

@@ -72,7 +72,11 @@ namespace CalnoTor.Tests
         public async Task StructureAndPageSetsAreParsedIntoTheRichPackClasses()
         {
             Off(101);
-            var edition = await Editions.LoadEdition(101);
+            // A load that fails does not hold up the next one.
+            await Assert.ThrowsAnyAsync<NullReferenceException>(() => Editions.LoadEdition(0));
+            var loading = Editions.LoadEdition(101);
+            Assert.Same(loading, await Task.WhenAny(loading, Task.Delay(20000)));
+            var edition = await loading;
 
             Assert.Equal(ContentType.Ixvelio, edition.ContentType);
             Assert.Equal(9101, edition.EstructureId);
@@ -83,6 +87,9 @@ namespace CalnoTor.Tests
             Assert.All(pages, p => Assert.Equal(PublicationOrientation.Portrait, p.Orientation));
             Assert.Equal(app.ServerUrl + "/editions/101/files/thumbs/p2.png", pages[1].ThumbUri);
             Assert.Equal(new[] { 1, 2 }, (await edition.Sections(PublicationOrientation.Portrait)).Select(s => s.Count));
+            // Pages are grouped by their bookmark, an empty one included.
+            var marked = new[] { "", "", "b" }.Select(b => (IPageModel)new PageModel { Bookmark = b, SectionName = "Section " + b, Orientation = PublicationOrientation.Portrait }).ToList();
+            Assert.Equal(new[] { 2, 1 }, (await edition.Sections(PublicationOrientation.Portrait, marked)).Select(s => s.Count));
 
             await Packs.Download(edition);
             Assert.True(AppHost.WaitFor(() => Downloaded(101), TimeSpan.FromSeconds(30)));

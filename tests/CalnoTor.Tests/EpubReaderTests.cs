@@ -120,6 +120,10 @@ namespace CalnoTor.Tests
             page = ChapterShowing("on a tram in Lisbon");
 
             // Settings from the reader's toolbar: a larger font, sepia, Verdana; the page takes them at once.
+            // The stored font is one the page knows and the popup does not list.
+            var settings = await Mvx.IoCProvider.Resolve<IEpubService>().Settings();
+            settings.FontFamily = "lora";
+            await Mvx.IoCProvider.Resolve<IEpubService>().UpdateSettings(settings);
             var toolbar = (Android.Support.V7.Widget.Toolbar)ActivityStack.Top.FindViewById(Resource.Id.toolbar);
             Assert.True(AppHost.WaitFor(() => toolbar.Menu.Size() > 0, TimeSpan.FromSeconds(10)));
             AppHost.OnMain(() => ((Android.Views.MenuItem)toolbar.Menu.GetItem(0)).Click());

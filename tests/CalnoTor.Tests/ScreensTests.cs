@@ -258,6 +258,11 @@ namespace CalnoTor.Tests
 
                 Assert.Equal(PluginResult.Status.Ok, SendAnswer(new { activityId = 601, question = 1, answer = "B" }).ResultStatus);
                 Assert.True(AppHost.WaitFor(() => AnswersOnServer().Result.Any(a => a["activityId"] == "601" && a["answer"] == "B"), TimeSpan.FromSeconds(10)));
+
+                // An activity whose content the server does not have ends its download without it.
+                var missing = new CyriLia.Framework.ActivityModel { Type = ActivityType.HtmlContent, OfferServerId = 301, JsonProperties = "{\"url\":\"" + app.ServerUrl + "/learning/activities/699/content.zip\"}" };
+                var download = Mvx.IoCProvider.Resolve<ILearningService>().Download(new List<IActivityModel> { missing });
+                Assert.Same(download, await Task.WhenAny(download, Task.Delay(30000)));
             }
             finally
             {

@@ -181,6 +181,8 @@ namespace CyriLia.Framework
 			}
 
 			args.Type = DownloadType.InMemory;
+			// The completion is reported once per activity; ExecuteRequest retries until it is sent.
+			SendedDoneActivityStatus = true;
             ExecuteRequest(args, CurrentActivity);
 		}
 

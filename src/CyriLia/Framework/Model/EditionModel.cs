@@ -973,7 +973,7 @@ namespace CyriLia.Framework.Model
             }
             List<List<IPageModel>> result = new List<List<IPageModel>>();
             List<IPageModel> list = null;
-            string lastBookmark = string.Empty;
+            string lastBookmark = null;
 			// Pages are grouped in list order, so callers must pass them already ordered. A
 			// section whose pages are not adjacent produces separate groups. Pages whose
 			// Orientation differs are skipped unless BOTH is requested.
@@ -982,11 +982,11 @@ namespace CyriLia.Framework.Model
 					continue;
 				}
                 // Precondition: Bookmark must be non-null, otherwise Equals throws. The first page
-                // always opens a group unless its Bookmark is empty.
+                // always opens a group.
                 if (!page.Bookmark.Equals(lastBookmark)) {
                     list = new List<IPageModel>(){page};
                     result.Add(list);
-                    lastBookmark = page.SectionName;
+                    lastBookmark = page.Bookmark;
                 } else {
                     list.Add(page);
                 }

@@ -183,175 +183,192 @@ namespace CyriLia.Framework.Net
 					return;
 				}
                 
-				if (args.Type == DownloadType.InDisk)
+				try
 				{
-					// At most five disk downloads run this section at once; every path that gets
-					// past this wait reaches the Release below for disk requests.
-					await this.semaphoreLimitDiskDownload.WaitAsync();
+					if (args.Type == DownloadType.InDisk)
+					{
+						// At most five disk downloads run this section at once; every path that gets
+						// past this wait reaches the Release below for disk requests.
+						await this.semaphoreLimitDiskDownload.WaitAsync();
                     
-					if (string.IsNullOrEmpty(args.SaveFileName))
-					{
-						args.SaveFileName = await this.LocalPath(args);
-					}
+						if (string.IsNullOrEmpty(args.SaveFileName))
+						{
+							args.SaveFileName = await this.LocalPath(args);
+						}
                     
-					// Before the download replaces an existing cache file, its content is copied
-					// to a ".old" backup so it can be put back if the download fails.
-					if (args.UpdateCacheIfPossible && !string.IsNullOrEmpty(args.SaveFileName) && await this.fileSystem.File.Exists(args.SaveFileName))
-					{
-						Stream cacheFile = null;
-						try
+						// Before the download replaces an existing cache file, its content is copied
+						// to a ".old" backup so it can be put back if the download fails.
+						if (args.UpdateCacheIfPossible && !string.IsNullOrEmpty(args.SaveFileName) && await this.fileSystem.File.Exists(args.SaveFileName))
 						{
-							cacheFile = await this.fileSystem.File.OpenWrite(args.SaveFileName);
-							if (cacheFile != null && cacheFile.Length > 0)
-							{
-								// backupFileName stays empty unless a backup was made, and the
-								// restore step below only runs when it is set.
-								backupFileName = args.SaveFileName + ".old";
-
-								//Verifica se existe uma backup para apagar se tiver
-								await this.fileSystem.File.Delete(backupFileName);
-								
-								Stream copyToFile = null;
-								
-								try
-								{
-									copyToFile = await this.fileSystem.File.Create(backupFileName);
-
-									if (copyToFile != null)
-									{
-										await cacheFile.CopyToAsync(copyToFile);
-									}
-								}
-								finally
-								{
-									copyToFile?.Close();
-									copyToFile?.Dispose();
-								}
-								
-								copyToFile = null;
-							}
-						}
-						finally
-						{
-							cacheFile?.Close();
-							cacheFile?.Dispose();
-						}
-						
-						cacheFile = null;
-					}
-                    
-					// IgnoreCache deletes the cached file so the download always runs; without
-					// UpdateCacheIfPossible the cached file is returned as is, and no request is
-					// made when it exists.
-					if (args.IgnoreCache && await this.fileSystem.File.Exists(args.SaveFileName))
-					{
-						await this.fileSystem.File.Delete(args.SaveFileName);
-					}
-					else if (!args.UpdateCacheIfPossible)
-					{
-						downloadResult = await this.ResultFromCache(args);
-					}
-				}
-
-				// A cache result that is not a success, such as Forbidden for a missing file, also
-				// leads to a download.
-				if (downloadResult == null || !downloadResult.ResponseSuccess)
-				{
-					string fileName = null;
-					string downloadFileName = null;
-					
-					if (!string.IsNullOrEmpty(args.SaveFileName))
-					{
-						// The download is written to "<name>.downloading" and renamed only after
-						// it exists, so a partial file never has the final cache name. For example
-						// "a.json" becomes "a.json.downloading" and is renamed back to "a.json".
-						fileName = Path.GetFileName(args.SaveFileName);
-						downloadFileName = string.Concat(fileName, ".downloading");
-						args.SaveFileName = args.SaveFileName.Replace(fileName, downloadFileName);
-					}
-
-					DateTime downloadStart = DateTime.Now;
-					// Progress events are timed from this start so that the slow-connection check
-					// can skip the first second of each download.
-					args.DownloadProgress += info => this.DownloadProgressUpdated(downloadStart, info);
-					downloadResult = await this.ExecuteRequest(args);
-					
-					if (!string.IsNullOrEmpty(fileName))
-					{
-						if (await this.fileSystem.File.Exists(args.SaveFileName) && downloadResult != null)
-						{
-							await this.fileSystem.File.Rename(args.SaveFileName, fileName);
-							args.SaveFileName = args.SaveFileName.Replace(downloadFileName, fileName);
-							downloadResult.FullPath = args.SaveFileName;
-						}
-
-						fileName = null;
-						downloadFileName = null;
-					}
-				}
-
-				if (args.Type == DownloadType.InDisk)
-				{
-					if (!string.IsNullOrEmpty(backupFileName))
-					{
-						// When the download fails, the ".downloading" name is deleted, the backup
-						// is copied into it, and the result is turned into OK so callers still get
-						// the old cached content.
-						if (downloadResult?.ResponseSuccess == false)
-						{
-							//deu erro fecha e apaga o pq quer que seja...
-							await this.fileSystem.File.Delete(args.SaveFileName);
-							
-							Stream saveFileCache = null;
-
+							Stream cacheFile = null;
 							try
 							{
-								saveFileCache = await this.fileSystem.File.Create(args.SaveFileName);
-
-								if (saveFileCache != null)
+								cacheFile = await this.fileSystem.File.OpenWrite(args.SaveFileName);
+								if (cacheFile != null && cacheFile.Length > 0)
 								{
-									Stream backupCacheFile = null;
-									
+									// backupFileName stays empty unless a backup was made, and the
+									// restore step below only runs when it is set.
+									backupFileName = args.SaveFileName + ".old";
+
+									//Verifica se existe uma backup para apagar se tiver
+									await this.fileSystem.File.Delete(backupFileName);
+								
+									Stream copyToFile = null;
+								
 									try
 									{
-										backupCacheFile = await this.fileSystem.File.OpenWrite(backupFileName);
-										if (backupCacheFile != null)
+										copyToFile = await this.fileSystem.File.Create(backupFileName);
+
+										if (copyToFile != null)
 										{
-											await backupCacheFile.CopyToAsync(saveFileCache);
+											await cacheFile.CopyToAsync(copyToFile);
 										}
 									}
 									finally
 									{
-										backupCacheFile?.Close();
-										backupCacheFile?.Dispose();	
+										copyToFile?.Close();
+										copyToFile?.Dispose();
 									}
-									
-									backupCacheFile = null;
+								
+									copyToFile = null;
 								}
 							}
 							finally
 							{
-								saveFileCache?.Close();
-								saveFileCache?.Dispose();
+								cacheFile?.Close();
+								cacheFile?.Dispose();
+							}
+						
+							cacheFile = null;
+						}
+                    
+						// IgnoreCache deletes the cached file so the download always runs; without
+						// UpdateCacheIfPossible the cached file is returned as is, and no request is
+						// made when it exists.
+						if (args.IgnoreCache && await this.fileSystem.File.Exists(args.SaveFileName))
+						{
+							await this.fileSystem.File.Delete(args.SaveFileName);
+						}
+						else if (!args.UpdateCacheIfPossible)
+						{
+							downloadResult = await this.ResultFromCache(args);
+						}
+					}
+
+					// A cache result that is not a success, such as Forbidden for a missing file, also
+					// leads to a download.
+					if (downloadResult == null || !downloadResult.ResponseSuccess)
+					{
+						string fileName = null;
+						string downloadFileName = null;
+					
+						if (!string.IsNullOrEmpty(args.SaveFileName))
+						{
+							// The download is written to "<name>.downloading" and renamed only after
+							// it exists, so a partial file never has the final cache name. For example
+							// "a.json" becomes "a.json.downloading" and is renamed back to "a.json".
+							fileName = Path.GetFileName(args.SaveFileName);
+							downloadFileName = string.Concat(fileName, ".downloading");
+							args.SaveFileName = args.SaveFileName.Replace(fileName, downloadFileName);
+						}
+
+						DateTime downloadStart = DateTime.Now;
+						// Progress events are timed from this start so that the slow-connection check
+						// can skip the first second of each download.
+						args.DownloadProgress += info => this.DownloadProgressUpdated(downloadStart, info);
+						downloadResult = await this.ExecuteRequest(args);
+					
+						if (!string.IsNullOrEmpty(fileName))
+						{
+							if (await this.fileSystem.File.Exists(args.SaveFileName) && downloadResult != null)
+							{
+								await this.fileSystem.File.Rename(args.SaveFileName, fileName);
+								args.SaveFileName = args.SaveFileName.Replace(downloadFileName, fileName);
+								downloadResult.FullPath = args.SaveFileName;
 							}
 
-							saveFileCache = null;
-							var result = Mvx.IoCProvider.Resolve<IDownloadResponse>();
-							result.StatusCode = HttpStatusCode.OK;
-							downloadResult.Response = result;
+							fileName = null;
+							downloadFileName = null;
 						}
-							
-						//Apaga o backup pq a nova ficou em cache com nomes iguais
-						await this.fileSystem.File.Delete(backupFileName);
 					}
 
-					//apaga o erro caso exista
-					if (downloadResult?.ResponseSuccess == false && await this.fileSystem.File.Exists(args.SaveFileName))
+					if (args.Type == DownloadType.InDisk)
 					{
-						await this.fileSystem.File.Delete(args.SaveFileName);
-					}
+						if (!string.IsNullOrEmpty(backupFileName))
+						{
+							// When the download fails, the ".downloading" name is deleted, the backup
+							// is copied into it, and the result is turned into OK so callers still get
+							// the old cached content.
+							if (downloadResult?.ResponseSuccess == false)
+							{
+								//deu erro fecha e apaga o pq quer que seja...
+								await this.fileSystem.File.Delete(args.SaveFileName);
+							
+								Stream saveFileCache = null;
 
-					this.semaphoreLimitDiskDownload.Release();
+								try
+								{
+									saveFileCache = await this.fileSystem.File.Create(args.SaveFileName);
+
+									if (saveFileCache != null)
+									{
+										Stream backupCacheFile = null;
+									
+										try
+										{
+											backupCacheFile = await this.fileSystem.File.OpenWrite(backupFileName);
+											if (backupCacheFile != null)
+											{
+												await backupCacheFile.CopyToAsync(saveFileCache);
+											}
+										}
+										finally
+										{
+											backupCacheFile?.Close();
+											backupCacheFile?.Dispose();	
+										}
+									
+										backupCacheFile = null;
+									}
+								}
+								finally
+								{
+									saveFileCache?.Close();
+									saveFileCache?.Dispose();
+								}
+
+								saveFileCache = null;
+								var result = Mvx.IoCProvider.Resolve<IDownloadResponse>();
+								result.StatusCode = HttpStatusCode.OK;
+								downloadResult.Response = result;
+							}
+							
+							//Apaga o backup pq a nova ficou em cache com nomes iguais
+							await this.fileSystem.File.Delete(backupFileName);
+						}
+
+						//apaga o erro caso exista
+						if (downloadResult?.ResponseSuccess == false && await this.fileSystem.File.Exists(args.SaveFileName))
+						{
+							await this.fileSystem.File.Delete(args.SaveFileName);
+						}
+					}
+				}
+				catch (Exception e)
+				{
+					// A failure here still reaches every request in the group, as an error.
+					IxvelioSystemMessage.Create(SystemMessageType.ExceptionHandled, e).Send();
+					var response = Mvx.IoCProvider.Resolve<IDownloadResponse>();
+					response.StatusCode = HttpStatusCode.InternalServerError;
+					downloadResult = Mvx.IoCProvider.Resolve<IDownloadResult>();
+					downloadResult.Response = response;
+				}
+				finally
+				{
+					if (args.Type == DownloadType.InDisk)
+					{
+						this.semaphoreLimitDiskDownload.Release();
+					}
 				}
                 
 				// The group is removed before the notify step, so a new request for the same token

@@ -173,7 +173,7 @@ namespace CyriLia.Framework.Repository
                                 // A matching model item is merged into the existing one, so the
                                 // current instance is kept and updated in place.
                                 if (o is IModel m1 && finalCollection[o.GetHashCode()] is IModel m2)
-                                    m2.MergeModel(m1);
+                                    MergeModel(m2, m1, includingCollections, mergeLevel, cache);
                             }
                             else
                             {
@@ -185,8 +185,9 @@ namespace CyriLia.Framework.Repository
 
 
                         // The existing list instance is cleared and refilled rather than replaced,
-                        // so other holders of that list see the merged contents.
-                        var tmp = (IList)property.GetValue(currentModel);
+                        // so other holders of that list see the merged contents. A missing list
+                        // gets a new one.
+                        var tmp = (IList)property.GetValue(currentModel) ?? (IList)Activator.CreateInstance(property.PropertyType);
                         tmp?.Clear();
                         
                         

@@ -199,22 +199,21 @@ namespace CyriLia.Framework.Repository
 
                  try
                  {
-                     // Exceptions thrown by the action are swallowed, so the transaction still
-                     // commits whatever ran before the failure.
+                     // An exception thrown by the action leaves the transaction, which rolls back
+                     // whatever ran before the failure, and reaches InTransaction.
                      action(currentTransactionId);
                  }
-                 catch (Exception)
+                 finally
                  {
-                 }
-
-                 // Removing the entry makes TransactionConnection return null for this id, so
-                 // later use of the id fails with false instead of writing outside the
-                 // transaction.
-                 if (local)
-                 {
-                     lock (transactions)
+                     // Removing the entry makes TransactionConnection return null for this id, so
+                     // later use of the id fails with false instead of writing outside the
+                     // transaction.
+                     if (local)
                      {
-                         transactions.Remove(currentTransactionId);
+                         lock (transactions)
+                         {
+                             transactions.Remove(currentTransactionId);
+                         }
                      }
                  }
              });

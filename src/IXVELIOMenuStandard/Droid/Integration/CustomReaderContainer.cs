@@ -994,7 +994,7 @@ namespace IXVELIOMenuStandard.Droid.Integration
             this.Checkmarks.ForEach(m => {
                 m.Visibility = ViewStates.Invisible;
             });
-            if (!deselect)
+            if (!deselect && target != null)
             {
                 target.Visibility = ViewStates.Visible;
             }

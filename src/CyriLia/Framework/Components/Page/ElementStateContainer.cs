@@ -114,6 +114,7 @@ namespace CyriLia.Framework.Components.Page
             // overlay.
             base.Dispose(disposing);
 
+            session = -1;
             ViewReference?.Dispose();
             ViewReference = null;
             message?.Dispose();
@@ -253,7 +254,8 @@ namespace CyriLia.Framework.Components.Page
         /// <summary>
         /// Recurses after each delay instead of using a timer. The first step happens immediately,
         /// then waits delay seconds, e.g. delay 2 gives a change at 0 s, 2 s, 4 s. Passing any
-        /// delay of -1 or less falls back to secondsDelay.
+        /// delay of -1 or less falls back to secondsDelay. A loop ends once the session it started
+        /// in is stopped or replaced.
         /// </summary>
         private async void PlaySlide(bool loop, float delay = -1)
         {
@@ -261,9 +263,10 @@ namespace CyriLia.Framework.Components.Page
 
             if (delay <= -1) delay = secondsDelay;
 
+            var current = session;
             await NextState(loop);
             await Task.Delay(TimeSpan.FromSeconds(delay));
-            if (session == -1) return;
+            if (session == -1 || session != current) return;
             PlaySlide(loop, delay);
         }
 

@@ -272,9 +272,17 @@ namespace CyriLia.Framework.Components.Page
             dynamic.CustomPageId = tap.Id;
             dynamic.PageRect = tap.Rect;
             dynamic.RootPage = this.PageRender.RootPage;
-            // The view is added to the root page before rendering starts.
+            // The view is added to the root page before rendering starts. A failed render is
+            // reported as ExecuteTap reports a failed tap.
             this.PageRender.RootPage.AddDynamic(dynamic);
-            await dynamic.StartRender(pageToAdd.Subs);
+            try
+            {
+                await dynamic.StartRender(pageToAdd.Subs);
+            }
+            catch (Exception ex)
+            {
+                IxvelioSystemMessage.Create(SystemMessageType.Error, ex).Send();
+            }
         }
 
         private void ShowLink(ITap tap)

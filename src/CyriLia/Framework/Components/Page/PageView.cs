@@ -149,8 +149,9 @@ namespace CyriLia.Framework.Components.Page
 
         private void UnloadThumbAfterPageLoaded()
         {
-            // Only records that a render finished; the flag is read when content is unloaded so
-            // the thumbnail is brought back in its place.
+            // The rendered content replaces the thumbnail; the flag is read when content is
+            // unloaded so the thumbnail is brought back in its place.
+            UnLoadPreview();
             AutoUnloadThumb = true;
         }
 

@@ -764,78 +764,82 @@ namespace CyriLia.Framework.Manager.Edition
         }
 
         /// <summary>
-        /// Only one edition load runs at a time. The semaphore is released at the end, but an
-        /// exception before that point would leave it held.
+        /// Only one edition load runs at a time. The semaphore is released however the load ends,
+        /// an exception included.
         /// </summary>
         public async Task<IEditionModel> LoadEdition(IEditionModel edition)
         {
             await updatingEdition.WaitAsync();
-
-            EditionLoading?.Invoke(null, edition.Id);
-
-            await RegisterEditionLoad(edition);
-
-            var service = await urlService.ServiceInfo(ServiceType.Edition).ConfigureAwait(false);
-            var args = await urlService.Convert(service).ConfigureAwait(false);
-            args.Type = DownloadType.InMemory;
-
-            // The PrepareEditionRequest hook may replace the request arguments. If it returns
-            // null, the prepared defaults are kept.
-            var editionArgsTask = PrepareEditionRequest?.Invoke(args, edition);
-            if (editionArgsTask != null)
+            try
             {
-                var editionArgs = await editionArgsTask;
-                if (editionArgs != null)
+                EditionLoading?.Invoke(null, edition.Id);
+
+                await RegisterEditionLoad(edition);
+
+                var service = await urlService.ServiceInfo(ServiceType.Edition).ConfigureAwait(false);
+                var args = await urlService.Convert(service).ConfigureAwait(false);
+                args.Type = DownloadType.InMemory;
+
+                // The PrepareEditionRequest hook may replace the request arguments. If it returns
+                // null, the prepared defaults are kept.
+                var editionArgsTask = PrepareEditionRequest?.Invoke(args, edition);
+                if (editionArgsTask != null)
                 {
-                    args = editionArgs;
+                    var editionArgs = await editionArgsTask;
+                    if (editionArgs != null)
+                    {
+                        args = editionArgs;
+                    }
                 }
+
+                IEditionModel remoteEdition = null;
+
+                if (args != null)
+                {
+                    var result = await downloadManager.Execute(args).ConfigureAwait(false);
+                    remoteEdition = await Process(result).ConfigureAwait(false);
+                }
+
+
+                bool failProcess = false;
+
+                IEditionModel processResult;
+                if (remoteEdition != null)
+                {
+                    // The parsed edition takes the local id, so the structure update targets the row
+                    // being loaded regardless of the id in the response.
+                    remoteEdition.Id = edition.Id;
+                    processResult = await UpdateLocalEditionStructure(remoteEdition).ConfigureAwait(false);
+                }
+                else if (await HasReadingPermission(edition).ConfigureAwait(false) && !string.IsNullOrEmpty(edition.BasePackUri))
+                {
+                    processResult = edition;
+                }
+                else
+                {
+                    failProcess = true;
+                    processResult = null;
+                }
+
+                if (failProcess)
+                {
+                    EditionLoadFail?.Invoke(processResult, edition.Id);
+                    Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new IxvelioMessageInteraction(IXVELIOMessageType.EditionOpenEditionFail, edition));
+                }
+                else
+                {
+                    // The search database download runs without being awaited, so EditionLoaded fires
+                    // before that download finishes.
+                    DownloadSearchDatabase(processResult);
+                    EditionLoaded?.Invoke(processResult, processResult.Id);
+                }
+
+                return processResult;
             }
-
-            IEditionModel remoteEdition = null;
-
-            if (args != null)
+            finally
             {
-                var result = await downloadManager.Execute(args).ConfigureAwait(false);
-                remoteEdition = await Process(result).ConfigureAwait(false);
+                updatingEdition.Release();
             }
-
-
-            bool failProcess = false;
-
-            IEditionModel processResult;
-            if (remoteEdition != null)
-            {
-                // The parsed edition takes the local id, so the structure update targets the row
-                // being loaded regardless of the id in the response.
-                remoteEdition.Id = edition.Id;
-                processResult = await UpdateLocalEditionStructure(remoteEdition).ConfigureAwait(false);
-            }
-            else if (await HasReadingPermission(edition).ConfigureAwait(false) && !string.IsNullOrEmpty(edition.BasePackUri))
-            {
-                processResult = edition;
-            }
-            else
-            {
-                failProcess = true;
-                processResult = null;
-            }
-
-            if (failProcess)
-            {
-                EditionLoadFail?.Invoke(processResult, edition.Id);
-                Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new IxvelioMessageInteraction(IXVELIOMessageType.EditionOpenEditionFail, edition));
-            }
-            else
-            {
-                // The search database download runs without being awaited, so EditionLoaded fires
-                // before that download finishes.
-                DownloadSearchDatabase(processResult);
-                EditionLoaded?.Invoke(processResult, processResult.Id);
-            }
-
-            updatingEdition.Release();
-
-            return processResult;
         }
 
         [Obsolete("Utilizar nova assinatura: LoadEdition")]

@@ -136,10 +136,13 @@ namespace CyriLia.Framework.Manager.Epub
                     Semaphores[model.Id] = semaphore;
                 }
 
-                // A caller that waited here still runs InternalPrepare again once it gets the
-                // gate; RegisterEpub then replaces and disposes the first book.
+                // A caller that waited here takes the book the first caller opened, and opens
+                // the edition only when none was registered.
                 await semaphore.WaitAsync();
-                result = await InternalPrepare(model).ConfigureAwait(false);
+                await Semaphore.WaitAsync();
+                EpubLoaded.TryGetValue(model.Id, out result);
+                Semaphore.Release();
+                result = result ?? await InternalPrepare(model).ConfigureAwait(false);
             }
             finally
             {

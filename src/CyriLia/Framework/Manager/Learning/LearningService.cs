@@ -567,7 +567,7 @@ namespace CyriLia.Framework.Manager.Learning
             await richPackService.Download(pages, true).ConfigureAwait(false);
         }
 
-        private async Task Download(IActivityModel model)
+        private async Task Download(IActivityModel model, int attempts = 3)
         {
             if (model.Type != ActivityType.HtmlContent)
             {
@@ -600,9 +600,12 @@ namespace CyriLia.Framework.Manager.Learning
             if (!download.ResponseSuccess)
             {
                 // After a failed download, the method waits five seconds and tries again by
-                // calling itself. Nothing limits the number of attempts.
-                await Task.Delay(TimeSpan.FromSeconds(5));
-                await Download(model);
+                // calling itself, up to three attempts in all; then it returns without the files.
+                if (attempts > 1)
+                {
+                    await Task.Delay(TimeSpan.FromSeconds(5));
+                    await Download(model, attempts - 1);
+                }
                 return;
             }
 

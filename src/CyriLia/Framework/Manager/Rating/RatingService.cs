@@ -188,6 +188,10 @@ namespace CyriLia.Framework.Manager.Rating
                     var found = local.Find(m => m.ServerId == r.ServerId);
                     if (found != null)
                     {
+                        // A local edit that is still unsent is kept over the server's value.
+                        if (found.LastUpdate > found.LastSync)
+                            continue;
+
                         found.RatingValue = r.RatingValue;
                         // Setting LastSync and LastUpdate to the same moment keeps the row out of
                         // the pending set until the user edits it again.
