@@ -44,6 +44,8 @@ namespace CalnoTor.Tests
             var merged = new UrlServiceModel();
             await merged.MergeModel(stored);
             Assert.Equal(new[] { "device", "lang" }, merged.InternalParameters.Select(p => p.Key).OrderBy(k => k));
+            // Two models not yet signed are not the same record.
+            Assert.NotEqual<object>(new UrlServiceModel(), merged);
 
             // A transaction whose work fails midway keeps none of it.
             var repository = Mvx.IoCProvider.Resolve<IRepository>();

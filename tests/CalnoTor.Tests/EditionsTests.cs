@@ -44,8 +44,13 @@ namespace CalnoTor.Tests
             var listed = JObject.Parse(app.Exec("ShelfPlugin", "GetPublicEditions", "[{\"page\":1}]").Message)["editions"];
             Assert.Contains(101, listed.Select(e => (int)e["id"]));
             Assert.DoesNotContain(102, listed.Select(e => (int)e["id"]));
+            // An edition listed under a public category shows in the public lists.
+            var tenement = await Editions.GetEdition(101);
+            tenement.VisibleInPublic = false;
+            await tenement.Update();
             var novels = JObject.Parse(app.Exec("ShelfPlugin", "GetPublicEditionsByCategory", "[\"Novels\",1]").Message)["editions"];
             Assert.Equal(new[] { 101 }, novels.Select(e => (int)e["id"]));
+            Assert.True((await Editions.GetEdition(101)).VisibleInPublic);
             var found = JArray.Parse(app.Exec("ShelfPlugin", "SearchInPublicEditions", "[{\"q\":\"washerwomen\"}]").Message);
             Assert.Equal(new[] { 101 }, found.Select(e => (int)e["id"]));
             Assert.Equal(PluginResult.Status.Error, app.Exec("ShelfPlugin", "GetEditionFragments", "[\"no-such-edition\"]").ResultStatus);
@@ -58,6 +63,9 @@ namespace CalnoTor.Tests
             Assert.Equal(100, (int)edition["progress"]);
             var pages = await (await Editions.GetEdition(101)).Pages();
             Assert.All(pages, p => Assert.True(File.Exists(Editions.RichPackTempLocalPath(p))));
+            // Removing a fragment of portrait pages takes their files off the disk.
+            await ((EditionService)Editions).RemoveFromDisk(new EditionFragmentModel { EditionFK = 101, PageSets = new[] { "11" } });
+            Assert.False(File.Exists(Editions.RichPackTempLocalPath(pages.Find(p => p.PageSetId == 11))));
 
             Assert.Equal(PluginResult.Status.Ok, app.Exec("ShelfPlugin", "DeleteEdition", "[\"101\"]").ResultStatus);
             Assert.Empty(SectionProgress());

@@ -78,6 +78,9 @@ namespace CalnoTor.Tests
             await SyncAll();
             Assert.DoesNotContain(Server(ana, "highlights/pdf", edition), r => (int)r["id"] == (int)serverPdf["id"]);
 
+            // Chosen interests are taken by the server.
+            Assert.Equal(PluginResult.Status.Ok, app.Exec("CustomListPlugin", "UpdateInterests", "[\"[1,2]\"]").ResultStatus);
+
             // A custom list is made, synced, filled and synced again.
             var made = JsonNode.Parse(app.Exec("CustomListPlugin", "CreateUserPersonalizedList", "[\"Para ler\"]").Message);
             await Run(Mvx.IoCProvider.Resolve<UserPersonalizedListSyncTask>());

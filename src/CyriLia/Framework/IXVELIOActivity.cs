@@ -223,8 +223,8 @@ namespace CyriLia.Framework
                     break;
 
                 case SystemMessageType.HideLoadingOverlay:
-                    // Expects a ShowLoadingOverlay first; a finish with no overlay showing throws here.
-                    LoadingOverlay.AnimateOutAndRemoveFromSuperview();
+                    // A finish with no overlay showing does nothing.
+                    LoadingOverlay?.AnimateOutAndRemoveFromSuperview();
                     LoadingOverlay = null;
                     break;
                 case SystemMessageType.ShowForChoice:

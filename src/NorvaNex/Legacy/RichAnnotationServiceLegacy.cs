@@ -118,7 +118,14 @@ namespace NorvaNex.Legacy
             }
             if (connection && session == sessionUpdate)
             {
-                await UpdateRemoteTemplate();
+                try
+                {
+                    await UpdateRemoteTemplate();
+                }
+                catch (Exception)
+                {
+                    // The update failed; the next pass tries again.
+                }
             }
             this.ScheduleUpdate();
         }

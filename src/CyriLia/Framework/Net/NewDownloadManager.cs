@@ -286,6 +286,8 @@ namespace CyriLia.Framework.Net
 								args.SaveFileName = args.SaveFileName.Replace(downloadFileName, fileName);
 								downloadResult.FullPath = args.SaveFileName;
 							}
+							else
+								args.SaveFileName = args.SaveFileName.Replace(downloadFileName, fileName);
 
 							fileName = null;
 							downloadFileName = null;
@@ -296,9 +298,9 @@ namespace CyriLia.Framework.Net
 					{
 						if (!string.IsNullOrEmpty(backupFileName))
 						{
-							// When the download fails, the ".downloading" name is deleted, the backup
-							// is copied into it, and the result is turned into OK so callers still get
-							// the old cached content.
+							// When the download fails, the cache name is deleted, the backup is copied
+							// into it, and the result is turned into OK with that path so callers still
+							// get the old cached content.
 							if (downloadResult?.ResponseSuccess == false)
 							{
 								//deu erro fecha e apaga o pq quer que seja...
@@ -341,6 +343,7 @@ namespace CyriLia.Framework.Net
 								var result = Mvx.IoCProvider.Resolve<IDownloadResponse>();
 								result.StatusCode = HttpStatusCode.OK;
 								downloadResult.Response = result;
+								downloadResult.FullPath = args.SaveFileName;
 							}
 							
 							//Apaga o backup pq a nova ficou em cache com nomes iguais
@@ -636,10 +639,9 @@ namespace CyriLia.Framework.Net
 			Progress.Clear();
 
 			// Slow means an average below 30 KB per second, with the summed speed divided by the
-			// sample count and by the seconds since the last check, and it only counts for files
-			// over 1 MB (1048576 bytes). For example, three samples summing 60 over 2 seconds give
-			// 10, which is slow.
-			if (((localKBps / copy.Count) / diff) < 30 && obj.TotalSize > 1048576)
+			// sample count, and it only counts for files over 1 MB (1048576 bytes). For example,
+			// three samples summing 60 give 20, which is slow.
+			if ((localKBps / copy.Count) < 30 && obj.TotalSize > 1048576)
 			{
 				downloadAlerts++; //download lento, mas sendo feito
 			}

@@ -778,14 +778,15 @@ namespace CyriLia.Framework.Repository
         #endregion
 
         /// <summary>
-        /// Two models are equal when their signatures match, whatever their Id or instance.
+        /// Two models are equal when their signatures match, whatever their Id or instance. An
+        /// unsigned model equals only itself.
         /// </summary>
         public override bool Equals(object obj)
         {
             if (obj == this)
                 return true;
 
-            return obj is IModel m && this.Signature == m.Signature;
+            return obj is IModel m && this.Signature != null && this.Signature == m.Signature;
         }
 
         public override int GetHashCode() {

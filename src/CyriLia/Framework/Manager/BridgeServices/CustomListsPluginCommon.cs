@@ -215,9 +215,8 @@ namespace CyriLia.Framework.Manager.BridgeServices
 
             bool result = await interestsService.UpdateInterests(interests).ConfigureAwait(false);
 
-            // A true result from the service is answered as ERROR, and only false leads to echoing
-            // the ids back.
-            if (result == true)
+            // A false result from the service is answered as ERROR; true echoes the ids back.
+            if (result == false)
             {
                 ResponseWithStatus(CDVResponseStatus.ERROR, command.CallbackIdentifier, false);
                 return;

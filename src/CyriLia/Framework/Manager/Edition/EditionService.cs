@@ -947,7 +947,7 @@ namespace CyriLia.Framework.Manager.Edition
             var list = await SearchFacetable(ServiceType.ServiceTypeFacetablePublic, filter);
 
             if (NewPublicContent != null)
-                await NewPublicContent(list.Editions);
+                await NewPublicContent(list?.Editions);
 
             return list;
         }
@@ -957,7 +957,7 @@ namespace CyriLia.Framework.Manager.Edition
             var list = await SearchFacetable(ServiceType.ServiceTypeFacetableAuth, filter);
 
             if (NewRestrictedContent != null)
-                await NewRestrictedContent(list.Editions);
+                await NewRestrictedContent(list?.Editions);
 
             return list;
         }
@@ -1457,8 +1457,9 @@ namespace CyriLia.Framework.Manager.Edition
 
         /// <summary>
         /// Marks the fragment's portrait pages as deleted. Landscape pages are touched only when
-        /// they share a rich pack with one of those pages and no downloaded portrait page still
-        /// points to them. Files are removed once per rich pack.
+        /// they share a rich pack with one of those pages and no downloaded portrait page outside the
+        /// fragment still points to them. Files are removed once per rich pack that no remaining
+        /// landscape page shares.
         /// </summary>
         public async Task<bool> RemoveFromDisk(IEditionFragment fragment)
         {
@@ -1473,9 +1474,9 @@ namespace CyriLia.Framework.Manager.Edition
             var pagesPortrait = pages.FindAll(page => page.Orientation == PublicationOrientation.Portrait && fragment.PageSets.FirstOrDefault(st => st.Contains(page.PageSetId.ToString())) != null);
             var pagesLandscape = pages.FindAll(page => page.Orientation == PublicationOrientation.Landscape &&
                                                pagesPortrait.Find(pp => pp.Relationship == page.PageSetId) != null);
-            // A landscape page still related to a downloaded portrait page is kept.
+            // A landscape page still related to a downloaded portrait page outside the fragment is kept.
             pagesLandscape.RemoveAll(page =>
-                                     pages.Find(p => p.Orientation == PublicationOrientation.Portrait &&
+                                     pages.Find(p => p.Orientation == PublicationOrientation.Portrait && !pagesPortrait.Contains(p) &&
                                                 p.DownloadStatus != EditionDownloadStatus.Deleted &&
                                                 p.DownloadStatus != EditionDownloadStatus.NotDownloaded &&
                                                 p.Relationship == page.PageSetId) != null);
@@ -1495,9 +1496,11 @@ namespace CyriLia.Framework.Manager.Edition
                     landscapePage.DownloadStatus = EditionDownloadStatus.Deleted;
                     if (!pagesUpdated.ContainsKey(landscapePage.Id))
                         pagesUpdated.Add(landscapePage.Id, landscapePage);
-                    if (!pagesDelete.ContainsKey(page.RichPack))
-                        pagesDelete.Add(page.RichPack, page);
                 }
+                // The files go unless a landscape page that stays shares the rich pack.
+                if ((landscapePage != null || pages.Find(p => p.Orientation == PublicationOrientation.Landscape && p.RichPack == page.RichPack) == null)
+                    && !pagesDelete.ContainsKey(page.RichPack))
+                    pagesDelete.Add(page.RichPack, page);
             }
 
             await repository.InTransaction(transactionId =>
@@ -1907,7 +1910,15 @@ namespace CyriLia.Framework.Manager.Edition
             downloadInfo.Type = DownloadType.InMemory;
             downloadInfo.Callback = async obj =>
             {
-                var result = await UpdateEditionListSuccess(obj, false).ConfigureAwait(false);
+                List<IEditionModel> result = null;
+                try
+                {
+                    result = await EditionListLoadResult(obj, false).ConfigureAwait(false);
+                }
+                catch (Exception e)
+                {
+                    log.Error(e);
+                }
                 task.SetResult(result);
             };
 
@@ -1932,17 +1943,17 @@ namespace CyriLia.Framework.Manager.Edition
             {
                 foreach (var edition in editions)
                 {
-                    if (service.ServiceType == ServiceType.ServiceTypeListEditionFilteredPublic)
+                    if (service.ServiceType == ServiceType.ServiceTypeListEditionFilteredPublic || service.ServiceType == ServiceType.ServiceTypeListEditionCategoryPublic)
                     {
                         edition.VisibleInPublic = true;
                     }
 
-                    if (service.ServiceType == ServiceType.ServiceTypeListEditionFilteredStore)
+                    if (service.ServiceType == ServiceType.ServiceTypeListEditionFilteredStore || service.ServiceType == ServiceType.ServiceTypeListEditionCategoryStore)
                     {
                         edition.VisibleInStore = true;
                     }
 
-                    if (service.ServiceType == ServiceType.ServiceTypeListEditionFilteredPrivate || service.ServiceType == ServiceType.ServiceTypeListInterest)
+                    if (service.ServiceType == ServiceType.ServiceTypeListEditionFilteredPrivate || service.ServiceType == ServiceType.ServiceTypeListEditionCategoryPrivate || service.ServiceType == ServiceType.ServiceTypeListInterest)
                     {
                         edition.VisibleInPrivate = true;
                     }

@@ -228,11 +228,13 @@ namespace CyriLia.Framework.Manager.Epub
         #region IEpubService implementation
         /// <summary>
         /// Chapters come back flattened in depth-first order: each parent comes before its nested
-        /// items.
+        /// items. The result is null when the book can't be opened.
         /// </summary>
         public async Task<List<IEpubChapter>> Chapters(IEditionModel model)
         {
             var epub = await GetOrPrepare(model).ConfigureAwait(false);
+            if (epub == null)
+                return null;
 
             var result = new List<IEpubChapter>();
             var itens = await epub.GetNavigationAsync();
@@ -330,7 +332,7 @@ namespace CyriLia.Framework.Manager.Epub
         {
             var book = await GetOrPrepare(model).ConfigureAwait(false);
             Stream stream = null;
-            if (book.Content.AllFiles.ContainsLocalFileRefWithKey(file))
+            if (book != null && book.Content.AllFiles.ContainsLocalFileRefWithKey(file))
             {
                 EpubLocalContentFileRef epubContentFileRef = book.Content.AllFiles.GetLocalFileRefByKey(file);
                 var bytes = await epubContentFileRef.ReadContentAsBytesAsync().ConfigureAwait(false);

@@ -105,6 +105,8 @@ namespace CyriLia.Framework.Manager.Interests
             Action<IDownloadResult> callback = async info =>
             {
                 IInterestModel interestModel = null;
+                try
+                {
                 if (info.ResponseSuccess)
                 {
                     var categories = JsonConvert.DeserializeObject<List<CategoryModel>>(info.Response.Content);
@@ -112,6 +114,11 @@ namespace CyriLia.Framework.Manager.Interests
                         await SyncLocalInterest(
                                 new List<ICategoryModel>(categories as IEnumerable<ICategoryModel>))
                             .ConfigureAwait(false);
+                }
+                }
+                catch (Exception)
+                {
+                    // A reply that can't be read or stored counts as a failure.
                 }
 
                 // Reached on failure too, so callers get null instead of waiting.

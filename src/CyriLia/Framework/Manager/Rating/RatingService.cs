@@ -137,15 +137,21 @@ namespace CyriLia.Framework.Manager.Rating
                 return;
 
             forcingSync = true;
-
+            try
+            {
             // The five-second wait gathers several quick edits into a single sync run.
             await Task.Delay(TimeSpan.FromSeconds(5));
 
             await this.Execute();
-
-            // If Execute throws, this line is skipped and the flag stays set, blocking later
-            // requests.
-            forcingSync = false;
+            }
+            catch (Exception)
+            {
+                // The next timer pass retries the sync.
+            }
+            finally
+            {
+                forcingSync = false;
+            }
         }
 
         /// <inheritdoc />
